@@ -67,9 +67,9 @@ namespace VelraVex
                 string tname = um.TargetName;
                 // Overloaded operators in ВизПро get the operator mnemonic appended to the title,
                 // so overloads of one operator stay distinguishable.
-                if (ut.Lang == TargetLang.ВизПро && um is UserMethod && (um as UserMethod).OverlayOperator != NOpers.None)
+                if (ut.Lang == TargetLang.CSharp && um is UserMethod && (um as UserMethod).OverlayOperator != NOpers.Undefined)
                 {
-                    tname = string.Format("{0}{1}", um.TargetName, ExpressionOper._getOperMnem((um as UserMethod).OverlayOperator, TargetLang.ВизПро));
+                    tname = string.Format("{0}{1}", um.TargetName, ExpressionOper._getOperMnem((um as UserMethod).OverlayOperator, TargetLang.CSharp));
                 }
 
                 Title = string.Format("{0} - {1} {2}", tname,
@@ -86,7 +86,7 @@ namespace VelraVex
             }
             else if (ut != null)
             {
-                Title = string.Format("{0} - {1}", ut.TargetName, ut.Typ == TypeKind.Структура ? " - перечисление" : (ut.Typ == TypeKind.Интерфейс ? " - интерфейс" : " - класс"));
+                Title = string.Format("{0} - {1}", ut.TargetName, ut.Typ == TypeKind.Enum ? " - перечисление" : (ut.Typ == TypeKind.Interface ? " - интерфейс" : " - класс"));
                 Keywords.Add(ut.TargetName.ToLower());
                 AddComments(ut.DocComments);
                 ClassName = ut.Name;
@@ -101,7 +101,7 @@ namespace VelraVex
             foreach (DocumentationComment dc in comms)
             {
                 // Comments with no text or in a wrong format add no keywords.
-                if (dc.Text == null || dc.Typ == DocumentationCommentType.WrongFormat)
+                if (dc.Text == null || dc.Typ == DocumentationCommentType.Undefined)
                 {
                     continue;
                 }

@@ -123,7 +123,7 @@ namespace VelraVex
 			}
 			
 			string block = Properties.Resources.HtmlBlock;
-			block = block.Replace("[[TITLE]]", m_Sol.Lang == TargetLang.ru ? "Пространства имён" : "Пакеты");
+			block = block.Replace("[[TITLE]]", m_Sol.Lang == TargetLang.CSharp ? "Пространства имён" : "Пакеты");
 			block = block.Replace("[[ID]]", "ImagePackages");
 			block = block.Replace("[[BODY]]", sb.ToString());
 			html = html.Replace("[[BODY]]", block);
@@ -414,7 +414,7 @@ namespace VelraVex
 			string text = null;
 			if(doc.DocComments != null){
 				foreach(DocumentationComment d in doc.DocComments) {
-					if(d.Typ==DocumentationCommentType.Short){
+					if(d.Typ==DocumentationCommentType.Brief){
 						text = d.Text;
 						break;
 					}
@@ -908,7 +908,7 @@ namespace VelraVex
 						sb2.Append("<b>");
 					}
 					//сишарп всегда будет get/set - он сам поймёт переопределят get или нет
-					if(m_Sol.Lang == TargetLang.java){
+					if(m_Sol.Lang == TargetLang.Java){
 						if(m.GetMethod is UserMember){
 							sb2.Append((m.GetMethod as UserMethod).TargetName);
 							if(m.SetMethod is UserMember){
@@ -950,8 +950,8 @@ namespace VelraVex
 						sb2.Append("<b>");
 					}
 					sb2.AppendFormat("<a href=\"topic_{0}_{1}.html\">{2}", DocIdentity, m.Tag, m.TargetName);
-					if(m_Sol.Lang==TargetLang.ru && m.OverlayOperator != NOpers.Nop)
-						sb2.Append(ExpressionOper._getOperMnem(m.OverlayOperator, TargetLang.ru));
+					if(m_Sol.Lang==TargetLang.CSharp && m.OverlayOperator != NOpers.Undefined)
+						sb2.Append(ExpressionOper._getOperMnem(m.OverlayOperator, TargetLang.CSharp));
 					sb2.Append("</a>");
 					if(m.MarkComment){
 						sb2.Append("</b>");
@@ -1094,7 +1094,7 @@ namespace VelraVex
 				m.ValTyp.Generate(sb, gp);
 				sb.Append("</p>");
 				for(int i=0; i<m.DocComments.Count; i++){
-					if(m.DocComments[i].Typ == DocumentationCommentType.Returns){
+					if(m.DocComments[i].Typ == DocumentationCommentType.Return){
 						sb.AppendFormat("<p>{0}</p>", _correctClassLinks(m.DocComments[i].Text, ty.Name));
 						break;
 					}

@@ -21,10 +21,10 @@ namespace VelraVex
     }
 
     public enum RustRefType {
-        Default, Val, Ref, RefMut, RefStatic
+        Default, Val, Ref, RefMut, RefStatic, Box, BoxMut, RawPointer, RawPointerToPointer, RcRefMut, RefCell
     }
 
     public enum RustSpecType {
-        Common, PsevdoEnum, RefCell, Object
+        Common, PsevdoEnum, RefCell, Object, BitEnum
     }
 }

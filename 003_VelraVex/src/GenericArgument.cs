@@ -14,7 +14,7 @@ namespace VelraVex
         /// the name, or another GenericArgument to copy. Any other object, null included, gives an
         /// empty argument.
         /// </summary>
-        public GenericArgument(Object own)
+        public GenericArgument(Object own = null)
         {
             if (own is GenericParameter)
             {

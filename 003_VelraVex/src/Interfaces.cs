@@ -236,7 +236,7 @@ namespace VelraVex
     {
         bool Ignored { get; }
         RustRefType RefTyp { get; }
-        void GenerateCall(StringBuilder res, GenParams pars, IExpression lval, List<IExpression> args, List<GenericArgument> gens);
+        void GenerateCall(StringBuilder res, GenParams pars, IExpression lval, List<IExpression> args, List<GenericArgument> gens = null);
         void CheckCall(IStructNode it, IExpression lval, List<IExpression> args);
 
         bool UseResources { get; }

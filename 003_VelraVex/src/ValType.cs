@@ -217,7 +217,7 @@ namespace VelraVex
     /// count; only an identical Real, a Type target or the list, base-type and generic-constraint
     /// paths still pass.
     /// </summary>
-    public static bool CanImplicitConvert(ValType from, ValType to, bool strict) {
+    public static bool CanImplicitConvert(ValType from, ValType to, bool strict = false) {
       if (from == null || to == null) {
         return false;
       }
@@ -682,7 +682,7 @@ namespace VelraVex
     /// Resolves Real for this type and its arguments. For Rust targets, arrays are rewritten in
     /// place as List&lt;item&gt;, keeping the reference kind, and this mutates the instance.
     /// </summary>
-    public void Link(object cur, bool test = false) {
+    public void Link(object cur = null, bool test = false) {
       foreach (GenericArgument garg in GenArgs) {
         if (garg.ValTyp != null && garg.ValTyp != this) {
           garg.ValTyp.Link(cur, test);
@@ -825,7 +825,7 @@ namespace VelraVex
     }
 
     public void Generate(StringBuilder res, GenParams pars) {
-      if(pars.Lang == TargetLang.None) {
+      if(pars.Lang == TargetLang.Undefined) {
           return;
       }
       if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp) {

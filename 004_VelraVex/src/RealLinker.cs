@@ -12,7 +12,7 @@ namespace VelraVex {
 		}
 		public IType ObjectType {
 			get {
-				if(m_Object == null) m_Object = SystemHelper.FindType("object", 0);
+				if(m_Object == null) m_Object = SystemHelper.FindType("object", 0, null);
 				return m_Object;
 			}
 		}
@@ -214,7 +214,7 @@ namespace VelraVex {
 			res.IsResource = true;
 			res.Name = "Resources";
 			res.TargetName = "Resources";
-			res.Modifs = MemberModifier.IsPublic;
+			res.Modifs = MemberModifier.Public;
 			return res;
 		}
 		
@@ -237,18 +237,18 @@ namespace VelraVex {
 			// than Rust it and its Main are made public, and Main static.
 			if(typ.Name.EndsWith("Program")) {
 				if(typ.Lang != TargetLang.Rust) {
-					typ.Modifs &= ~MemberModifier.IsProtected;
-					typ.Modifs &= ~MemberModifier.IsPrivate;
-					typ.Modifs |= MemberModifier.IsPublic;
+					typ.Modifs &= ~MemberModifier.Protected;
+					typ.Modifs &= ~MemberModifier.Private;
+					typ.Modifs |= MemberModifier.Public;
 				}
 				foreach(var mb in typ.Members) {
 					if(mb is UserMethod && (mb as UserMethod).Name == "Main") {
 						var mm = mb as UserMethod;
 						if(typ.Lang != TargetLang.Rust) {
-							mm.Modifs &= ~MemberModifier.IsProtected;
-							mm.Modifs &= ~MemberModifier.IsPrivate;
-							mm.Modifs |= MemberModifier.IsPublic;
-							mm.Modifs |= MemberModifier.IsStatic;
+							mm.Modifs &= ~MemberModifier.Protected;
+							mm.Modifs &= ~MemberModifier.Private;
+							mm.Modifs |= MemberModifier.Public;
+							mm.Modifs |= MemberModifier.Static;
 						}
 						typ.IsProgramMain = true;
 						// Every enclosing namespace up to the top is flagged as containing an
@@ -260,7 +260,7 @@ namespace VelraVex {
 			}
 			else {
 				// For targets other than Rust, a type with no access modifier becomes protected.
-				if(typ.Lang != TargetLang.Rust && (typ.Modifs & (MemberModifier.IsPublic | MemberModifier.IsPrivate | MemberModifier.IsProtected)) == 0) typ.Modifs |= MemberModifier.IsProtected;
+				if(typ.Lang != TargetLang.Rust && (typ.Modifs & (MemberModifier.Public | MemberModifier.Private | MemberModifier.Protected)) == 0) typ.Modifs |= MemberModifier.Protected;
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace VelraVex {
 			var stp = ty.Real as SType;
 			if(stp != null) {
 				stp.AddLib(pars);
-				if(ty.IsIgnorable(TargetLang.Python) || (stp.GetTargetName(TargetLang.Python, true) == null && stp.Typ == TypeKind.Any)) { pars.OutHilightString(res, "object"); return; }
+				if(ty.IsIgnorable(TargetLang.Python) || stp.GetTargetName(TargetLang.Python, true) == null) { pars.OutHilightString(res, "object"); return; }
 			}
 			else if(ty.Real is UserType) {
 				// Without docstrings a user type name is quoted, which gives a forward reference

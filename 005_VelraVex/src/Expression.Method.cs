@@ -161,14 +161,14 @@ namespace VelraVex
 				var p = this.Real.GetParam(i);
 				// Parameter modify modes are computed lazily and only for user methods; the stack
 				// is passed on so recursive methods do not loop forever.
-				if(p.ModifyInstance==ModifyMode.None && this.Real is UMemberMethod)
+				if(p.ModifyInstance==ModifyMode.Undefined && this.Real is UMemberMethod)
 				{
 					(this.Real as UMemberMethod).CalcModifyParam(p,stack);
 				}
 				// A parameter that changes its instance makes the call change the variable passed
 				// in that position; extra parameters with no argument are skipped by the bound
 				// check.
-				if(p.ModifyInstance==ModifyMode.ThisChanged && i<this.m_Args.Count && this.m_Args[i].Value.IsVariable(e))
+				if(p.ModifyInstance==ModifyMode.Modif && i<this.m_Args.Count && this.m_Args[i].Value.IsVariable(e))
 				{
 					return true;
 				}
@@ -176,7 +176,7 @@ namespace VelraVex
 			// A static method has no instance, so only its arguments can change anything.
 			if(this.Real.IsStatic) { return false; }
 			//Проверить родителя
-			var ch = ModifyMode.None;
+			var ch = ModifyMode.Undefined;
 			if(this.Real is UMemberMethod)
 			{
 				ch = (this.Real as UMemberMethod).CalcModify(stack);
@@ -185,7 +185,7 @@ namespace VelraVex
 			{
 				ch = this.Real.ModifyInstance;
 			}
-			if(ch==ModifyMode.ThisChanged)
+			if(ch==ModifyMode.Modif)
 			{
 				// With no left-hand sibling the call runs on the current instance, so it counts
 				// only when the query is for the instance itself, which is passed as a null e.
@@ -458,17 +458,10 @@ namespace VelraVex
 			//Если процедура unchecked или checked
 			if(this.Name=="unchecked" || this.Name=="checked")
 			{
-				// For JavaProj, checked and unchecked are kept as plain calls and left
-				// untranslated.
-				if(it.Lang==TargetLang.JavaProj)
-				{
-					this.IgnoreReal = true;
-					return this;
-				}
-				else if(this.m_Args.Count==1 && this.m_Args[0].Value is ExpressionTotype)
+				if(this.m_Args.Count==1 && this.m_Args[0].Value is ExpressionTotype)
 				{
 					(this.m_Args[0].Value as ExpressionTotype).IsChecked = this.Name=="checked" ? 1 : 2;
-					// Otherwise checked or unchecked around one cast is folded into the cast (1
+					// Checked or unchecked around one cast is folded into the cast (1
 					// for checked, 2 for unchecked) and the cast replaces this call.
 					return this.m_Args[0].Value;
 				}
@@ -634,25 +627,25 @@ namespace VelraVex
 				if(this.Real is SMemberMethod)
 				{
 					ITargetMethod targ = null;
-					// For the MicrosoftC target, primitive- or reference-specialized targets are
+					// For the Rust target, primitive- or reference-specialized targets are
 					// tried first, then the general one.
-					if(it.Lang==TargetLang.MicrosoftC && this.SiblingLVal!=null && this.SiblingLVal.ValTyp!=null)
+					if(it.Lang==TargetLang.Rust && this.SiblingLVal!=null && this.SiblingLVal.ValTyp!=null)
 					{
 						//Если есть дженерик кастомный то ставим его
 						if(this.SiblingLVal.ValTyp.HasGenWithPrim)
 						{
-							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.MicrosoftCPrim);
+							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.Rustprim);
 						}
 						else if(this.SiblingLVal.ValTyp.HasGenWithRef)
 						{
-							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.MicrosoftCRef);
+							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.Rustref);
 						}
 						if(targ==null)
 						{
 							targ = (this.Real as SMemberMethod).GetTarget(it.Lang);
 						}
 						// KeyValuePair members returning a non-primitive plain value need a copy.
-						if(this.SiblingLVal.ValTyp.BaseName=="KeyValuePair" && !this.ValTyp.IsPrimitive && this.ValTyp.RustTyp==RustRefType.None)
+						if(this.SiblingLVal.ValTyp.BaseName=="KeyValuePair" && !this.ValTyp.IsPrimitive && this.ValTyp.RustTyp==RustRefType.Default)
 						{
 							needCopyCtor = true;
 						}
@@ -670,7 +663,7 @@ namespace VelraVex
 					else
 					{
 						// Borrowing targets also need a copy.
-						if(targ.RefTyp == RustRefType.BorrowMutable || targ.RefTyp == RustRefType.Borrow) { needCopyCtor = true; }
+						if(targ.RefTyp == RustRefType.RefMut || targ.RefTyp == RustRefType.Ref) { needCopyCtor = true; }
 						var args = new List<IExpression>();
 						foreach(var a in this.m_Args) { args.Add(a.CreateValue(it.Lang)); }
 						// The check gets the left-hand sibling when one exists, so the receiver is
@@ -687,10 +680,10 @@ namespace VelraVex
 						this.ValTyp.AttachGens((this.Owner as ExpressionPoint).Left.ValTyp);
 					}
 					// When a copy is needed, a plain result is returned as a borrow.
-					if(needCopyCtor && this.ValTyp.RustTyp==RustRefType.None)
+					if(needCopyCtor && this.ValTyp.RustTyp==RustRefType.Default)
 					{
 						//Если нужен копировальный конструктор но тип rust то преобразуем в ссылку
-						this.ValTyp.RustTyp = RustRefType.Borrow;
+						this.ValTyp.RustTyp = RustRefType.Ref;
 					}
 					//Если это GetValues метод и владелец - Enum и аргумент - Typeof и его тип enum
 					//то ставим возвращаемый тип по типу аргумента
@@ -736,11 +729,11 @@ namespace VelraVex
 				{
 					var e = (this.Owner as ExpressionPoint).Left;
 					// Clone on a one-dimensional array is kept as a raw clone call with the
-					// array's type; it is lowercase except for JavaProj.
+					// array's type; it is lowercase.
 					if(e.ValTyp!=null && e.ValTyp.ArrayDim==1)
 					{
 						this.IgnoreReal = true;
-						if(it.Lang!=TargetLang.JavaProj) { this.Name = "clone"; }
+						this.Name = "clone";
 						this.ValTyp = e.ValTyp;
 						return this;
 					}
@@ -804,7 +797,7 @@ namespace VelraVex
 		/// <param name="pars">Параметры</param>
 		public override void Generate(StringBuilder res,GenParams pars)
 		{
-			if(pars.Lang==TargetLang.Java || pars.Lang==TargetLang.JavaProj) { this._generateJava(res,pars); return; }
+			if(pars.Lang==TargetLang.Java) { this._generateJava(res,pars); return; }
 			this._generateAll(res,pars);
 		}
 
@@ -947,7 +940,7 @@ namespace VelraVex
 					res.Append(")");
 					return;
 				}
-				else if(pars.Lang==TargetLang.TypeScript)
+				else if(pars.Lang==TargetLang.JS)
 				{
 					if((this.Delegate as IHasValueType).ValTyp.IsEvent)
 					{
@@ -987,11 +980,11 @@ namespace VelraVex
 							res.Append(')'); return;
 						}
 					}
-					if(pars.Lang==TargetLang.MicrosoftC
+					if(pars.Lang==TargetLang.Rust
 					&& this.Owner is ExpressionPoint)
 					{
 						var e = (this.Owner as ExpressionPoint).Left;
-						// For MicrosoftC, ToString on standard system primitives is written as a
+						// For Rust, ToString on standard system primitives is written as a
 						// converted string.
 						if(e.ValTyp!=null && e.ValTyp.IsSystem && e.ValTyp.IsStdPrimitive)
 						{
@@ -1008,7 +1001,7 @@ namespace VelraVex
 				if(this.Real is SMemberMethod)
 				{
 					//Если целевая программа Rust и метод KeyValuePair то используем методы доступа
-					if(pars.Lang==TargetLang.MicrosoftC && this.SiblingLVal!=null && this.SiblingLVal.ValTyp!=null && this.SiblingLVal.ValTyp.BaseName=="KeyValuePair")
+					if(pars.Lang==TargetLang.Rust && this.SiblingLVal!=null && this.SiblingLVal.ValTyp!=null && this.SiblingLVal.ValTyp.BaseName=="KeyValuePair")
 					{
 						if((this.Real as SMemberMethod).CheckName("GetKey"))
 						{
@@ -1024,16 +1017,16 @@ namespace VelraVex
 						}
 					}
 					//Microsoft C++ не поддерживает все методы дженериков
-					if(pars.Lang==TargetLang.MicrosoftC && this.SiblingLVal!=null && this.SiblingLVal.ValTyp!=null)
+					if(pars.Lang==TargetLang.Rust && this.SiblingLVal!=null && this.SiblingLVal.ValTyp!=null)
 					{
 						//Если есть дженерик кастомный то ставим его
 						if(this.SiblingLVal.ValTyp.HasGenWithPrim)
 						{
-							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.MicrosoftCPrim);
+							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.Rustprim);
 						}
 						else if(this.SiblingLVal.ValTyp.HasGenWithRef)
 						{
-							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.MicrosoftCRef);
+							targ = (this.Real as SMemberMethod).GetTarget(TargetLang.Rustref);
 						}
 						if(targ==null)
 						{
@@ -1070,10 +1063,10 @@ namespace VelraVex
 					{
 						name = "__construct";
 					}
-					else if(pars.Lang == TargetLang.TypeScript)
+					else if(pars.Lang == TargetLang.JS)
 					{
 						name = "";
-						// In TypeScript a constructor call takes its name from the text before it,
+						// In JS a constructor call takes its name from the text before it,
 						// so the last character written is removed.
 						res.Length -= 1;
 					}
@@ -1107,10 +1100,10 @@ namespace VelraVex
         public static Expression CreateMethod(IStructNode it,Expression prop,IMemberMethod m,List<Expression> args)
         {
 			// The method is already chosen, so no lookup is done; the result type comes from the
-			// method for MicrosoftC, otherwise from the property.
+			// method for Rust, otherwise from the property.
 			var res = new ExpressionMethod(){Real = m, Name = m.Name};
 			//Если ТАРГЕТ мс-раст и тип заполнен то сразу ставим
-			if(it.Lang==TargetLang.MicrosoftC && m.ValTyp!=null)
+			if(it.Lang==TargetLang.Rust && m.ValTyp!=null)
 			{
 				//Настоящий тип метода - с генериками и прочим
 				res.ValTyp = new ValType(m.ValTyp);

@@ -167,7 +167,7 @@ namespace VelraVex
     {
       // Only Rust treats a cast as simple, so no brackets are put around it there. In the other
       // languages it is bracketed when it is the operand of another expression.
-      return (pars.Lang == TargetLang.RUST);
+      return (pars.Lang == TargetLang.Rust);
     }
 
     /// <summary>
@@ -193,7 +193,7 @@ namespace VelraVex
       }
     }
 
-    public override Expression Correct(IStructNode it, bool left)
+    public override Expression Correct(IStructNode it, bool left = false)
     {
       if (Arg != null)
         Arg = Arg.Correct(it, false);
@@ -208,9 +208,9 @@ namespace VelraVex
       }
 
       if (Arg == null || Arg.ValTyp == null) return this;
-      if (it.Lang == TargetLang.D_LANG)
+      if (it.Lang == TargetLang.CSharp)
       {
-        // The D language output keeps every cast written out. IsImplicit makes the C#-style
+        // The C# output keeps every cast written out. IsImplicit makes the C#-style
         // generator print it even when the two types are equal.
         IsImplicit = true;
         return this;
@@ -232,7 +232,7 @@ namespace VelraVex
       }
       // For Rust, a cast wrapped directly around another cast to the same type is flattened so the
       // nested conversion is not generated twice.
-      if (it.Lang == TargetLang.RUST && Arg is ExpressionTotype && ValType.IsEquals(ToType, Arg.ValTyp, true))
+      if (it.Lang == TargetLang.Rust && Arg is ExpressionTotype && ValType.IsEquals(ToType, Arg.ValTyp, true))
         Arg = (Arg as ExpressionTotype).Arg;
 
       return this;
@@ -264,8 +264,8 @@ namespace VelraVex
     public static void GenerateWithConversion(IExpression arg, ValType typ, StringBuilder res, GenParams pars)
     {
       if (!(arg is Expression)) { res.Append("ERROR CONV (NULL)"); return; }
-      // With no type information, or for the D language, the argument is written as it is.
-      if (((IHasValueType)arg).ValTyp == null || typ == null || pars.Lang == TargetLang.D_LANG)
+      // With no type information, or for C#, the argument is written as it is.
+      if (((IHasValueType)arg).ValTyp == null || typ == null || pars.Lang == TargetLang.CSharp)
       {
         ((IGenerable)arg).Generate(res, pars);
         return;
@@ -274,9 +274,9 @@ namespace VelraVex
       {
         // In Rust, equal types still go through a conversion node for strings and RefCell values,
         // so clones and references are added. Both empty branches fall through to that conversion.
-        if (pars.Lang == TargetLang.RUST && typ.IsStdString && (arg is ExpressionConstant || !typ.IsRustRef))
+        if (pars.Lang == TargetLang.Rust && typ.IsStdString && (arg is ExpressionConstant || !typ.IsRustRef))
         { }
-        else if (pars.Lang == TargetLang.RUST && typ.IsRustRefCell && !(arg is ExpressionNew)) 
+        else if (pars.Lang == TargetLang.Rust && typ.IsRustRefCell && !(arg is ExpressionNew)) 
         { }
         else
         {
@@ -292,22 +292,22 @@ namespace VelraVex
 
     public override void Generate(StringBuilder res, GenParams pars)
     {
-      if (pars.Lang == TargetLang.JAVA)
+      if (pars.Lang == TargetLang.Java)
       {
         _generateJava(res, pars);
         return;
       }
-      if (pars.Lang == TargetLang.D_LANG)
+      if (pars.Lang == TargetLang.CSharp)
       {
         _generateCSharp(res, pars);
         return;
       }
-      if (pars.Lang == TargetLang.PYTHON)
+      if (pars.Lang == TargetLang.Python)
       {
         _generatePython(res, pars);
         return;
       }
-      if (pars.Lang == TargetLang.JAVA_SCRIPT)
+      if (pars.Lang == TargetLang.JS)
       {
         _generateJS(res, pars);
         return;
@@ -317,7 +317,7 @@ namespace VelraVex
         _generatePHP(res, pars);
         return;
       }
-      if (pars.Lang == TargetLang.RUST)
+      if (pars.Lang == TargetLang.Rust)
       {
         _generateRust(res, pars);
         return;
@@ -456,13 +456,13 @@ namespace VelraVex
         }
         else 
         {
-          if (Arg.ValTyp.RustTyp != RustRefType.reference && Arg.ValTyp.RustTyp != RustRefType.mutable)
+          if (Arg.ValTyp.RustTyp != RustRefType.Ref && Arg.ValTyp.RustTyp != RustRefType.RefMut)
           {
             // Rc<&str> -> &RefCell<str>
             ExpressionTotype tt = Arg as ExpressionTotype;
             if (tt != null && tt.Arg.ValTyp.IsStdString)
             {
-              if (tt.Arg.ValTyp.RustTyp == RustRefType.reference || tt.Arg.ValTyp.RustTyp == RustRefType.mutable)
+              if (tt.Arg.ValTyp.RustTyp == RustRefType.Ref || tt.Arg.ValTyp.RustTyp == RustRefType.RefMut)
               {
                 tt.Arg.Generate(res, pars);
                 return;
@@ -591,11 +591,11 @@ namespace VelraVex
       {
         if (Arg.ValTyp.Real != null && Arg.ValTyp.Real.ArrayItemType != null)
         {
-          if (ToType.RustTyp == RustRefType.reference && Arg.ValTyp.RustTyp != RustRefType.reference)
+          if (ToType.RustTyp == RustRefType.Ref && Arg.ValTyp.RustTyp != RustRefType.Ref)
             pars.OutRustRef = true;
-          else if(ToType.RustTyp == RustRefType.owner)
+          else if(ToType.RustTyp == RustRefType.Val)
           {
-            if (Arg.ValTyp.RustTyp == RustRefType.reference || Arg.ValTyp.RustTyp == RustRefType.mutable)
+            if (Arg.ValTyp.RustTyp == RustRefType.Ref || Arg.ValTyp.RustTyp == RustRefType.RefMut)
               res.Append("*");
           }
           Arg.Generate(res, pars);
@@ -629,7 +629,7 @@ namespace VelraVex
         } else {
           if (!Arg.ValTyp.IsRustRef) {
             res.Append("&");
-            if (ToType.RustTyp == RustRefType.mutable) res.Append("mut ");
+            if (ToType.RustTyp == RustRefType.RefMut) res.Append("mut ");
             _outArgInBr(Arg, res, pars);
             return;
           }
@@ -643,12 +643,12 @@ namespace VelraVex
       // also accept any argument whose base type includes Stream.
       if (Arg.ToString() != "this" && (ValType.IsEquals(ToType, Arg.ValTyp, true) || (ToType.BaseName == "Stream" && Arg.ValTyp.HasRealBasetype(ToType))))
       {
-        if (ToType.RustTyp == RustRefType.reference && Arg.ValTyp.RustTyp == RustRefType.mutable)
+        if (ToType.RustTyp == RustRefType.Ref && Arg.ValTyp.RustTyp == RustRefType.RefMut)
         {
           Arg.Generate(res, pars);
           return;
         }
-        if (!Arg.ValTyp.IsRustRef && ToType.RustTyp == RustRefType.reference)
+        if (!Arg.ValTyp.IsRustRef && ToType.RustTyp == RustRefType.Ref)
         {
           if (Arg.ValTyp.IsRustRefCell)
           {
@@ -663,7 +663,7 @@ namespace VelraVex
           _outArgInBr(Arg, res, pars);
           return;
         }
-        if (!Arg.ValTyp.IsRustRef && ToType.RustTyp == RustRefType.mutable)
+        if (!Arg.ValTyp.IsRustRef && ToType.RustTyp == RustRefType.RefMut)
         {
           res.Append("&mut ");
           _outArgInBr(Arg, res, pars);
@@ -691,7 +691,7 @@ namespace VelraVex
             Arg.Generate(res, pars);
           return;
         }
-        if (!ToType.IsPrimitive && ToType.RustTyp == RustRefType.mutable)
+        if (!ToType.IsPrimitive && ToType.RustTyp == RustRefType.RefMut)
           pars.RustGetMut = true;
         Arg.Generate(res, pars);
         pars.RustGetMut = false;
@@ -699,7 +699,7 @@ namespace VelraVex
       }
       // ExpressionArray2D  ToType = Vec<&[&str]>
       // ExpressionArray1D  ToType = Vec<&str>
-      if (ToType.Real is UType && ToType.RustTyp != RustRefType.owner && Arg.ValTyp.Real is UType)
+      if (ToType.Real is UType && ToType.RustTyp != RustRefType.Val && Arg.ValTyp.Real is UType)
       {
         _outArgInBr(Arg, res, pars);
         if (ToType.IsRustRefCell)
@@ -707,7 +707,7 @@ namespace VelraVex
           return;
         }
         // Rc<Element> -> &Node
-        if (ToType.RustTyp == RustRefType.mutable)
+        if (ToType.RustTyp == RustRefType.RefMut)
           res.AppendFormat(".as_mut_{0}()", (ToType.Real as UType).Name.ToLower());
         else
           res.AppendFormat(".as_{0}()", (ToType.Real as UType).Name.ToLower());
@@ -1178,7 +1178,7 @@ namespace VelraVex
         // primitive array would give a list with one element.
         ValType ats0 = new ValType(at); ats0.ArrayDim = 0;
           if (!at.IsNullable && ats0.IsStdPrimitive)
-            res.AppendFormat("{0}.Utils.to{1}sArrayObj(", pars.StdNsTargetName, (at.Real as SType).GetTargetName(TargetLang.JAVA, true));
+            res.AppendFormat("{0}.Utils.to{1}sArrayObj(", pars.StdNsTargetName, (at.Real as SType).GetTargetName(TargetLang.Java, true));
           Arg.Generate(res, pars);
           if (!at.IsNullable && ats0.IsStdPrimitive)
             res.Append(")");
@@ -1192,7 +1192,7 @@ namespace VelraVex
         at.ArrayDim = 1;
         if (canBeEmpltyString && at.IsNullable && !ToType.IsNullable && ToType.Real == at.Real)
         {   // Array with null to array without null
-          res.AppendFormat("{0}.Utils.to{1}sArray(", pars.StdNsTargetName, (at.Real as SType).GetTargetName(TargetLang.JAVA, true));
+          res.AppendFormat("{0}.Utils.to{1}sArray(", pars.StdNsTargetName, (at.Real as SType).GetTargetName(TargetLang.Java, true));
           Arg.Generate(res, pars);
           res.Append(")");
           return;
@@ -1215,7 +1215,7 @@ namespace VelraVex
       {
         // If the boxed and unboxed Java names differ, the value is a primitive. It must be boxed
         // or passed to String.valueOf, because it has no toString().
-        if (Arg.ValTyp.Real is SType && (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.JAVA, true) != (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.JAVA, false))
+        if (Arg.ValTyp.Real is SType && (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.Java, true) != (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.Java, false))
         {   // (String)(int)x -> String.valueOf((int)x)
           if (Arg.ValTyp.IsSystemName("char"))
           {
@@ -1224,7 +1224,7 @@ namespace VelraVex
             res.Append(")");
             return;
           }
-          res.AppendFormat("(({0})", (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.JAVA, true));
+          res.AppendFormat("(({0})", (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.Java, true));
           if (!Arg.IsSimple(pars)) res.Append("(");
           Arg.Generate(res, pars);
           if (!Arg.IsSimple(pars)) res.Append(")");

@@ -222,18 +222,18 @@ public class ExpressionNull : Expression {
         return this;
     }
     /// <summary>
-    /// Only Java, CSharping, Js, Python and Php are handled; for any other language nothing is
+    /// Only Java, CSharp, JS, Python and PHP are handled; for any other language nothing is
     /// written.
     /// </summary>
     public override void Generate(System.Text.StringBuilder res, GenParams pars)
     {
-        if (pars.Lang==TargetLang.Java || pars.Lang==TargetLang.CSharping || pars.Lang==TargetLang.Js)
+        if (pars.Lang==TargetLang.Java || pars.Lang==TargetLang.CSharp || pars.Lang==TargetLang.JS)
             pars.OutHilightString(res,"null");
         else
         if (pars.Lang==TargetLang.Python)
             pars.OutHilightString(res,"None");
         else
-        if (pars.Lang==TargetLang.Php)
+        if (pars.Lang==TargetLang.PHP)
             pars.OutHilightString(res,"NULL");
     }
 }

@@ -176,19 +176,12 @@ public override Expression	Correct (IStructNode it, bool left)
 	    {
 		var smet = Real.GetMethod as SMemberMethod;
 		ITargetMethod tgt = null;
-		// Java generic containers may map the getter differently depending on whether their
-		// generic arguments are primitive or reference types; the plain Java target is the
-		// fallback.
-		if (it.Lang==TargetLang.Java && Index.ValTyp.HasGenWithPrim)
-		    tgt = smet.GetTarget(TargetLang.JavaGenPrim);
-		else if (it.Lang==TargetLang.Java && Index.ValTyp.HasGenWithRef)
-		    tgt = smet.GetTarget(TargetLang.JavaGenRef);
 		if (tgt==null)
 		    tgt = smet.GetTarget(it.Lang);
 		// A getter marked ignored for the target keeps the indexer form unchanged.
 		if (tgt!=null && tgt.Ignored)
 		    return this;
-		if (tgt!=null && tgt.RefTyp!=RustRefType.Simple && ValTyp.RustTyp==RustRefType.Simple)
+		if (tgt!=null && tgt.RefTyp!=RustRefType.Default && ValTyp.RustTyp==RustRefType.Default)
 		    ValTyp.RustTyp = tgt.RefTyp;
 	    }
 	    var met = ExpressionMethod.CreateMethod(it, this, Real.GetMethod, null);
@@ -201,14 +194,14 @@ public override Expression	Correct (IStructNode it, bool left)
 
 public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 {
-    // C# and Rust nest multiple subscripts as a[i][j], while C, C++ and PHP emit a[i, j].
-    if (pars.Lang==TargetLang.CS || pars.Lang==TargetLang.Rust)
+    // C# and Rust nest multiple subscripts as a[i][j], while Python, JS and PHP emit a[i, j].
+    if (pars.Lang==TargetLang.CSharp || pars.Lang==TargetLang.Rust)
     {
 	bool simp = Index.IsSimple(pars);
 	if (!simp) res.Append("(");
 	Index.Generate(res, pars);
 	if (!simp) res.Append(")");
-	if (Real!=null && pars.Lang==TargetLang.CS)
+	if (Real!=null && pars.Lang==TargetLang.CSharp)
 	{
 	    res.Append(".");
 	    // Appending "." and checking the last character detects whether the indexed expression
@@ -229,7 +222,7 @@ public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 	return;
     }
     // A PHP subscript on a non-array string becomes a one-character multibyte substring.
-    if (pars.Lang==TargetLang.Php && Index!=null && Index.ValTyp!=null && Index.ValTyp.IsStdString
+    if (pars.Lang==TargetLang.PHP && Index!=null && Index.ValTyp!=null && Index.ValTyp.IsStdString
 	&& Index.ValTyp.ArrayDim==0 && ArgsCount==1)
     {
 	res.Append("mb_substr(");
@@ -239,10 +232,10 @@ public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 	res.Append(", 1)");
 	return;
     }
-    if (pars.Lang==TargetLang.C || pars.Lang==TargetLang.Cpp || pars.Lang==TargetLang.Php)
+    if (pars.Lang==TargetLang.Python || pars.Lang==TargetLang.JS || pars.Lang==TargetLang.PHP)
     {
 	Index.Generate(res, pars);
-	if (pars.Lang==TargetLang.Php)
+	if (pars.Lang==TargetLang.PHP)
 	    res.Append("->items");
 	res.Append('[');
 	for (int i=0 ; i<m_Args.Count ; i++)

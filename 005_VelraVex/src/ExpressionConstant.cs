@@ -31,7 +31,7 @@ namespace VelraVex
 			{
 				var first = Val[0];
 			}
-			if (it.Lang == TargetLang.JavaScript && ValTyp.IsNumeric)
+			if (it.Lang == TargetLang.JS && ValTyp.IsNumeric)
 			{
 				if (Val.EndsWith("L") || Val.EndsWith("l"))
 					it.AddError($"Long value {Val} not allowed in JS");
@@ -81,7 +81,7 @@ namespace VelraVex
 
 		public override void Generate(StringBuilder res, GenParams pars)
 		{
-			if (pars.Lang == TargetLang.CS)
+			if (pars.Lang == TargetLang.CSharp)
 			{
 				var v = Val;
 				if (ValTyp != null && (ValTyp.IsStdString || ValTyp.IsStdPrimitive && ValTyp.IsChar))
@@ -171,7 +171,7 @@ namespace VelraVex
 				res.Append(v);
 				return;
 			}
-			if (pars.Lang == TargetLang.Cpp)
+			if (pars.Lang == TargetLang.PHP)
 			{
 				var v = Val;
 
@@ -201,7 +201,7 @@ namespace VelraVex
 					else if (ValTyp.IsChar && v[0] == '\'' && v[v.Length - 1] == '\'')
 						v = $"'{v.Substring(1, v.Length - 2)}'";
 					// A dollar sign in char or string literals is written escaped as "\\$" for
-					// C++.
+					// PHP.
 					if (ValTyp.IsStdChar || ValTyp.IsStdString)
 					{
 						if (v.Contains("$"))
@@ -211,7 +211,7 @@ namespace VelraVex
 				res.Append(v);
 				return;
 			}
-			if (pars.Lang == TargetLang.JavaScript)
+			if (pars.Lang == TargetLang.JS)
 			{
 				var v = Val;
 				if (ValTyp != null)

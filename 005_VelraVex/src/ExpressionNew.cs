@@ -37,6 +37,7 @@ namespace VelraVex
 					value.Value.Owner = this;
 			}
 		}
+		public void Add(MethodArgument arg) { this[ParamsCount] = arg; }
 		/// <summary>
 		/// Object-initializer assignments keyed by member name, as in new T(...) { Name = expr }.
 		/// </summary>
@@ -121,7 +122,7 @@ namespace VelraVex
 			// A default value of a non-class, non-struct type (or an unresolved one) becomes a
 			// literal or null, so no import is needed for it.
 			if (IsDefault && ValTyp != null)
-				if (ValTyp.Real == null || (ValTyp.Real.Typ != TypeKind.Class && ValTyp.Real.Typ != TypeKind.Structure))
+				if (ValTyp.Real == null || (ValTyp.Real.Typ != TypeKind.Class && ValTyp.Real.Typ != TypeKind.Struct))
 					return;
 			if (ValTyp != null && ValTyp.Real is UType && ValTyp.ArrayDim <= 0)
 			{
@@ -240,7 +241,7 @@ namespace VelraVex
 			{
 				if (ValTyp.ArrayDim > 0 || ValTyp.IsNullable)
 					return new ExpressionNull();
-				if (ValTyp.Real != null && ValTyp.Real.Typ == TypeKind.Structure)
+				if (ValTyp.Real != null && ValTyp.Real.Typ == TypeKind.Struct)
 				{
 					foreach (IMember imm in ValTyp.Real.Members)
 						if (imm is IMemberField)
@@ -343,9 +344,9 @@ namespace VelraVex
 					if (it.Lang == TargetLang.Rust)
 					{
 						if (ValTyp.HasGenWithPrim)
-							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.RustGenPrim);
+							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.Rustprim);
 						else if (ValTyp.HasGenWithRef)
-							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.RustGenRef);
+							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.Rustref);
 						if (tm == null)
 							tm = (RealConstr as SMemberMethod).GetTarget(it.Lang);
 					}
@@ -400,7 +401,7 @@ namespace VelraVex
 			else if (pars.Lang == TargetLang.Rust)
 				_generateRust(res, pars);
 			else if (pars.Lang == TargetLang.PHP ||
-				pars.Lang == TargetLang.JavaScript)
+				pars.Lang == TargetLang.JS)
 				_generateJS_PHP(res, pars);
 			else
 				res.AppendFormat("[new] not supported in {0}", pars.Lang);
@@ -496,7 +497,7 @@ namespace VelraVex
 			// of(...) on the root type, taking at most the first argument.
 			if (RealMethodWithInits == null && ValTyp != null &&
 				ValTyp.Real is UType && ValTyp.ArrayDim == 0 &&
-				ValTyp.Real.Typ == TypeKind.Structure)
+				ValTyp.Real.Typ == TypeKind.Struct)
 			{
 				(ValTyp.Real as UType).RootType.GenerateRef(res, pars);
 				res.Append(".of(");
@@ -673,9 +674,9 @@ namespace VelraVex
 					if (pars.Lang == TargetLang.Rust && ValTyp != null)
 					{
 						if (ValTyp.HasGenWithPrim)
-							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.RustGenPrim);
+							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.Rustprim);
 						else if (ValTyp.HasGenWithRef)
-							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.RustGenRef);
+							tm = (RealConstr as SMemberMethod).GetTarget(TargetLang.Rustref);
 						if (tm == null)
 							tm = (RealConstr as SMemberMethod).GetTarget(pars.Lang);
 					}
@@ -721,7 +722,7 @@ namespace VelraVex
 					if (vt.IsRustRef && vt.IsStdString)
 					{
 						vt = new ValType(vt);
-						vt.RustTyp = RustRefType.MutRef; // create new refType before &
+						vt.RustTyp = RustRefType.RefMut; // create new refType before &
 						mutRef = true;
 					}
 					for (int i = 0; i < ArrInit.Count; i++)
@@ -754,7 +755,7 @@ namespace VelraVex
 				if (vt.IsRustRef && vt.IsStdString)
 				{
 					vt = new ValType(vt);
-					vt.RustTyp = RustRefType.MutRef; // create new refType before &
+					vt.RustTyp = RustRefType.RefMut; // create new refType before &
 					mutRef = true;
 				}
 				for (int i = 0; i < ArrInit.Count; i++)
@@ -904,7 +905,7 @@ namespace VelraVex
 					pars2.Add(a.CreateValue(pars.Lang));
 				// No "new " is added when the target text already starts with it, or for a
 				// JavaScript Array.from target.
-				if (pars.Lang != TargetLang.JavaScript ||
+				if (pars.Lang != TargetLang.JS ||
 					!tm.ToString().StartsWith("Array.from"))
 					if (!tm.ToString().StartsWith("new "))
 						res.Append("new ");
@@ -931,7 +932,7 @@ namespace VelraVex
 			ValType vt = ValTyp == null ? null : ValTyp.GetArrayItemType();
 			string topt = null;
 			// JavaScript arrays of these element types become typed arrays.
-			if (pars.Lang == TargetLang.JavaScript && vt != null && vt.ArrayDim == 0)
+			if (pars.Lang == TargetLang.JS && vt != null && vt.ArrayDim == 0)
 			{
 				if (vt.IsSystemName("byte"))
 					topt = "Uint8Array";
@@ -987,7 +988,7 @@ namespace VelraVex
 							res.Append(")");
 							return;
 						}
-						else if (pars.Lang == TargetLang.JavaScript)
+						else if (pars.Lang == TargetLang.JS)
 						{
 							// A plain JavaScript Array is filled with the element default, since
 							// its slots are otherwise empty.

@@ -42,6 +42,13 @@ namespace VelraVex
         }
       }
     }
+    public OperandList Operands { get { return new OperandList { Oper = this }; } }
+    public class OperandList : System.Collections.IEnumerable
+    {
+      public ExpressionOper Oper;
+      public void Add(Expression e) { Oper[Oper.ArgsCount] = e; }
+      public System.Collections.IEnumerator GetEnumerator() { return Oper.m_Args.GetEnumerator(); }
+    }
     /// <summary>
     /// Not and comparisons print without parentheses. Shifts always get them. In lvalue-only
     /// output, nested assignments count as simple because only their target is printed.
@@ -265,14 +272,14 @@ namespace VelraVex
         m_Args[i].Owner = this;
       }
       // A non-event target combined with "+=" and a delegate value becomes a plain assignment
-      // outside Uniscript. Only events keep add/remove semantics.
+      // outside C#. Only events keep add/remove semantics.
       if (m_Args.Count == 2 &&
-          Typ == NOpers.PlusEq &&
+          Typ == (NOpers.Plus | NOpers.OperatorEq) &&
           m_Args[0].ValTyp != null &&
           !m_Args[0].ValTyp.IsEvent &&
           m_Args[1].ValTyp != null &&
           m_Args[1].ValTyp.DelegateMethod != null &&
-          lng != TargetLang.Uniscript)
+          lng != TargetLang.CSharp)
       {
         Typ = NOpers.OperatorEq;
       }
@@ -293,13 +300,13 @@ namespace VelraVex
             )
         {
           // The overload is looked up with the assignment bit masked off, so "a += b" finds the
-          // same operator method as "a + b". For compound forms outside Uniscript, the node is
+          // same operator method as "a + b". For compound forms outside C#, the node is
           // rewritten as "a = op(a, b)": a clone of the target becomes the left side of a new
           // assignment, and this node, now without the assignment bit, becomes its right side.
           if ((OverlayOper = (m_Args[0].ValTyp.Real as UType).FindOverlayMethod(Typ & ~NOpers.OperatorEq)) != null)
           {
             ValTyp = OverlayOper.ValTyp;
-            if ((Typ & NOpers.OperatorEq) == NOpers.OperatorEq && lng != TargetLang.Uniscript)
+            if ((Typ & NOpers.OperatorEq) == NOpers.OperatorEq && lng != TargetLang.CSharp)
             {
               ExpressionOper assign = new ExpressionOper();
               assign.Typ = NOpers.OperatorEq;
@@ -339,10 +346,10 @@ namespace VelraVex
         }
       }
 
-      if (it.Lang != TargetLang.Uniscript && m_Args.Count == 2 &&
-          setMethod != null && Typ == NOpers.PlusEq && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent)
+      if (it.Lang != TargetLang.CSharp && m_Args.Count == 2 &&
+          setMethod != null && Typ == (NOpers.Plus | NOpers.OperatorEq) && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent)
       {
-        // Outside Uniscript, "event += handler" becomes a call to the accessor with the handler as
+        // Outside C#, "event += handler" becomes a call to the accessor with the handler as
         // its only argument. If the call cannot be built, the node is returned unchanged.
         var args = new List<Expression>();
         args.Add(m_Args[1]);
@@ -350,10 +357,10 @@ namespace VelraVex
         if (e == null) return this;
         return e;
       }
-      if (it.Lang != TargetLang.Uniscript && m_Args.Count == 2 &&
-          getMethod != null && Typ == NOpers.MinusEq && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent)
+      if (it.Lang != TargetLang.CSharp && m_Args.Count == 2 &&
+          getMethod != null && Typ == (NOpers.Minus | NOpers.OperatorEq) && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent)
       {
-        // Outside Uniscript, "event -= handler" becomes a call to the other accessor, in the same
+        // Outside C#, "event -= handler" becomes a call to the other accessor, in the same
         // way.
         var args = new List<Expression>();
         args.Add(m_Args[1]);
@@ -361,7 +368,7 @@ namespace VelraVex
         if (e == null) return this;
         return e;
       }
-      if (it.Lang != TargetLang.Uniscript && m_Args.Count == 2 && (setMethod != null || getMethod != null))
+      if (it.Lang != TargetLang.CSharp && m_Args.Count == 2 && (setMethod != null || getMethod != null))
       {
         if (m_Args[0].ValTyp != null &&
             !m_Args[0].ValTyp.IsEvent &&
@@ -428,7 +435,7 @@ namespace VelraVex
           return e;
         }
       }
-      if (it.Lang != TargetLang.Uniscript && m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEnum &&
+      if (it.Lang != TargetLang.CSharp && m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEnum &&
           (Typ & NOpers.OperatorEq) == NOpers.OperatorEq)
       {
         if (Typ == NOpers.OperatorEq)
@@ -458,7 +465,7 @@ namespace VelraVex
       if (Typ == NOpers.PlusPlusBefore || Typ == NOpers.MinusMinusBefore ||
           Typ == NOpers.PlusPlusAfter || Typ == NOpers.MinusMinusAfter)
       {
-        if (it.Lang != TargetLang.Uniscript && m_Args.Count == 1 && (setMethod != null || getMethod != null) &&
+        if (it.Lang != TargetLang.CSharp && m_Args.Count == 1 && (setMethod != null || getMethod != null) &&
             m_Args[0].ValTyp != null && !m_Args[0].ValTyp.IsEvent)
         {
           if (getMethod == null)
@@ -499,7 +506,7 @@ namespace VelraVex
           var typ = Typ;
           // Java, PHP and Rust reject postfix ++/-- on a property or element used inside a larger
           // expression. The rewrite to setter(x ± 1) would yield the new value, not the old one.
-          if (it.Lang == TargetLang.Java || it.Lang == TargetLang.Php || it.Lang == TargetLang.Rust)
+          if (it.Lang == TargetLang.Java || it.Lang == TargetLang.PHP || it.Lang == TargetLang.Rust)
           {
             if (Owner != null)
             {
@@ -576,7 +583,7 @@ namespace VelraVex
           }
         }
       }
-      if (it.Lang != TargetLang.Uniscript)
+      if (it.Lang != TargetLang.CSharp)
       {
         if (isDateTimeOper)
         {
@@ -597,16 +604,16 @@ namespace VelraVex
           return this;
         }
       }
-      if (it.Lang == TargetLang.Php && m_Args.Count == 2 &&
+      if (it.Lang == TargetLang.PHP && m_Args.Count == 2 &&
           Typ == NOpers.OperatorEq && m_Args[1].IsReferenceForPhpEqu &&
           m_Args[1] is ExpressionOper && (m_Args[1] as ExpressionOper).OverlayOper == null)
       {
         it.AddError(String.Format("PHP not allow x = (y = ...) for reference type, rewrite code."));
       }
-      if (it.Lang != TargetLang.Uniscript && m_Args.Count == 2 &&
+      if (it.Lang != TargetLang.CSharp && m_Args.Count == 2 &&
           m_Args[0].ValTyp != null && m_Args[1].ValTyp != null)
       {
-        if ((m_Args[0].ValTyp.IsGuid && m_Args[1].ValTyp.IsGuid && it.Lang != TargetLang.JavaScript && it.Lang != TargetLang.Python) ||
+        if ((m_Args[0].ValTyp.IsGuid && m_Args[1].ValTyp.IsGuid && it.Lang != TargetLang.JS && it.Lang != TargetLang.Python) ||
             (m_Args[0].ValTyp.IsUri && m_Args[1].ValTyp.IsUri))
         {
           if (Typ == NOpers.Eq || Typ == NOpers.Noteq)
@@ -659,7 +666,7 @@ namespace VelraVex
           return this;
         }
       }
-      if (it.Lang != TargetLang.Uniscript && Typ == NOpers.OperatorEq && m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[1].ValTyp != null &&
+      if (it.Lang != TargetLang.CSharp && Typ == NOpers.OperatorEq && m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[1].ValTyp != null &&
           m_Args[0].ValTyp.Real != null && m_Args[0].ValTyp.Real.Name == "object")
       {
         // Storing an enum into an object slot keeps the enum value as is. A value that came from
@@ -689,17 +696,17 @@ namespace VelraVex
             return this;
           }
         }
-        else if (it.Lang == TargetLang.Uniscript)
+        else if (it.Lang == TargetLang.CSharp)
         {
           ValTyp = new ValType(enumUType);
         }
         else
         {
-          // Outside Uniscript, enum arithmetic is typed as the enum's first base type, with
+          // Outside C#, enum arithmetic is typed as the enum's first base type, with
           // SourceEnum remembering the enum so later code can cast back.
           ValTyp = new ValType(enumUType.Basetypes[0]) { SourceEnum = enumUType };
         }
-        if (it.Lang != TargetLang.Uniscript)
+        if (it.Lang != TargetLang.CSharp)
           for (int i = 0; i < m_Args.Count; i++)
           {
             if (m_Args[i].ValTyp != null)
@@ -708,8 +715,8 @@ namespace VelraVex
             }
           }
         // A result that is neither bool nor int is typed int and wrapped in a cast to the enum's
-        // base type. Rust and Uniscript skip this wrap.
-        if (ValTyp.BaseName != "bool" && ValTyp.BaseName != "int" && it.Lang != TargetLang.Rust && it.Lang != TargetLang.Uniscript)
+        // base type. Rust and C# skip this wrap.
+        if (ValTyp.BaseName != "bool" && ValTyp.BaseName != "int" && it.Lang != TargetLang.Rust && it.Lang != TargetLang.CSharp)
         {
           ValTyp = new ValType("int", null);
           return new ExpressionTotype(new ValType(enumUType.Basetypes[0]), this);
@@ -718,9 +725,9 @@ namespace VelraVex
       }
       if (Typ == NOpers.OperatorEq && m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[1].ValTyp != null)
       {
-        if (it.Lang != TargetLang.Uniscript && !ValType.IsEquals(m_Args[0].ValTyp, m_Args[1].ValTyp))
+        if (it.Lang != TargetLang.CSharp && !ValType.IsEquals(m_Args[0].ValTyp, m_Args[1].ValTyp))
         {
-          // Mismatched assignment values are cast to the target's type outside Uniscript. The cast
+          // Mismatched assignment values are cast to the target's type outside C#. The cast
           // node is corrected before it is stored.
           this[1] = new ExpressionTotype(m_Args[0].ValTyp, m_Args[1]).Correct(it, false);
         }
@@ -735,16 +742,16 @@ namespace VelraVex
         // non-nullable scalars and a left part that repeats the first operand need no guard.
         if (m_Args.Count == 2 && m_Args[1] is ExpressionPoint && !(m_Args[0] is ExpressionVar))
         {
-          var left = (m_Args[1] as ExpressionPoint).Left;
+          var left1 = (m_Args[1] as ExpressionPoint).Left;
           bool cont = true;
-          if (left is ExpressionType)
+          if (left1 is ExpressionType)
           {
             cont = false;
           }
           else if (m_Args[0] is ExpressionPoint)
           {
             var left2 = (m_Args[0] as ExpressionPoint).Left;
-            if (left2.ToString() == left.ToString())
+            if (left2.ToString() == left1.ToString())
             {
               cont = false;
             }
@@ -753,25 +760,25 @@ namespace VelraVex
               cont = false;
             }
           }
-          else if (left is ExpressionVar)
+          else if (left1 is ExpressionVar)
           {
-            if ((left as ExpressionVar).Name == "base")
+            if ((left1 as ExpressionVar).Name == "base")
             {
               cont = false;
             }
-            else if (left.ValTyp != null && left.ValTyp.IsScalar && !left.ValTyp.IsNullable)
+            else if (left1.ValTyp != null && left1.ValTyp.IsScalar && !left1.ValTyp.IsNullable)
             {
               cont = false;
             }
           }
-          if (cont && it.Lang != TargetLang.Uniscript)
+          if (cont && it.Lang != TargetLang.CSharp)
           {
-            if (left is ExpressionVar)
+            if (left1 is ExpressionVar)
             {
               // For "x ?? v.M" the right side becomes "v != null ? v.M : null".
               var qu = new ExpressionQuestion();
               var or = new ExpressionOper() { Typ = NOpers.Noteq };
-              or[0] = left.Clone();
+              or[0] = left1.Clone();
               or[1] = new ExpressionNull();
               qu.Var1 = m_Args[1];
               qu.Cond = or.Correct(it, false);
@@ -779,9 +786,9 @@ namespace VelraVex
               this[1] = qu;
               cont = false;
             }
-            else if (left is ExpressionPoint &&
-                     (left as ExpressionPoint).Left is ExpressionVar &&
-                     (left as ExpressionPoint).Right is ExpressionVar)
+            else if (left1 is ExpressionPoint &&
+                     (left1 as ExpressionPoint).Left is ExpressionVar &&
+                     (left1 as ExpressionPoint).Right is ExpressionVar)
             {
               var qu = new ExpressionQuestion();
               // For "x ?? a.b.M" both links are checked: "a != null && a.b != null ? a.b.M :
@@ -789,11 +796,11 @@ namespace VelraVex
               var or = new ExpressionOper() { Typ = NOpers.And };
               var ne1 = new ExpressionOper() { Typ = NOpers.Noteq };
               or[0] = ne1;
-              ne1[0] = (left as ExpressionPoint).Left.Clone();
+              ne1[0] = (left1 as ExpressionPoint).Left.Clone();
               ne1[1] = new ExpressionNull();
               var ne2 = new ExpressionOper() { Typ = NOpers.Noteq };
               or.m_Args.Add(ne2);
-              ne2[0] = left.Clone();
+              ne2[0] = left1.Clone();
               ne2[1] = new ExpressionNull();
               qu.Var1 = m_Args[1];
               qu.Cond = or.Correct(it, false);
@@ -802,11 +809,11 @@ namespace VelraVex
               cont = false;
             }
           }
-          if (cont && left.ToString().Contains("[AppDomain"))
+          if (cont && left1.ToString().Contains("[AppDomain"))
           {
             cont = false;
           }
-          if (cont && it.Lang != TargetLang.Uniscript)
+          if (cont && it.Lang != TargetLang.CSharp)
           {
             // When no guard could be built, a warning is raised, because the fallback itself can
             // throw on null.
@@ -825,7 +832,7 @@ namespace VelraVex
                  Typ == NOpers.Ge || Typ == NOpers.Gt)
         {
           ValTyp = new ValType("bool", null);
-          if (it.Lang != TargetLang.Uniscript && m_Args.Count == 2 &&
+          if (it.Lang != TargetLang.CSharp && m_Args.Count == 2 &&
               m_Args[0].ValTyp != null && m_Args[1].ValTyp != null)
           {
             if ((m_Args[0].ValTyp.IsStdChar && m_Args[1].ValTyp.IsNumeric) ||
@@ -980,7 +987,7 @@ namespace VelraVex
             }
           }
         }
-        else if (it.Lang != TargetLang.Uniscript && (Typ & NOpers.OperatorEq) == NOpers.OperatorEq)
+        else if (it.Lang != TargetLang.CSharp && (Typ & NOpers.OperatorEq) == NOpers.OperatorEq)
         {
           ValTyp = m_Args[0].ValTyp;
           if (m_Args.Count == 2 && !ValType.IsEquals(ValTyp, m_Args[1].ValTyp))
@@ -1033,7 +1040,7 @@ namespace VelraVex
                 {
                   // Java and JavaScript have no unsigned integers, so ">>" on an unsigned value
                   // becomes the logical shift ">>>" to avoid sign extension.
-                  if (it.Lang == TargetLang.Java || lang == TargetLang.JavaScript)
+                  if (it.Lang == TargetLang.Java || lang == TargetLang.JS)
                   {
                     Typ = NOpers.RRshift;
                   }
@@ -1117,7 +1124,7 @@ namespace VelraVex
               // count (any index above 0 for shifts).
               if (Typ != NOpers.Lshift && Typ != NOpers.Rshift && Typ != NOpers.RRshift || i <= 0)
               {
-                if (it.Lang != TargetLang.Uniscript) this[i] = new ExpressionTotype(ValTyp, m_Args[i]).Correct(it, false);
+                if (it.Lang != TargetLang.CSharp) this[i] = new ExpressionTotype(ValTyp, m_Args[i]).Correct(it, false);
               }
             }
           }
@@ -1189,9 +1196,9 @@ namespace VelraVex
       }
       if (ArgsCount == 2)
       {
-        if (Typ == NOpers.PlusEq || Typ == NOpers.MinusEq)
+        if (Typ == (NOpers.Plus | NOpers.OperatorEq) || Typ == (NOpers.Minus | NOpers.OperatorEq))
         {
-          if (m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent && pars.Lang != TargetLang.Uniscript)
+          if (m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent && pars.Lang != TargetLang.CSharp)
           {
             Expression e = m_Args[1];
             // A handler wrapped as a cast around "new Delegate(m)" is unwrapped down to m, so the
@@ -1209,17 +1216,17 @@ namespace VelraVex
               res.Append("[ERROR: Bad event argument]");
               return;
             }
-            if (pars.Lang == TargetLang.Php)
+            if (pars.Lang == TargetLang.PHP)
             {
               m_Args[0].Generate(res, pars);
-              if (Typ == NOpers.PlusEq) res.Append("->Add("); else res.Append("->Remove(");
+              if (Typ == (NOpers.Plus | NOpers.OperatorEq)) res.Append("->Add("); else res.Append("->Remove(");
               e.Generate(res, pars);
               res.Append(")");
               return;
             }
-            if (pars.Lang == TargetLang.JavaScript)
+            if (pars.Lang == TargetLang.JS)
             {
-              if (Typ == NOpers.PlusEq) {
+              if (Typ == (NOpers.Plus | NOpers.OperatorEq)) {
                 m_Args[0].Generate(res, pars);
                 res.Append(".push(");
               }
@@ -1235,7 +1242,7 @@ namespace VelraVex
             // Remaining targets treat the event as a list: append in Python, add/remove elsewhere.
             _out(m_Args[0], res, !m_Args[0].IsSimple(pars), pars);
             res.Append(".");
-            if (Typ == NOpers.PlusEq) res.Append((pars.Lang == TargetLang.Python) ? "append(" : "add("); else res.Append("remove(");
+            if (Typ == (NOpers.Plus | NOpers.OperatorEq)) res.Append((pars.Lang == TargetLang.Python) ? "append(" : "add("); else res.Append("remove(");
             e.Generate(res, pars);
             res.Append(")");
             return;
@@ -1247,12 +1254,12 @@ namespace VelraVex
         // Comparing an event with null becomes an emptiness test on its handler list, using
         // size(), length, count or len() depending on the language.
         if (m_Args.Count == 2 && m_Args[1] is ExpressionNull &&
-            m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent && pars.Lang != TargetLang.Uniscript)
+            m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsEvent && pars.Lang != TargetLang.CSharp)
         {
-          if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.Php)
+          if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP)
           {
             m_Args[0].Generate(res, pars);
-            res.Append(pars.Lang == TargetLang.Java ? ".size()" : pars.Lang == TargetLang.JavaScript ? ".length" : "->count");
+            res.Append(pars.Lang == TargetLang.Java ? ".size()" : pars.Lang == TargetLang.JS ? ".length" : "->count");
           }
           else
           {
@@ -1266,20 +1273,20 @@ namespace VelraVex
       }
       if (ArgsCount == 2)
       {
-        if (pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.Php)
+        if (pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP)
         {
           if (ValTyp != null && ValTyp.IsNumeric)
           {
             // Numeric division in JavaScript and PHP is emitted as an integer-division helper, and
             // "/=" becomes "a = intDiv(a, b)". This emulates C# truncation.
-            if (Typ == NOpers.Div || Typ == NOpers.DivEq)
+            if (Typ == NOpers.Div || Typ == (NOpers.Div | NOpers.OperatorEq))
             {
               if (Typ != NOpers.Div)
               {
                 m_Args[0].Generate(res, pars);
                 res.Append(" = ");
               }
-              res.Append(pars.Lang == TargetLang.JavaScript ? "Utils.intDiv(" : "intdiv(");
+              res.Append(pars.Lang == TargetLang.JS ? "Utils.intDiv(" : "intdiv(");
               m_Args[0].Generate(res, pars);
               res.Append(", ");
               m_Args[1].Generate(res, pars);
@@ -1413,9 +1420,9 @@ namespace VelraVex
           return;
         }
       }
-      if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JavaScript ||
-          pars.Lang == TargetLang.Php || pars.Lang == TargetLang.Rust ||
-          pars.Lang == TargetLang.Uniscript)
+      if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS ||
+          pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.Rust ||
+          pars.Lang == TargetLang.CSharp)
       {
         _generateJava(res, pars);
       }
@@ -1438,7 +1445,7 @@ namespace VelraVex
       switch (Typ & ~NOpers.OperatorEq)
       {
         default:
-          if (OverlayOper != null && pars.Lang != TargetLang.Uniscript)
+          if (OverlayOper != null && pars.Lang != TargetLang.CSharp)
           {
             var oper = OverlayOper;
             int braces = 0;
@@ -1449,7 +1456,7 @@ namespace VelraVex
             for (i = 0; i < m_Args.Count - (oper.ParamsCount - 1); i++)
             {
               oper.Owner.GenerateRef(res, pars);
-              res.Append(pars.Lang == TargetLang.Php ? "::" : ".");
+              res.Append(pars.Lang == TargetLang.PHP ? "::" : ".");
               res.Append(((ITargetNameable)oper).TargetName);
               res.Append('(');
               braces++;
@@ -1467,7 +1474,7 @@ namespace VelraVex
             }
             break;
           }
-          if (pars.Lang == TargetLang.Php && ValTyp != null && ValTyp.IsStdString)
+          if (pars.Lang == TargetLang.PHP && ValTyp != null && ValTyp.IsStdString)
           {
             if (Typ == NOpers.Plus)
             {
@@ -1478,7 +1485,7 @@ namespace VelraVex
               }
               break;
             }
-            else if (Typ == NOpers.PlusEq)
+            else if (Typ == (NOpers.Plus | NOpers.OperatorEq))
             {
               m_Args[0].Generate(res, pars);
               res.Append(" = ");
@@ -1531,7 +1538,7 @@ namespace VelraVex
                 }
                 _out(m_Args[0], res, !m_Args[0].IsSimple(pars), pars);
                 res.Append(".is_equals(");
-                ExpressionTotype.GenerateWithConversion(m_Args[1], new ValType("string", null) { RustTyp = RustRefType.RefToStatic }, res, pars);
+                ExpressionTotype.GenerateWithConversion(m_Args[1], new ValType("string", null) { RustTyp = RustRefType.RefStatic }, res, pars);
                 res.Append(')');
                 break;
               }
@@ -1541,12 +1548,12 @@ namespace VelraVex
           {
             if (ArgsCount == 2 || ArgsCount == 3)
             {
-              if (Typ == NOpers.PlusEq)
+              if (Typ == (NOpers.Plus | NOpers.OperatorEq))
               {
                 m_Args[0].Generate(res, pars);
                 res.Append(" = ");
               }
-              if (Typ == NOpers.PlusEq || Typ == NOpers.Plus)
+              if (Typ == (NOpers.Plus | NOpers.OperatorEq) || Typ == NOpers.Plus)
               {
                 // Rust string concatenation of two or three parts goes through a concat helper
                 // named by the part count, for example concat_strings2. Other counts fall through
@@ -1556,7 +1563,7 @@ namespace VelraVex
                 for (int i = 0; i < ArgsCount; i++)
                 {
                   if (i > 0) res.Append(", ");
-                  ExpressionTotype.GenerateWithConversion(m_Args[i], new ValType(m_Args[i].ValTyp) { RustTyp = RustRefType.RefToStatic }, res, pars);
+                  ExpressionTotype.GenerateWithConversion(m_Args[i], new ValType(m_Args[i].ValTyp) { RustTyp = RustRefType.RefStatic }, res, pars);
                 }
                 res.Append(')');
                 break;
@@ -1599,7 +1606,7 @@ namespace VelraVex
             res.Append(Typ == NOpers.PlusPlusAfter ? "++" : "--");
             break;
           }
-          if (Typ == NOpers.QQ && ValTyp != null && pars.Lang != TargetLang.Php && pars.Lang != TargetLang.Uniscript)
+          if (Typ == NOpers.QQ && ValTyp != null && pars.Lang != TargetLang.PHP && pars.Lang != TargetLang.CSharp)
           {
             // A simple variable or member in "??" is repeated in a ternary. Other expressions use
             // nested notNull helpers, so the left side is evaluated only once. Java adds a cast to
@@ -1626,7 +1633,7 @@ namespace VelraVex
               }
               for (int i = 0; i < m_Args.Count - 1; i++)
               {
-                if (pars.Lang == TargetLang.JavaScript)
+                if (pars.Lang == TargetLang.JS)
                 {
                   res.AppendFormat("Utils.notNull(");
                 }
@@ -1653,7 +1660,7 @@ namespace VelraVex
             if (inBrc) res.Append("(");
             m_Args[0].Generate(res, pars);
             res.Append(" = ");
-            if (pars.Lang == TargetLang.Php && m_Args[1].IsReferenceForPhpEqu)
+            if (pars.Lang == TargetLang.PHP && m_Args[1].IsReferenceForPhpEqu)
             {
               res.Append("&");
             }
@@ -1700,17 +1707,17 @@ namespace VelraVex
           // or ulong.
           if (m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsUnsignedNumeric && !m_Args[0].ValTyp.IsStdByte &&
               m_Args[1].ValTyp != null && m_Args[1].ValTyp.IsUnsignedNumeric && !m_Args[1].ValTyp.IsStdByte &&
-                pars.Lang != TargetLang.Uniscript)
+                pars.Lang != TargetLang.CSharp)
           {
             if (Typ == NOpers.Eq || Typ == NOpers.Noteq ||
                 Typ == NOpers.Ge || Typ == NOpers.Gt ||
                 Typ == NOpers.Le || Typ == NOpers.Lt)
             {
-              if (pars.Lang == TargetLang.Php)
+              if (pars.Lang == TargetLang.PHP)
               {
                 res.Append("Utils::CompareUnsigned(");
               }
-              else if (pars.Lang == TargetLang.JavaScript)
+              else if (pars.Lang == TargetLang.JS)
               {
                 res.Append("Utils.compareUnsigned(");
               }
@@ -1737,7 +1744,7 @@ namespace VelraVex
             }
           }
           string mnem = _getOperMnem(Typ, pars.Lang);
-          if (pars.Lang == TargetLang.Php)
+          if (pars.Lang == TargetLang.PHP)
           {
             if (mnem == "===" || mnem == "!===")
             {
@@ -1885,7 +1892,7 @@ namespace VelraVex
       }
       // Numeric division is wrapped in math.floor, and "/=" assigns the floored result, so integer
       // operands stay integral.
-      if (Typ == NOpers.DivEq || Typ == NOpers.Div)
+      if (Typ == (NOpers.Div | NOpers.OperatorEq) || Typ == NOpers.Div)
       {
         if (m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsNumeric &&
           m_Args[1].ValTyp != null && m_Args[1].ValTyp.IsNumeric)
@@ -1983,14 +1990,14 @@ namespace VelraVex
           else mnem = "~";
           break;
         case NOpers.Div: mnem = "/"; break;
-        case NOpers.Eq: mnem = lng == TargetLang.Php || lng == TargetLang.JavaScript ? "===" : "=="; break;
+        case NOpers.Eq: mnem = lng == TargetLang.PHP || lng == TargetLang.JS ? "===" : "=="; break;
         case NOpers.Ge: mnem = ">="; break;
         case NOpers.Gt: mnem = ">"; break;
         case NOpers.Le: mnem = "<="; break;
         case NOpers.Lt: mnem = "<"; break;
         case NOpers.Mod: mnem = "%"; break;
         case NOpers.Mult: mnem = "*"; break;
-        case NOpers.Noteq: mnem = lng == TargetLang.Php || lng == TargetLang.JavaScript ? "!==" : "!="; break;
+        case NOpers.Noteq: mnem = lng == TargetLang.PHP || lng == TargetLang.JS ? "!==" : "!="; break;
         case NOpers.Or: mnem = lng == TargetLang.Python ? "or" : "||"; break;
         case NOpers.Lshift: mnem = "<<"; break;
         case NOpers.Rshift: mnem = ">>"; break;

@@ -14,7 +14,7 @@ namespace VelraVex
         private Expression m_Right;
 
         /// <summary>
-        /// When set, Java and StdCs output stops after Left and drops ".Right"; CheckToStringIgnore
+        /// When set, Java and CSharp output stops after Left and drops ".Right"; CheckToStringIgnore
         /// sets it for ToString() calls that the target string handling makes redundant.
         /// </summary>
         public bool IsRightIgnorable;
@@ -79,7 +79,7 @@ namespace VelraVex
                     return true;
                 }
                 ExpressionMethod m = Right as ExpressionMethod;
-                if (m != null && (m.Real is UMemberMethod) && (m.Real as UMemberMethod).CalcModify(null) == ModifyMode.Mutab)
+                if (m != null && (m.Real is UMemberMethod) && (m.Real as UMemberMethod).CalcModify(null) == ModifyMode.Modif)
                 {
                     return true;
                 }
@@ -239,7 +239,7 @@ namespace VelraVex
 
         /// <summary>
         /// Right.ToString() is used as a shape check: a member rendered as a call to SetIndexer is
-        /// not simple and gets brackets in Java and StdCs output.
+        /// not simple and gets brackets in Java and CSharp output.
         /// </summary>
         public override bool IsSimple(GenParams pars)
         {
@@ -267,7 +267,7 @@ namespace VelraVex
         /// variable, a cast, a null comparison, an array access or a re-nested point), so callers
         /// must use the returned value.
         /// </summary>
-        public override Expression Correct(IStructNode it, bool left)
+        public override Expression Correct(IStructNode it, bool left = false)
         {
             Left = Left.Correct(it, false);
             // Left parsed as a type name: it may be a static member access such as "Type.Member",
@@ -374,18 +374,18 @@ namespace VelraVex
                     };
                     Left = Left.Correct(it, false);
                 }
-                else if (Left.ValTyp.IsStdPrimitive && it.Lang != TargetLang.StdCs)
+                else if (Left.ValTyp.IsStdPrimitive && it.Lang != TargetLang.CSharp)
                 {
                     Left.ValTyp.IsNullable = true;
                 }
             }
 
 
-            // "x.Value" on a nullable: non-StdCs targets have no wrapper, so the access collapses
-            // to x itself; StdCs keeps it and gives Right the non-nullable type.
+            // "x.Value" on a nullable: non-CSharp targets have no wrapper, so the access collapses
+            // to x itself; CSharp keeps it and gives Right the non-nullable type.
             if ((Right as ExpressionVar) != null && (Right as ExpressionVar).Name == "Value" && Left.ValTyp != null && Left.ValTyp.IsNullable)
             {
-                if (it.Lang != TargetLang.StdCs)
+                if (it.Lang != TargetLang.CSharp)
                 {
                     return this.Left;
                 }
@@ -556,7 +556,7 @@ namespace VelraVex
             {
                 // When a mutating method is called on the result of a getter, the getter is
                 // switched to its mutable form (GetMutMethod) so that Rust gets a mutable borrow.
-                if ((Right as ExpressionMethod).Real.ModifyInstance == ModifyMode.Mutab)
+                if ((Right as ExpressionMethod).Real.ModifyInstance == ModifyMode.Modif)
                 {
                     if (Left is ExpressionPoint && (Left as ExpressionPoint).Right is ExpressionMethod &&
                         ((Left as ExpressionPoint).Right as ExpressionMethod).Real != null)
@@ -583,7 +583,7 @@ namespace VelraVex
             if (pars.Lang == TargetLang.Rust)
             {
                 if ((Right as ExpressionMethod) != null && (Right as ExpressionMethod).Real != null
-                    && (Right as ExpressionMethod).Real.ModifyInstance == ModifyMode.Mutab)
+                    && (Right as ExpressionMethod).Real.ModifyInstance == ModifyMode.Modif)
                 {
                     pars.RustGetMut = true;
                 }
@@ -593,7 +593,7 @@ namespace VelraVex
                 }
                 Left.Generate(res, pars);
                 if ((Right as ExpressionMethod) != null && (Right as ExpressionMethod).Real != null
-                    && (Right as ExpressionMethod).Real.ModifyInstance == ModifyMode.Mutab)
+                    && (Right as ExpressionMethod).Real.ModifyInstance == ModifyMode.Modif)
                 {
                     pars.RustGetMut = false;
                 }
@@ -604,16 +604,16 @@ namespace VelraVex
                 res.Append('.');
                 Right.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.Js)
+            else if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JS)
             {
                 Left.Generate(res, pars);
                 res.Append('.');
                 Right.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.Cpp)
+            else if (pars.Lang == TargetLang.PHP)
             {
                 Left.Generate(res, pars);
-                // In C++ "base" becomes a scope qualifier, giving "base::member"; every other
+                // In PHP "base" becomes a scope qualifier, giving "parent::member"; every other
                 // object is written as a pointer access with "->".
                 if (Left is ExpressionVar && (Left as ExpressionVar).Name == "base")
                 {
@@ -625,7 +625,7 @@ namespace VelraVex
                 }
                 Right.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.StdCs)
+            else if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp)
             {
                 bool added_brace = false;
                 // In Java a primitive must be cast to its boxed type before a member can be called

@@ -265,7 +265,7 @@ namespace VelraVex
 
         public override void Generate(StringBuilder res, GenParams pars)
         {
-            if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.Js || pars.Lang == TargetLang.Cpp || pars.Lang == TargetLang.StdCs)
+            if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.CSharp)
             {
                 res.Append('(');
                 Cond.Generate(res, pars);

@@ -35,7 +35,7 @@ namespace VelraVex
 			return string.Format ("typeof({0})", this.SrcType.ToString ());
 		}
 		/// <summary>
-		/// Java emits "T.class" and TS emits the bare type name; any other target gets an inline
+		/// Java emits "T.class" and JS emits the bare type name; any other target gets an inline
 		/// marker in place of code.
 		/// </summary>
 		public override void Generate(StringBuilder res, GenParams pars) {
@@ -44,13 +44,13 @@ namespace VelraVex
 				res.Append (".class");
 				return;
 			}
-			if (pars.Lang == TargetLang.CS) {
+			if (pars.Lang == TargetLang.CSharp) {
 				res.Append ("typeof(");
 				this.SrcType.Generate(res, pars);
 				res.Append (")");
 				return;
 			}
-			if (pars.Lang == TargetLang.TS) {
+			if (pars.Lang == TargetLang.JS) {
 				this.SrcType.Generate (res, pars);
 				return;
 			}

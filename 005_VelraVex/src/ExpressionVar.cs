@@ -151,7 +151,7 @@ namespace VelraVex
 				ValType otyp = (Owner as ExpressionPoint).Left.ValTyp;
 				if (otyp != null && otyp.ArrayDim > 0)
 				{
-					if (it.Lang == TargetLang.Python || it.Lang == TargetLang.D)
+					if (it.Lang == TargetLang.Python || it.Lang == TargetLang.PHP)
 					{
 						m_ValTyp = new ValType("int");
 						return this;
@@ -186,7 +186,7 @@ namespace VelraVex
 					else if ((Owner as ExpressionNew).ValTyp.IsSystemName("Thread"))
 						maybethread = true;
 				}
-				else if (Owner is ExpressionOper && ((Owner as ExpressionOper).Typ == NOpers.New || (Owner as ExpressionOper).Typ == NOpers.Concurrent) && (Owner as ExpressionOper)[0].ValTyp != null && (Owner as ExpressionOper)[0].ValTyp.DelegateMethod != null)
+				else if (Owner is ExpressionOper && ((Owner as ExpressionOper).Typ == (NOpers.Plus | NOpers.OperatorEq) || (Owner as ExpressionOper).Typ == (NOpers.Minus | NOpers.OperatorEq)) && (Owner as ExpressionOper)[0].ValTyp != null && (Owner as ExpressionOper)[0].ValTyp.DelegateMethod != null)
 					dlg = (Owner as ExpressionOper)[0].ValTyp;
 				// Пошла x => this.method(..)
 				else if (Owner is ExpressionPoint && (Owner as ExpressionPoint).Right.ValTyp != null && (Owner as ExpressionPoint).Right.ValTyp.DelegateMethod != null && (Owner as ExpressionPoint).Left.ValTyp != null && (Owner as ExpressionPoint).Left.ValTyp.Real != null)
@@ -337,12 +337,12 @@ namespace VelraVex
 
 		public override void Generate(StringBuilder res, GenParams pars)
 		{
-			// The Rust reference flag is consumed here. Primitives, Box and RefRef2 types, and
+			// The Rust reference flag is consumed here. Primitives, Box types, and
 			// self are emitted without a leading &.
 			if (pars.Lang == TargetLang.Rust && pars.OutRustRef)
 			{
 				pars.OutRustRef = false;
-				if (ValTyp == null || !(ValTyp.IsPrimitive || ValTyp.RustTyp == RustRefType.Box || ValTyp.RustTyp == RustRefType.RefRef2))
+				if (ValTyp == null || !(ValTyp.IsPrimitive || ValTyp.RustTyp == RustRefType.Box))
 				{
 					if (Name != "this")
 						res.Append("&");
@@ -360,7 +360,7 @@ namespace VelraVex
 				else
 					res.Append(Name);
 			}
-			else if(pars.Lang == TargetLang.CS || pars.Lang == TargetLang.C || pars.Lang == TargetLang.Rust) {
+			else if(pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.Rust) {
 				if (Name == "this")
 					res.Append(pars.Lang == TargetLang.Rust ? $"self" : Name);
 				else if (Name == "base")
@@ -386,7 +386,7 @@ namespace VelraVex
 				else
 					res.Append(Name);
 			}
-			else if (pars.Lang == TargetLang.D)
+			else if (pars.Lang == TargetLang.PHP)
 			{
 				if (Name == "this")
 					res.Append("$this");
@@ -399,7 +399,7 @@ namespace VelraVex
 					Real.GenerateRef(res, pars, this);
 				else
 				{
-					// D writes unresolved names as PHP-style variables with a $ prefix.
+					// PHP writes unresolved names as variables with a $ prefix.
 					res.Append("$"+Name);
 				}
 			}

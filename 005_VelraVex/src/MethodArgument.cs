@@ -63,7 +63,7 @@ namespace VelraVex
 			} else {
 				// With a null literal, no value or a C# target, only the parameter type is
 				// recorded; C# converts implicitly on its own.
-				if (this.Value is ExpressionNull || this.Value == null || it.Lang == TargetLang.CS) {
+				if (this.Value is ExpressionNull || this.Value == null || it.Lang == TargetLang.CSharp) {
 					this.m_ValTyp = new ValType (vt);
 					return;
 				}
@@ -132,7 +132,7 @@ namespace VelraVex
 				this.Value.Generate (res, pars);
 				return;
 			}
-			if (pars.Lang == TargetLang.CS) {
+			if (pars.Lang == TargetLang.CSharp) {
 				if (this.IsOut) {
 					res.Append ("out ");
 				} else if (this.IsRef) {
@@ -149,7 +149,7 @@ namespace VelraVex
 				this.Value.Generate (res, pars);
 				return;
 			}
-			if (pars.Lang == TargetLang.TS || pars.Lang == TargetLang.C || pars.Lang == TargetLang.JS) {
+			if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.JS) {
 				if (this.RealArg != null) {
 					this.RealArg.GenerateRef (res, pars, this.Value);
 					return;

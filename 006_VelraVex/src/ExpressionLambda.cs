@@ -204,7 +204,7 @@ namespace VelraVex {
             if (this.Expr != null) {
                 // An expression body that is itself an assignment-type operator whose target
                 // resolves to a local variable is reported as an error.
-                if ((this.Expr is ExpressionOper) && (((this.Expr as ExpressionOper).Typ & OperatorType.Typ) == OperatorType.Typ)) {
+                if ((this.Expr is ExpressionOper) && (((this.Expr as ExpressionOper).Typ & NOpers.OperatorEq) == NOpers.OperatorEq)) {
                     ExpressionVar v = (this.Expr as ExpressionOper)[0] as ExpressionVar;
                     if ((v != null) && (v.Real != null) && (v.Real is OperatorVar)) {
                         this.StructLambda.AddError(string.Format("Local variable '{0}' can't be modified within lambda-block", v));
@@ -231,11 +231,11 @@ namespace VelraVex {
             }
             else if (this.Owner is ExpressionOper) {
                 ExpressionOper own2 = this.Owner as ExpressionOper;
-                if ((own2.Typ & OperatorType.Typ) != OperatorType.Typ && own2.ArgsCount == 2 && own2[1] == this && own2[0].ValTyp != null) {
+                if ((own2.Typ & NOpers.OperatorEq) != NOpers.OperatorEq && own2.ArgsCount == 2 && own2[1] == this && own2[0].ValTyp != null) {
                     if (own2[0].ValTyp.DelegateMethod != null) { return own2[0].ValTyp; }
                 }
             }
-            if ((own != null) && (own.ValTyp != null) && (own.ValTyp.Real != null) && (own.ValTyp.Real.Typ == TypeKind.DelegateType)) {
+            if ((own != null) && (own.ValTyp != null) && (own.ValTyp.Real != null) && (own.ValTyp.Real.Typ == TypeKind.Delegate)) {
                 return own.ValTyp;
             }
             if (this.Owner is ExpressionMethod) {
@@ -276,7 +276,7 @@ namespace VelraVex {
                         bool ret = true;
                         // Assignment-type expressions are emitted as statements, without return,
                         // even when they have a value.
-                        if (this.Expr is ExpressionOper && (((this.Expr as ExpressionOper).Typ & OperatorType.Typ) == OperatorType.Typ)) {
+                        if (this.Expr is ExpressionOper && (((this.Expr as ExpressionOper).Typ & NOpers.OperatorEq) == NOpers.OperatorEq)) {
                             ret = false;
                         }
                         if (ret) { res.Append("return "); }

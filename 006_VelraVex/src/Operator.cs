@@ -77,9 +77,9 @@ namespace VelraVex
 			pars.OutOnlyLval = true;
 			foreach (var it in eqExpr)
 			{
-				if (it.ArgsCount > 0 && it.Typ != NOpers.PreInc && it.Typ != NOpers.PreDec)
+				if (it.ArgsCount > 0 && it.Typ != NOpers.PlusPlusBefore && it.Typ != NOpers.MinusMinusBefore)
 				{
-					if (it.Typ == NOpers.PostInc || it.Typ == NOpers.PostDec || (it.Typ & NOpers.Assign) == NOpers.Assign)
+					if (it.Typ == NOpers.PlusPlusAfter || it.Typ == NOpers.MinusMinusAfter || (it.Typ & NOpers.OperatorEq) == NOpers.OperatorEq)
 					{
 						// The owner is detached while generating so the sub-expression is written
 						// as a standalone statement, then put back so the tree is unchanged.

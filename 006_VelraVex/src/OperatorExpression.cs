@@ -4,7 +4,6 @@ using System.Text;
 
 namespace VelraVex
 {
-    using UType = IStructNode;
     /// <summary>
     /// A statement made of a single expression, such as a call or assignment, ended with a
     /// semicolon where the target needs one.
@@ -157,7 +156,7 @@ namespace VelraVex
                     // A reference-cell variable assigned from an expression whose text contains
                     // that same variable is split into two statements through a temporary, e.g. x
                     // = x + 1 becomes "let x_temp = x + 1;" then "x = x_temp".
-                    if (pars.Lang == TargetLang.Rust && Expr is ExpressionOper && (Expr as ExpressionOper).Typ == NOpers.Assign && (Expr as ExpressionOper)[0].ValTyp.IsRustRefCell && (Expr as ExpressionOper)[0].ValTyp.IsRustRef && (Expr as ExpressionOper)[0] is ExpressionVar
+                    if (pars.Lang == TargetLang.Rust && Expr is ExpressionOper && (Expr as ExpressionOper).Typ == NOpers.OperatorEq && (Expr as ExpressionOper)[0].ValTyp.IsRustRefCell && (Expr as ExpressionOper)[0].ValTyp.IsRustRef && (Expr as ExpressionOper)[0] is ExpressionVar
                         && (Expr as ExpressionOper)[1].ToString().Contains((Expr as ExpressionOper)[0].ToString()))
                     {
                         ExpressionOper op = Expr as ExpressionOper;
@@ -188,7 +187,7 @@ namespace VelraVex
                     {
                         if (eop.ArgsCount > 0)
                         {
-                            if (eop.Typ == NOpers.AssignPlus || eop.Typ == NOpers.AssignMinus)
+                            if (eop.Typ == (NOpers.Plus | NOpers.OperatorEq) || eop.Typ == (NOpers.Minus | NOpers.OperatorEq))
                             {
                                 pars.OutNewline(res);                                                                
 
@@ -201,7 +200,7 @@ namespace VelraVex
                 return;
             }
             else
-            if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.Script || pars.Lang == TargetLang.Php || pars.Lang == TargetLang.CSharp )
+            if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.CSharp )
             {
                 // These languages skip the lvalue hoisting used for Python and Rust.
                 pars.OutNewline(res);

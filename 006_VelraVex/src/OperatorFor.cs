@@ -203,7 +203,7 @@ namespace VelraVex
 			// In PHP a plain (non-array) string cannot be iterated by foreach. The loop is
 			// rewritten as a counter loop over mb_strlen, and the original loop variable is moved
 			// into the body, assigned from the indexed string.
-			if(Lang == TargetLang.Php && ForEach != null && ForEach.ValTyp != null
+			if(Lang == TargetLang.PHP && ForEach != null && ForEach.ValTyp != null
 			   && ForEach.ValTyp.IsStdString && ForEach.ValTyp.ArrayDim == 0
 			   && Inits.Count == 1 && Inits[0] is OperatorVar)
 			{
@@ -224,11 +224,11 @@ namespace VelraVex
 				(Inits[0] as OperatorVar).Initial = initVal;
 				Inits[0] = var;
 
-				ExpressionOper incOper = new ExpressionOper() { Typ = NOpers.Inc };
+				ExpressionOper incOper = new ExpressionOper() { Typ = NOpers.PlusPlusBefore };
 				incOper[0] = new ExpressionVar() { Real = var };
 				Incrs.Add(new OperatorExpression(this) { Expr = incOper });
 
-				ExpressionOper condBin = new ExpressionOper() { Typ = NOpers.Less };
+				ExpressionOper condBin = new ExpressionOper() { Typ = NOpers.Lt };
 				condBin[0] = new ExpressionVar() { Real = var };
 				ExpressionMethod funMethod = new ExpressionMethod() {
 					 IgnoreReal = true,
@@ -249,8 +249,8 @@ namespace VelraVex
 		{
 			if(pars.Lang == TargetLang.Java
 			   || pars.Lang == TargetLang.CSharp
-			   || pars.Lang == TargetLang.JavaScript
-			   || pars.Lang == TargetLang.Php)
+			   || pars.Lang == TargetLang.JS
+			   || pars.Lang == TargetLang.PHP)
 			{
 				_generateJava(res, pars);
 			}
@@ -272,7 +272,7 @@ namespace VelraVex
 			res.Append("for (");
 			if(ForEach != null)
 			{
-				if(pars.Lang == TargetLang.Php)
+				if(pars.Lang == TargetLang.PHP)
 				{
 					// Backs up over "( " (the last two characters) so that "for (" becomes
 					// "foreach (". The C# branch does the same.
@@ -326,7 +326,7 @@ namespace VelraVex
 				}
 				else
 				{
-					if(pars.Lang == TargetLang.JavaScript)
+					if(pars.Lang == TargetLang.JS)
 					{
 						if(Inits[0] is OperatorVar)
 						{
@@ -361,7 +361,7 @@ namespace VelraVex
 						}
 					}
 					ForEach.Generate(res, pars);
-					if((pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JavaScript)
+					if((pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS)
 					   && ForEach.ValTyp != null && ForEach.ValTyp.IsSystem && ForEach.ValTyp.ArrayDim == 0)
 					{
 						SMemberMethod mem
@@ -400,7 +400,7 @@ namespace VelraVex
 						if(Inits[i] is OperatorVar)
 						{
 							if(pars.Lang == TargetLang.Java
-							   || pars.Lang == TargetLang.JavaScript
+							   || pars.Lang == TargetLang.JS
 							   || pars.Lang == TargetLang.CSharp)
 							{
 								// In Java, JavaScript and C#, later declarators in a for header
@@ -514,7 +514,7 @@ namespace VelraVex
 								}
 								else if(!(v as IHasValueType).ValTyp.IsRustRef)
 								{
-									(v as IHasValueType).ValTyp.RustTyp = RustRefType.Owning;
+									(v as IHasValueType).ValTyp.RustTyp = RustRefType.Val;
 									m2 = true;
 								}
 							}
@@ -674,7 +674,7 @@ namespace VelraVex
 				// the loop header and body written by this call.
 				if(m2)
 				{
-					(Inits[0] as IHasValueType).ValTyp.RustTyp = RustRefType.Borrow;
+					(Inits[0] as IHasValueType).ValTyp.RustTyp = RustRefType.Ref;
 				}
 				return;
 			}
@@ -704,21 +704,21 @@ namespace VelraVex
 					Expression incVal = null;
 					bool isDec = false;
 					ExpressionOper oper = (Incrs[0] as OperatorExpression).Expr as ExpressionOper;
-					if(oper.Typ == NOpers.Inc)
+					if(oper.Typ == NOpers.PlusPlusBefore)
 					{
 						incVal = new ExpressionConstant("1", "int");
 					}
-					else if(oper.Typ == NOpers.Dec)
+					else if(oper.Typ == NOpers.MinusMinusBefore)
 					{
 						incVal = new ExpressionConstant("1", "int");
 						isDec = true;
 					}
-					else if(oper.Typ == NOpers.SelfAdd && oper.ArgsCount == 2
+					else if(oper.Typ == (NOpers.Plus | NOpers.OperatorEq) && oper.ArgsCount == 2
 							&& oper[0].IsVariable(var))
 					{
 						incVal = oper[1];
 					}
-					else if(oper.Typ == NOpers.SelfDec && oper.ArgsCount == 2
+					else if(oper.Typ == (NOpers.Minus | NOpers.OperatorEq) && oper.ArgsCount == 2
 							&& oper[0].IsVariable(var))
 					{
 						incVal = oper[1];
@@ -728,11 +728,11 @@ namespace VelraVex
 					oper = Cond as ExpressionOper;
 					if(oper[0].IsVariable(var) && oper.ArgsCount == 2)
 					{
-						if(oper.Typ == NOpers.Less && !isDec)
+						if(oper.Typ == NOpers.Lt && !isDec)
 						{
 							condVal = oper[1];
 						}
-						else if(oper.Typ == NOpers.LessEqual && !isDec)
+						else if(oper.Typ == NOpers.Le && !isDec)
 						{
 							// Range ends are exclusive, so "<=" becomes "< bound + 1". A constant
 							// such as 9 becomes 10; any other bound becomes the expression "bound
@@ -747,16 +747,16 @@ namespace VelraVex
 							else
 							{
 								condVal = new ExpressionOper();
-								(condVal as ExpressionOper).Typ = NOpers.Add;
+								(condVal as ExpressionOper).Typ = NOpers.Plus;
 								(condVal as ExpressionOper)[0] = oper[1];
 								(condVal as ExpressionOper)[1] = new ExpressionConstant("1", "int");
 							}
 						}
-						else if(oper.Typ == NOpers.More && isDec != false)
+						else if(oper.Typ == NOpers.Gt && isDec != false)
 						{
 							condVal = oper[1];
 						}
-						else if(oper.Typ == NOpers.MoreEqual)
+						else if(oper.Typ == NOpers.Ge)
 						{
 							if(isDec)
 							{
@@ -773,7 +773,7 @@ namespace VelraVex
 								else
 								{
 									condVal = new ExpressionOper();
-									(condVal as ExpressionOper).Typ = NOpers.Sub;
+									(condVal as ExpressionOper).Typ = NOpers.Minus;
 									(condVal as ExpressionOper)[0] = oper[1];
 									(condVal as ExpressionOper)[1] = new ExpressionConstant("1", "int");
 								}
@@ -883,7 +883,7 @@ namespace VelraVex
 						else if(Inits[0] is OperatorExpression)
 						{
 							oper = (Inits[0] as OperatorExpression).Expr as ExpressionOper;
-							if(oper != null && oper.Typ == NOpers.Equal && oper.ArgsCount == 2
+							if(oper != null && oper.Typ == NOpers.Eq && oper.ArgsCount == 2
 							   && oper[0].IsVariable(var))
 							{
 								initVal = oper[1];

@@ -1,16 +1,8 @@
 namespace VelraVex
 {
-using S = StringUt;
-using J = JsonUt;
-using PEU = ParserExtUt;
-using EU = ExceptionUt;
-using B = BinVal;
-using CldT = System.Collections.Generic.List<UStructNode>;
 using StrA = System.Collections.Generic.List<string>;
 using StrT = System.String;
 using XmlN = System.Xml.XmlNode;
-using UShTp = UShortType;
-using UShC = System.Collections.Generic.List<UShortType>;
 using TRes=System.Collections.Generic.List<UType>;
 using TMems=System.Collections.Generic.Dictionary<IType,System.Collections.Generic.List<IMember>>;
 using UPars=GenParams;
@@ -27,12 +19,9 @@ using APair=System.Collections.Generic.Dictionary<string,string>;
 using OpCont=Operator;
 using EtTp=ExpressionType;
 using VarC=System.Collections.Generic.List<IVariable>;
-using VDic=System.Collections.Generic.Dictionary<VarT,System.Collections.Generic.List<IVariable>>;
-using TVars=System.Collections.Generic.Dictionary<VarT,System.Collections.Generic.List<IVariable>>;
 //----------------------------------------------------------------------------------
 using ExpLst=System.Collections.Generic.List<Expression>;
 using MembLst=System.Collections.Generic.List<IMemberMethod>;
-using VarLst=System.Collections.Generic.List<UVariable>;
 using Exs=System.Collections.Generic.List<IType>;
 //----------------------------------------------------------------------------------
 //--------------------------------------------------------------------------------------------------------
@@ -147,7 +136,7 @@ public class OperatorIfThenElse : Operator	{
 		OutComments(res, pars);
 		// These three languages share identical if/else syntax.
 		if (pars.Lang == TargetLang.CSharp
-				|| pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.CPlus) {
+				|| pars.Lang == TargetLang.JS || pars.Lang == TargetLang.Java) {
 			res.Append("if (");
 			Condition.Generate(res, pars);
 			res.Append(") ");
@@ -181,11 +170,11 @@ public class OperatorIfThenElse : Operator	{
 		var opes = new List<ExpressionOper>();
 		Condition.GetLvalExpressions(opes, this);
 		foreach(var cop in opes) {// find lvals whith need for null check:
-			if (cop.Typ == NOpers.PostInc || cop.Typ == NOpers.PostDec) {
+			if (cop.Typ == NOpers.PlusPlusAfter || cop.Typ == NOpers.MinusMinusAfter) {
 				AddError("Post ++\\-- not allowed in if(condition) ", tok);
 				break;
 			}
-			if (cop.Typ != NOpers.LessOrGR && cop.Typ != NOpers.Equqal && cop.ArgsCount == 2
+			if (cop.Typ != NOpers.Eq && cop.ArgsCount == 2
 				&& Condition is ExpressionOper) {
 				var econd = new List<Expression>();
 				cop[1].GetAllExpressions(econd);
@@ -194,17 +183,9 @@ public class OperatorIfThenElse : Operator	{
 					if (tp != null) {
 						var left = tp.Left;
 					// '-(1)' may also be subject to null check, so
-						while(left is ExpressionOper && (left as ExpressionOper).Typ == NOpers.Unar
+						while(left is ExpressionOper && (left as ExpressionOper).Typ == NOpers.Minus
 							 		&& (left as ExpressionOper).ArgsCount == 1)
 							left = (left as ExpressionOper)[0];
-						var ltt = left as ExpressionTotype;
-						if (ltt != null) {
-							// For an increment conversion, the null check is applied to its
-							// argument rather than the conversion node.
-							if (ltt.Oper == ExpressionTotype.TTOper.Inc 
-									|| ltt.Oper == ExpressionTotype.TTOper.PostInc)
-								left = ltt.Arg;
-						}
 						if ((Condition as ExpressionOper).CheckIsNull(left)) {
 							AddWarning("Lvalue expression in condition can be null", tok);
 							return;
@@ -268,7 +249,7 @@ public class OperatorIfThenElse : Operator	{
 		if (opes.Count > 0) {
 		// for x++, x-- generate it after expression:
 			foreach(var op in opes) {
-				if (op.Typ == NOpers.PostInc ||op.Typ == NOpers.PostDec) {
+				if (op.Typ == NOpers.PlusPlusAfter ||op.Typ == NOpers.MinusMinusAfter) {
 					pars.OutNewline(res);
 					op.GeneratePy1(res, pars);  // really -- it is used for these...
 				}
@@ -319,7 +300,7 @@ public class OperatorIfThenElse : Operator	{
 		if (opes.Count > 0) {
 		// for x++, x-- generate it after expression:
 			foreach(var op in opes) {
-				if (op.Typ == NOpers.PostInc ||op.Typ == NOpers.PostDec) {
+				if (op.Typ == NOpers.PlusPlusAfter ||op.Typ == NOpers.MinusMinusAfter) {
 					pars.OutNewline(res);
 					op.GeneratePy1(res, pars);  // really -- it is used for these...
 					pars.OutNewline(res);

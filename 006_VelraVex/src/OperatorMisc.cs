@@ -91,7 +91,7 @@ namespace VelraVex
             pars.OutNewline(res);
             OutComments(res, pars);
 
-            if (pars.Lang == TargetLang.C_Sharp || pars.Lang == TargetLang.Java || pars.Lang == TargetLang.AS3 || pars.Lang == TargetLang.CPP || pars.Lang == TargetLang.PHP)
+            if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.Rust || pars.Lang == TargetLang.PHP)
             {
                 #region Generate C#/Java
                 // With no body the mnemonic is emitted as a plain statement, for example "break;".
@@ -103,7 +103,7 @@ namespace VelraVex
                     // mnemonic produces no output at all.
                     if (Mnem == "unchecked")
                     {
-                        if (pars.Lang == TargetLang.C_Sharp)
+                        if (pars.Lang == TargetLang.CSharp)
                             res.Append("unchecked ");
                         else
                             res.Append("/* unchecked C# block !!! */ ");
@@ -111,7 +111,7 @@ namespace VelraVex
                     }
                     if (Mnem == "checked")
                     {
-                        if (pars.Lang == TargetLang.C_Sharp)
+                        if (pars.Lang == TargetLang.CSharp)
                             res.Append("checked ");
                         else
                             res.Append("/* checked C# block !!! */ ");

@@ -3,7 +3,6 @@ using System.Text;
 
 namespace VelraVex
 {
-    using UType = IStructNode;
 
     public partial class OperatorReturn : Operator
     {
@@ -73,7 +72,7 @@ namespace VelraVex
         /// </summary>
         public override void Generate(StringBuilder res, GenParams pars)
         {
-            if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Php || pars.Lang == TargetLang.Script)
+            if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.JS)
             {
                 _generateJava(res, pars);
             }

@@ -333,7 +333,7 @@ namespace VelraVex
 		{
 			if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp)
 				_generateJava(res, pars);
-			else if (pars.Lang == TargetLang.JScript || pars.Lang == TargetLang.TypeScript)
+			else if (pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP)
 				_generateJS(res, pars);
 			else if (pars.Lang == TargetLang.Python)
 				_generatePython(res, pars);
@@ -543,7 +543,7 @@ namespace VelraVex
             foreach (var itl in listlval)
 				if (itl.ArgsCount > 0)
 				{
-					if (itl.Typ == NOpers.PreInc || itl.Typ == NOpers.PreDec)
+					if (itl.Typ == NOpers.PlusPlusBefore || itl.Typ == NOpers.MinusMinusBefore)
 					{
 						pars.OutNewline(res);
 						itl.GeneratePy1(res, pars);
@@ -618,7 +618,7 @@ namespace VelraVex
 			foreach (var itl in listlval)
 				if (itl.ArgsCount > 0)
 				{
-					if (itl.Typ == NOpers.PreInc || itl.Typ == NOpers.PreDec)
+					if (itl.Typ == NOpers.PlusPlusBefore || itl.Typ == NOpers.MinusMinusBefore)
 					{
 						pars.OutNewline(res);
 						itl.GeneratePy1(res, pars);

@@ -63,7 +63,7 @@ namespace VelraVex
         {
             pars.OutNewline(res);
             this.OutComments(res, pars);
-            if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.ObjectiveC) {
+            if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP) {
                 res.Append("throw");
                 if (this.RetVal != null) {
                     res.Append(' ');

@@ -1,16 +1,8 @@
 namespace VelraVex
 {
-using S = StringUt;
-using J = JsonUt;
-using PEU = ParserExtUt;
-using EU = ExceptionUt;
-using B = BinVal;
-using CldT = System.Collections.Generic.List<UStructNode>;
 using StrA = System.Collections.Generic.List<string>;
 using StrT = System.String;
 using XmlN = System.Xml.XmlNode;
-using UShTp = UShortType;
-using UShC = System.Collections.Generic.List<UShortType>;
 using TRes=System.Collections.Generic.List<UType>;
 using TMems=System.Collections.Generic.Dictionary<IType,System.Collections.Generic.List<IMember>>;
 using UPars=GenParams;
@@ -27,12 +19,9 @@ using APair=System.Collections.Generic.Dictionary<string,string>;
 using OpCont=Operator;
 using EtTp=ExpressionType;
 using VarC=System.Collections.Generic.List<IVariable>;
-using VDic=System.Collections.Generic.Dictionary<VarT,System.Collections.Generic.List<IVariable>>;
-using TVars=System.Collections.Generic.Dictionary<VarT,System.Collections.Generic.List<IVariable>>;
 //----------------------------------------------------------------------------------
 using ExpLst=System.Collections.Generic.List<Expression>;
 using MembLst=System.Collections.Generic.List<IMemberMethod>;
-using VarLst=System.Collections.Generic.List<UVariable>;
 using Exs=System.Collections.Generic.List<IType>;
 //----------------------------------------------------------------------------------
 //----------------------------------------------------------------------------------
@@ -256,16 +245,16 @@ public class OperatorTryCatch	: Operator	{
 			Body.Generate(res, pars);
 			return;
 		}
-		//----C#, PHP or C++
+		//----C#, PHP or Java
 		if (pars.Lang == TargetLang.CSharp ||
 				pars.Lang == TargetLang.PHP ||
-				pars.Lang == TargetLang.CPlus) {
+				pars.Lang == TargetLang.Java) {
 			res.Append("try ");
 			Body.Generate(res, pars);
 			foreach(var ci in Catchs) {
-				// C++ puts each catch on its own line. C# and PHP keep it on the same line after
+				// Java puts each catch on its own line. C# and PHP keep it on the same line after
 				// the closing brace.
-				if (pars.Lang == TargetLang.CPlus) {
+				if (pars.Lang == TargetLang.Java) {
 					pars.OutNewline(res);
 					res.Append("catch(");
 				}
@@ -280,7 +269,7 @@ public class OperatorTryCatch	: Operator	{
 				else ci.Body.Generate(res, pars);
 			}
 			if (Finally != null) {
-				if (pars.Lang == TargetLang.CPlus) {
+				if (pars.Lang == TargetLang.Java) {
 					pars.OutNewline(res);
 					res.Append("finally");
 				}
@@ -288,7 +277,7 @@ public class OperatorTryCatch	: Operator	{
 				Finally.Generate(res, pars);
 			}
 		}
-		else if (pars.Lang == TargetLang.JavaScript) {
+		else if (pars.Lang == TargetLang.JS) {
 			res.Append("try ");
 			Body.Generate(res, pars);
 			// A single catch maps to one native catch. An "if x instanceof T" guard is added only
@@ -300,7 +289,7 @@ public class OperatorTryCatch	: Operator	{
 						res.Append(ci.Var.TargetName);
 						if (ci.Var.ValTyp != null && ci.Var.ValTyp.Real != null 
 							&& !ci.Var.ValTyp.IsSystemName("Exception")
-							&& !(ci.Var.ValTyp.Real is SType && (ci.Var.ValTyp.Real as SType).GetTargetName(TargetLang.JavaScript, false) == "Error")
+							&& !(ci.Var.ValTyp.Real is SType && (ci.Var.ValTyp.Real as SType).GetTargetName(TargetLang.JS, false) == "Error")
 							) {
 							res.AppendFormat(" if {0} instanceof ", ci.Var.TargetName);
 							ci.Var.ValTyp.Generate(res, pars);

@@ -246,7 +246,7 @@ namespace VelraVex
 
         public override void Generate(StringBuilder res, GenParams pars)
         {
-            if (pars.Lang == TargetLang.C_Sharp || pars.Lang == TargetLang.Java)
+            if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Java)
             {
                 #region Generate C#/Java
                 pars.OutNewline(res);
@@ -256,7 +256,7 @@ namespace VelraVex
                 // otherwise the code falls back to try/finally with close() on each item.
                 if (Items.Count > 0 && Items[0].Init != null)
                 {
-                    if (pars.Lang == TargetLang.C_Sharp)
+                    if (pars.Lang == TargetLang.CSharp)
                         res.Append("using (");
                     else
                         res.Append("try (");
@@ -312,10 +312,10 @@ namespace VelraVex
                 }
                 #endregion
             }
-            else if (pars.Lang == TargetLang.AS3 || pars.Lang == TargetLang.CPP)
+            else if (pars.Lang == TargetLang.JS)
             {
-                #region Generate ActionScript3 and C++
-                // AS3 and C++ have no resource statement, so initializers are hoisted into
+                #region Generate JS
+                // JS has no resource statement, so initializers are hoisted into
                 // assignments before the try and each Dispose is called in finally.
                 for (int i = 0; i < Items.Count; i++)
                 {
@@ -325,10 +325,7 @@ namespace VelraVex
                         pars.OutNewline(res);
                         if (it.Var0 != null)
                         {
-                            if (pars.Lang == TargetLang.CPP)
-                                res.Append(it.Var0.TargetName);
-                            else
-                                it.Var0.Generate(res, pars);
+                            it.Var0.Generate(res, pars);
                         }
                         else if (it.Var1 != null)
                             it.Var1.Generate(res, pars);

@@ -4,13 +4,12 @@ using System.Text;
 
 namespace VelraVex
 {
-    using UType = IStructNode;
 
     /// <summary>
     /// A local variable declaration; it is also an IVariable so name lookups can return the
     /// declaration itself.
     /// </summary>
-    public class OperatorVar : Operator, IVariable
+    public class OperatorVar : Operator, IVariable, ITargetNameable
     {
         /// <summary>
         /// Extra variables that receive ref/out results; Rust writes them as a tuple destructure.
@@ -144,7 +143,7 @@ namespace VelraVex
                 else
                 {
                     // Only a None reference kind is overwritten, so an explicit one is kept.
-                    if (ValType.IsEquals(Initial.ValTyp, ValTyp, true) && ValTyp.RustTyp == RustRefType.None)
+                    if (ValType.IsEquals(Initial.ValTyp, ValTyp, true) && ValTyp.RustTyp == RustRefType.Default)
                         ValTyp.RustTyp = Initial.ValTyp.RustTyp;                    
                 }
 
@@ -276,7 +275,7 @@ namespace VelraVex
                     {
                         if (eop.ArgsCount > 0)
                         {
-                            if (eop.Typ == NOpers.AssignPlus || eop.Typ == NOpers.AssignMinus)
+                            if (eop.Typ == (NOpers.Plus | NOpers.OperatorEq) || eop.Typ == (NOpers.Minus | NOpers.OperatorEq))
                             {
                                 pars.OutNewline(res);                                
 
@@ -315,7 +314,7 @@ namespace VelraVex
                 return;
             }
             else
-            if (pars.Lang == TargetLang.Php || pars.Lang == TargetLang.Script)
+            if (pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.JS)
             {
                 if (!ParentIsUsingOrTryCatch)
                 {
@@ -328,17 +327,17 @@ namespace VelraVex
                     return;
                 }                
 
-                if ( pars.Lang == TargetLang.Script ) {
+                if ( pars.Lang == TargetLang.JS ) {
                     res.Append( "let " );
                 }
-                else if( ParentIsUsingOrTryCatch && pars.Lang == TargetLang.Php && ValTyp != null ) {
+                else if( ParentIsUsingOrTryCatch && pars.Lang == TargetLang.PHP && ValTyp != null ) {
                     ValTyp.Generate(res, pars);
                     res.Append(" ");
                 }
                 res.AppendFormat("{0}", TargetName);
                 if ( Initial != null ) {
                     res.Append(" = ");                    
-                    if( pars.Lang == TargetLang.Php && Initial.IsReferenceForPhpEqu ) {
+                    if( pars.Lang == TargetLang.PHP && Initial.IsReferenceForPhpEqu ) {
                         res.Append("&");
                     }                    
                     Initial.Generate(res, pars);
@@ -347,17 +346,17 @@ namespace VelraVex
                 {
                     if (ValTyp != null && ValTyp.ArrayDim > 0)
                     {
-                        res.Append(pars.Lang == TargetLang.Php ? " = new MyList()" : " = [ ]");
+                        res.Append(pars.Lang == TargetLang.PHP ? " = new MyList()" : " = [ ]");
                     }
                     else
                         if (ValTyp != null && ValTyp.Real != null && ValTyp.Real.ArrayItemType != null && !ValTyp.IsStdString)
                     {
-                        res.Append(pars.Lang == TargetLang.Php ? " = new MyList()" : " = [ ]");
+                        res.Append(pars.Lang == TargetLang.PHP ? " = new MyList()" : " = [ ]");
                     }
                     else
                         if (ValTyp != null && ValTyp.Real is SType && (ValTyp.Real as SType).IsDictionary)
                     {
-                        res.Append(pars.Lang == TargetLang.Php ? " = new Dictionary()" : " = { }");
+                        res.Append(pars.Lang == TargetLang.PHP ? " = new Dictionary()" : " = { }");
                     }
                     else
                         if (!ParentIsUsingOrTryCatch)
@@ -479,7 +478,7 @@ namespace VelraVex
                 {
                     if (eop.ArgsCount > 0)
                     {
-                        if (eop.Typ == NOpers.AssignPlus || eop.Typ == NOpers.AssignMinus)
+                        if (eop.Typ == (NOpers.Plus | NOpers.OperatorEq) || eop.Typ == (NOpers.Minus | NOpers.OperatorEq))
                         {
                             pars.OutNewline(res);
 

@@ -110,7 +110,7 @@ namespace VelraVex
 			pars.OutNewline(res);
 			if (Comments != null) OutComments(res, pars);
 			if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp||
-				    pars.Lang == TargetLang.JScript || pars.Lang == TargetLang.TypeScript)
+				    pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP)
 			{
 				if (DoWhile)
 				{

@@ -149,8 +149,8 @@ namespace VelraVex
                 else
                     Body.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.JavaScript
-                || pars.Lang == TargetLang.KumirCode)
+            else if (pars.Lang == TargetLang.JS
+                || pars.Lang == TargetLang.PHP)
             {
                 res.Append("/* this is synchronized block by ");
                 if (Var != null)
@@ -176,7 +176,7 @@ namespace VelraVex
                 else
                     Body.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.DLang)
+            else if (pars.Lang == TargetLang.Rust)
             {
                 // we don't lock here, generate just body
                 if (Body != null)
@@ -391,13 +391,13 @@ namespace VelraVex
                 if (exr != null)
                 {
                     meths.Clear();
-                    // KumirCode is skipped entirely, so its ref/out calls are never collected and
+                    // PHP is skipped entirely, so its ref/out calls are never collected and
                     // the expression is left as written.
-                    if (Lang != TargetLang.KumirCode) // нелья в КуМире обрабатывать, там процедуры аргументы имеют копированные
+                    if (Lang != TargetLang.PHP) // нелья в КуМире обрабатывать, там процедуры аргументы имеют копированные
                         exr.GetMethodsWithRefOutArguments(meths);
                     if (meths.Count != 0)
                     {
-                        if (Lang == TargetLang.DLang)
+                        if (Lang == TargetLang.Rust)
                         {
                             if (meths.Count > 1)
                             {
@@ -405,13 +405,13 @@ namespace VelraVex
                             }
                             else if (exr != null) // если null, значит наверное отлавливается выше
                             {
-                                // For D the rewritten expression must be a bare call, a member
+                                // For Rust the rewritten expression must be a bare call, a member
                                 // access, a logical not or an assignment; any other shape is only
                                 // reported as an error and the rewrite below still runs.
                                 if (!(exr is ExpressionMethod)
                                     && !(exr is ExpressionPoint)
-                                    && !((exr is ExpressionOper) && (exr as ExpressionOper).Typ == NOpers.LogicalNot)
-                                    && !((exr is ExpressionOper) && (exr as ExpressionOper).Typ == NOpers.AnyAssign)
+                                    && !((exr is ExpressionOper) && (exr as ExpressionOper).Typ == NOpers.Not)
+                                    && !((exr is ExpressionOper) && (exr as ExpressionOper).Typ == NOpers.OperatorEq)
                                     )
                                 {
                                     ope.AddError("Allowed only pure call ref\\out args method in expression, rewrite C# code.");
@@ -451,7 +451,7 @@ namespace VelraVex
                                             // parameter, and such a variable is always wrapped.
                                             var rmp = vr.Real as IMethodParameter;
                                             // If parameter is ref or out itself, we don't need new var
-                                            if (rmp == null || (!rmp.IsRef && !rmp.IsOut) || Lang == TargetLang.DLang)
+                                            if (rmp == null || (!rmp.IsRef && !rmp.IsOut) || Lang == TargetLang.Rust)
                                             {
                                                 // соберём все операторы
                                                 var exprs = new List<Expression>();
@@ -476,12 +476,12 @@ namespace VelraVex
                                                     }
                                                 }
 
-                                                // D needs no wrapper object. The variable is only
+                                                // Rust needs no wrapper object. The variable is only
                                                 // remembered in rs and later attached to the
                                                 // OperatorVar through RefOutParams. When a variable
                                                 // can't be named this way, the break stops the scan
                                                 // of the remaining arguments.
-                                                if (Lang == TargetLang.DLang)
+                                                if (Lang == TargetLang.Rust)
                                                 {
                                                     if (vr.Real is ITargetNameable)
                                                         rs.Add(vr.Real as ITargetNameable);
@@ -533,7 +533,7 @@ namespace VelraVex
                                                         }
                                                         nvar[0] = new MethodArgument(cval);
                                                     }
-                                                    else if (Lang == TargetLang.Java || Lang == TargetLang.JavaScript)
+                                                    else if (Lang == TargetLang.Java || Lang == TargetLang.JS)
                                                     {
                                                         if (vr.ValTyp.IsEnum && vr.ValTyp.Real != null && vr.ValTyp.Real.Typ == TypeKind.Enum)
                                                         {
@@ -563,7 +563,7 @@ namespace VelraVex
                                                 // The write-back statement copies wrapper.value into
                                                 // the original variable after the call.
                                                 var aop = new OperatorExpression(this);
-                                                var oper2 = new ExpressionOper() { Typ = NOpers.AnyAssign };
+                                                var oper2 = new ExpressionOper() { Typ = NOpers.OperatorEq };
                                                 aop.Expr = oper2;
                                                 oper2[0] = vr;
                                                 var ep = new ExpressionPoint();
@@ -579,7 +579,7 @@ namespace VelraVex
                                                     if (vr.ValTyp.IsBoolean || vr.ValTyp.IsNumeric || vr.ValTyp.IsRealNumeric || vr.ValTyp.IsChar)
                                                     {
                                                         var eq3 = new ExpressionQuestion();
-                                                        var equal1 = new ExpressionOper() { Typ = NOpers.NotEQ };
+                                                        var equal1 = new ExpressionOper() { Typ = NOpers.Noteq };
                                                         equal1[0] = ep.Clone();
                                                         equal1[1] = new ExpressionNull();
                                                         eq3.Cond = equal1;
@@ -636,17 +636,17 @@ namespace VelraVex
                                     else if (ope is OperatorReturn)
                                         (ope as OperatorReturn).RetVal = (ope as OperatorReturn).RetVal.Replace(var2.Initial, expresson);
                                 }
-                                else if (ope is OperatorVar && Lang == TargetLang.DLang)
+                                else if (ope is OperatorVar && Lang == TargetLang.Rust)
                                 {
                                     (ope as OperatorVar).RefOutParams.AddRange(rs);
                                 }
-                                else if (ope is OperatorExpression && Lang == TargetLang.DLang)
+                                else if (ope is OperatorExpression && Lang == TargetLang.Rust)
                                 {
                                     var ov = new OperatorVar(this);
                                     // the hack to change the operator expression like "variable = anymethod(variable1, *args*)"
                                     // replace it with "return-value var = anymethod(*args*);" added before operator expression and after replacements
                                     // may add unneeded space for functions with void return type, but that something like wrapper
-                                    if (exr is ExpressionOper && (exr as ExpressionOper).Typ == NOpers.AnyAssign)
+                                    if (exr is ExpressionOper && (exr as ExpressionOper).Typ == NOpers.OperatorEq)
                                     {
                                         // if left is var already, do nothing
                                         var oow = exr as ExpressionOper;
@@ -658,7 +658,7 @@ namespace VelraVex
                                         else
                                         {
                                             ov.Name = ov.TargetName = string.Format("inoutres{0}", GetRandVal()); // not saved name, so use ov.TTN
-                                            var assign = new ExpressionOper() { Typ = NOpers.AnyAssign };
+                                            var assign = new ExpressionOper() { Typ = NOpers.OperatorEq };
                                             assign[0] = oow[0];
                                             assign[1] = new ExpressionVar() { Real = ov, Name = ov.Name };
 
@@ -697,10 +697,10 @@ namespace VelraVex
                                         ov.Initial = exr;
                                     } // in other cases result of expr does not matter, so may stay anonymous
                                     // The original statement at n is replaced by the declaration
-                                    // that carries RefOutParams; D emits the call in that form.
+                                    // that carries RefOutParams; Rust emits the call in that form.
                                     m_Opers[n] = ov;
                                     ov.RefOutParams.AddRange(rs); // as refs
-                                } // OperatorExpression && DLang
+                                } // OperatorExpression && Rust
                             } // if (Lang != TargetLang.CSharp)
 
                         } // foreach (ExpressionMethod em in meths)
@@ -732,14 +732,14 @@ namespace VelraVex
             GenParams pn = pars.CreateNext();
 
             if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Java
-                || pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.KumirCode
-                || pars.Lang == TargetLang.DLang)
+                || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP
+                || pars.Lang == TargetLang.Rust)
             {
                 if (m_Opers.Count == 1)
                 {
                     var oper = m_Opers[0];
                     // check if-then-need_brackets or else-if Other block. Но с точкой с запятой есть проблема...
-                    if (Name == "Else" && (pars.Lang != TargetLang.DLang || oper is OperatorIfThenElse))
+                    if (Name == "Else" && (pars.Lang != TargetLang.Rust || oper is OperatorIfThenElse))
                         if (!(oper is OperatorUsing)) // нельзя убирать скобки... но всё же не уверен, из-за атрибута
                         {
                             // check if-else-if? (maybe more, but it's hack anyway!)
@@ -761,8 +761,8 @@ namespace VelraVex
                             return;
                         }
                     // A single simple statement under Then is emitted without braces, except for
-                    // D.
-                    if (Name == "Then" && pars.Lang != TargetLang.DLang)
+                    // Rust.
+                    if (Name == "Then" && pars.Lang != TargetLang.Rust)
                         if (oper is OperatorExpression || oper is OperatorReturn
                             || oper is OperatorThrow || oper is OperatorMisc)
                         {
@@ -934,8 +934,8 @@ namespace VelraVex
         #region Generate
         public override void Generate(StringBuilder res, GenParams pars)
         {
-            if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.JavaScript
-                || pars.Lang == TargetLang.DLang || pars.Lang == TargetLang.Java)
+            if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.JS
+                || pars.Lang == TargetLang.Rust || pars.Lang == TargetLang.Java)
             {
                 if (Body != null)
                     Body.Generate(res, pars.CreateNext());
@@ -951,10 +951,10 @@ namespace VelraVex
                     pars.Level++;
                 }
             }
-            else if (pars.Lang == TargetLang.KumirCode)
+            else if (pars.Lang == TargetLang.PHP)
             {
                 GenParams np = pars.CreateNext();
-                // KumirCode emits the body without braces and two levels shallower.
+                // PHP emits the body without braces and two levels shallower.
                 np.Level -= 2;
                 np.NoBlockBrackets = true;
                 if (Body != null)

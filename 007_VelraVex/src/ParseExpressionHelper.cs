@@ -64,7 +64,7 @@ namespace VelraVex
 
 				// pointer operators
 				if (li[ii].Typ == CSharpTokenTyp.Delim)
-				 if (li[ii].Oper == NOpers.opAnd || li[ii].Oper == NOpers.opMul)
+				 if (li[ii].Oper == NOpers.And || li[ii].Oper == NOpers.Mult)
 				 {
 					  if (it != null)
 							it.AddError(string.Format("Pointer '{0}' not allowed", li[ii].Val), li[ii]);
@@ -95,7 +95,7 @@ namespace VelraVex
 					 if (
 						  li[i].IsToken(";}){")
 						  || (li[i].IsToken(",]:") && depth <= 0)
-						  || (li[i].IsToken('=') && li[i].Oper == NOpers.opNone)
+						  || (li[i].IsToken('=') && li[i].Oper == NOpers.Undefined)
 						  )
 						  break;
 
@@ -123,7 +123,7 @@ namespace VelraVex
 						  nodes.Add(new ExprNode { Expr = nexpr });
 
 						  // pointer type
-						  if (nexpr is ExpressionType && li[ind2].Oper == NOpers.opMul)
+						  if (nexpr is ExpressionType && li[ind2].Oper == NOpers.Mult)
 						  {
 								nodes.Add(new ExprNode { Tok = li[ind2] });
 						  }
@@ -140,7 +140,7 @@ namespace VelraVex
 						  else if (li[i].Val == ":")
 								depth--;
 
-						  if (li[i].Oper != NOpers.opNone || li[i].Typ == CSharpTokenTyp.Delim)
+						  if (li[i].Oper != NOpers.Undefined || li[i].Typ == CSharpTokenTyp.Delim)
 						  {
 								// oper
 								ii = i;
@@ -262,31 +262,31 @@ namespace VelraVex
 						  || _processOperBefore(nodes, own))
 						  continue;
 
-					 if (_processOper(nodes, own, 1, NOpers.opDec, NOpers.opInc))
+					 if (_processOper(nodes, own, 1, NOpers.MinusMinusBefore, NOpers.PlusPlusBefore))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opMul, NOpers.opDiv, NOpers.opMod))
+					 if (_processOper(nodes, own, 100, NOpers.Mult, NOpers.Div, NOpers.Mod))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opPlus, NOpers.opMinus))
+					 if (_processOper(nodes, own, 100, NOpers.Plus, NOpers.Minus))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 2, NOpers.opShiftLeft, NOpers.opShiftRight))
+					 if (_processOper(nodes, own, 2, NOpers.Lshift, NOpers.Rshift))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 2, NOpers.opLessEq, NOpers.opGreaterEq, NOpers.opLess, NOpers.opGreater))
+					 if (_processOper(nodes, own, 2, NOpers.Le, NOpers.Ge, NOpers.Lt, NOpers.Gt))
 						  wasreduce = true;
 					 if (_processIsAs(nodes, own))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 2, NOpers.opEq, NOpers.opNotEq))
+					 if (_processOper(nodes, own, 2, NOpers.Eq, NOpers.Noteq))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opLogAnd))
+					 if (_processOper(nodes, own, 100, NOpers.Bitand))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opXor))
+					 if (_processOper(nodes, own, 100, NOpers.Bitxor))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opLogOr))
+					 if (_processOper(nodes, own, 100, NOpers.Bitor))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opAnd))
+					 if (_processOper(nodes, own, 100, NOpers.And))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opOr))
+					 if (_processOper(nodes, own, 100, NOpers.Or))
 						  wasreduce = true;
-					 if (_processOper(nodes, own, 100, NOpers.opNullCoalesce))
+					 if (_processOper(nodes, own, 100, NOpers.QQ))
 						  wasreduce = true;
 					 if (_processQQ(nodes, own))
 						  wasreduce = true;
@@ -294,7 +294,7 @@ namespace VelraVex
 						  wasreduce = true;
 
 					 // compound assignment
-					 if (_processOper(nodes, own, 2, NOpers.opSet))
+					 if (_processOper(nodes, own, 2, NOpers.OperatorEq))
 						  wasreduce = true;
 
 					 // oper not found
@@ -482,30 +482,30 @@ namespace VelraVex
 		  {
 				bool res = false;
 				for (int i = 0; i < nd.Count - 1; i++)
-				 if (nd[i + 1].Expr != null && nd[i].Tok != null && nd[i].Tok.Oper != NOpers.opNone)
+				 if (nd[i + 1].Expr != null && nd[i].Tok != null && nd[i].Tok.Oper != NOpers.Undefined)
 				 {
 					  // '+' and '-' are prefix only at the start of the list or after a node with
 					  // no expression, so "a - b" stays binary while "a * -b" and "-b" become
 					  // unary.
-					  if (nd[i].Tok.Oper == NOpers.opDec ||
-							nd[i].Tok.Oper == NOpers.opInc ||
-							nd[i].Tok.Oper == NOpers.opNot ||
-							nd[i].Tok.Oper == NOpers.opLogNot ||
-							((nd[i].Tok.Oper == NOpers.opPlus || nd[i].Tok.Oper == NOpers.opMinus) && (i == 0 || nd[i - 1].Expr == null)))
+					  if (nd[i].Tok.Oper == NOpers.MinusMinusBefore ||
+							nd[i].Tok.Oper == NOpers.PlusPlusBefore ||
+							nd[i].Tok.Oper == NOpers.Bitnot ||
+							nd[i].Tok.Oper == NOpers.Not ||
+							((nd[i].Tok.Oper == NOpers.Plus || nd[i].Tok.Oper == NOpers.Minus) && (i == 0 || nd[i - 1].Expr == null)))
 					  {
 							// a4 minus
 							if (nd[i + 1].Expr is ExpressionConstant)
 							{
 								 var ecs = nd[i + 1].Expr as ExpressionConstant;
 								 // skip plus
-								 if (nd[i].Tok.Oper == NOpers.opPlus)
+								 if (nd[i].Tok.Oper == NOpers.Plus)
 								 {
 									  nd.RemoveAt(i);
 									  i--;
 									  continue;
 								 }
 								 // correct constant
-								 else if (nd[i].Tok.Oper == NOpers.opMinus && !string.IsNullOrEmpty(ecs.Val) && ecs.Val[0] != '-')
+								 else if (nd[i].Tok.Oper == NOpers.Minus && !string.IsNullOrEmpty(ecs.Val) && ecs.Val[0] != '-')
 								 {
 									  ecs.Val = "-" + ecs.Val;
 									  nd.RemoveAt(i);
@@ -535,10 +535,10 @@ namespace VelraVex
 				// builds "b = c" first, then "a = (b = c)".
 				for (int i = nd.Count - 2; i >= 0; i--)
 				{
-					 if (nd[i].Expr != null && nd[i + 1].Tok != null && nd[i + 1].Tok.Oper == NOpers.opSet && nd[i + 2].Expr != null)
+					 if (nd[i].Expr != null && nd[i + 1].Tok != null && nd[i + 1].Tok.Oper == NOpers.OperatorEq && nd[i + 2].Expr != null)
 					 {
 						  // link
-						  var ex = new ExpressionOper { Typ = NOpers.opSet };
+						  var ex = new ExpressionOper { Typ = NOpers.OperatorEq };
 						  ex[0] = nd[i].Expr;
 						  ex[1] = nd[i + 2].Expr;
 						  nd.RemoveAt(i + 2);
@@ -552,23 +552,23 @@ namespace VelraVex
 		  }
 
 		  /// <param name="max">Limit for binary(2) or multi operator(100)</param>
-		  static bool _processOper(List<ExprNode> nd, StructNode own, int max, NOpers op1, NOpers op2 = NOpers.opNone, NOpers op3 = NOpers.opNone, NOpers op4 = NOpers.opNone)
+		  static bool _processOper(List<ExprNode> nd, StructNode own, int max, NOpers op1, NOpers op2 = NOpers.Undefined, NOpers op3 = NOpers.Undefined, NOpers op4 = NOpers.Undefined)
 		  {
 				bool wasreduce = false;
 				for (int i = 0; i < nd.Count - 1; i++)
-					 if (nd[i].Expr != null && nd[i + 1].Tok != null && nd[i + 1].Tok.Oper != NOpers.opNone)
+					 if (nd[i].Expr != null && nd[i + 1].Tok != null && nd[i + 1].Tok.Oper != NOpers.Undefined)
 					 {
 						  var op = nd[i + 1].Tok.Oper;
-						  // In the opSet pass, any operator whose flags include all opSet bits
+						  // In the OperatorEq pass, any operator whose flags include all OperatorEq bits
 						  // also matches, which gathers compound assignments such as "+=" into the
 						  // same pass.
-						  if (op == op1 || op == op2 || op == op3 || op == op4 || (op1 == NOpers.opSet && (op & NOpers.opSet) == NOpers.opSet))
+						  if (op == op1 || op == op2 || op == op3 || op == op4 || (op1 == NOpers.OperatorEq && (op & NOpers.OperatorEq) == NOpers.OperatorEq))
 						  {
 								// post-
-								if (op == NOpers.opInc)
-									 op = NOpers.opIncAfter;
-								else if (op == NOpers.opDec)
-									 op = NOpers.opDecAfter;
+								if (op == NOpers.PlusPlusBefore)
+									 op = NOpers.PlusPlusAfter;
+								else if (op == NOpers.MinusMinusBefore)
+									 op = NOpers.MinusMinusAfter;
 
 								var ex = new ExpressionOper { Typ = op };
 								ex[0] = nd[i].Expr;
@@ -735,7 +735,7 @@ namespace VelraVex
 					 int ind1 = start + 1;
 					 // Parenthesized groups become an operator node so the parentheses survive
 					 // into the output.
-					 var exprx = new ExpressionOper { Typ = NOpers.opB_ooB_bB_B };
+					 var exprx = new ExpressionOper { Typ = NOpers.Bracket };
 					 exprx.Owner = own;
 					 // remove ( )
 					 var expr1 = ParseExpressionHelper.Parse(li, ref ind1, it, exprx);

@@ -20,7 +20,7 @@ namespace VelraVex
 				var dc = ParseMiscHelper.ParseDocComments(t.Comments);
 				if(dc != null)
 					(n as UserMember).DocComments.AddRange(dc);
-				if(n.Lang == TargetLang.Csharp)
+				if(n.Lang == TargetLang.Rust)
 					(n as UserMember).TargetLangAttrs = ParseMiscHelper.ParseTargetLangAttrs(t.Comments, n.Lang);
 			}
 			n.Loc = new MFilePos(t);
@@ -52,11 +52,11 @@ namespace VelraVex
 						if((li[i + 2].IsToken('(') || li[i + 2].IsToken(']'))) {
 							if(li[i+1].Val == "TestMethod" 
 								|| li[i+1].Val == "Test" || li[i+1].Val == "Fact")
-								modif |= MemberModifier.Test;
+								modif |= MemberModifier.Unittest;
 							else if(li[i+1].Val == "TestInitialize")
-								modif |= MemberModifier.TestInitialize;
+								modif |= MemberModifier.UnittestBefore;
 							else if(li[i+1].Val == "TestCleanup")
-								modif |= MemberModifier.TestCleanup;
+								modif |= MemberModifier.UnittestAfter;
 						}
 					}
 					ParseTokenHelper.GotoCloseToken(li, ref i); // jump over this attribute
@@ -271,9 +271,8 @@ namespace VelraVex
 					UserMethod fn = um;
 					ty.Members.Add(fn);
 					fn.Name = "Get" + us.Name;
-					// For IL output the accessor keeps the property's modifiers unchanged; for
-					// other targets they are merged by _getModifs.
-					fn.Modifs = (ty.Lang == TargetLang.IL) ? (us.Modifs) : _getModifs(us.Modifs, modif);
+					// The accessor gets the property's modifiers merged by _getModifs.
+					fn.Modifs = _getModifs(us.Modifs, modif);
 					us.GetMethod = fn;
 					vli.Add(us);
 					_setLoc(fn, li[i]);
@@ -293,7 +292,7 @@ namespace VelraVex
 				// property or event, never as a field.
 				if(li[i].IsToken(';') || li[i].IsToken(',') || li[i].IsToken('=')) { // field or property
 					// can't be field if interface member
-					if(ty.Typ == TypeKind.Iface)
+					if(ty.Typ == TypeKind.Interface)
 						isAbstractProp = true;
 					else {
 						UserField f = new UserField(ty);
@@ -426,7 +425,7 @@ namespace VelraVex
 								// always takes one param
 								us2.Params.Add(new MethodParameter() { ValTyp = ix.ValTyp, Name = "value" });
 							}
-							us2.Modifs = (ty.Lang == TargetLang.IL) ? (ix.Modifs) : _getModifs(ix.Modifs, modif);
+							us2.Modifs = _getModifs(ix.Modifs, modif);
 							++i;
 							continue;
 						}
@@ -490,8 +489,8 @@ namespace VelraVex
 
 						/// member without smart code -> auto property
 						/// create code automatically
-						if(li[i].IsToken(';') && ty.Typ != TypeKind.Iface) {
-							if(ty.Lang != TargetLang.IL) {
+						if(li[i].IsToken(';') && ty.Typ != TypeKind.Interface) {
+							{
 								if(backField == null)
 								{
 									UserField f = new UserField(ty);
@@ -514,7 +513,7 @@ namespace VelraVex
 									bod.Add(oex);
 									// must be an assignment
 									ExpressionOper expr = new ExpressionOper();
-									expr.Typ = NOpers.Assign;
+									expr.Typ = NOpers.OperatorEq;
 									oex.Expr = expr;
 									// set the backfield to value
 									expr[0] = new ExpressionVar() { Name = backField.Name, Real = backField };
@@ -579,7 +578,7 @@ namespace VelraVex
 						}
 
 						/// modifier of both the property and method are the same
-						k.Modifs = (ty.Lang == TargetLang.IL) ? (p.Modifs) : _getModifs(p.Modifs, modif);
+						k.Modifs = _getModifs(p.Modifs, modif);
 						if(isAbstractProp)
 							k.Modifs |= MemberModifier.Public;
 						else ++i;

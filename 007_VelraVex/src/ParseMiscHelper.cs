@@ -82,7 +82,7 @@ namespace VelraVex
                         if (str[j] == '\n' || str[j] == '\r')
                             break;
 
-                    var comm = new DocumentationComment() { Typ = DocumentationCommentType.Other, 
+                    var comm = new DocumentationComment() { Typ = DocumentationCommentType.PureComment, 
                         Text = str.Substring(i, j - i).Trim()
                         };
                     www.Add(comm);
@@ -117,7 +117,7 @@ namespace VelraVex
                     else
                     if (eqStr(str, i, "<returns>"))
                         {
-                        comm.Typ = DocumentationCommentType.Returns;
+                        comm.Typ = DocumentationCommentType.Return;
                         i += "<returns>".Length;
                         strEnd = "</returns>";
                         }
@@ -265,7 +265,7 @@ namespace VelraVex
                 {
                 if (li[i].Typ == CSharpTokenTyp.Error)
                     {
-                    ((own as StructNode).AddError(li[i].Val, li[i]));
+                    (own as StructNode).AddError(li[i].Val, li[i]);
                     return null;
                     }
                 }
@@ -344,7 +344,7 @@ namespace VelraVex
                     i++;
                     if (i >= li.Count || !li[i].IsToken('{'))
                         {
-                        ((own as StructNode).AddError("Bad namespace", i < li.Count ? li[i] : li[li.Count - 1]));
+                        (own as StructNode).AddError("Bad namespace", i < li.Count ? li[i] : li[li.Count - 1]);
                         return null;
                         }
                     i++;

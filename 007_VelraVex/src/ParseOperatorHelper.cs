@@ -263,7 +263,7 @@ namespace VelraVex
             }
 
             // Начинается как выражение ?
-            if (isName || li[i].Val == "this" || li[i].Val == "value" || li[i].Val == "base" || li[i].Oper == NOpers.Not || li[i].Oper == NOpers.BitNot || li[i].IsToken('('))
+            if (isName || li[i].Val == "this" || li[i].Val == "value" || li[i].Val == "base" || li[i].Oper == NOpers.PlusPlusBefore || li[i].Oper == NOpers.MinusMinusBefore || li[i].IsToken('('))
             {
                 var eo = new OperatorExpression(own);
                 _setLoc(eo, li[i]);
@@ -280,15 +280,15 @@ namespace VelraVex
                     return li2;
                 }
 
-                // Non-operator expressions get NOpers.Unknown so the following flag tests fail and
+                // Non-operator expressions get NOpers.Undefined so the following flag tests fail and
                 // parsing continues with the other statement kinds.
-                var exOp = (exp is ExpressionOper) ? (exp as ExpressionOper).Typ : NOpers.Unknown;
+                var exOp = (exp is ExpressionOper) ? (exp as ExpressionOper).Typ : NOpers.Undefined;
                 if (ti + 1 < li.Count && li[ti + 1].IsToken(";,)"))
                 {
                     // Only assignments, increments, decrements and the unary forms listed are
                     // accepted as standalone statements; any other expression falls through and
                     // ends as an error or a later match.
-                    if ((exOp & NOpers.ModificationThis) == NOpers.ModificationThis || exOp == NOpers.Not || exOp == NOpers.BitNot || exOp == NOpers.PostDecriment || exOp == NOpers.PostIncriment || exOp == NOpers.ModificationThis)
+                    if ((exOp & NOpers.OperatorEq) == NOpers.OperatorEq || exOp == NOpers.PlusPlusBefore || exOp == NOpers.MinusMinusBefore || exOp == NOpers.MinusMinusAfter || exOp == NOpers.PlusPlusAfter || exOp == NOpers.OperatorEq)
                     {
                         ExpressionOper exOper = exp as ExpressionOper;
                         if (exOper.OverlayOper != null)
@@ -387,7 +387,7 @@ namespace VelraVex
                 int tempPos;
                 _setLoc(oif, li[i]);
                 ti = i + 2;
-                // The start of the condition is kept so that the C++ and Python check can report
+                // The start of the condition is kept so that the Python check can report
                 // at the condition's position.
                 tempPos = ti;
                 oif.Condition = ParseExpressionHelper.Parse(li, ref ti, oif, null);
@@ -417,7 +417,7 @@ namespace VelraVex
                     oif.Else.Name = "Else";
                 }
                 li2.Add(oif);
-                if (own.Lang == TargetLang.CPP || own.Lang == TargetLang.Python)
+                if (own.Lang == TargetLang.Python)
                     oif.CheckLvalNullCorrect(li[tempPos]);
                 return li2;
             }
@@ -743,8 +743,8 @@ namespace VelraVex
                     return null;
                 }
 
-                // For C++ an assignment inside the do-while condition is reported as an error.
-                if (own.Lang == TargetLang.CPP)
+                // For Python an assignment inside the do-while condition is reported as an error.
+                if (own.Lang == TargetLang.Python)
                 {
                     List<ExpressionOper> lvalExpressions = new List<ExpressionOper>();
                     oWhile.Cond.GetLvalExpressions(lvalExpressions, oWhile);
@@ -834,9 +834,9 @@ namespace VelraVex
                         Expression e0 = ParseExpressionHelper.Parse(li, ref ti, swt, null);
                         i = ti;
                         var oper = e0 as ExpressionOper;
-                        // A single-argument GetVar wrapper is removed so that the checks below see
+                        // A single-argument Bracket wrapper is removed so that the checks below see
                         // the variable or member access inside it.
-                        if (oper != null && oper.Typ == NOpers.GetVar && oper.ArgsCount == 1)
+                        if (oper != null && oper.Typ == NOpers.Bracket && oper.ArgsCount == 1)
                             e0 = oper[0];
                         var varE = e0 as ExpressionVar;
                         bool corr = false;
@@ -985,7 +985,7 @@ namespace VelraVex
                                 var exO = (v as OperatorExpression).Expr as ExpressionOper;
                                 // An item that is not a declaration must be a plain assignment "x
                                 // = expr" of two arguments; the assigned target is kept as Var1.
-                                if (exO == null || exO.Typ != NOpers.ModificationThis || exO.ArgsCount != 2)
+                                if (exO == null || exO.Typ != NOpers.OperatorEq || exO.ArgsCount != 2)
                                 {
                                     own.AddError("Bad using expression", li[pi]);
                                     return null;
@@ -1062,9 +1062,9 @@ namespace VelraVex
                     return null;
                 }
                 oLock.Var = exLock;
-                // In C++ the lock target must be a field typed object; the field is marked so it
+                // In Python the lock target must be a field typed object; the field is marked so it
                 // can serve as a lock object.
-                if(own.Lang == TargetLang.CPP)
+                if(own.Lang == TargetLang.Python)
                 {
                     bool isObj = false;
                     // value type = object

@@ -57,7 +57,7 @@ namespace VelraVex
                     continue;
                 }
                 MemberModifier m = t.Modif;
-                if (m != MemberModifier.None)
+                if (m != MemberModifier.No)
                 {
                     cla.Modifs |= m;
                     firsti = j;
@@ -77,7 +77,7 @@ namespace VelraVex
                 List<DocumentationComment> comms = ParseMiscHelper.ParseDocComments(first.Comments);
                 if (comms != null)
                     cla.DocComments.AddRange(comms);
-                if (cla.Lang == TargetLang.AS3)
+                if (cla.Lang == TargetLang.Rust)
                     cla.TargetLangAttrs = ParseMiscHelper.ParseTargetLangAttrs(first.Comments, cla.Lang);
             }
 

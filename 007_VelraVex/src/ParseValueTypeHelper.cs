@@ -266,7 +266,7 @@ namespace VelraVex
                 }
 
             // nullable
-            if (li[i].IsToken('?') && li[i].Oper != NOpers.LineForErrors)
+            if (li[i].IsToken('?') && li[i].Oper != NOpers.QQ)
                 {
                 if (i0 > 0 && li[i0 - 1].Val == "is")
                     {
@@ -290,7 +290,7 @@ namespace VelraVex
 
 
             #region Generics
-            if (li[i].IsToken('<') && li[i].Oper != NOpers.CompareL)
+            if (li[i].IsToken('<') && li[i].Oper != NOpers.Lshift)
                 {
                 i0 = i;
                 i++;
@@ -351,7 +351,7 @@ namespace VelraVex
                 i++;
 
                 // nullable
-                if (i < li.Count && li[i].IsToken('?') && li[i].Oper != NOpers.LineForErrors)
+                if (i < li.Count && li[i].IsToken('?') && li[i].Oper != NOpers.QQ)
                     {
                     res.IsNullable = true;
                     i++;
@@ -394,7 +394,7 @@ namespace VelraVex
                 else if (str == "&static")
                     res.RustTyp = RustRefType.RefStatic;
                 else if (str == "*")
-                    res.RustTyp = RustRefType.Ptr;
+                    res.RustTyp = RustRefType.Val;
                 else if (str.StartsWith("=") && res.BaseName == "object")
                     res.RustObjectName = str.Substring(1).Trim();
                 }
@@ -424,7 +424,7 @@ namespace VelraVex
                     }
                 }
             // Pointer
-            if (i + 1 < li.Count && li[i + 1].Typ == CSharpTokenTyp.Delim && li[i + 1].Oper == NOpers.AmdPointer)
+            if (i + 1 < li.Count && li[i + 1].Typ == CSharpTokenTyp.Delim && li[i + 1].Oper == NOpers.Mult)
                 {
                 i++;
                 if (p != Param.Test && own != null)

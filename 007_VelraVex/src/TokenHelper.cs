@@ -27,9 +27,9 @@ namespace VelraVex
                 li.Add(res);
                 if (res.EndChar < res.BeginChar)
                     res.EndChar = res.BeginChar;
-                // An Unexpected token stays in the list but ends the scan, so no tokens after it
+                // An Error token stays in the list but ends the scan, so no tokens after it
                 // are produced.
-                if (res.Typ == CSharpTokenTyp.Unexpected) break;
+                if (res.Typ == CSharpTokenTyp.Error) break;
                 i = res.EndChar + 1;
             }
 
@@ -421,7 +421,7 @@ namespace VelraVex
                 li.Add(res);
                 if (res.EndChar < res.BeginChar)
                     res.EndChar = res.BeginChar;
-                if (res.Typ == CSharpTokenTyp.Unexpected)
+                if (res.Typ == CSharpTokenTyp.Error)
                     return -1;
                 i = res.EndChar + 1;
             }

@@ -40,9 +40,9 @@ public partial class DocumentationComment {
     if(cur is IMember && cur.OwnerType is IHasDocumentation && (cur.OwnerType as IHasDocumentation).SummaryComment == null) {
       return;
     }
-    // Actionscript shares the Java comment style. PHP and Rust get their own generators, and a
+    // JS shares the Java comment style. PHP and Rust get their own generators, and a
     // language not listed here gets no comments at all.
-    if(pars.Lang == TargetLang.Java || pars.Lang == TargetLang.Actionscript) {
+    if(pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS) {
       _generateJava(cmts, res, pars, cur);
       return;
     }

@@ -977,7 +977,7 @@ namespace VelraVex
                     byte[] bts = File.ReadAllBytes(kv.Value.FileName);
                     // Resources starting with the gzip signature 0x1f 0x8b and longer than 10
                     // bytes are written unpacked for PHP.
-                    if (this.Lang == TargetLang.Php && bts.Length > 10 && bts[0] == 0x1f && bts[1] == 0x8b)
+                    if (this.Lang == TargetLang.PHP && bts.Length > 10 && bts[0] == 0x1f && bts[1] == 0x8b)
                     {
                         bts = DeflateGzip(bts);
                     }
@@ -1068,7 +1068,7 @@ namespace VelraVex
             }
 
             int idxImports = res.Length;
-            gps = new GenParams(TargetLang.Php);
+            gps = new GenParams(TargetLang.PHP);
             gps.StdNsTargetName = stdNs;
             try
             {
@@ -1233,12 +1233,13 @@ namespace VelraVex
         string _genCSharpClass(PType ty, Solution sol, string stdNs)
         {
             StringBuilder res = new StringBuilder();
+            GenParams gps;
             if (sol != null && !string.IsNullOrEmpty(sol.FileComment))
             {
                 string comment = sol.FileComment.Replace("\r\n", "\n").Trim();
                 string[] comments = comment.Split('\n');
                 res.Append("/*");
-                GenParams gps = new GenParams(TargetLang.Cs);
+                gps = new GenParams(TargetLang.CSharp);
                 gps.Level = 0;
                 gps.StdNsTargetName = stdNs;
                 foreach (string s in comments)
@@ -1274,9 +1275,9 @@ namespace VelraVex
                 spc.Append(path[i]);
             }
             spc.Append("\r\n{");
-            GenParams gps2 = new GenParams(TargetLang.Cs);
+            GenParams gps2 = new GenParams(TargetLang.CSharp);
             gps2.StdNsTargetName = stdNs;
-            GenParams gps = gps2;
+            gps = gps2;
             try
             {
                 // The class body is generated one level deeper because it sits inside the
@@ -1651,7 +1652,7 @@ namespace VelraVex
         string _genJsClass(PType ty, Solution sol, string stdNs)
         {
             StringBuilder header = new StringBuilder();
-            GenParams gps = new GenParams(TargetLang.JavaScript);
+            GenParams gps = new GenParams(TargetLang.JS);
             gps.Level = 0;
             gps.StdNsTargetName = stdNs;
             gps.CurType = ty;
@@ -1815,12 +1816,13 @@ namespace VelraVex
         string _genJavaClass(PType ty, Solution sol, string stdNs)
         {
             StringBuilder res = new StringBuilder();
+            GenParams gps;
             if (sol != null && !string.IsNullOrEmpty(sol.FileComment))
             {
                 string comment = sol.FileComment.Replace("\r\n", "\n").Trim();
                 string[] comments = comment.Split('\n');
                 res.Append("/*");
-                GenParams gps = new GenParams(TargetLang.Java);
+                gps = new GenParams(TargetLang.Java);
                 gps.Level = 0;
                 gps.StdNsTargetName = stdNs;
                 foreach (string s in comments)
@@ -1859,7 +1861,7 @@ namespace VelraVex
             res.Append(";\r\n");
             GenParams gps2 = new GenParams(TargetLang.Java);
             gps2.StdNsTargetName = stdNs;
-            GenParams gps = gps2;
+            gps = gps2;
             try
             {
                 ty.Generate(res, gps);

@@ -5,8 +5,6 @@ using System.Xml;
 using System.IO;
 using UColl = System.Collections.ObjectModel;
 
-using VelraVex.Utility;
-
 namespace VelraVex
 {
   public class Project

@@ -24,22 +24,22 @@ namespace VelraVex
             }
         }
 
-        public Solution(TargetLang tag = TargetLang.CPP) 
+        public Solution(TargetLang tag = TargetLang.Java) 
             : base(null) 
         {
             Lang = tag;
 
             if (tag == TargetLang.PHP)
                 Conditions.Add("PHP");
-            else if (tag == TargetLang.PYTHON)
+            else if (tag == TargetLang.Python)
                 Conditions.Add("PYTHON");
             else if (tag == TargetLang.JS)
                 Conditions.Add("JS");
-            else if (tag == TargetLang.JAVA)
+            else if (tag == TargetLang.Java)
                 Conditions.Add("JAVA");
-            else if (tag == TargetLang.RUST)
+            else if (tag == TargetLang.Rust)
                 Conditions.Add("RUST");
-            else if (tag == TargetLang.CSHARP)
+            else if (tag == TargetLang.CSharp)
                 Conditions.Add("CSHARP");
 
             Conditions.Add("RELEASE");
@@ -370,7 +370,7 @@ namespace VelraVex
                     {
 #if DEBUG
                         foreach (UMemberMethod s in stack)
-                            Console.WriteLine("{0}-{3} exc:{1} use:{2}", s.Name, s.AllThrowedExceptions.Count, s.CalledMethods.Count,s.Parent.Name);
+                            Console.WriteLine("{0}-{3} exc:{1} use:{2}", s.Name, s.AllThrowedExceptions.Count, s.CalledMethods.Count,s.Owner.Name);
                         Console.WriteLine();
 #endif
 
@@ -620,7 +620,7 @@ namespace VelraVex
                                     if (!resxs.ContainsKey(v.Key))
                                         resxs.Add(v.Key, v.Value);
                                 
-                                if(resxs.Count > 0 && Lang == TargetLang.PYTHON)
+                                if(resxs.Count > 0 && Lang == TargetLang.Python)
                                 {
                                     string msg = string.Format("Resources '.resx' not supported in Python, use 'embedded resources'");
                                     AddWarning(msg, new MFilePos() { File = fle });
@@ -706,7 +706,7 @@ namespace VelraVex
                         if ((ty = nspacsf.FindResourceType(p)) != null)
                             break;
                     Namespace oNs = null;
-                    if (ty == null && nspaces.Count > 0 && Lang != TargetLang.CSHARP)
+                    if (ty == null && nspaces.Count > 0 && Lang != TargetLang.CSharp)
                     {
                         if (mainPrgFle == null)
                             mainPrgFle = nspaces[0];
@@ -779,7 +779,7 @@ namespace VelraVex
                 if (Breaked) break;
             }
 
-            if (Lang == TargetLang.JAVA)
+            if (Lang == TargetLang.Java)
                 _processExceptions();
 
             foreach (Namespace nspc in Namesps)
@@ -794,7 +794,7 @@ namespace VelraVex
                 }
                 catch (Exception ex) { AddError(string.Format("FATAL ERROR in Namespace '{0}' [SetTargetNames]: {1}", nspc.Name ?? "?", ex.ToString())); }
 
-            if (Lang != TargetLang.JAVA)
+            if (Lang != TargetLang.Java)
             {
                 _processClassNames();
                 _processImports();
@@ -839,7 +839,7 @@ namespace VelraVex
 
         private string _correctPackageName(string name)
         {
-            if (Lang == TargetLang.CSHARP) return name;
+            if (Lang == TargetLang.CSharp) return name;
 
             if (PackagePrefs.ContainsKey(name))
                 return PackagePrefs[name];
@@ -908,7 +908,7 @@ namespace VelraVex
             PySetupKeys.Clear();
             Sources.Clear();
 
-            Lang = TargetLang.JAVA;
+            Lang = TargetLang.Java;
             foreach (XmlNode n in xd.DocumentElement.ChildNodes)
             {
                 if (n.LocalName == "packagepref" && n.Attributes != null)
@@ -949,17 +949,17 @@ namespace VelraVex
                 }
                 else if (n.LocalName == "lang")
                 {
-                    Lang = TargetLang.JAVA;
+                    Lang = TargetLang.Java;
                     if (n.InnerText == "Python")
-                        Lang = TargetLang.PYTHON;
+                        Lang = TargetLang.Python;
                     else if (n.InnerText == "PHP")
                         Lang = TargetLang.PHP;
                     else if (n.InnerText == "JS")
                         Lang = TargetLang.JS;
                     else if (n.InnerText == "Rust")
-                        Lang = TargetLang.RUST;
+                        Lang = TargetLang.Rust;
                     else if (n.InnerText == "CSharp")
-                        Lang = TargetLang.CSHARP;
+                        Lang = TargetLang.CSharp;
                 }
                 else if (n.LocalName == "condition")
                 {
@@ -1170,7 +1170,7 @@ namespace VelraVex
 
             List<string> files = new List<string>();
 
-            if (Lang == TargetLang.PYTHON)
+            if (Lang == TargetLang.Python)
             {
                 string rootPack = _correctPackageName("velravex");
                 Global.Linker.SaveAllPy(rpath, files, rootPack);
@@ -1340,7 +1340,7 @@ namespace VelraVex
                     Namespace.SaveFile(pth, sb.ToString(), true);
                 }
             }
-            else if (Lang == TargetLang.RUST)
+            else if (Lang == TargetLang.Rust)
             {
                 string rootPack = _correctPackageName("velravex");
                 Global.Linker.SaveAllRust(rpath, files, rootPack);
@@ -1373,7 +1373,7 @@ namespace VelraVex
                 if (mainPrg != null)
                 {
                     sb.Length = 0;
-                    GenParams gp = new GenParams(TargetLang.RUST);
+                    GenParams gp = new GenParams(TargetLang.Rust);
                     string pth2 = Path.Combine(TargetPath, "bin");
                     if (!Directory.Exists(pth2))
                         Directory.CreateDirectory(pth2);
@@ -1411,7 +1411,7 @@ namespace VelraVex
                     Namespace.SaveFile(pth, sb.ToString(), OutBom);
                 }
             }
-            else if (Lang == TargetLang.CSHARP)
+            else if (Lang == TargetLang.CSharp)
             {
                 m_ProcessedClasses = 0;
                 foreach (Namespace n in Namesps)
@@ -1606,7 +1606,7 @@ namespace VelraVex
                     if (name2[0] == '.' || dir.Contains("\\.") || dir.Contains("/.") || dir.Contains("\\bin\\Debug") || dir.Contains("\\bin\\Release"))
                         continue;
 
-                    if (dir.EndsWith("\\setup", StringComparison.OrdinalIgnoreCase) && Lang == TargetLang.JAVA)
+                    if (dir.EndsWith("\\setup", StringComparison.OrdinalIgnoreCase) && Lang == TargetLang.Java)
                         continue;
 
                     if (Lang == TargetLang.JS)

@@ -25,7 +25,7 @@ namespace VelraVex
 		/// </summary>
 		public static SysType ParseClass(string txt, string fname) {
 			var toks = Token.Parse(txt);
-			SysType st = new SysType { Typ = TypeKind.None };
+			SysType st = new SysType { Typ = TypeKind.Undefined };
 			int i = 0;
 			try {
 				_parseClass(st, toks, ref i, null);
@@ -120,7 +120,7 @@ namespace VelraVex
 					st.RedirectToType = _parseType(toks, ref i);
 					_corrValType(st.RedirectToType, own ?? st, null);
 				} else if(curtk.Typ == TokenType.Word) {
-					if(st.Typ == TypeKind.None)
+					if(st.Typ == TypeKind.Undefined)
 						throw new ParseException(String.Format("Bad item '{0}'", curtk.Value), curtk.Pos);
 					if(isBaseTypesState) {
 						var vt = _parseType(toks, ref i);
@@ -211,7 +211,7 @@ namespace VelraVex
 							val = _parseImport(toks, ref i);
 						}
 					}
-					curTarg = st.AddTarget(TargetLang.JavaScript, val, null);
+					curTarg = st.AddTarget(TargetLang.JS, val, null);
 					curTarg.IsServiceClass = isServ;
 					if(isImport) {
 						curTarg.Lib = val;
@@ -239,8 +239,8 @@ namespace VelraVex
 					curTarg.IsServiceClass = isServ;
 				} else if(curtk.Value == "rust" || curtk.Value == "rustref" || curtk.Value == "rustprim") {
 					var lng = curtk.Value == "rust" ? TargetLang.Rust
-							: curtk.Value == "rustprim" ? TargetLang.RustPrimitive
-							: TargetLang.RustRef;
+							: curtk.Value == "rustprim" ? TargetLang.Rustprim
+							: TargetLang.Rustref;
 					i++;
 					string val = null;
 					bool isServ = false;
@@ -275,7 +275,7 @@ namespace VelraVex
 			}
 			
 			// The position is 0 because the error belongs to the whole header, not to one token.
-			if(st.Typ == TypeKind.None || st.Name == null)
+			if(st.Typ == TypeKind.Undefined || st.Name == null)
 				throw new ParseException(String.Format("Bad class definition"), 0);
 			
 			// A standalone "static" applies only to the next member and is reset after it.
@@ -385,7 +385,7 @@ namespace VelraVex
 		/// by "(".
 		/// </summary>
 		private static bool _isRealKeyword(List<Token> toks, int i) {
-			bool ret = toks[i].Typ == TokenType.None && toks[i].IsWhitespaceBefore;
+			bool ret = toks[i].Typ == TokenType.Keyword && toks[i].IsWhitespaceBefore;
 			if(ret && i != toks.Count - 1 && !toks[i+1].IsWhitespaceBefore) {
 				ret = toks[i+1].Value == "(" && toks[i].Value == ".ctor";
 			}
@@ -414,14 +414,14 @@ namespace VelraVex
 				// '*' sets how the result is referenced in Rust.
 				if(i + 2 < toks.Count && toks[i + 1].Value.StartsWith("return")) {
 					if(toks[i + 2].Value == "&") {
-						hcc.RefTyp = RustRefType.Reference;
+						hcc.RefTyp = RustRefType.Ref;
 						i += 2;
 						if(i + 1 < toks.Count && toks[i + 1].Value == "mut") {
 							i++;
-							hcc.RefTyp = RustRefType.MutRef;
+							hcc.RefTyp = RustRefType.RefMut;
 						}
 					} else if(toks[i + 2].Value == "*") {
-						hcc.RefTyp = RustRefType.Deref;
+						hcc.RefTyp = RustRefType.Val;
 						i += 2;
 					}
 				}
@@ -441,7 +441,7 @@ namespace VelraVex
 				// Inside template text, "import A [B]" sets the libraries and is not added to the
 				// text.
 				if(t.Value == "import" && i + 1 < toks.Count) {
-					if(toks[i + 1].Typ == TokenType.Word || toks[i + 1].Typ == TokenType.None) {
+					if(toks[i + 1].Typ == TokenType.Word || toks[i + 1].Typ == TokenType.Keyword) {
 						code = toks[i + 1].Value;
 						i++;
 						if(i + 1 < toks.Count && toks[i + 1].Typ == TokenType.Word) {
@@ -516,7 +516,7 @@ namespace VelraVex
 			_corrValType(m.ValTyp, own, null);
 			while(i < toks.Count) {
 				var lng = toks[i].GetLang();
-				if(lng == TargetLang.None)
+				if(lng == TargetLang.Undefined)
 					break;
 				i++;
 				var target = _parseTemplTarget(toks, ref i, (TargetLang)lng, m, true);
@@ -559,17 +559,17 @@ namespace VelraVex
 			// ignored for it.
 			if(prev != null && prev.Name == m.Name)
 				m = prev;
-			var modMode = ModifyMode.Reference;
+			var modMode = ModifyMode.NotModif;
 			// Without "modify", a property accessor is marked as only referencing the instance.
 			if(i < toks.Count && toks[i].Value == "modify") {
-				modMode = ModifyMode.Modify;
+				modMode = ModifyMode.Modif;
 				i++;
 			}
 			var tle = new List<ValType>();
 			if(toks[i].Value == "throws") {
 				i++;
 				while(i < toks.Count) {
-					if(toks[i].Typ == TokenType.None)
+					if(toks[i].Typ == TokenType.Keyword)
 						break;
 					if(toks[i].Typ == TokenType.Word)
 						tle.Add(new ValType(toks[i].Value));
@@ -580,7 +580,7 @@ namespace VelraVex
 			// to it. Collected "throws" types go to the first accessor only.
 			while(i < toks.Count) {
 				var lng = toks[i].GetLang();
-				if(lng == TargetLang.None)
+				if(lng == TargetLang.Undefined)
 					break;
 				i++;
 				var mt = (isSet ? m.SetMethod : m.GetMethod) as SysMethod;
@@ -604,7 +604,7 @@ namespace VelraVex
 					tle.Clear();
 				}
 				var target = _parseTemplTarget(toks, ref i, (TargetLang)lng, mt, false);
-				mt.AddTarget(target, TargetLang.None);
+				mt.AddTarget(target, TargetLang.Undefined);
 				i++;
 			}
 			i--;
@@ -679,7 +679,7 @@ namespace VelraVex
 			if(toks[i].Value == "throws") {
 				i++;
 				while(i < toks.Count) {
-					if(toks[i].Typ == TokenType.None)
+					if(toks[i].Typ == TokenType.Keyword)
 						break;
 					if(toks[i].Typ == TokenType.Word)
 						tle.Add(new ValType(toks[i].Value));
@@ -688,14 +688,14 @@ namespace VelraVex
 			}
 			while(i < toks.Count) {
 				var lng = toks[i].GetLang();
-				if(lng == TargetLang.None)
+				if(lng == TargetLang.Undefined)
 					break;
 				i++;
 				var mt = (isSet ? idx.SetMethod : idx.GetMethod) as SysMethod;
 				if(mt == null) {
 					mt = new SysMethod(own);
 					if(isSet)
-						mt.ModifyInstance = ModifyMode.Modify;
+						mt.ModifyInstance = ModifyMode.Modif;
 					mt.ValTyp = idx.ValTyp;
 					foreach(var param in idx.Params)
 						mt.AddParameter(new SysMethodParameter { ValTyp = param.ValTyp });
@@ -722,14 +722,14 @@ namespace VelraVex
 				}
 				var oldi = i;
 				var target = _parseTemplTarget(toks, ref i, (TargetLang)lng, mt, false);
-				mt.AddTarget(target, TargetLang.None);
+				mt.AddTarget(target, TargetLang.Undefined);
 				// For Rust template targets, the same tokens are parsed a second time from the
 				// saved position, with ".get" replaced by ".get_mut", to fill the mutable getter.
 				if(lng == TargetLang.Rust && !isSet && idx.GetMutMethod != null && target is SysTemplateTarget) {
 					i = oldi;
 					var targetMut = _parseTemplTarget(toks, ref i, (TargetLang)lng, mt, false) as SysTemplateTarget;
 					targetMut.Replace(".get", ".get_mut");
-					(idx.GetMutMethod as SysMethod).AddTarget(targetMut, TargetLang.None);
+					(idx.GetMutMethod as SysMethod).AddTarget(targetMut, TargetLang.Undefined);
 				}
 				i++;
 			}
@@ -826,18 +826,18 @@ namespace VelraVex
 				// "changelength" also implies "modify". Both may appear, in that order.
 				if(toks[i].Value == "changelength") {
 					m.ChangeListLength = true;
-					m.ModifyInstance = ModifyMode.Modify;
+					m.ModifyInstance = ModifyMode.Modif;
 					i++;
 				}
 				if(i < toks.Count && toks[i].Value == "modify") {
-					m.ModifyInstance = ModifyMode.Modify;
+					m.ModifyInstance = ModifyMode.Modif;
 					i++;
 				}
 			}
 			if(i < toks.Count && toks[i].Value == "throws") {
 				i++;
 				while(i < toks.Count) {
-					if(toks[i].Typ == TokenType.None)
+					if(toks[i].Typ == TokenType.Keyword)
 						break;
 					if(toks[i].Typ == TokenType.Word)
 						m.ThrowedExceptions.Add(new ValType(toks[i].Value));
@@ -846,11 +846,11 @@ namespace VelraVex
 			}
 			while(i < toks.Count) {
 			  var lng = toks[i].GetLang();
-			  if(lng == TargetLang.None)
+			  if(lng == TargetLang.Undefined)
 				break;
 			  i++;
 			  var target = _parseTemplTarget(toks, ref i, (TargetLang)lng, m, true);
-			  m.AddTarget(target, TargetLang.None);
+			  m.AddTarget(target, TargetLang.Undefined);
 			  i++;
 			}
 			i--;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using VelraVex.Syst.Cs;
-
 namespace VelraVex
 {
     /// <summary>

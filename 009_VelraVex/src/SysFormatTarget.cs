@@ -82,7 +82,7 @@ namespace VelraVex
 		{
 			if (Lang == TargetLang.Python) _generateCallPython(res, pars, lval, args, gens);
 			else if (Lang == TargetLang.Rust) _generateCallRust(res, pars, lval, args, gens);
-			else if (Lang == TargetLang.Java || Lang == TargetLang.JavaScript || Lang == TargetLang.Cs || Lang == TargetLang.Rust) _generateCallJava(res, pars, lval, args, gens);
+			else if (Lang == TargetLang.Java || Lang == TargetLang.JS || Lang == TargetLang.PHP || Lang == TargetLang.Rust) _generateCallJava(res, pars, lval, args, gens);
 			else res.Append(" FORMAT NOT SUPPORTED ");
 		}
 		
@@ -126,7 +126,7 @@ namespace VelraVex
 							return;
 						}
 					}
-					ExpressionTotype.GenerateWithConversion(args[0], new ValType("string") { RustTyp = RustRefType.Value }, res, pars);
+					ExpressionTotype.GenerateWithConversion(args[0], new ValType("string") { RustTyp = RustRefType.Val }, res, pars);
 				}
 				else
 				{
@@ -150,7 +150,7 @@ namespace VelraVex
 							// Set before each argument so it is emitted as a reference, and
 							// cleared once all are written so later code is unaffected.
 							pars.OutRustRef = true;
-							ExpressionTotype.GenerateWithConversion(args[i], new ValType("string") { RustTyp = RustRefType.Value }, res, pars);
+							ExpressionTotype.GenerateWithConversion(args[i], new ValType("string") { RustTyp = RustRefType.Val }, res, pars);
 						}
 					}
 					else
@@ -161,7 +161,7 @@ namespace VelraVex
 						{
 							if (i > 0) res.Append(", ");
 							pars.OutRustRef = true;
-							ExpressionTotype.GenerateWithConversion(args[i], new ValType("string") { RustTyp = RustRefType.Value }, res, pars);
+							ExpressionTotype.GenerateWithConversion(args[i], new ValType("string") { RustTyp = RustRefType.Val }, res, pars);
 						}
 					}
 					pars.OutRustRef = false;
@@ -279,7 +279,7 @@ namespace VelraVex
 					}
 				}
 				
-				if (pars.Lang == TargetLang.JavaScript)
+				if (pars.Lang == TargetLang.JS)
 				{
 					if ((Owner.Name == "Write" || Owner.Name == "WriteLine") )
 					{
@@ -330,14 +330,14 @@ namespace VelraVex
 			bool isString = false;
 			if (TargetName != "string")
 			{
-				if (pars.Lang == TargetLang.Java || ((pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.Cs) && string.Compare(TargetName, "Append", true) == 0) )
+				if (pars.Lang == TargetLang.Java || ((pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP) && string.Compare(TargetName, "Append", true) == 0) )
 					res.AppendFormat("{0}(", TargetName);
 				else
 				{
 					lval.Rollback(res);
 					if (Lang == TargetLang.Rust && Owner.Name == "Write") res.Append("print!(");
 					else if (Lang == TargetLang.Rust && Owner.Name == "WriteLine") res.Append("println!(");
-					else if (Owner.Name == "Write" || Owner.Name == "WriteLine") res.Append(Lang == TargetLang.Cs ? "print(" : "process.stdout.write(");
+					else if (Owner.Name == "Write" || Owner.Name == "WriteLine") res.Append(Lang == TargetLang.PHP ? "print(" : "process.stdout.write(");
 					else res.Append("????? ");
 				}
 			}
@@ -368,9 +368,9 @@ namespace VelraVex
 						if (! isFirst)
 						{
 							if (AppendsRegime)
-								res.AppendFormat("){0}{1}(", (Lang == TargetLang.Cs ? "->" : "."), TargetName);
+								res.AppendFormat("){0}{1}(", (Lang == TargetLang.PHP ? "->" : "."), TargetName);
 							else
-								res.Append(Lang == TargetLang.Cs ? "." : " + ");
+								res.Append(Lang == TargetLang.PHP ? "." : " + ");
 						}
 						else isFirst = false;
 						res.Append('"');
@@ -412,9 +412,9 @@ namespace VelraVex
 				if (! isFirst)
 				{
 					if (AppendsRegime)
-						res.AppendFormat("){0}{1}(", (Lang == TargetLang.Cs ? "->" : "."), TargetName);
+						res.AppendFormat("){0}{1}(", (Lang == TargetLang.PHP ? "->" : "."), TargetName);
 					else
-						res.Append(Lang == TargetLang.Cs ? "." : " + ");
+						res.Append(Lang == TargetLang.PHP ? "." : " + ");
 				}
 				else isFirst = false;
 				
@@ -464,9 +464,9 @@ namespace VelraVex
 
 			if (TargetName != "string")
 			{				
-				if (Lang == TargetLang.Cs && Owner.Name == "WriteLine")
+				if (Lang == TargetLang.PHP && Owner.Name == "WriteLine")
 					res.Append(".\"\\r\\n\"");
-				if (Lang == TargetLang.JavaScript && Owner.Name == "WriteLine")
+				if (Lang == TargetLang.JS && Owner.Name == "WriteLine")
 					res.Append(" + \"\\r\\n\"");
 
 				res.Append(")");

@@ -18,7 +18,7 @@ namespace VelraVex
 			SysCSharpTargetMethod t=new SysCSharpTargetMethod(this);
 			Targets.Add(TargetLang.CSharp,t);
 		}
-		private ModifyMode m_ModifyInstance=ModifyMode.Read;
+		private ModifyMode m_ModifyInstance=ModifyMode.NotModif;
 		public bool ChangeListLength{get;set;}
 		public ModifyMode ModifyInstance
 		{
@@ -145,9 +145,9 @@ namespace VelraVex
 		/// With Any, the language is taken from the target itself; a later target for the same
 		/// language replaces the earlier one.
 		/// </summary>
-		public void AddTarget(ITargetMethod target, TargetLang lang=TargetLang.Any)
+		public void AddTarget(ITargetMethod target, TargetLang lang=TargetLang.Undefined)
 		{
-			if(lang==TargetLang.Any)
+			if(lang==TargetLang.Undefined)
 			{
 				if(target is SysHardcodeTarget) lang=(target as SysHardcodeTarget).Lang;
 				else if(target is SysTemplateTarget) lang=(target as SysTemplateTarget).Lang;

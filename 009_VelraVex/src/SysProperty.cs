@@ -67,12 +67,12 @@ namespace VelraVex
 		}
 		
 		/// <summary>
-		/// Only C++ can reference a system property by its bare name; every other target gets an
+		/// Only C# can reference a system property by its bare name; every other target gets an
 		/// inline error marker in the output.
 		/// </summary>
 		public void GenerateRef(StringBuilder res, GenParams pars, IExpression lval)
 		{
-			if (pars.Lang == TargetLang.Cpp)
+			if (pars.Lang == TargetLang.CSharp)
 			{
 				res.Append(Name);
 				return;

@@ -1,4 +1,3 @@
-using VelraVex.Expression;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -87,7 +86,7 @@ namespace VelraVex
 						Items.Add(new TypeItem(ownTypName, Lib, isOwnerService));
 						// PHP writes static access with "::" and instance access with "->". The
 						// other languages use ".".
-						Items.Add(new TextItem(Lang == TargetLang.Php ? "::" : "."));
+						Items.Add(new TextItem(Lang == TargetLang.PHP ? "::" : "."));
 						Items.Add(new TextItem(MethodName) { IsMethodName = true });
 						Items.Add(new TextItem("("));
 					}
@@ -98,7 +97,7 @@ namespace VelraVex
 						if (MethodName.Length > 0 && MethodName != ".ctor")
 						{
 							Items.Add(new LeftItem());
-							Items.Add(new TextItem(Lang == TargetLang.Php ? "->" : "."));
+							Items.Add(new TextItem(Lang == TargetLang.PHP ? "->" : "."));
 							Items.Add(new TextItem(MethodName) { IsMethodName = true });
 							Items.Add(new TextItem("("));
 						}
@@ -125,13 +124,13 @@ namespace VelraVex
 						if (ownTypName == null && !ignoreOwnType)
 							throw new Exception("Type name not defined");
 						Items.Add(new TypeItem(ownTypName, Lib, isOwnerService));
-						Items.Add(new TextItem(Lang == TargetLang.Php ? "::" : "."));
+						Items.Add(new TextItem(Lang == TargetLang.PHP ? "::" : "."));
 						Items.Add(new TextItem(MethodName) { IsMethodName = true });
 					}
 					else
 					{
 						Items.Add(new LeftItem());
-						Items.Add(new TextItem(Lang == TargetLang.Php ? "->" : "."));
+						Items.Add(new TextItem(Lang == TargetLang.PHP ? "->" : "."));
 						Items.Add(new TextItem(MethodName) { IsMethodName = true });
 					}
 				}
@@ -144,10 +143,10 @@ namespace VelraVex
 				// The suffixes "return&" and "return*" are both 7 characters long. They are cut
 				// off the template and set the reference kind of the result.
 				if (txt.EndsWith("return&")) {
-					RefTyp = RustRefType.Borrow; txt = txt.Substring(0, txt.Length - 7).Trim();
+					RefTyp = RustRefType.Ref; txt = txt.Substring(0, txt.Length - 7).Trim();
 				}
 				else if (txt.EndsWith("return*")) {
-					RefTyp = RustRefType.Pointer; txt = txt.Substring(0, txt.Length - 7).Trim();
+					RefTyp = RustRefType.Val; txt = txt.Substring(0, txt.Length - 7).Trim();
 				}
 
 				// Placeholders are {*} for the owner type, {!} for the left value (optionally
@@ -189,14 +188,14 @@ namespace VelraVex
 						Items.Add(top);
 						ind++;
 						if (ind < txt.Length && txt[ind] == '*') {
-							top.RustTyp = RustRefType.Pointer;
+							top.RustTyp = RustRefType.Val;
 							ind++;
 						}
 						if (ind < txt.Length && txt[ind] == '&') {
-							top.RustTyp = RustRefType.Borrow;
+							top.RustTyp = RustRefType.Ref;
 							ind++;
 							if (ind + 3 < txt.Length && txt[ind] == 'm' && txt[ind+1] == 'u' && txt[ind+2] == 't') {
-								top.RustTyp = RustRefType.MutBorrow;
+								top.RustTyp = RustRefType.RefMut;
 								ind += 3;
 							}
 						}
@@ -210,14 +209,14 @@ namespace VelraVex
 						Items.Add(ai);
 						ind++;
 						if (ind < txt.Length && txt[ind] == '*') {
-							ai.RustTyp = RustRefType.Pointer;
+							ai.RustTyp = RustRefType.Val;
 							ind++;
 						}
 						if (ind < txt.Length && txt[ind] == '&') {
-							ai.RustTyp = RustRefType.Borrow;
+							ai.RustTyp = RustRefType.Ref;
 							ind++;
 							if (ind + 3 < txt.Length && txt[ind] == 'm' && txt[ind+1] == 'u' && txt[ind+2] == 't') {
-								ai.RustTyp = RustRefType.MutBorrow;
+								ai.RustTyp = RustRefType.RefMut;
 								ind += 3;
 							}
 						}
@@ -285,7 +284,7 @@ namespace VelraVex
 						int iut = item.Text.IndexOf("Utils.");
 						// 6 is the length of "Utils." and 7 is the length of "Utils::".
 						int ul = 6;
-						if (iut < 0 && Lang == TargetLang.Php && (iut = item.Text.IndexOf("Utils::")) >= 0)
+						if (iut < 0 && Lang == TargetLang.PHP && (iut = item.Text.IndexOf("Utils::")) >= 0)
 							ul = 7;
 						if (iut >= 0)
 						{
@@ -359,7 +358,7 @@ namespace VelraVex
 
 		public class Item
 		{
-			public RustRefType RustTyp = RustRefType.None;
+			public RustRefType RustTyp = RustRefType.Default;
 			public virtual void Generate(StringBuilder res, GenParams pars, IExpression lval, List<IExpression> args, List<GenericArgument> gens) {}
 			public virtual void GetHtml(StringBuilder res) { }
 		}
@@ -413,9 +412,9 @@ namespace VelraVex
 				StringBuilder res = new StringBuilder();
 				res.Append('{');
 				res.Append(ArgNum);
-				if (RustTyp == RustRefType.Borrow)
+				if (RustTyp == RustRefType.Ref)
 					res.Append("&");
-				else if (RustTyp == RustRefType.Pointer)
+				else if (RustTyp == RustRefType.Val)
 					res.Append("*");
 				if (Default != null)
 					res.AppendFormat("={0}", Default);
@@ -426,9 +425,9 @@ namespace VelraVex
 			{
 				res.Append('{');
 				res.Append(ArgNum);
-				if (RustTyp == RustRefType.Borrow)
+				if (RustTyp == RustRefType.Ref)
 					res.Append("&");
-				else if (RustTyp == RustRefType.Pointer)
+				else if (RustTyp == RustRefType.Val)
 					res.Append("*");
 				if (Default != null)
 					res.AppendFormat("={0}", Default);
@@ -444,7 +443,7 @@ namespace VelraVex
 				{
 					// NoRustClone is set only for plain arguments without a reference kind, and
 					// only while this argument is being written.
-					if (!IsFuncParam && RustTyp == RustRefType.None)
+					if (!IsFuncParam && RustTyp == RustRefType.Default)
 						pars.NoRustClone = true;
 					if (pars.Lang == TargetLang.Rust)
 					{
@@ -453,7 +452,7 @@ namespace VelraVex
 						ValType ttype = new ValType(((IHasValueType) args[ArgNum]).ValTyp); ttype.RustTyp = RustTyp;
 						
 						ExpressionTotype.GenerateWithConversion(texpr, ttype, sb, pars);
-						if (RustTyp == RustRefType.Borrow || RustTyp == RustRefType.MutBorrow) {
+						if (RustTyp == RustRefType.Ref || RustTyp == RustRefType.RefMut) {
 							// A borrowed primitive value gets a leading & unless the conversion
 							// already produced one.
 							if (((IHasValueType) args[ArgNum]).ValTyp.IsPrimitive && sb[0] != '&')
@@ -512,7 +511,7 @@ namespace VelraVex
 					// In Java the Utils class is qualified with the standard namespace name.
 					res.AppendFormat("{0}.Utils.", pars.StdNsTargetName);
 				}
-				else if (pars.Lang == TargetLang.Php) {
+				else if (pars.Lang == TargetLang.PHP) {
 					res.AppendFormat("Utils::");
 				}
 				else {
@@ -524,9 +523,9 @@ namespace VelraVex
 		{
 			public override string ToString()
 			{
-				if (RustTyp == RustRefType.Borrow)
+				if (RustTyp == RustRefType.Ref)
 					return "{!&}";
-				else if (RustTyp == RustRefType.Pointer)
+				else if (RustTyp == RustRefType.Val)
 					return "{!*}";
 				return "{!}";
 			}
@@ -653,9 +652,9 @@ namespace VelraVex
 				// When the template starts with {!}, the left value already in res is reused. Its
 				// trailing "." or "->" is dropped because the template supplies its own separator,
 				// and itemsFrom skips the LeftItem.
-				if (res.Length > 0 && res[res.Length-1] == '.' && pars.Lang != TargetLang.Php)
+				if (res.Length > 0 && res[res.Length-1] == '.' && pars.Lang != TargetLang.PHP)
 					res.Length -= 1;
-				else if (res.Length > 1 && res[res.Length-1] == '>' && res[res.Length-2] == '-' && pars.Lang == TargetLang.Php)
+				else if (res.Length > 1 && res[res.Length-1] == '>' && res[res.Length-2] == '-' && pars.Lang == TargetLang.PHP)
 					res.Length -= 2;
 				itemsFrom = 1;
 			}
@@ -665,7 +664,7 @@ namespace VelraVex
 				// the argument list. PHP appends "__construct(...)".
 				if (lval != null && lval.ToString() == "base")
 				{
-					if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JavaScript)
+					if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS)
 					{
 						res.Length -= 1;
 						res.Append("(");
@@ -678,7 +677,7 @@ namespace VelraVex
 						res.Append(")");
 						return;
 					}
-					else if (pars.Lang == TargetLang.Php)
+					else if (pars.Lang == TargetLang.PHP)
 					{
 						res.Append("__construct(");
 						for (int ai = 0; ai < args.Count; ai++)

@@ -320,17 +320,17 @@ namespace VelraVex
         public void GenerateRefFromValType(ValType vt, StringBuilder res, GenParams pars)
         {
             SysTypeTarget target = null;
-            // For Rust, generics holding primitives or references use the RustPrim or RustRef
+            // For Rust, generics holding primitives or references use the Rustprim or Rustref
             // mapping; when that mapping is missing the plain Rust one is used below.
             if (pars.Lang==TargetLang.Rust && vt != null)
             {
                 if (vt.HasGenWithPrim)
                 {
-                    target = this.GetTarget(TargetLang.RustPrim);
+                    target = this.GetTarget(TargetLang.Rustprim);
                 }
                 else if (vt.HasGenWithRef)
                 {
-                    target = this.GetTarget(TargetLang.RustRef);
+                    target = this.GetTarget(TargetLang.Rustref);
                 }
             }
             if (pars.Lang == TargetLang.CSharp)

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using VelraVex.Expr;
 using VelraVex.Hardcode;
-
-using VelraVex.Syst.Cs;
 
 namespace VelraVex
 {
@@ -84,7 +81,7 @@ namespace VelraVex
                     m.AddParameter(new SysMethodParameter() { IsAny = true });
                 }
 
-                (RefOutArgClassWrapperJS = r = new SysType() { Name = "RefOutArgWrapper" }).AddTarget(TargetLang.Javascript, "RefOutArgWrapper").IsServiceClass = true;
+                (RefOutArgClassWrapperJS = r = new SysType() { Name = "RefOutArgWrapper" }).AddTarget(TargetLang.JS, "RefOutArgWrapper").IsServiceClass = true;
                 {
                     var mems1 = RefOutArgClassWrapperJS.Members;
                     SysMethod m;
@@ -244,7 +241,7 @@ namespace VelraVex
             if (lang == TargetLang.Python) {
                 return new ValType(RefOutArgClassWrapperPy);
             }
-            if (lang == TargetLang.Javascript) {
+            if (lang == TargetLang.JS) {
                 return new ValType(RefOutArgClassWrapperJS);
             }
             if(lang == TargetLang.Java) {
@@ -391,7 +388,7 @@ namespace VelraVex
         public static void OutHtmlInfo(StringBuilder res)
         {
             List<TargetLang> targets = new List<TargetLang> { 
-                TargetLang.Java, TargetLang.Python, TargetLang.Php, TargetLang.Javascript, TargetLang.Rust
+                TargetLang.Java, TargetLang.Python, TargetLang.PHP, TargetLang.JS, TargetLang.Rust
             };
             OutHtmlHelper.Out(res, m_Types, targets);
         }

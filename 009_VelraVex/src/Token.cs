@@ -30,8 +30,8 @@ namespace VelraVex
             if (Value == "php") return TargetLang.PHP;
             if (Value == "js") return TargetLang.JS;
             if (Value == "rust") return TargetLang.Rust;
-            if (Value == "rustref") return TargetLang.RustRef;
-            if (Value == "rustprim") return TargetLang.RustPrim;
+            if (Value == "rustref") return TargetLang.Rustref;
+            if (Value == "rustprim") return TargetLang.Rustprim;
             return TargetLang.Undefined;
         }
 

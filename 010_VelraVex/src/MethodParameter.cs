@@ -1,6 +1,6 @@
 namespace VelraVex
 {
-    public class MethodParameter : IMethodParameter
+    public class MethodParameter : IMethodParameter, IVariable
     {
         private ValType m_ValTyp;
 
@@ -79,12 +79,12 @@ namespace VelraVex
             // In Rust the reference kind is picked once, and only while it is still unset: out,
             // ref, enum and primitive types are boxed, streams and types whose first base is a
             // stream become raw pointers to pointers, and all others become raw pointers.
-            if (it.Lang == TargetLang.Rust && ValTyp.RustTyp == RustRefType.NotSet)
+            if (it.Lang == TargetLang.Rust && ValTyp.RustTyp == RustRefType.Default)
             {
                 if (this.IsOut || IsRef)
-                    ValTyp.RustTyp = RustRefType.BoxedRef;
+                    ValTyp.RustTyp = RustRefType.Box;
                 else if (ValTyp.IsEnum || ValTyp.IsPsevdoEnum || ValTyp.IsStdPrimitive)
-                    ValTyp.RustTyp = RustRefType.BoxedRef;
+                    ValTyp.RustTyp = RustRefType.Box;
                 else if (ValTyp.IsSystemName("Stream") || (ValTyp.Real != null && ValTyp.Real.Basetypes.Count > 0 && ValTyp.Real.Basetypes[0].IsSystemName("Stream")))
                     ValTyp.RustTyp = RustRefType.RawPointerToPointer;
                 else
@@ -112,7 +112,7 @@ namespace VelraVex
             if (Modifs == MemberModifier.Ref || Modifs == MemberModifier.Out)
                 res.AppendFormat("{0} ", Modifs);
 
-            if (ModifyInstance == ModifyMode.Mutable)
+            if (ModifyInstance == ModifyMode.Modif)
                 res.Append("mut ");
 
             res.AppendFormat("{0} {1}", ValTyp, Name);
@@ -124,16 +124,7 @@ namespace VelraVex
 
         public void Generate(System.Text.StringBuilder res, GenParams pars)
         {
-            if (pars.Lang == TargetLang.Cpp)
-            {
-                res.AppendFormat("{0}", TargetName);
-                if (Default != null)
-                {
-                    res.Append("=");
-                    Default.Generate(res, pars);
-                }
-            }
-            else if (pars.Lang == TargetLang.Rust)
+            if (pars.Lang == TargetLang.Rust)
             {
                 // Every Rust parameter is declared mutable, whatever ModifyInstance says.
                 res.AppendFormat("mut ");
@@ -141,20 +132,20 @@ namespace VelraVex
                 res.AppendFormat(" : ");
                 ValTyp.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.Php)
+            else if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.PHP)
             {
                 if (IsParams)
                     res.Append("...");
                 // PHP passes a parameter by reference for out, ref, or a type marked as a PHP
                 // reference, but never for a variadic one.
-                if (pars.Lang == TargetLang.Php && !IsParams && (IsOut || IsRef || (ValTyp != null && ValTyp.IsReferenceForPhp)))
+                if (pars.Lang == TargetLang.PHP && !IsParams && (IsOut || IsRef || (ValTyp != null && ValTyp.IsReferenceForPhp)))
                     res.Append("&");
                 res.AppendFormat("{0}", TargetName);
                 if (Default != null)
                 {
                     // In PHP only constants and type conversions are written as defaults; any
                     // other default expression becomes NULL.
-                    if (pars.Lang == TargetLang.Php && !(Default is ExpressionConstant) && !(Default is ExpressionTotype))
+                    if (pars.Lang == TargetLang.PHP && !(Default is ExpressionConstant) && !(Default is ExpressionTotype))
                         res.Append(" = NULL");
                     else
                     {
@@ -245,10 +236,10 @@ namespace VelraVex
         public void GenerateRef(System.Text.StringBuilder res, GenParams pars, IExpression lval)
         {
             res.Append(TargetName);
-            // This must mirror the wrapping in Generate: C++ and every other language not listed
+            // This must mirror the wrapping in Generate: every language not listed
             // here reach a ref or out argument through its .value field, while PHP, Rust and C#
             // pass the variable itself.
-            if ((IsRef || IsOut) && pars.Lang != TargetLang.Php && pars.Lang != TargetLang.Rust && pars.Lang != TargetLang.CSharp)
+            if ((IsRef || IsOut) && pars.Lang != TargetLang.PHP && pars.Lang != TargetLang.Rust && pars.Lang != TargetLang.CSharp)
                 res.Append(".value");
         }
 

@@ -30,7 +30,7 @@ namespace VelraVex
 				// A field counts as an enum item when it was marked as one in the second step or
 				// when its owner is a C# enum.
 				return m_IsEnumItem ||
-					(this.OwnerType != null && this.OwnerType.Typ == TypeKind.enum_type);
+					(this.OwnerType != null && this.OwnerType.Typ == TypeKind.Enum);
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace VelraVex
             // In a Rust-special enum type, a first target attribute starting with "val" carries
             // the item's value as text after those three characters, typed as the owner's first
             // base type. This replaces any parsed default.
-            if (this.OwnerType.SpecTyp == RustSpecType.enum_type &&
+            if (this.OwnerType.SpecTyp == RustSpecType.PsevdoEnum &&
                 this.Lang == TargetLang.Rust &&
                 TargetLangAttrs != null && TargetLangAttrs[0].StartsWith ("val"))
             {
@@ -130,10 +130,6 @@ namespace VelraVex
 
         public override void Generate (StringBuilder res, GenParams pars)
 		{
-			// No field declaration is written for C++.
-			if (pars.Lang == TargetLang.CPlus) {
-				return;
-			}
             if (pars.Lang == TargetLang.Rust)
             {
                 if (DocComments != null)
@@ -171,7 +167,7 @@ namespace VelraVex
                     res.AppendFormat("Option<{0}>, ", szTyp);
                     pars.OutNewline(res);
                     res.AppendFormat("{0}_null : ", TargetName);
-                    new ValType(ValTyp) { RustTyp = RustRefType.ref_cell }.Generate(res, pars);
+                    new ValType(ValTyp) { RustTyp = RustRefType.RefCell }.Generate(res, pars);
                 }
                 else
                 {
@@ -325,7 +321,7 @@ namespace VelraVex
 					GenerateOwner (sb, pars);
 					return;
                 }
-                if (ut.SpecTyp == RustSpecType.enum_type)
+                if (ut.SpecTyp == RustSpecType.PsevdoEnum)
                 {
                     // A field named "value" on a Rust enum type stands for the value itself, so
                     // the trailing dot already written is dropped.
@@ -367,7 +363,6 @@ namespace VelraVex
             }
 			if (pars.Lang == TargetLang.CSharp ||
 				pars.Lang == TargetLang.Python ||
-				pars.Lang == TargetLang.CPlus ||
 				pars.Lang == TargetLang.PHP ||
                 pars.Lang == TargetLang.Rust)
             {

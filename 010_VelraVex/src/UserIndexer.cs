@@ -34,13 +34,13 @@ public class UserIndexer : UserMember, UMemberIndexer
        mp.DoSecondStep(this);
 
      // Outside C# the setter is given a return value, with no event exception unlike properties.
-     if (SetMethod is UserMethod && Lang != TargetLang.cs)
+     if (SetMethod is UserMethod && Lang != TargetLang.CSharp)
        (SetMethod as UserMethod).AddReturnValue();
    }
 
    public override void Generate(StringBuilder res, GenParams pars)
    {
-     if (pars.Lang == TargetLang.cs)
+     if (pars.Lang == TargetLang.CSharp)
      {
        if (DocComments != null)
          DocumentationComment.Generate(DocComments, res, pars, this);

@@ -7,7 +7,7 @@ namespace VelraVex
 /// Base for fields, properties and indexers: holds name, value type, modifiers and doc comments,
 /// and writes modifiers and owner prefixes shared by every target language.
 /// </summary>
-public class UserMember : StructNode, IMember
+public class UserMember : StructNode, IMember, IHasDocumentation
 {
    private List<DocumentationComment>  m_DocComments = new List<DocumentationComment>();
    ///<summary>Member name in class.</summary>
@@ -28,11 +28,11 @@ public class UserMember : StructNode, IMember
    /// null comes back when there is none.
    /// </summary>
    public string SummaryComment
-   { get { if (DocComments != null) foreach (DocumentationComment dcm in DocComments) if (dcm.Typ == DocumentationCommentType.sum) return dcm.Text; return null; } }
+   { get { if (DocComments != null) foreach (DocumentationComment dcm in DocComments) if (dcm.Typ == DocumentationCommentType.Summary) return dcm.Text; return null; } }
    public string DefaultComment
-   { get { if (DocComments != null) foreach (DocumentationComment dcm in DocComments) if (dcm.Typ == DocumentationCommentType.def) return dcm.Text; return null; } }
+   { get { if (DocComments != null) foreach (DocumentationComment dcm in DocComments) if (dcm.Typ == DocumentationCommentType.Default) return dcm.Text; return null; } }
    public bool MarkComment
-   { get { if (DocComments != null) foreach (DocumentationComment dcm in DocComments) if (dcm.Typ == DocumentationCommentType.mark) return true; return false; } }
+   { get { if (DocComments != null) foreach (DocumentationComment dcm in DocComments) if (dcm.Typ == DocumentationCommentType.Mark) return true; return false; } }
 
    /// <summary>
    /// Case-insensitive match, so "Static" and "static" count as the same attribute; a null
@@ -54,7 +54,7 @@ public class UserMember : StructNode, IMember
    public MemberModifier Modifs { get; set; }
    /// <summary>
    /// A member counts as static when marked Static, when it is a const field, or when its parent
-   /// type is static or is a namespace.
+   /// type is static.
    /// </summary>
    public bool      IsStatic
    {
@@ -63,7 +63,6 @@ public class UserMember : StructNode, IMember
            if (Parent is UserType)
            {
              if (((Parent as UserType).Modifs & MemberModifier.Static) == MemberModifier.Static)  return true;
-             if ((Parent as UserType).Typ == TypeKind.Namespace)  return true;
            }
            return false; 
      }
@@ -115,23 +114,23 @@ public class UserMember : StructNode, IMember
         pars.OutHilightSpan(res);
       // In Java the Override and JUnit flags become annotations, each on its own line, before the
       // access keyword.
-      if (pars.Lang == TargetLang.java)
+      if (pars.Lang == TargetLang.Java)
       { if ((Modifs & MemberModifier.Override) != 0)
         { res.AppendFormat("@Override"); pars.OutNewline(res); 
         }
-        if ((Modifs & MemberModifier.Test) != 0)
+        if ((Modifs & MemberModifier.Unittest) != 0)
         { res.AppendFormat("@org.junit.Test"); pars.OutNewline(res); 
         }
-        if ((Modifs & MemberModifier.TestInit) != 0)
+        if ((Modifs & MemberModifier.UnittestBefore) != 0)
         { res.AppendFormat("@org.junit.BeforeClass"); pars.OutNewline(res); 
         }
-        if ((Modifs & MemberModifier.TestFini) != 0)
+        if ((Modifs & MemberModifier.UnittestAfter) != 0)
         { res.AppendFormat("@org.junit.AfterClass"); pars.OutNewline(res); 
         }
       }
       // Internal maps to "internal" only for C#; other languages fall through to "public" because
       // Public and Internal are tested together.
-      if ((Modifs & MemberModifier.Internal) != 0 && pars.Lang == TargetLang.cs)  res.Append("internal ");
+      if ((Modifs & MemberModifier.Internal) != 0 && pars.Lang == TargetLang.CSharp)  res.Append("internal ");
        else
       if ((Modifs & (MemberModifier.Public | MemberModifier.Internal)) != 0)      res.Append("public ");
       else
@@ -139,22 +138,22 @@ public class UserMember : StructNode, IMember
       else
       if ((Modifs & MemberModifier.Private) != 0)                                 res.Append("private ");
       else
-      if (pars.Lang != TargetLang.cs)                                        
-      { if ((OwnerType as IType).Typ == TypeKind.SType || Lang == TargetLang.php)
+      if (pars.Lang != TargetLang.CSharp)                                        
+      { if (Lang == TargetLang.PHP)
           res.Append("public ");
         else
           res.Append("private ");
       }
       if ((Modifs & MemberModifier.Static) != 0)                                                res.Append("static ");
       else
-      if (pars.Lang == TargetLang.cs && (Modifs & MemberModifier.Virtual) != 0)                 res.Append("virtual ");
+      if (pars.Lang == TargetLang.CSharp && (Modifs & MemberModifier.Virtual) != 0)                 res.Append("virtual ");
       else
-      if (pars.Lang == TargetLang.cs && (Modifs & MemberModifier.Override) != 0)                res.Append("override ");
-      // The Complete flag is written as volatile, only in Java and C#.
-      if ((Modifs & MemberModifier.Complete) != 0)
-      { if (Lang == TargetLang.java || Lang == TargetLang.cs)  res.Append("volatile ");
+      if (pars.Lang == TargetLang.CSharp && (Modifs & MemberModifier.Override) != 0)                res.Append("override ");
+      // The Volatile flag is written as volatile, only in Java and C#.
+      if ((Modifs & MemberModifier.Volatile) != 0)
+      { if (Lang == TargetLang.Java || Lang == TargetLang.CSharp)  res.Append("volatile ");
       }
-      if ((Modifs & MemberModifier.Const) != 0 && Lang == TargetLang.cs)                    res.Append("const ");
+      if ((Modifs & MemberModifier.Const) != 0 && Lang == TargetLang.CSharp)                    res.Append("const ");
       if (pars.DocIdentity != null)
         res.Append("</span>");
      }
@@ -162,7 +161,7 @@ public class UserMember : StructNode, IMember
    ///<summary (cs) generate expression that get structure (class, file) with this member.></summary>
    public void GenerateOwner(StringBuilder res, GenParams pars)
    {
-    if (pars.Lang == TargetLang.cs || pars.Lang == TargetLang.java)
+    if (pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.Java)
     {
       // A trailing dot means the caller already wrote a qualifier, so nothing is added.
       if (res.Length > 0 && res[res.Length-1] == '.')
@@ -172,12 +171,12 @@ public class UserMember : StructNode, IMember
         return;
       // In C# instance members inside another type get no prefix here; only static members are
       // qualified by their owner type.
-      if (pars.Lang == TargetLang.cs && !IsStatic) 
+      if (pars.Lang == TargetLang.CSharp && !IsStatic) 
         return;
       own.GenerateRef(res, pars);
       res.Append(".");
     }
-    else if (pars.Lang == TargetLang.rust)
+    else if (pars.Lang == TargetLang.Rust)
      {
       // After a dot, a static member needs the path separator, so the dot is swapped for "::",
       // e.g. "a." becomes "a::".
@@ -191,7 +190,7 @@ public class UserMember : StructNode, IMember
       }
       UType own = OwnerType;
       if (own == pars.CurType)                                                         
-      { if (own.Typ != TypeKind.Namespace)
+      {
           res.Append("self.");
       }
       else
@@ -216,7 +215,7 @@ public class UserMember : StructNode, IMember
         }
       }
     }
-    else if (pars.Lang == TargetLang.python || pars.Lang == TargetLang.js)
+    else if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JS)
     {
       // A trailing "..." is treated as if no qualifier were written and processing goes on; a
       // single trailing dot returns.
@@ -230,13 +229,13 @@ public class UserMember : StructNode, IMember
       if (!IsStatic)
       {
         if (pars.CurType == OwnerType || TypeHelper.Contains(pars.CurType, OwnerType, 0))
-          res.Append(pars.Lang == TargetLang.js ? "this." : "self.");
+          res.Append(pars.Lang == TargetLang.JS ? "this." : "self.");
       }
       else // static
       { IType own = OwnerType;
         // Python enum items may drop the enum prefix when used inside the enum or its directly
         // nested types.
-        if (Lang == TargetLang.python && this is UserField && pars.IsEnumItem)
+        if (Lang == TargetLang.Python && this is UserField && pars.IsEnumItem)
         { if (own == pars.CurType || pars.CurType == null || (pars.CurType is UType && (pars.CurType as UType).OwnerType == own))
             return;   // in --::en::item-- (en) we can remove 'en::' before item
         }
@@ -244,7 +243,7 @@ public class UserMember : StructNode, IMember
         res.Append(".");
       }
     }
-    else if (pars.Lang == TargetLang.php)
+    else if (pars.Lang == TargetLang.PHP)
     {
       if (!IsStatic)
       {
@@ -278,7 +277,7 @@ public class UserMember : StructNode, IMember
    ///<summary>(cs) correct static Default;  if numeric type and can overflow - set bool;  if is object default may add ctor.</summary>
    protected Expression _correctDefault(Expression Default, ref bool CanSignedOverflow)
    {
-     if (Lang == TargetLang.cs)                           { return Default; }
+     if (Lang == TargetLang.CSharp)                           { return Default; }
      if (Default != null && !ValType.IsEquals(Default.ValTyp, ValTyp))
                 Default = new ExpressionTotype(ValTyp, Default) .Correct(this);
      if (Default != null && ValTyp != null && ValTyp.IsNumeric)
@@ -308,13 +307,13 @@ public class UserMember : StructNode, IMember
      }
      // static SType.Arr<> = new SType.Arr<>(); -> SType.Arr<> = new SType.Arr<>() in CtorMethod
      if (Default == null && ValTyp != null && this is UserField && ValTyp.ArrayDim == 0)
-       if (ValTyp.IsEvent || ValTyp.Real != null && ValTyp.Real.Typ == TypeKind.SType && !ValTyp.IsNullable)
+       if (ValTyp.IsEvent)
      { Default = new ExpressionNew();
        Default.ValTyp = ValTyp;
        Default = Default.Correct(this);
        // A static Java field gets its created object through the owner's InternalHandles instead
        // of an inline initialiser, so Default is cleared.
-       if (IsStatic && Lang == TargetLang.java && this is UserField)
+       if (IsStatic && Lang == TargetLang.Java && this is UserField)
        { (OwnerType as UserType).InternalHandles.Add(this as UserField, Default);
          Parent = OwnerType;
          Default = null;
@@ -323,9 +322,9 @@ public class UserMember : StructNode, IMember
      // In Java, a field whose type is nested under this member's parent is set by an assignment:
      // in InternalHandles when static, otherwise in the constructor field inits, and Default is
      // cleared.
-     if (Default != null && Lang == TargetLang.java && ValTyp != null && ValTyp.Real is UserType && (ValTyp.Real as UserType).Parent != null && (ValTyp.Real as UserType).Parent.OwnerType == Parent && this is UserField)
+     if (Default != null && Lang == TargetLang.Java && ValTyp != null && ValTyp.Real is UserType && (ValTyp.Real as UserType).Parent != null && (ValTyp.Real as UserType).Parent.OwnerType == Parent && this is UserField)
      { OperatorExpression oex = new OperatorExpression (OwnerType as StructNode);
-       ExpressionOper assign = new ExpressionOper { Typ = NOpers.Assign };
+       ExpressionOper assign = new ExpressionOper { Typ = NOpers.OperatorEq };
        oex.Expr = assign;
        assign[0] = new ExpressionVar { Name = Name, Real = this as UserField };
        assign[1] = Default;

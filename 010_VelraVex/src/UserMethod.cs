@@ -120,7 +120,7 @@ namespace VelraVex
 			get
 			{
 				if (ValTyp != null) return ValTyp.RustTyp;
-				return RustRefType.None;
+				return RustRefType.Default;
 			}
 		}
 
@@ -226,7 +226,7 @@ namespace VelraVex
 		{
 			get
 			{
-				if ((Modifs & MemberModifier.UnitTest) != 0) return true;
+				if ((Modifs & MemberModifier.Unittest) != 0) return true;
 				return false;
 			}
 		}
@@ -424,7 +424,7 @@ namespace VelraVex
 				if (ValTyp != null && !ValTyp.IsPrimitive)
 				{
 					// calculate type of value
-					if (ValTyp.RustTyp == RustRefType.None)
+					if (ValTyp.RustTyp == RustRefType.Default)
 					{
 						if( GetSetParent != null ) ValTyp.RustTyp = RustRefType.RefCell;
 						else ValTyp.RustTyp = RustRefType.Ref;
@@ -587,7 +587,7 @@ namespace VelraVex
 									if (Lang != TargetLang.CSharp)
 									{
 										Modifs |= MemberModifier.Override;
-										MemberModifier om = MemberModifier.None;
+										MemberModifier om = MemberModifier.No;
 										if (overrided is UserMember)
 											om = ((UserMember)overrided).Modifs;
 										// Access follows the base method: public or internal there
@@ -681,7 +681,7 @@ namespace VelraVex
 					this.Name += "_0";
 				}
 			}
-			if (Lang == TargetLang.JavaScript && Body != null)
+			if (Lang == TargetLang.JS && Body != null)
 			{
 				// calculate IsYield
 				List<Operator> ops = new List<Operator>();
@@ -1049,17 +1049,17 @@ namespace VelraVex
 				Modifs |= MemberModifier.Protected | MemberModifier.Override;
 				ValTyp = new ValType("void", null);
 			}
-			else if (OverlayOperator != NOpers.None && Lang != TargetLang.CSharp)
+			else if (OverlayOperator != NOpers.Undefined && Lang != TargetLang.CSharp)
 			{
 				if (Lang == TargetLang.Python)
 					TargetName = ExpressionOper._getPythonOverlayName(OverlayOperator);
-				// Operators without a usable name become "oo"/"Oo" plus "Eq" when the EqOper flag
+				// Operators without a usable name become "oo"/"Oo" plus "Eq" when the OperatorEq flag
 				// is set, plus the operator name. Example: "ooEqAdd".
 				if(TargetName == null || string.Compare(TargetName, "operator", true) == 0)
 					TargetName = string.Format("{0}{1}{2}",
 						Lang != TargetLang.PHP ? "oo" : "Oo",
-						(OverlayOperator & NOpers.EqOper) == NOpers.EqOper ? "Eq" : "",
-						(OverlayOperator & ~NOpers.EqOper)
+						(OverlayOperator & NOpers.OperatorEq) == NOpers.OperatorEq ? "Eq" : "",
+						(OverlayOperator & ~NOpers.OperatorEq)
 						.ToString());
 			}
 			else if (OverlayOperatorType != null && Lang != TargetLang.CSharp)
@@ -1072,7 +1072,7 @@ namespace VelraVex
 			{
 				// Python dunder operators are instance methods, so the first parameter becomes
 				// self and the static flag is cleared.
-				if (mp == Params[0] && Lang == TargetLang.Python && OverlayOperator != NOpers.None && TargetName != null && TargetName.StartsWith("__"))
+				if (mp == Params[0] && Lang == TargetLang.Python && OverlayOperator != NOpers.Undefined && TargetName != null && TargetName.StartsWith("__"))
 				{
 					// for overlay operators first param must be 'self'
 					Modifs &= ~MemberModifier.Static;
@@ -1162,29 +1162,29 @@ namespace VelraVex
 		public ModifyMode CalcModifyParam(IMethodParameter p, List<UMemberMethod> stack)
 		{
 			// no need for value (and link) types - may be ignored
-			if (p.ValTyp == null || p.ValTyp.IsPrimitive || p.ValTyp.IsStdString) return ModifyMode.No;
+			if (p.ValTyp == null || p.ValTyp.IsPrimitive || p.ValTyp.IsStdString) return ModifyMode.NotModif;
 
 			// Parameters already decided, or typed RcRefMut, skip the body scan. The stack
-			// prevents infinite recursion on mutually calling methods, which yields DefaultNone.
-			if (p.ValTyp.RustTyp == RustRefType.RcRefMut) return ModifyMode.Yes;
-			if (p.ModifyInstance != ModifyMode.DefaultNone) return p.ModifyInstance;
+			// prevents infinite recursion on mutually calling methods, which yields Undefined.
+			if (p.ValTyp.RustTyp == RustRefType.RcRefMut) return ModifyMode.Modif;
+			if (p.ModifyInstance != ModifyMode.Undefined) return p.ModifyInstance;
 
 			// if no body - value may be changeable? or not?
-			if (Body == null) return ModifyMode.No;
+			if (Body == null) return ModifyMode.NotModif;
 
 			// if body has unparse data
-			if (Body.UnparsedData != null) return ModifyMode.DefaultNone;
+			if (Body.UnparsedData != null) return ModifyMode.Undefined;
 
 			if (stack == null) stack = new List<UMemberMethod>();
-			if (stack.Contains(this)) return ModifyMode.DefaultNone; // checked yet
+			if (stack.Contains(this)) return ModifyMode.Undefined; // checked yet
 			stack.Add(this);
 
 			if (Body.CanChangeValueOf(p as IVariable, stack))
 			{
-				((MethodParameter)p).ModifyInstance = ModifyMode.Yes;
+				((MethodParameter)p).ModifyInstance = ModifyMode.Modif;
 				if (p.ValTyp.RustTyp == RustRefType.RefCell) p.ValTyp.RustTyp = RustRefType.RcRefMut;
 			}
-			else ((MethodParameter)p).ModifyInstance = ModifyMode.No;
+			else ((MethodParameter)p).ModifyInstance = ModifyMode.NotModif;
 
 			stack.RemoveAt(stack.Count - 1);
 
@@ -1198,33 +1198,33 @@ namespace VelraVex
 		{
 			// Order sets priority: explicit attributes, then RcRefMut return, ToString, an
 			// overridden mutating method, and finally a scan of the body.
-			if (ContainsTargetLangAttrs("readonly")) m_Modif = ModifyMode.No;
-			else if (ContainsTargetLangAttrs("mut")) m_Modif = ModifyMode.Yes;
+			if (ContainsTargetLangAttrs("readonly")) m_Modif = ModifyMode.NotModif;
+			else if (ContainsTargetLangAttrs("mut")) m_Modif = ModifyMode.Modif;
 			else if (ValTyp != null && ValTyp.RustTyp == RustRefType.RcRefMut)
-				m_Modif = ModifyMode.Yes;
-			else if (IsToString) m_Modif = ModifyMode.No;
-			else if (Overrided is UserMethod && ((UserMethod)Overrided).ModifyInstance == ModifyMode.Yes)
-				m_Modif = ModifyMode.Yes;
+				m_Modif = ModifyMode.Modif;
+			else if (IsToString) m_Modif = ModifyMode.NotModif;
+			else if (Overrided is UserMethod && ((UserMethod)Overrided).ModifyInstance == ModifyMode.Modif)
+				m_Modif = ModifyMode.Modif;
 			else if (BodyText == null)
 			{
 				// if no body - default - no modify
-				if (Body == null) m_Modif = ModifyMode.No;
+				if (Body == null) m_Modif = ModifyMode.NotModif;
 				else if (Body.UnparsedData == null && BodyText == null)
 				{
 					if (stack == null) stack = new List<UMemberMethod>();
-					if (stack.Contains(this)) return ModifyMode.DefaultNone; // checked yet
+					if (stack.Contains(this)) return ModifyMode.Undefined; // checked yet
 					stack.Add(this);
 
-					if (Body.CanChangeValueOf(null, stack)) m_Modif = ModifyMode.Yes;
-					else m_Modif = ModifyMode.No;
+					if (Body.CanChangeValueOf(null, stack)) m_Modif = ModifyMode.Modif;
+					else m_Modif = ModifyMode.NotModif;
 
 					stack.RemoveAt(stack.Count - 1);
 				}
 			}
 			// A mutating override also marks the base method mutating, so that its Rust self
 			// receiver becomes &mut.
-			if (m_Modif == ModifyMode.Yes && Overrided is UserMethod && ((UserMethod)Overrided).ModifyInstance != ModifyMode.Yes)
-				((UserMethod)Overrided).m_Modif = ModifyMode.Yes;
+			if (m_Modif == ModifyMode.Modif && Overrided is UserMethod && ((UserMethod)Overrided).ModifyInstance != ModifyMode.Modif)
+				((UserMethod)Overrided).m_Modif = ModifyMode.Modif;
 			return m_Modif;
 		}
 		/// <summary>
@@ -1232,8 +1232,8 @@ namespace VelraVex
 		/// </summary>
 		public ModifyMode ModifyInstance
 		{
-			// Computed lazily on the first read; DefaultNone means not yet known.
-			get { if (m_Modif == ModifyMode.DefaultNone) CalcModify(null); return m_Modif; }
+			// Computed lazily on the first read; Undefined means not yet known.
+			get { if (m_Modif == ModifyMode.Undefined) CalcModify(null); return m_Modif; }
 			set { m_Modif = value; }
 		}
 		#endregion
@@ -1259,7 +1259,7 @@ namespace VelraVex
 				_generateRust(res, pars, false, false);
 				return;
 			}
-			if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JavaScript)
+			if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JS)
 			{
 				_generatePythonOrJS(res, pars);
 				return;
@@ -1327,7 +1327,7 @@ namespace VelraVex
 			if (!IsConstructor && !Name.StartsWith("_new"))
 			{
 				if (RustSelfMut) res.Append("&mut self");
-				else if (ModifyInstance == ModifyMode.No || (Modifs & MemberModifier.Static) == MemberModifier.Static)
+				else if (ModifyInstance == ModifyMode.NotModif || (Modifs & MemberModifier.Static) == MemberModifier.Static)
 					res.Append("&self");
 				else res.Append("&mut self");
 				if (Params.Count > 0) res.Append(", ");
@@ -1470,9 +1470,9 @@ namespace VelraVex
 					else
 						f.ValTyp.GenerateDefaultValue(res, pars);
 				}
-				// Types without a global instance and not static carry an _is_null flag, which a
+				// Types without a global instance carry an _is_null flag, which a
 				// real constructor sets to false.
-				if (ut.RustGlobalName == null && OwnerType.SpecTyp != RustSpecType.Static)
+				if (ut.RustGlobalName == null)
 				{
 					if (!first) res.Append(", ");
 					pars1.OutNewline(res);
@@ -1714,7 +1714,7 @@ namespace VelraVex
 					}
 					res.Append(pars.DocIdentity != null ? "&gt; " : "> ");
 				}
-				if (OverlayOperator != NOpers.None && pars.Lang == TargetLang.CSharp)
+				if (OverlayOperator != NOpers.Undefined && pars.Lang == TargetLang.CSharp)
 				{
 					if (ValTyp != null) ValTyp.Generate(res, pars);
 					res.AppendFormat(" operator {0}", ExpressionOper._getOperMnem(OverlayOperator, TargetLang.CSharp));
@@ -1866,7 +1866,7 @@ namespace VelraVex
 			if (pars.DocIdentity == null)
 			{
 				if (!isSetter) pars.OutNewline(res);
-				if (pars.Lang == TargetLang.JavaScript)
+				if (pars.Lang == TargetLang.JS)
 				{
 					if (DocComments != null)
 						DocumentationComment.Generate(DocComments, res, pars, this);
@@ -1935,7 +1935,7 @@ namespace VelraVex
 					if (Params.Count > 0)
 						res.AppendFormat(", {0}", Params[0].TargetName);
 				}
-				else if (pars.Lang == TargetLang.JavaScript)
+				else if (pars.Lang == TargetLang.JS)
 				{
 					if (pars.DocIdentity != null)
 					{
@@ -1948,7 +1948,7 @@ namespace VelraVex
 						res.Append(Params[0].TargetName);
 				}
 			}
-			else if (pars.Lang == TargetLang.JavaScript)
+			else if (pars.Lang == TargetLang.JS)
 			{
 				if (IsConstructor)
 					pars.OutHilightString(res, "constructor");
@@ -2009,12 +2009,12 @@ namespace VelraVex
 						pars.IsEnumItem = false;
 					}
 				}
-				if (IsConstructor && ((OwnerType as UserType).Modifs & MemberModifier.UnitTest) != 0 && Params.Count == 0)
+				if (IsConstructor && ((OwnerType as UserType).Modifs & MemberModifier.Unittest) != 0 && Params.Count == 0)
 					res.Append(", methodName='runTest'");
 			}
 
 			GenParams pars1 = pars.CreateNext();
-			if (pars.Lang == TargetLang.JavaScript)
+			if (pars.Lang == TargetLang.JS)
 			{
 				if (pars.DocIdentity != null)
 				{
@@ -2051,17 +2051,17 @@ namespace VelraVex
 				(it as UserType).OutImport(res, pars1);
 			}
 			bool empty = true;
-			string nullStr = pars.Lang == TargetLang.JavaScript ? "null" : "None";
+			string nullStr = pars.Lang == TargetLang.JS ? "null" : "None";
 			if (IsConstructor)
 			{
-				if (pars.Lang == TargetLang.Python && ((OwnerType as UserType).Modifs & MemberModifier.UnitTest) != 0)
+				if (pars.Lang == TargetLang.Python && ((OwnerType as UserType).Modifs & MemberModifier.Unittest) != 0)
 				{
 					empty = false;
 					pars1.OutNewline(res);
 					res.Append("super().__init__(methodName)");
 				}
 				bool superCalled = false;
-				if (pars.Lang == TargetLang.JavaScript && OwnerType.Basetypes.Count > 0)
+				if (pars.Lang == TargetLang.JS && OwnerType.Basetypes.Count > 0)
 				{
 					IType bt = OwnerType.Basetypes[0].Real;
 					if (bt != null && bt.Typ == TypeKind.Interface && !bt.IsSystem)
@@ -2077,11 +2077,11 @@ namespace VelraVex
 				if ((Body == null || Body.Count == 0) && empty && OwnerType.Basetypes.Count > 0 && !superCalled)
 				{
 					IType bt0 = OwnerType.Basetypes[0].Real;
-					if (bt0 != null && (bt0.Typ != TypeKind.Interface || (pars.Lang == TargetLang.JavaScript && !bt0.IsSystem)))
+					if (bt0 != null && (bt0.Typ != TypeKind.Interface || (pars.Lang == TargetLang.JS && !bt0.IsSystem)))
 					{
 						empty = false;
 						pars1.OutNewline(res);
-						res.Append(pars.Lang == TargetLang.JavaScript ? "super();" : "super().__init__()");
+						res.Append(pars.Lang == TargetLang.JS ? "super();" : "super().__init__()");
 					}
 				}
 				if (Body != null && Body.Count > 0 && Body[0].ToString().StartsWith("[base].[.ctor("))
@@ -2096,7 +2096,7 @@ namespace VelraVex
 					if (f == null || m.IsStatic) continue;
 					empty = false;
 					pars1.OutNewline(res);
-					res.AppendFormat("{0}.{1} = ", pars.Lang == TargetLang.JavaScript ? "this" : "self", f.TargetName);
+					res.AppendFormat("{0}.{1} = ", pars.Lang == TargetLang.JS ? "this" : "self", f.TargetName);
 					if (f.IsLockObj && pars.Lang == TargetLang.Python)
 					{
 						res.Append("threading.Lock()");
@@ -2106,16 +2106,16 @@ namespace VelraVex
 					if (f.Default != null)
 					{
 						f.Default.Generate(res, pars1);
-						if (pars.Lang == TargetLang.JavaScript) res.Append(";");
+						if (pars.Lang == TargetLang.JS) res.Append(";");
 						continue;
 					}
 					ValType vt = f.ValTyp;
 					if (vt != null && (vt.IsNumeric || vt.IsRealNumeric))
 						res.Append(vt.IsNullable ? nullStr : "0");
 					else if (vt != null && vt.IsChar)
-						res.Append(vt.IsNullable ? nullStr : (pars.Lang == TargetLang.JavaScript ? "'\\0'" : "'\\x00'"));
+						res.Append(vt.IsNullable ? nullStr : (pars.Lang == TargetLang.JS ? "'\\0'" : "'\\x00'"));
 					else if (vt != null && vt.IsBoolean)
-						res.Append(vt.IsNullable ? nullStr : (pars.Lang == TargetLang.JavaScript ? "false" : "False"));
+						res.Append(vt.IsNullable ? nullStr : (pars.Lang == TargetLang.JS ? "false" : "False"));
 					else if (vt != null && vt.Real != null && (vt.Real.Typ == TypeKind.Struct || vt.Real.Typ == TypeKind.Enum))
 					{
 						if (vt.Real.Typ == TypeKind.Enum && vt.Real.Members.Count > 0 && vt.Real.Members[0] is UserMember)
@@ -2125,7 +2125,7 @@ namespace VelraVex
 						}
 						else
 						{
-							if (pars.Lang == TargetLang.JavaScript) res.Append("new ");
+							if (pars.Lang == TargetLang.JS) res.Append("new ");
 							vt.Real.GenerateRef(res, pars);
 							res.Append("()");
 						}
@@ -2137,13 +2137,13 @@ namespace VelraVex
 						res.AppendFormat("{0};", nullStr);
 						continue;
 					}
-					if (pars.Lang == TargetLang.JavaScript) res.Append(";");
+					if (pars.Lang == TargetLang.JS) res.Append(";");
 				}
 			}
 			if (empty && (Body == null || Body.Count == 0) && ResourceFile == null)
 			{
 				pars1.OutNewline(res);
-				if (pars.Lang == TargetLang.JavaScript)
+				if (pars.Lang == TargetLang.JS)
 				{
 					if (ValTyp != null && ValTyp.BaseName != "void")
 						res.Append("return null;");
@@ -2158,7 +2158,7 @@ namespace VelraVex
 				for (int i = start; i < Body.Count; i++)
 					Body[i].Generate(res, pars1);
 			}
-			if (pars.Lang == TargetLang.JavaScript)
+			if (pars.Lang == TargetLang.JS)
 			{
 				if (ResourceFile != null)
 				{
@@ -2224,7 +2224,7 @@ namespace VelraVex
 				_generateCallJava(res, pars, lval, args, gens);
 				return;
 			}
-			if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JavaScript || pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.Rust)
+			if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.Rust)
 			{
 				_generateCallPythonJs(res, pars, lval, args, gens);
 				return;
@@ -2361,7 +2361,7 @@ namespace VelraVex
 				}
 				else if (lval.ToString() == "base")
 				{
-					if (pars.Lang == TargetLang.JavaScript) res.Length -= 1;
+					if (pars.Lang == TargetLang.JS) res.Length -= 1;
 					else res.Append(pars.Lang == TargetLang.PHP ? "__construct" : "__init__");
 				}
 				else if (res.Length > 0 && res[res.Length - 1] == '.' && pars.Lang != TargetLang.PHP)
@@ -2408,11 +2408,11 @@ namespace VelraVex
 					if (lval.ValTyp.IsRustRef)
 					{
 						lval.Rollback(res);
-						res.AppendFormat("utils::borrow{0}(&", mm == ModifyMode.Yes ? "_mut" : "");
+						res.AppendFormat("utils::borrow{0}(&", mm == ModifyMode.Modif ? "_mut" : "");
 						lval.Generate(res, pars);
 					}
 					else
-						res.AppendFormat("borrow{0}(", mm == ModifyMode.Yes ? "_mut" : "");
+						res.AppendFormat("borrow{0}(", mm == ModifyMode.Modif ? "_mut" : "");
 					res.Append(").");
 				}
 				else if (pars.Lang == TargetLang.Rust && ut != null && lval is ExpressionNew

@@ -18,7 +18,7 @@ public class UserProperty : UserMember, UMemberProperty
          }
      // Assigning an accessor links it back to this property and passes on this property's
      // target-language attributes unless the method has its own.
-     set { m_GetMethod = value; if (value is UserMethod) { ((value as UserMethod).GetSetParent = this); if ((value as UserMethod).TargetLangAttrs == null && TargetLangAttrs != null) (value as UserMethod).TargetLangAttrs = TargetLangAttrs; } }
+     set { m_GetMethod = value; if (value is UserMethod) { (value as UserMethod).GetSetParent = this; if ((value as UserMethod).TargetLangAttrs == null && TargetLangAttrs != null) (value as UserMethod).TargetLangAttrs = TargetLangAttrs; } }
    } 
    private IMemberMethod m_GetMutMethod;
    public IMemberMethod GetMutMethod
@@ -26,7 +26,7 @@ public class UserProperty : UserMember, UMemberProperty
            if (Overrided != null)  return Overrided.GetMutMethod;
            return null;
          }
-     set { m_GetMutMethod = value; if (value is UserMethod) { ((value as UserMethod).GetSetParent = this); (value as UserMethod).ModifyInstance = ModifyMode.MutGet; if ((value as UserMethod).TargetLangAttrs == null && TargetLangAttrs != null) (value as UserMethod).TargetLangAttrs = TargetLangAttrs; } }
+     set { m_GetMutMethod = value; if (value is UserMethod) { (value as UserMethod).GetSetParent = this; (value as UserMethod).ModifyInstance = ModifyMode.Modif; if ((value as UserMethod).TargetLangAttrs == null && TargetLangAttrs != null) (value as UserMethod).TargetLangAttrs = TargetLangAttrs; } }
    } 
    private IMemberMethod m_SetMethod;
    public IMemberMethod SetMethod
@@ -34,7 +34,7 @@ public class UserProperty : UserMember, UMemberProperty
            if (Overrided != null)  return Overrided.SetMethod;
            return null;
          }
-     set { m_SetMethod = value; if (value is UserMethod) { ((value as UserMethod).GetSetParent = this); (value as UserMethod).ModifyInstance = ModifyMode.MutGet; if ((value as UserMethod).TargetLangAttrs == null && TargetLangAttrs != null) (value as UserMethod).TargetLangAttrs = TargetLangAttrs; } }
+     set { m_SetMethod = value; if (value is UserMethod) { (value as UserMethod).GetSetParent = this; (value as UserMethod).ModifyInstance = ModifyMode.Modif; if ((value as UserMethod).TargetLangAttrs == null && TargetLangAttrs != null) (value as UserMethod).TargetLangAttrs = TargetLangAttrs; } }
    } 
 
    public Resource  ResourceFile;
@@ -94,7 +94,7 @@ public class UserProperty : UserMember, UMemberProperty
        (m_GetMethod as UserMethod).Name = (m_GetMethod as UserMethod).TargetName = "get"+s;
      }
      // Python accessors get a leading underscore on their target names.
-     if (Lang == TargetLang.python)
+     if (Lang == TargetLang.Python)
      { if (m_GetMethod is UserMethod)
          (m_GetMethod as UserMethod).TargetName = "_"+(m_GetMethod as UserMethod).TargetName;
        if (m_SetMethod is UserMethod)
@@ -106,7 +106,7 @@ public class UserProperty : UserMember, UMemberProperty
    public override void DoSecondStep()
    {
      // Outside C# a setter is given a return value, except for event-typed properties.
-     if (m_SetMethod is UserMethod && Lang != TargetLang.cs)
+     if (m_SetMethod is UserMethod && Lang != TargetLang.CSharp)
      { if (ValTyp == null || !ValTyp.IsEvent)
          (m_SetMethod as UserMethod).AddReturnValue();
      }
@@ -124,7 +124,7 @@ public class UserProperty : UserMember, UMemberProperty
     ///<summary>Generate TargetLang code in pars.Lang from struct description for this node.</summary>
    public override void Generate(StringBuilder res, GenParams pars)
    {
-     if (pars.Lang == TargetLang.cs)
+     if (pars.Lang == TargetLang.CSharp)
      {
        if (DocComments != null)
          DocumentationComment.Generate(DocComments, res, pars, this);
@@ -170,7 +170,7 @@ public class UserProperty : UserMember, UMemberProperty
    }
    public virtual void  GenerateRef(StringBuilder res, GenParams pars, IExpression lval)
    {
-     if (pars.Lang == TargetLang.python || pars.Lang == TargetLang.js || pars.Lang == TargetLang.cs)
+     if (pars.Lang == TargetLang.Python || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.CSharp)
      { GenerateOwner(res, pars);
        res.Append(TargetName);
      }

@@ -83,7 +83,6 @@ namespace VelraVex
 			// the owner afterwards.
 			pars.CurType = this.Typ;
 			if (pars.Lang == TargetLang.Java ||
-				pars.Lang == TargetLang.CPlus ||
 				pars.Lang == TargetLang.CSharp) {
 				if (Typ != null) {
 					Typ.Generate (res, pars);

@@ -23,7 +23,7 @@ namespace VelraVex
                 Modifs |= MemberModifier.Static;
                 return;
             }
-            else if (Typ == TypeKind.Structure)
+            else if (Typ == TypeKind.Struct)
             {
                 return;
             }
@@ -61,7 +61,7 @@ namespace VelraVex
                         }
                         else if (string.Compare(s, "OBJECT_CLASS", true) == 0)
                         {
-                            SpecTyp = RustSpecType.ObjectClass;
+                            SpecTyp = RustSpecType.Object;
                         }
                     }
                 }
@@ -125,7 +125,7 @@ namespace VelraVex
                                         getMethod.DocComments.AddRange(field.DocComments);
                                         getMethod.BodyText = new List<string>();
                                         getMethod.BodyTextField = field;
-                                        getMethod.ModifyInstance = ModifyMode.ModifyRead;
+                                        getMethod.ModifyInstance = ModifyMode.NotModif;
 
                                         // A reference field is optional and is returned through a
                                         // match; when it is empty, the "_null" companion field
@@ -153,7 +153,7 @@ namespace VelraVex
                                                 getMutMethod.Name = "get_mut_" + prop.Name;
                                                 getMutMethod.Modifs = field.Modifs;
                                                 getMutMethod.ValTyp = new ValType(field.ValTyp);
-                                                getMutMethod.ValTyp.RustTyp = RustRefType.Mut;
+                                                getMutMethod.ValTyp.RustTyp = RustRefType.RefMut;
                                                 getMutMethod.GetSetParent = prop;
             
                                                 prop.GetMutMethod = getMutMethod;
@@ -164,7 +164,7 @@ namespace VelraVex
                                                 // The mutable getter needs a mutable self because it
                                                 // hands out a mutable borrow of the field.
                                                 getMutMethod.RustSelfMut = true;
-                                                getMutMethod.ModifyInstance = ModifyMode.ModifyWrite;
+                                                getMutMethod.ModifyInstance = ModifyMode.Modif;
                                                 getMutMethod.BodyText = new List<string>();
                                                 getMutMethod.BodyTextField = field;
                                                 getMutMethod.BodyText.Add("    &mut self.<<FIELD>>");
@@ -187,7 +187,7 @@ namespace VelraVex
                                         setMethod.Params.Add(prm);
 
                                         setMethod.DocComments.AddRange(field.DocComments);
-                                        setMethod.ModifyInstance = ModifyMode.ModifyWrite;
+                                        setMethod.ModifyInstance = ModifyMode.Modif;
 
                                         setMethod.Loc = prop.Loc;
 
@@ -221,7 +221,7 @@ namespace VelraVex
                                             setMethod.Body = new Block(setMethod, "Body");
 
                                             ExpressionOper oper = new ExpressionOper();
-                                            oper.Typ = NOpers.Equal;
+                                            oper.Typ = NOpers.Eq;
                                             oper[0] = new ExpressionVar() { Real = field, ValTyp = new ValType(field.ValTyp) };
                                             oper[1] = new ExpressionVar() { Real = prm, ValTyp = new ValType(field.ValTyp) };
                                             setMethod.Body.Add(new OperatorExpression(setMethod) { Expr = oper });
@@ -352,9 +352,9 @@ namespace VelraVex
                         }
                     }
 
-                    // Only non-static types outside the RefCell and ObjectClass kinds get a null
+                    // Only non-static types outside the RefCell and Object kinds get a null
                     // instance name; for example, type "Node" gets "NODE_NULL".
-                    if ((Modifs & MemberModifier.Static) != MemberModifier.Static && SpecTyp != RustSpecType.RefCell && SpecTyp != RustSpecType.ObjectClass)
+                    if ((Modifs & MemberModifier.Static) != MemberModifier.Static && SpecTyp != RustSpecType.RefCell && SpecTyp != RustSpecType.Object)
                     {
                         RustClassNullName = String.Format("{0}_NULL", Name.ToUpper());
                     }
@@ -483,12 +483,12 @@ namespace VelraVex
 
             m_TargetName = Global.LangSupport.CorrectType(Name, Lang);
             
-            // For C#, Ruby and Python, resource types take the target names of all enclosing
+            // For C# and Python, resource types take the target names of all enclosing
             // namespaces as a prefix, innermost first. The first letter is capitalised after each
             // step.
             if (IsResource || Name == "ResourceHelper")
             { 
-                if (Lang == TargetLang.CS || Lang == TargetLang.Ruby || Lang == TargetLang.Python)
+                if (Lang == TargetLang.CSharp || Lang == TargetLang.Python)
                 {
                     IStructNode parent = Parent;
                     while (parent != null)
@@ -622,7 +622,7 @@ namespace VelraVex
             
             if (StaticConstructor == null && Lang != TargetLang.JS) 
             {
-                if (Typ == TypeKind.Structure)
+                if (Typ == TypeKind.Struct)
                 {
                     AddToStaticConstructor(null);
                 }
@@ -678,7 +678,7 @@ namespace VelraVex
                         break;
                     }
                     ut = ut.Basetypes[0].Real as UserType;
-                    if (ut == null || ut.Typ == TypeKind.Interface || ut.Typ == TypeKind.Enumeration)
+                    if (ut == null || ut.Typ == TypeKind.Interface || ut.Typ == TypeKind.Enum)
                     {
                         break;
                     }
@@ -788,7 +788,7 @@ namespace VelraVex
             }
 
 
-            if (Lang == TargetLang.Python || Lang == TargetLang.Ruby || Lang == TargetLang.CS)
+            if (Lang == TargetLang.Python || Lang == TargetLang.CSharp)
             {
                 CalcScriptImportTypes();
             }

@@ -18,7 +18,7 @@ namespace VelraVex
 				return false;
 			if (m2.IsStatic && m2.IsConstructor) 
 				return false;
-			if (m1.OverlayOperator != NOpers.NULL || m2.OverlayOperator != NOpers.NULL)
+			if (m1.OverlayOperator != NOpers.Undefined || m2.OverlayOperator != NOpers.Undefined)
 			{
 				if (m1.OverlayOperator != m2.OverlayOperator)
 					return false; // different operators
@@ -26,7 +26,7 @@ namespace VelraVex
 			// For these languages parameter lists are not compared. Two methods with the same name
 			// clash unless both have target names that differ, or only one of them is a property
 			// accessor.
-			if (lang == TargetLang.C || lang == TargetLang.Java || lang == TargetLang.Rust || lang == TargetLang.Javascript)
+			if (lang == TargetLang.Java || lang == TargetLang.Rust || lang == TargetLang.JS)
 			{
 				if (m1.TargetName != null && m2.TargetName != null)
 				{
@@ -124,10 +124,10 @@ namespace VelraVex
 			if (constr == null)
 			{
 				constr = new UserMethod(this);
-				// The name ".ctor" together with the STATIC modifier is what makes
+				// The name ".ctor" together with the Static modifier is what makes
 				// StaticConstructor find this method later.
 				constr.Name = ".ctor";
-				constr.Modifs = MemberModifier.STATIC;
+				constr.Modifs = MemberModifier.Static;
 				Members.Add(constr);
 			}
 			if (blk != null)
@@ -200,7 +200,7 @@ namespace VelraVex
 						UserField field = memb as UserField;
 						// Of the fields, only enum-typed user fields add an import.
 						if (field != null && field.ValTyp.Real is UserType && field.ValTyp.Real != null
-							&& field.ValTyp.Real.Typ == TypeKind.ENUM)
+							&& field.ValTyp.Real.Typ == TypeKind.Enum)
 							_addScriptType(field.ValTyp.Real as UserType);
 					}
 				}
@@ -230,7 +230,7 @@ namespace VelraVex
 			foreach (IMember memb in Members)
 			{
 				UserMethod mt = memb as UserMethod;
-				if (mt == null || mt.IsStatic || mt.IsConstructor || (mt.Modifs & (MemberModifier.PUBLIC | MemberModifier.PROTECTED | MemberModifier.INTERN)) == 0)
+				if (mt == null || mt.IsStatic || mt.IsConstructor || (mt.Modifs & (MemberModifier.Public | MemberModifier.Protected | MemberModifier.Internal)) == 0)
 					continue;
 				if (mt.Overrided is UserMethod)
 				{
@@ -297,25 +297,25 @@ namespace VelraVex
 				pars.OutHilightSpan(res);
 			else
 				pars.OutNewline(res);
-			if ((Modifs & MemberModifier.PUBLIC) != 0)
+			if ((Modifs & MemberModifier.Public) != 0)
 				res.Append("public ");
-			else if ((Modifs & MemberModifier.INTERN) != 0)
+			else if ((Modifs & MemberModifier.Internal) != 0)
 				res.Append("internal ");
-			else if ((Modifs & MemberModifier.PRIVATE) != 0)
+			else if ((Modifs & MemberModifier.Private) != 0)
 				res.Append("private ");
-			if ((Modifs & MemberModifier.STATIC) != 0)
+			if ((Modifs & MemberModifier.Static) != 0)
 				res.Append("static ");
-			else if ((Modifs & MemberModifier.ABSTRACT) != 0)
+			else if ((Modifs & MemberModifier.Abstract) != 0)
 				res.Append("abstract ");
-			if (Typ == TypeKind.CLASS)
+			if (Typ == TypeKind.Class)
 				res.Append("class ");
-			else if (Typ == TypeKind.STRUCT)
+			else if (Typ == TypeKind.Struct)
 				res.Append("struct ");
-			else if (Typ == TypeKind.ENUM)
+			else if (Typ == TypeKind.Enum)
 				res.Append("enum ");
-			else if (Typ == TypeKind.INTERFACE)
+			else if (Typ == TypeKind.Interface)
 				res.Append("interface ");
-			else if (Typ == TypeKind.DELEGATE)
+			else if (Typ == TypeKind.Delegate)
 			{
 				res.Append("delegate ");
 				// A delegate with exactly one method is printed as that method's signature and the
@@ -425,14 +425,6 @@ namespace VelraVex
 			// time.
 			if (m_Handlers.TryGetValue(handlName, out res))
 				return res;
-			// The C target needs the handler reachable from the nested wrapper class, so a private
-			// handler is widened to internal.
-			if (Lang == TargetLang.C && (handl.Modifs & (MemberModifier.PUBLIC | MemberModifier.PROTECTED | MemberModifier.INTERN)) == 0)
-			{
-				// For C a private handler becomes internal
-				handl.Modifs &= ~MemberModifier.PRIVATE;
-				handl.Modifs |= MemberModifier.INTERN;
-			}
 			// #1 Create base
 			UserSubtype subt = new UserSubtype(this);
 			Members.Add(subt);
@@ -450,7 +442,7 @@ namespace VelraVex
 				m_Source = new UserField(subt.Typ);
 				m_Source.ValTyp = new ValType(this);
 				m_Source.Name = "m_Source";
-				m_Source.Modifs = MemberModifier.PRIVATE;
+				m_Source.Modifs = MemberModifier.Private;
 				subt.Typ.Members.Add(m_Source);
 				// b) Create constructor
 				UserMethod ctor = new UserMethod(subt.Typ);
@@ -459,7 +451,7 @@ namespace VelraVex
 				ctor.Body = new Block(ctor, "Body");
 				OperatorExpression opr = new OperatorExpression(ctor.Body);
 				ctor.Body.Add(opr);
-				ExpressionOper assign = new ExpressionOper { Typ = NOpers.multInstr };
+				ExpressionOper assign = new ExpressionOper { Typ = NOpers.OperatorEq };
 				assign[0] = new ExpressionVar() { Name = m_Source.Name, Real = m_Source , ValTyp = new ValType(this)};
 				assign[1] = new ExpressionVar() { Name = "src", Real = ctor.Params[0], ValTyp = new ValType(this) };
 				opr.Expr = assign;
@@ -468,7 +460,7 @@ namespace VelraVex
 			// c) Create Method itself
 			UserMethod meth = new UserMethod(subt.Typ);
 			subt.Typ.Members.Add(meth);
-			meth.Modifs = MemberModifier.PUBLIC | MemberModifier.OVERRIDED;
+			meth.Modifs = MemberModifier.Public | MemberModifier.Override;
 			meth.ValTyp = handl.ValTyp;
 			meth.Name = meth.TargetName = "call";
 			foreach (MethodParameter par in handl.Params)
@@ -500,7 +492,7 @@ namespace VelraVex
 			UserField field = new UserField(this);
 			Members.Add(field);
 			if (handl.IsStatic)
-				field.Modifs = MemberModifier.STATIC;
+				field.Modifs = MemberModifier.Static;
 			field.Name = field.TargetName = "_" + handlName;
 			field.ValTyp = new ValType(subt.Typ);
 			field.Default = new ExpressionNew { ValTyp = field.ValTyp };
@@ -537,7 +529,7 @@ namespace VelraVex
 				{
 					Name = "Param",
 					ValTyp = new ValType("object", null), 
-					Modifs = MemberModifier.PUBLIC
+					Modifs = MemberModifier.Public
 				});
 			}
 			// a.1 Fields to adopt variables
@@ -546,13 +538,13 @@ namespace VelraVex
 				subt.Typ.Members.Add(new UserField(subt.Typ) { 
 					Name = "Owner", 
 					ValTyp = new ValType(this),
-					Modifs = MemberModifier.PUBLIC
+					Modifs = MemberModifier.Public
 				});
 			}
 			// b) Create Method itself
 			UserMethod meth = new UserMethod(subt.Typ);
 			subt.Typ.Members.Add(meth);
-			meth.Modifs = MemberModifier.PUBLIC | MemberModifier.OVERRIDED;
+			meth.Modifs = MemberModifier.Public | MemberModifier.Override;
 			meth.ValTyp = handl.ValTyp;
 			meth.Name = meth.TargetName = "run";
 			foreach (IMember memb in Members)
@@ -612,7 +604,7 @@ namespace VelraVex
 				constr.Body = new Block(constr, "body");
 				constr.Body.Add(new OperatorExpression(constr.Body) { Expr = new ExpressionOper()
 				{
-					Typ = NOpers.multInstr,
+					Typ = NOpers.OperatorEq,
 					Operands =
 					{
 						new ExpressionVar() { Name = "Owner", Real = subt.Typ.Members[1] as UserField, ValTyp = new ValType(this)},
@@ -627,7 +619,7 @@ namespace VelraVex
 			UserField field = new UserField(this);
 			Members.Add(field);
 			if (handl.IsStatic)
-				field.Modifs = MemberModifier.STATIC;
+				field.Modifs = MemberModifier.Static;
 			field.Name = field.TargetName = "_" + handlName;
 			field.ValTyp = new ValType(subt.Typ);
 			field.Default = new ExpressionNew { ValTyp = field.ValTyp };

@@ -48,11 +48,11 @@ namespace VelraVex
 		/// <summary>
 		/// Builds a private helper that constructs the object with the constructor arguments of
 		/// ne0, assigns each initialiser field from an extra parameter and returns it. Returns null
-		/// for Rust aliases and C# output, where no helper is made.
+		/// for C# output, where no helper is made.
 		/// </summary>
 		public IMemberMethod CreateNewInitialsMethod(IType realType, IExpression ne0, string nam, IStructNode it)
 		{
-			if (SpecTyp == RustSpecType.Alias || Lang == TargetLang.CSharp)
+			if (Lang == TargetLang.CSharp)
 				return null;
 			ExpressionNew ne = ne0 as ExpressionNew;
 			UserMethod meth = new UserMethod(this);
@@ -124,7 +124,7 @@ namespace VelraVex
 				OperatorExpression oper = new OperatorExpression(meth.Body);
 				meth.Body.Add(oper);
 				ExpressionOper assign = new ExpressionOper();
-				assign.Typ = NOpers.Assign;
+				assign.Typ = NOpers.OperatorEq;
 				ExpressionPoint target = new ExpressionPoint();
 				assign[0] = target;
 				ExpressionVar resRef = new ExpressionVar();
@@ -248,7 +248,7 @@ namespace VelraVex
 				OperatorExpression oper = new OperatorExpression(body);
 				body.Add(oper);
 				ExpressionOper assign = new ExpressionOper();
-				assign.Typ = NOpers.Assign;
+				assign.Typ = NOpers.OperatorEq;
 				oper.Expr = assign;
 				ExpressionPoint target = new ExpressionPoint();
 				(oper.Expr as ExpressionOper)[0] = target;
@@ -468,13 +468,6 @@ namespace VelraVex
 
 		public void GenerateRefFromValType(ValType vt, StringBuilder res, GenParams pars)
 		{
-			// Outside include sections a Rust alias is written as its first base type.
-			if (SpecTyp == RustSpecType.Alias && pars.Lang == TargetLang.Rust && Basetypes.Count > 0 && !pars.InInclude)
-			{
-				Basetypes[0].Real.GenerateRef(res, pars);
-				return;
-			}
-
 			UserType cur = pars.CurType as UserType;
 			if (pars.DocIdentity != null && cur != this && Tag is string)
 			{
@@ -497,7 +490,7 @@ namespace VelraVex
 						res.Append("crate::");
 						foreach (string s in path)
 							res.AppendFormat("{0}::", s);
-						if (Typ == TypeKind.Enum || SpecTyp == RustSpecType.Alias)
+						if (Typ == TypeKind.Enum)
 						{
 							res.Append(TargetName.ToLower());
 							return;

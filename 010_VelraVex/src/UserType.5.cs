@@ -76,14 +76,14 @@ namespace VelraVex
 
         /// <summary>
         /// Writes the PHP declaration of the type. Enums become ordinary classes with a private
-        /// constructor and static instances, templates become interfaces, and anything else reaches
+        /// constructor and static instances, and anything else reaches
         /// the output as "UNKNOWN".
         /// </summary>
         void _generatePHP(StringBuilder res, GenParams pars) {
             if (this.DocComments != null)
                 DocumentationComment.Generate(this.DocComments, res, pars, this);
             pars.OutNewline(res);
-            if(this.Modifs.HasFlag(MemberModifier.ABSTRACT))
+            if(this.Modifs.HasFlag(MemberModifier.Abstract))
                 res.Append("abstract ");
             if (Typ == TypeKind.Class || Typ == TypeKind.Struct) {
                 res.Append("class ");
@@ -91,7 +91,7 @@ namespace VelraVex
             else if (Typ == TypeKind.Enum) {
                 res.Append("class ");
             }
-            else if (Typ == TypeKind.Interface || Typ == TypeKind.Template) {
+            else if (Typ == TypeKind.Interface) {
                 res.Append("interface ");
             }
             else {

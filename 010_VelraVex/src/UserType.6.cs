@@ -24,10 +24,10 @@ namespace VelraVex
             // read inside _generateRustEnum, so the count check must stay before that call.
             if (Typ == TypeKind.Enum && Basetypes.Count > 0) { _generateRustEnum(res, pars); return; } 
 
-            if (Typ == TypeKind.Class && SpecTyp == RustSpecType.PseudoEnum && Basetypes.Count > 0) 
+            if (Typ == TypeKind.Class && SpecTyp == RustSpecType.PsevdoEnum && Basetypes.Count > 0) 
                  { _generateRustPsevdoEnum(res, pars); return; }
 
-            if (SpecTyp == RustSpecType.ObjectClass) { _generateRustObjectClass(res, pars); return; }
+            if (SpecTyp == RustSpecType.Object) { _generateRustObjectClass(res, pars); return; }
 
             // Members are written with one extra indentation level; headers and closing braces
             // still use pars.
@@ -61,9 +61,9 @@ namespace VelraVex
                     res.AppendFormat(" : {0}", RustBaseType.RustTraitName);
                     if (!pars.UsedTypes.Contains(RustBaseType)) { pars.UsedTypes.Add(RustBaseType); } 
                 } else {
-                    // Only root traits of non-interface classes require Sync, so instances can be
+                    // Root traits require Sync, so instances can be
                     // stored in the Lazy statics emitted further down.
-                    if (SpecTyp != RustSpecType.Interface) { res.Append(" : Sync"); }
+                    res.Append(" : Sync");
                 }
                 res.Append(" {");
                 // генерируется каждый метод класса как член трейта
@@ -74,7 +74,7 @@ namespace VelraVex
                 }
                 // служебные методы
                 if (RustBaseType == null) {
-                    if (SpecTyp != RustSpecType.Interface) { new_pars.OutNewline(res); res.Append("fn is_null(&self) -> bool;"); }
+                    new_pars.OutNewline(res); res.Append("fn is_null(&self) -> bool;");
                     new_pars.OutNewline(res); res.AppendFormat("fn get_base_class(&self) -> &dyn {0}{1};", RustTraitName, genpars);
                 }
                 // is_class is declared once, on the root, and only when the hierarchy has
@@ -123,7 +123,7 @@ namespace VelraVex
                     // The hidden _is_null flag exists only on non-global, non-interface classes
                     // with members; the null() constructor and is_null below rely on exactly the
                     // same condition.
-                    if (RustGlobalName == null && Members.Count > 0 && SpecTyp != RustSpecType.Interface) {
+                    if (RustGlobalName == null && Members.Count > 0) {
                         new_pars.OutNewline(res); res.Append("_is_null : bool"); // служебное поле
                     }
                 }
@@ -201,7 +201,7 @@ namespace VelraVex
                         }
 
                         // служебные методы для трейта
-                        if (SpecTyp != RustSpecType.Interface) { new_pars.OutNewline(res); res.Append("fn is_null(&self) -> bool { self._is_null }"); }
+                        new_pars.OutNewline(res); res.Append("fn is_null(&self) -> bool { self._is_null }");
                         new_pars.OutNewline(res); 
                         // get_base_class always returns the root trait object. Its path has one
                         // .base for each level above the root: two ancestors give &self.base.base.
@@ -253,7 +253,7 @@ namespace VelraVex
                                 new_pars.OutNewline(res); cm.Generate(res, new_pars);
                             }
                         }
-                        if (RustGlobalName == null && Members.Count > 0 && SpecTyp != RustSpecType.Interface) {
+                        if (RustGlobalName == null && Members.Count > 0) {
                             res.Append("\r\n");
                             // null() builds the sentinel instance: every field takes its default
                             // value and _is_null is set to true.
@@ -269,10 +269,10 @@ namespace VelraVex
                                     // A reference field that is not a RefCell is stored as an
                                     // Option plus a companion name_null field. The Option is None
                                     // here, and the companion gets the default of the same type
-                                    // taken as a DotNet reference.
+                                    // taken as a plain, non-borrowed value.
                                     if (mf.ValTyp.IsRustRef && !mf.ValTyp.IsRustRefCell) { 
                                         res.AppendFormat("None, {0}_null : ", mf.TargetName); 
-                                        ValType vt = new ValType(mf.ValTyp); vt.RustTyp = RustRefType.DotNet;
+                                        ValType vt = new ValType(mf.ValTyp); vt.RustTyp = RustRefType.Default;
                                         vt.GenerateDefaultValue(res, pars);
                                     }  else {
                                         mf.ValTyp.GenerateDefaultValue(res, pars);
@@ -286,7 +286,7 @@ namespace VelraVex
 
                         // A class without a trait still gets is_null and get_base_class as
                         // inherent methods, so callers can use the same names as on trait objects.
-                        if (RustGlobalName == null && RustTraitName == null && SpecTyp != RustSpecType.Interface) {
+                        if (RustGlobalName == null && RustTraitName == null) {
                             new_pars.OutNewline(res); res.Append("pub fn is_null(&self) -> bool { self._is_null }");
                             new_pars.OutNewline(res); res.AppendFormat("pub fn get_base_class(&self) -> &{0}{3} {1} self {2}", TargetName, '{', '}', genpars);
                         }
@@ -322,7 +322,7 @@ namespace VelraVex
                             // semantics for classes.
                             res.Append("{ fn eq(&self, other: &Self) -> bool { std::ptr::eq(self, other) } }");
                             pars.OutNewline(res); res.AppendFormat("impl{0} Eq for {1}{0}", genpars, TargetName); res.Append(" { }");
-                            if (SpecTyp != RustSpecType.Interface && RustClassNullName != null) { 
+                            if (RustClassNullName != null) { 
                                 res.Append("\r\n"); pars.OutNewline(res); 
                                 // The shared null instance is created lazily on first use.
                                 res.AppendFormat("pub static {0} : Lazy<{2}{3}> = Lazy::new(|| {1} {2}{3}::null() {4}); ", 

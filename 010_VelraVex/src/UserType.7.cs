@@ -18,14 +18,14 @@ namespace VelraVex {
                 res.Append("static ");
             else if((Modifs & MemberModifier.Abstract) != 0)
                 res.Append("abstract ");
-            // Structs are emitted as a plain Java class. Their enum behaviour (value, toString,
-            // hashCode, compareTo and the lookup maps) is added further down, in the TYPE_STRUCT
+            // Enums are emitted as a plain Java class. Their enum behaviour (value, toString,
+            // hashCode, compareTo and the lookup maps) is added further down, in the Enum
             // block.
-            if(Typ == TypeKind.TYPE_CLASS || Typ == TypeKind.TYPE_IMMUTABLE) {
+            if(Typ == TypeKind.Class || Typ == TypeKind.Struct) {
                 res.Append("class ");
-            } else if(Typ == TypeKind.TYPE_STRUCT) {
+            } else if(Typ == TypeKind.Enum) {
                 res.Append("class ");
-            } else if(Typ == TypeKind.TYPE_INTERFACE || Typ == TypeKind.TYPE_TRAIT) {
+            } else if(Typ == TypeKind.Interface) {
                 res.Append("interface ");
             } else {
                 res.Append("UNKNOWN ");
@@ -62,7 +62,7 @@ namespace VelraVex {
                     continue;
                 // In documentation output a struct lists no base types. This break also skips
                 // every later base type.
-                if(pars.DocIdentity != null && Typ == TypeKind.TYPE_STRUCT)
+                if(pars.DocIdentity != null && Typ == TypeKind.Enum)
                     break;
                 if(t.IsIgnorable(pars.Lang)) {
                     res.AppendFormat(" /* extends class '{0}' ignored */ ", t.Real.Name);
@@ -71,7 +71,7 @@ namespace VelraVex {
                 // An interface or trait base becomes "implements" unless the type being generated
                 // is itself an interface. For interfaces, base interfaces fall to the else branch
                 // and become "extends".
-                if((t.Real.Typ == TypeKind.TYPE_INTERFACE || t.Real.Typ == TypeKind.TYPE_TRAIT) && Typ != TypeKind.TYPE_INTERFACE) {
+                if((t.Real.Typ == TypeKind.Interface) && Typ != TypeKind.Interface) {
                     if(first)
                         res.Append(", ");
                     else {
@@ -86,7 +86,7 @@ namespace VelraVex {
                 else {
                     // A struct never extends a class base, because its underlying value type is
                     // handled as the m_val field instead.
-                    if(Typ == TypeKind.TYPE_STRUCT)
+                    if(Typ == TypeKind.Enum)
                         continue;
                     if(extended)
                         res.Append(", ");
@@ -133,7 +133,7 @@ namespace VelraVex {
             // A public no-argument constructor is synthesized only for classes and immutables that
             // declare none and are not resource holders, since Java code may construct them
             // without arguments.
-            if(Typ == TypeKind.TYPE_IMMUTABLE || Typ == TypeKind.TYPE_CLASS)
+            if(Typ == TypeKind.Struct || Typ == TypeKind.Class)
                 if(!defaultConstructor && !IsResource) {
                     p1.OutNewline(res);
                     res.AppendFormat("public {0}()", TargetName);
@@ -149,7 +149,7 @@ namespace VelraVex {
                         }
                     }
                     else if(Basetypes.Count > 0 && Basetypes[0].Real != null && defBaseConstructor == null && 
-                        Basetypes[0].Real.Typ != TypeKind.TYPE_INTERFACE && Basetypes[0].Real.Typ != TypeKind.TYPE_TRAIT) 
+                        Basetypes[0].Real.Typ != TypeKind.Interface) 
                         foreach(IMember fm in Basetypes[0].Real.Members) {
                             if(fm is UserMethod && (fm as UserMethod).IsConstructor && !fm.IsStatic) {
                                 UserMethod um = fm as UserMethod;
@@ -169,7 +169,7 @@ namespace VelraVex {
                     // The same condition as the throws lookup decides whether super() is emitted,
                     // so the throws list and the call stay consistent.
                     if(Basetypes.Count > 0 && Basetypes[0].Real != null && defBaseConstructor == null &&
-                        Basetypes[0].Real.Typ != TypeKind.TYPE_INTERFACE && Basetypes[0].Real.Typ != TypeKind.TYPE_TRAIT) {
+                        Basetypes[0].Real.Typ != TypeKind.Interface) {
                         p2.OutNewline(res);
                         res.Append("super();");
                     }
@@ -218,7 +218,7 @@ namespace VelraVex {
                 }
             // Basetypes[0] must exist for a struct, because it is indexed without a count check. A
             // base that is not an SType yields "???" in the output.
-            if(Typ == TypeKind.TYPE_STRUCT) {
+            if(Typ == TypeKind.Enum) {
                 pars.OutNewline(res);
                 // basetypeName is the primitive target name and basetypeName2 is the boxed one.
                 // The boxed name is used for toString, because a primitive has no methods.
@@ -545,7 +545,7 @@ namespace VelraVex {
         private void _generatePython(StringBuilder res, GenParams pars) {
             GenParams p1;
             pars.OutNewline(res);
-            if(Typ == TypeKind.TYPE_STRUCT) {
+            if(Typ == TypeKind.Enum) {
                 if(pars.DocIdentity != null) {
                     pars.OutHilightSpan(res);
                     res.AppendFormat("class</span> <b>{0}</b>(", TargetName);
@@ -589,7 +589,7 @@ namespace VelraVex {
                         continue;
                     // Interfaces backed by an SType are left out of the Python base list. An
                     // unresolved base is counted, but only the comma is written for it.
-                    if(t.Real != null && t.Real.Typ == TypeKind.TYPE_INTERFACE && t.Real is SType)
+                    if(t.Real != null && t.Real.Typ == TypeKind.Interface && t.Real is SType)
                         continue;
                     if(realBasetCount > 0)
                         res.Append(", ");
@@ -605,7 +605,7 @@ namespace VelraVex {
                     pars.OutHilightString(res, "object");
                 res.Append(")");
             } 
-            else if((Modifs & MemberModifier.Test) != 0) {
+            else if((Modifs & MemberModifier.Unittest) != 0) {
                 res.Append("(unittest.TestCase)");
                 pars.AddLib("unittest");
             }
@@ -625,12 +625,12 @@ namespace VelraVex {
                 // Nested structs are emitted before other nested types, so that enums referenced
                 // by later classes are already defined.
                 foreach(IMember im in Members) {
-                    if(im is UserSubtype && (im as UserSubtype).Typ.Typ == TypeKind.TYPE_STRUCT) {
+                    if(im is UserSubtype && (im as UserSubtype).Typ.Typ == TypeKind.Enum) {
                         (im as StructNode).Generate(res, p1);
                     }
                 }
                 foreach(IMember im in Members) {
-                    if(im is UserSubtype && (im as UserSubtype).Typ.Typ != TypeKind.TYPE_STRUCT) {
+                    if(im is UserSubtype && (im as UserSubtype).Typ.Typ != TypeKind.Enum) {
                         (im as StructNode).Generate(res, p1);
                     }
                 }
@@ -733,7 +733,7 @@ namespace VelraVex {
                 foreach(IMember mem in Members) {
                     if(mem is UserSubtype) {
                         UserType subType = (mem as UserSubtype).Typ;
-                        if(subType.Typ == TypeKind.TYPE_STRUCT)
+                        if(subType.Typ == TypeKind.Enum)
                             continue;
                         if(subType.HasStaticConstructor || subType.HasStaticConstrForOut) {
                             if(firstStat) {

@@ -111,7 +111,7 @@ namespace VelraVex
         {
             get
             {
-                if ((Modifs & MemberModifier.UnitTest) != 0)
+                if ((Modifs & MemberModifier.Unittest) != 0)
                     return true;
 
                 foreach (IMember mem in Members)
@@ -174,7 +174,7 @@ namespace VelraVex
                 {
                     foreach (DocumentationComment com in DocComments)
                     {
-                        if (com.Typ == DocumentationCommentType.TodoList)
+                        if (com.Typ == DocumentationCommentType.Mark)
                             return true;
                     }
                 }
@@ -260,7 +260,7 @@ namespace VelraVex
         }
         UserMethod _findOverlayMethod(NOpers op)
         {
-            if (op == NOpers.Null)
+            if (op == NOpers.Undefined)
                 return null;
             foreach (IMember memb in Members)
             {
@@ -276,15 +276,15 @@ namespace VelraVex
                             return null;
                         return meth;
                     }
-                    // A comparison operator falls back to its paired overlay (Greater with
-                    // GreaterEq, Less with LessEq) when no exact overload exists.
-                    if (op == NOpers.GreaterEq && meth.OverlayOperator == NOpers.Greater)
+                    // A comparison operator falls back to its paired overlay (Gt with
+                    // Ge, Lt with Le) when no exact overload exists.
+                    if (op == NOpers.Ge && meth.OverlayOperator == NOpers.Gt)
                         return meth;
-                    else if (op == NOpers.Greater && meth.OverlayOperator == NOpers.GreaterEq)
+                    else if (op == NOpers.Gt && meth.OverlayOperator == NOpers.Ge)
                         return meth;
-                    else if (op == NOpers.LessEq && meth.OverlayOperator == NOpers.Less)
+                    else if (op == NOpers.Le && meth.OverlayOperator == NOpers.Lt)
                         return meth;
-                    else if (op == NOpers.Less && meth.OverlayOperator == NOpers.LessEq)
+                    else if (op == NOpers.Lt && meth.OverlayOperator == NOpers.Le)
                         return meth;
                 }
             }
@@ -392,7 +392,7 @@ namespace VelraVex
                     else if (string.Compare(tatr, "REFCELL", true) == 0 || string.Compare(tatr, "REF_CELL", true) == 0)
                         SpecTyp = RustSpecType.RefCell;
                     else if (string.Compare(tatr, "OBJECT_CLASS", true) == 0)
-                        SpecTyp = RustSpecType.ObjectClass;
+                        SpecTyp = RustSpecType.Object;
                 }
             }
             if (IsResource)
@@ -427,9 +427,9 @@ namespace VelraVex
             // A type containing any unit-test method is itself flagged as a unit test.
             foreach (IMember memb in Members)
             {
-                if (memb is UserMethod && ((memb as UserMethod).Modifs & MemberModifier.UnitTest) == MemberModifier.UnitTest)
+                if (memb is UserMethod && ((memb as UserMethod).Modifs & MemberModifier.Unittest) == MemberModifier.Unittest)
                 {
-                    Modifs |= MemberModifier.UnitTest;
+                    Modifs |= MemberModifier.Unittest;
                     break;
                 }
             }
@@ -457,9 +457,9 @@ namespace VelraVex
                         SType bty = b.Real as SType;
                         if (bty.IsIgnorable(Lang))
                             continue;
-                        // Python, C++ and JavaScript skip support checks for system interfaces,
+                        // Python and JavaScript skip support checks for system interfaces,
                         // since those targets do not emit interface bases.
-                        if ((Lang == TargetLang.Python || Lang == TargetLang.CPP || Lang == TargetLang.JavaScript) && (bty as IType).Typ == TypeKind.Interface)
+                        if ((Lang == TargetLang.Python || Lang == TargetLang.JS) && (bty as IType).Typ == TypeKind.Interface)
                             continue;
                         if (bty.GetTargetName(Lang, true) == null)
                             AddError(string.Format("System type '{0}' not supported in {1}", (bty as IType).Name, Lang));
@@ -616,7 +616,7 @@ namespace VelraVex
             }
             // These targets need an explicit instance constructor; one is inserted first, calling
             // the base constructor, only when instance fields exist.
-            if (Lang == TargetLang.Python || Lang == TargetLang.JavaScript || Lang == TargetLang.CPP)
+            if (Lang == TargetLang.Python || Lang == TargetLang.JS)
             {
                 bool hasCtor = false;
                 bool hasFields = false;
@@ -639,7 +639,7 @@ namespace VelraVex
                     }
                 }
             }
-            if (Lang == TargetLang.Java || Lang == TargetLang.CPP || Lang == TargetLang.JavaScript)
+            if (Lang == TargetLang.Java || Lang == TargetLang.JS)
             {
                 if (Lang == TargetLang.Java)
                 {
@@ -690,9 +690,9 @@ namespace VelraVex
         }
         public void DoAfterSecondStep()
         {
-            // Only Rust, JavaScript and C++ continue past this point; Rust runs its own pass
+            // Only Rust and JavaScript continue past this point; Rust runs its own pass
             // before the nested-type handling below.
-            if (Lang != TargetLang.JavaScript && Lang != TargetLang.CPP)
+            if (Lang != TargetLang.JS)
             {
                 if (Lang != TargetLang.Rust)
                     return;
@@ -724,9 +724,7 @@ namespace VelraVex
                 {
                     UserType stype = sub.Typ;
                     stype.DoAfterSecondStep();
-                    // Nested types move to the nearest enclosing namespace, except for C++, which
-                    // keeps nested types unless they are enums.
-                    if (Lang != TargetLang.CPP || stype.Typ == TypeKind.Enum)
+                    // Nested types move to the nearest enclosing namespace.
                     {
                         Members.RemoveAt(i);
                         for (IStructNode nparent = Parent; nparent != null; nparent = nparent.Parent)
@@ -776,12 +774,12 @@ namespace VelraVex
                     }
                 }
             }
-            if (Lang == TargetLang.CPP)
+            if (Lang == TargetLang.JS)
             {
                 UserMethod com = null;
                 foreach (IMember memb in Members)
                 {
-                    // C++ output permits one instance constructor; each extra one is reported as
+                    // JS output permits one instance constructor; each extra one is reported as
                     // an error.
                     if (memb is UserMethod && (memb as UserMethod).IsConstructor && !memb.IsStatic)
                     {
@@ -845,14 +843,14 @@ namespace VelraVex
                     // that chain is marked as modifying, so all signatures agree.
                     for (UserMethod umemb2 = umemb; umemb2 != null; umemb2 = umemb2.Overrided as UserMethod)
                     {
-                        if (umemb2.ModifyInstance == ModifyMode.Modifiable)
+                        if (umemb2.ModifyInstance == ModifyMode.Modif)
                             hasIns = true;
                     }
                     if (hasIns)
                     {
                         for (UserMethod umemb2 = umemb; umemb2 != null; umemb2 = umemb2.Overrided as UserMethod)
                         {
-                            umemb2.ModifyInstance = ModifyMode.Modifiable;
+                            umemb2.ModifyInstance = ModifyMode.Modif;
                         }
                     }
                     for (int i = 0; i < umemb.ParamsCount; i++)
@@ -872,7 +870,7 @@ namespace VelraVex
                             {
                                 for (UserMethod umemb2 = umemb; umemb2 != null; umemb2 = umemb2.Overrided as UserMethod)
                                 {
-                                    if (i < umemb2.ParamsCount && umemb2.Params[i].ValTyp.RustTyp == RustRefType.BoxNoMut)
+                                    if (i < umemb2.ParamsCount && umemb2.Params[i].ValTyp.RustTyp == RustRefType.Box)
                                         umemb2.Params[i].ValTyp.RustTyp = RustRefType.BoxMut;
                                 }
                             }

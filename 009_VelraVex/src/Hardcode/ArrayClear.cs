@@ -25,7 +25,7 @@ namespace VelraVex.Hardcode {
     {
       lval.Rollback( res );
       ValType itTyp = args[0].ValTyp == null? null : args[0].ValTyp.GetArrayItemType();
-      if( pars.Lang == TargetLang.Sharp ) {
+      if( pars.Lang == TargetLang.Java ) {
         res.Append("for(int iii = "); args[1].Generate( res, pars );
         // The offset expression is written twice, as the start and inside the bound, so the loop
         // covers offset up to offset + length - 1; offset 2, length 3 clears indices 2, 3, 4.

@@ -37,7 +37,7 @@ namespace VelraVex.Hardcode
             {
                 lx.Rollback(res);
             }
-            if ( Lang == TargetLang.Java || Lang == TargetLang.Kotlin ) // hack
+            if ( Lang == TargetLang.Java ) // hack
             {
                 typ.GenerateRef(res, pars);
                 // Any method other than the info and stream calls is emitted as the name-list
@@ -58,8 +58,8 @@ namespace VelraVex.Hardcode
                 if (Owner.Name == "GetManifestResourceInfo") { res.Append(".get_resource_info("); }
                 else if (Owner.Name == "GetManifestResourceStream") { res.Append(".get_stream("); }
                 else { res.Append(".get_names("); }
-                // The name argument is converted to a string of the StrRef kind.
-                if (args.Count > 0) { ExpressionTotype.GenerateWithConversion(args[0], new ValType("string") { RustTyp = RustRefType.StrRef }, res, pars); }
+                // The name argument is converted to a string of the RefStatic kind.
+                if (args.Count > 0) { ExpressionTotype.GenerateWithConversion(args[0], new ValType("string") { RustTyp = RustRefType.RefStatic }, res, pars); }
                 res.Append(")");
                 return;
             }
@@ -73,7 +73,7 @@ namespace VelraVex.Hardcode
                 res.Append(")");
                 return;
             }
-            if ( Lang == TargetLang.JavaScript ) // hack
+            if ( Lang == TargetLang.JS ) // hack
             {
                 // Types that are not struct nodes produce no output in JavaScript.
                 if ( ! (typ is IStructNode) ) { return; }

@@ -16,7 +16,7 @@ namespace VelraVex.Hardcode
 			System.Text.StringBuilder sb=new System.Text.StringBuilder();
 			IExpression arg0=args[0];
 			ValType vt=new ValType(args[0].ValTyp);
-			vt.RustTyp=RustRefType.Own;
+			vt.RustTyp=RustRefType.Val;
 			ExpressionTotype.GenerateWithConversion(arg0,vt,sb,pars);
 			// A primitive key is passed by reference; the ampersand is added only if conversion
 			// did not already give one.
@@ -27,7 +27,7 @@ namespace VelraVex.Hardcode
 			if(((IHasValueType)args[1]).ValTyp.IsPrimitive) args[1].Generate(res,pars);
 			else 
 			{
-				vtg=new ValType(args[1].ValTyp);vtg.RustTyp=RustRefType.Own;
+				vtg=new ValType(args[1].ValTyp);vtg.RustTyp=RustRefType.Val;
 				vtg.GenerateDefaultValue(res,pars);
 			}
 			res.Append(")");

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using VelraVex.Nl;
-using VelraVex.Expressions;
 
 namespace VelraVex.Hardcode
 {

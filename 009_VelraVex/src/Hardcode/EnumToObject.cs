@@ -61,7 +61,7 @@ namespace VelraVex.Hardcode
 			if(pars.Lang==TargetLang.Rust) pars.IsEnumItem=true;
 			nm.GenerateRef(res,pars);
 			if(pars.Lang==TargetLang.Rust) {pars.IsEnumItem=false; res.AppendFormat("::{0}(",IsDefined?"is_defined":"of");}
-			else if(Lang==TargetLang.C) res.AppendFormat("::{0}(",IsDefined?"isDefined":"of");
+			else if(Lang==TargetLang.PHP) res.AppendFormat("::{0}(",IsDefined?"isDefined":"of");
 			else res.AppendFormat(".{0}(",IsDefined?"isDefined":"of");
 			// The value is cast to the enum's first base type when it cannot convert implicitly to
 			// it.

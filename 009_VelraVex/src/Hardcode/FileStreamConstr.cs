@@ -28,9 +28,9 @@ namespace VelraVex.Hardcode
 			{
 				lval.Rollback(res);
 			}
-			else if(pars.Lang==TargetLang.C)
+			else if(pars.Lang==TargetLang.PHP)
 			{
-				// Removes the last four characters already written for the receiver, which C's
+				// Removes the last four characters already written for the receiver, which PHP's
 				// fopen does not take.
 				res.Length-=4;
 			}
@@ -55,7 +55,7 @@ namespace VelraVex.Hardcode
 					args[0].Generate(res,pars);
 				res.AppendFormat(", \"{0}\")",mode);
 			}
-			else if(Lang==TargetLang.C)
+			else if(Lang==TargetLang.PHP)
 			{
 				res.Append("fopen(");
 				if(args.Count>0)

@@ -59,7 +59,7 @@ namespace VelraVex.Hardcode
 				if(args.Count>0)
 				{
 					Expression e=args[0] as Expression;
-					ValType t=new ValType("string",null);t.RustTyp=RustRefType.Own;
+					ValType t=new ValType("string",null);t.RustTyp=RustRefType.Val;
 					ExpressionTotype.GenerateWithConversion(e,t,res,pars);
 				}
 				// Rust flags in order: read-only, truncate, append; at most one is set.

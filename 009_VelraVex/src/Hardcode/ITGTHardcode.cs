@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using VelraVex.Expression;
 
 namespace VelraVex.Hardcode
 {
@@ -82,9 +81,9 @@ namespace VelraVex.Hardcode
 			{
 				var atyp = (args[0] as ExpressionTypeof).SrcType.Real as UType;
 				atyp.GenerateRef(res, pars);
-				if (Lang == TargetLang.Php)
+				if (Lang == TargetLang.PHP)
 					res.AppendFormat("::{0}()", "GetValues");
-				else if (Lang == TargetLang.JavaScript)
+				else if (Lang == TargetLang.JS)
 					res.AppendFormat(".{0}()", "getValues");
 				else if (Lang == TargetLang.Java)
 					res.AppendFormat(".{0}()", "getValues");

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using VelraVex.Syst.Cs;
-
 namespace VelraVex.Hardcode
 {
     class ListCtorCollectionJava : SysHardcodeTarget

@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using VelraVex.Syst.Cs;
-
 namespace VelraVex.Hardcode
 {
     class ListSortJS : SysHardcodeTarget
     {
-        public ListSortJS(SysMethod own) : base(own, TargetLang.Javascript) {
+        public ListSortJS(SysMethod own) : base(own, TargetLang.JS) {
             HtmlComment = "modeled by sort()";
         }
         public override void CheckCall(IStructNode iit, IExpression lval, List<IExpression> args)

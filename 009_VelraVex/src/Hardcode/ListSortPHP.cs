@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using VelraVex.Syst.Cs;
-
 namespace VelraVex.Hardcode
 {
     class ListSortPHP : SysHardcodeTarget
     {
-        public ListSortPHP(SysMethod own) : base(own, TargetLang.Php) {
+        public ListSortPHP(SysMethod own) : base(own, TargetLang.PHP) {
             HtmlComment = "modeled by Sort() or usort()";
         }
         public override void CheckCall(IStructNode iit, IExpression lval, List<IExpression> args)

@@ -10,8 +10,8 @@ namespace VelraVex.Hardcode
 		{
 			if (lng == TargetLang.Java) HtmlComment = "model by String.format(format, val), format must be string lexem";
 			else if (lng == TargetLang.Python) HtmlComment = "model by 'format', format must be string lexem";
-			else if (lng == TargetLang.Cs) HtmlComment = "model by 'sprintf', format must be string lexem";
-			else if (lng == TargetLang.JavaScript || lng == TargetLang.Rust) HtmlComment = "model by code, format must be string lexem";
+			else if (lng == TargetLang.PHP) HtmlComment = "model by 'sprintf', format must be string lexem";
+			else if (lng == TargetLang.JS || lng == TargetLang.Rust) HtmlComment = "model by code, format must be string lexem";
 		}
 		
 		public override void CheckCall(IStructNode it, IExpression lval, List<IExpression> args)
@@ -54,7 +54,7 @@ namespace VelraVex.Hardcode
 			// Only a single width digit is read, so "D10" is taken as width 1.
 			if (char.IsDigit(frm[pos])) {sb.Append(frm[pos]); len = frm[pos] - '0'; }
 			
-			if (lang == TargetLang.JavaScript)
+			if (lang == TargetLang.JS)
 			{
 				// JavaScript has no printf, so an expression with a <!> slot is returned, e.g.
 				// "x4" gives Utils.correctToString((<!>).toString(16).toLowerCase(), 4, false).
@@ -100,19 +100,19 @@ namespace VelraVex.Hardcode
 				res.Append(")");
 				return;
 			}
-			if (Lang == TargetLang.Cs)
+			if (Lang == TargetLang.PHP)
 			{
 				lval.Rollback(res);
-				string rfrm = _convertFormat(frm, TargetLang.Cs) ?? frm;
+				string rfrm = _convertFormat(frm, TargetLang.PHP) ?? frm;
 				res.AppendFormat("sprintf({0}", rfrm);
 				res.Append(", ");
 				lval.Generate(res, pars);
 				res.Append(")");
 				return;
 			}
-			if (Lang == TargetLang.JavaScript)
+			if (Lang == TargetLang.JS)
 			{
-				string rfrm = _convertFormat(frm, TargetLang.JavaScript);
+				string rfrm = _convertFormat(frm, TargetLang.JS);
 				if (rfrm == null)
 				{
 					res.Append(" ERROR toString(...) ");
