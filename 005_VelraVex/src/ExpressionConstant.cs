@@ -99,7 +99,7 @@ namespace VelraVex
 				{
 					// Leading zeros are dropped while hex and fractional forms are kept: "007"
 					// becomes "7", "0" stays "0", "0x1F" and "0.5" are unchanged.
-					if (v.StartsWith("0") && !v.StartsWith("0x") && !v.StartsWith("0."))
+					if (v.StartsWith("0") && !v.StartsWith("0x") && !v.StartsWith("0b") && !v.StartsWith("0."))
 					{
 						while (v.Length > 1 && v[0] == '0')
 						{
@@ -159,7 +159,7 @@ namespace VelraVex
 							if (!v.StartsWith("0x"))
 								v = v.Substring(0, v.Length - 1);
 						}
-						if (v.StartsWith("0") && !v.StartsWith("0x") && !v.StartsWith("0."))
+						if (v.StartsWith("0") && !v.StartsWith("0x") && !v.StartsWith("0b") && !v.StartsWith("0."))
 						{
 							while (v.Length > 1 && v[0] == '0')
 							{
@@ -187,7 +187,7 @@ namespace VelraVex
 						// Zero stripping applies only to integer types; for real types a leading
 						// dot gets a zero instead, so ".5" becomes "0.5".
 						if (ValTyp.IsNumeric)
-							while (v.StartsWith("0") && v.Length > 1 && !v.StartsWith("0x") && !v.StartsWith("0."))
+							while (v.StartsWith("0") && v.Length > 1 && !v.StartsWith("0x") && !v.StartsWith("0b") && !v.StartsWith("0."))
 								v = v.Substring(1);
 						else
 						if (v[0] == '.')
@@ -225,7 +225,7 @@ namespace VelraVex
 								v = v.Substring(0, v.Length - 1);
 						}
 						if (ValTyp.IsNumeric)
-							while (v.StartsWith("0") && v.Length > 1 && !v.StartsWith("0x") && !v.StartsWith("0."))
+							while (v.StartsWith("0") && v.Length > 1 && !v.StartsWith("0x") && !v.StartsWith("0b") && !v.StartsWith("0."))
 								v = v.Substring(1);
 						else
 						if (v[0] == '.')

@@ -8,7 +8,7 @@ namespace VelraVex
 	/// <summary>
 	/// This class represents methods, constructors and destructors in VelraVex language
 	/// </summary>
-	public class UserMethod : UserMember, UMemberMethod
+	public class UserMethod : UserMember, UMemberMethod, ICanHasVariables
 	{
 		#region Fields
 		/// <summary>

@@ -148,14 +148,14 @@ public class UserProperty : UserMember, UMemberProperty
            if ((GetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0)
        { pp.OutNewline(res);
          res.Append("get");
-         if ((GetMethod as UserMethod).Body != null)   (GetMethod as UserMethod).Body.Generate(res, pp);
+         if ((GetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (GetMethod as UserMethod).Body.Generate(res, pp);
          else res.Append(";");
        }
        if (SetMethod != null)
            if ((SetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0)
        { pp.OutNewline(res);
          res.Append("set");
-         if ((SetMethod as UserMethod).Body != null)   (SetMethod as UserMethod).Body.Generate(res, pp);
+         if ((SetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (SetMethod as UserMethod).Body.Generate(res, pp);
          else res.Append(";");
        }
        pars.OutNewline(res);
