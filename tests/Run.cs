@@ -23,6 +23,16 @@ namespace VelraVex.Tests
             }
         }
 
+        /// <summary>A fresh copy of example/ (sources, project files, expected.txt) in a temp folder.</summary>
+        public static string ExampleCopy()
+        {
+            var src = Path.Combine(Repo, "example");
+            var dst = Directory.CreateTempSubdirectory("example").FullName;
+            foreach (var f in Directory.GetFiles(src))
+                File.Copy(f, Path.Combine(dst, Path.GetFileName(f)));
+            return dst;
+        }
+
         public static string Converter(string projectFile, string dll = null)
         {
             return Tool("dotnet", "\"" + (dll ?? Path.Combine(Dir, "GalnoDor.dll")) + "\" " + projectFile, null);

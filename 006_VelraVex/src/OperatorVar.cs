@@ -9,7 +9,7 @@ namespace VelraVex
     /// A local variable declaration; it is also an IVariable so name lookups can return the
     /// declaration itself.
     /// </summary>
-    public class OperatorVar : Operator, IVariable, ITargetNameable, ICanHasVariables
+    public class OperatorVar : Operator, IVariable, ITargetNameable, IHasValueType, ICanHasVariables
     {
         /// <summary>
         /// Extra variables that receive ref/out results; Rust writes them as a tuple destructure.

@@ -8,7 +8,7 @@ namespace VelraVex
 	/// <summary>
 	/// This class represents methods, constructors and destructors in VelraVex language
 	/// </summary>
-	public class UserMethod : UserMember, UMemberMethod, ICanHasVariables
+	public class UserMethod : UserMember, UMemberMethod, ICanHasVariables, ICanHasNameables
 	{
 		#region Fields
 		/// <summary>
