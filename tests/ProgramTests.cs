@@ -26,5 +26,25 @@ namespace VelraVex.Tests
             File.WriteAllText(noTarget, "<project><lang>JS</lang></project>");
             Assert.Contains("Bad xml file '" + noTarget + "': target path not found in file", Run.Converter(noTarget));
         }
+
+        [Fact]
+        public void StartUpStopsWithoutDataOrOnABadDescription()
+        {
+            // The program alone, without its C# folder beside it.
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            foreach (var f in new[] { "GalnoDor.dll", "GalnoDor.runtimeconfig.json" })
+                File.Copy(Path.Combine(Run.Dir, f), Path.Combine(dir, f));
+            var xml = Path.Combine(dir, "p.xml");
+            File.WriteAllText(xml, "<project><target>out</target></project>");
+            var dll = Path.Combine(dir, "GalnoDor.dll");
+            Assert.Equal("FATAL ERROR: initializing data, Directory '" + Path.Combine(dir, "C#") + "' not found",
+                         Run.Converter(xml, dll).Trim());
+
+            Directory.CreateDirectory(Path.Combine(dir, "C#"));
+            foreach (var f in Directory.GetFiles(Path.Combine(Run.Dir, "C#")))
+                File.Copy(f, Path.Combine(dir, "C#", Path.GetFileName(f)));
+            File.WriteAllText(Path.Combine(dir, "C#", "Broken.txt"), "class Broken\n  java Broken\nproperty size int\n  java {!}.size()\n");
+            Assert.Equal("FATAL ERROR in settings file(s) class Broken: Must be get or set in property", Run.Converter(xml, dll).Trim());
+        }
     }
 }
