@@ -130,12 +130,25 @@ namespace VelraVex {
 		}
 
 		/// <summary>
-		/// A type it is searched alone (it is the type of the call's object); otherwise the
+		/// For the right side of "a.M(...)" the type of a (callers pass a user type as it, and
+		/// the node in scope for a system type); a type it is searched alone; otherwise the
 		/// enclosing types from the innermost out. The node goes to FindMethod as context, so
 		/// extension methods of the solution are found.
 		/// </summary>
 		public static IMemberMethod SearchMethod(string name, List<IExpression> args, IExpression cur, IStructNode it, bool isLambdaArg) {
 			if(it == null) return null;
+			var lv = cur == null ? null : cur.SiblingLVal;
+			if(lv != null) {
+				var vt = lv.ValTyp;
+				if(vt == null || vt.Real == null) return null;
+				return Global.Linker.FindMethod(vt.Real, name, args, it, false, 0, isLambdaArg);
+			}
+			// "base(...)" and "this(...)" of a constructor call a constructor of the base type or
+			// of the own type.
+			if((name == "base" || name == "this") && it.OwnerType != null) {
+				var ct = name == "this" ? it.OwnerType : it.OwnerType.Basetypes.Count > 0 ? it.OwnerType.Basetypes[0].Real : null;
+				return ct == null ? null : Global.Linker.FindMethod(ct, ".ctor", args, it, true, 0, isLambdaArg);
+			}
 			if(it is UType) return Global.Linker.FindMethod(it as UType, name, args, it, false, 0, isLambdaArg);
 			for(var t = it.OwnerType; t != null; t = t.Parent == null ? null : t.Parent.OwnerType) {
 				var m = Global.Linker.FindMethod(t, name, args, it, false, 0, isLambdaArg);

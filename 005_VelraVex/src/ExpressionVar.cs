@@ -66,7 +66,7 @@ namespace VelraVex
 		{
 			base.GetScriptImportTypes(res, it);
 			// если ScriptPath внутренней константы отличается от типа - добавляем его, чтобы был import
-			if (Real is UMemberField && (Real as UMemberField).IsStatic)
+			if (Real is UMemberField && ((Real as UMemberField).IsStatic || (Real as UMemberField).IsEnumItem))
 			{
 				UType typ = (Real as UMemberField).Owner as UType;
 				if (typ != null && !res.Contains(typ))

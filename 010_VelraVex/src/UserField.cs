@@ -130,6 +130,10 @@ namespace VelraVex
 
         public override void Generate (StringBuilder res, GenParams pars)
 		{
+			// No field declaration is written for JavaScript.
+			if (pars.Lang == TargetLang.JS) {
+				return;
+			}
             if (pars.Lang == TargetLang.Rust)
             {
                 if (DocComments != null)
@@ -363,6 +367,7 @@ namespace VelraVex
             }
 			if (pars.Lang == TargetLang.CSharp ||
 				pars.Lang == TargetLang.Python ||
+				pars.Lang == TargetLang.JS ||
 				pars.Lang == TargetLang.PHP ||
                 pars.Lang == TargetLang.Rust)
             {

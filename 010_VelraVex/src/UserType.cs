@@ -622,7 +622,7 @@ namespace VelraVex
                 bool hasFields = false;
                 foreach (IMember memb in Members)
                 {
-                    if (memb is UserField && !memb.IsStatic)
+                    if (memb is UserField && !memb.IsStatic && !(memb as UserField).IsEnumItem)
                         hasFields = true;
 
                     if (memb is UserMethod && !memb.IsStatic && (memb as UserMethod).IsConstructor)
