@@ -1093,9 +1093,9 @@ namespace VelraVex
         }
       }
       if (ToType.IsStdChar || ToType.IsStdString)
-        if (Arg.ValTyp != null && Arg.ValTyp.IsNumeric)
+        if (Arg.ValTyp != null && (Arg.ValTyp.IsNumeric || Arg.ValTyp.IsBoolean))
         {
-          res.Append("chr(");
+          res.Append(ToType.IsStdChar ? "chr(" : "str(");
           Arg.Generate(res, pars);
           res.Append(")");
           return;

@@ -194,8 +194,8 @@ public override Expression	Correct (IStructNode it, bool left)
 
 public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 {
-    // C# and Rust nest multiple subscripts as a[i][j], while Python, JS and PHP emit a[i, j].
-    if (pars.Lang==TargetLang.CSharp || pars.Lang==TargetLang.Rust)
+    // C# and Rust, and Java native arrays, nest multiple subscripts as a[i][j], while Python, JS and PHP emit a[i, j].
+    if (pars.Lang==TargetLang.CSharp || pars.Lang==TargetLang.Rust || (pars.Lang==TargetLang.Java && Real==null))
     {
 	bool simp = Index.IsSimple(pars);
 	if (!simp) res.Append("(");

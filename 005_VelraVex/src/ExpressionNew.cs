@@ -493,11 +493,11 @@ namespace VelraVex
 					res.Append("))");
 					return;
 				}
-			// Structures declared in source, without initializers, are created through a static
+			// Enums declared in source, without initializers, are created through a static
 			// of(...) on the root type, taking at most the first argument.
 			if (RealMethodWithInits == null && ValTyp != null &&
 				ValTyp.Real is UType && ValTyp.ArrayDim == 0 &&
-				ValTyp.Real.Typ == TypeKind.Struct)
+				ValTyp.Real.Typ == TypeKind.Enum)
 			{
 				(ValTyp.Real as UType).RootType.GenerateRef(res, pars);
 				res.Append(".of(");

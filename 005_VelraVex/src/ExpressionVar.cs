@@ -100,12 +100,12 @@ namespace VelraVex
 		}
 
 		/// <summary>
-		/// Java gets no getter or setter here, so Java property access goes through the member
+		/// C# gets no getter or setter here, so C# property access goes through the member
 		/// reference.
 		/// </summary>
 		public override IMemberMethod GetSetMethod(bool get, TargetLang lng)
 		{
-			if (Real is IMemberProperty && lng != TargetLang.Java)
+			if (Real is IMemberProperty && lng != TargetLang.CSharp)
 			{
 				if (get)
 					return (Real as IMemberProperty).GetMethod;
@@ -156,8 +156,8 @@ namespace VelraVex
 						m_ValTyp = new ValType("int");
 						return this;
 					}
-					// Java keeps the name Length, every other language reads the field as length.
-					Real = Global.Linker.CreateMemberField(it, new ValType("int"), "Length", it.Lang == TargetLang.Java ? "Length" : "length");
+					// C# keeps the name Length, every other language reads the field as length.
+					Real = Global.Linker.CreateMemberField(it, new ValType("int"), "Length", it.Lang == TargetLang.CSharp ? "Length" : "length");
 				}
 				// Возможно это List
 				else if (otyp != null && otyp.BaseName == "List")
@@ -305,8 +305,8 @@ namespace VelraVex
 
 
 			// A property read (not an assignment target) is rewritten as a call to its getter for
-			// non-Java targets. The variable is kept only if no method expression could be built.
-			if (Real is IMemberProperty && !left && it.Lang != TargetLang.Java)
+			// non-C# targets. The variable is kept only if no method expression could be built.
+			if (Real is IMemberProperty && !left && it.Lang != TargetLang.CSharp)
 			{
 				IMemberMethod met = (Real as IMemberProperty).GetMethod;
 				ITargetMethod tmg = null;
@@ -358,7 +358,7 @@ namespace VelraVex
 					pars.CurExpression = null;
 				}
 				else
-					res.Append(Name);
+					res.Append(Name == "base" ? "super" : Name);
 			}
 			else if(pars.Lang == TargetLang.CSharp || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.Rust) {
 				if (Name == "this")

@@ -68,8 +68,8 @@ namespace VelraVex
 		}
 
 		/// <summary>
-		/// Emits only the postfix-increment, postfix-decrement and assignment sub-expressions of an
-		/// expression as their own statements, ahead of the statement that uses the value. Prefix
+		/// Emits only the prefix-increment, prefix-decrement and assignment sub-expressions of an
+		/// expression as their own statements, ahead of the statement that uses the value. Postfix
 		/// forms are left for the caller to emit afterwards.
 		/// </summary>
 		protected void _outLvalsOpersBefore(List<ExpressionOper> eqExpr, StringBuilder res, GenParams pars)
@@ -77,9 +77,9 @@ namespace VelraVex
 			pars.OutOnlyLval = true;
 			foreach (var it in eqExpr)
 			{
-				if (it.ArgsCount > 0 && it.Typ != NOpers.PlusPlusBefore && it.Typ != NOpers.MinusMinusBefore)
+				if (it.ArgsCount > 0 && it.Typ != NOpers.PlusPlusAfter && it.Typ != NOpers.MinusMinusAfter)
 				{
-					if (it.Typ == NOpers.PlusPlusAfter || it.Typ == NOpers.MinusMinusAfter || (it.Typ & NOpers.OperatorEq) == NOpers.OperatorEq)
+					if (it.Typ == NOpers.PlusPlusBefore || it.Typ == NOpers.MinusMinusBefore || (it.Typ & NOpers.OperatorEq) == NOpers.OperatorEq)
 					{
 						// The owner is detached while generating so the sub-expression is written
 						// as a standalone statement, then put back so the tree is unchanged.

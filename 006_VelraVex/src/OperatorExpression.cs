@@ -177,8 +177,8 @@ namespace VelraVex
                     }
                 }
 
-                // The flag is cleared here, and post-increment style operators (+= and -=) are
-                // written after the statement so they take effect after its value is used.
+                // The flag is cleared here, and postfix increments and decrements (as += 1 and
+                // -= 1) are written after the statement so they take effect after its value is used.
                 if (pars.OutOnlyLval)
                 {
                     pars.OutOnlyLval = false;                    
@@ -187,7 +187,7 @@ namespace VelraVex
                     {
                         if (eop.ArgsCount > 0)
                         {
-                            if (eop.Typ == (NOpers.Plus | NOpers.OperatorEq) || eop.Typ == (NOpers.Minus | NOpers.OperatorEq))
+                            if (eop.Typ == NOpers.PlusPlusAfter || eop.Typ == NOpers.MinusMinusAfter)
                             {
                                 pars.OutNewline(res);                                                                
 

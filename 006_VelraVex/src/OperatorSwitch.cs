@@ -538,12 +538,12 @@ namespace VelraVex
 					}
 				}
 			}
-            // Prefix increments and decrements in the switch expression are emitted after the
-            // whole statement, and postfix ones before it.
+            // Postfix increments and decrements in the switch expression are emitted after the
+            // whole statement, and prefix ones before it.
             foreach (var itl in listlval)
 				if (itl.ArgsCount > 0)
 				{
-					if (itl.Typ == NOpers.PlusPlusBefore || itl.Typ == NOpers.MinusMinusBefore)
+					if (itl.Typ == NOpers.PlusPlusAfter || itl.Typ == NOpers.MinusMinusAfter)
 					{
 						pars.OutNewline(res);
 						itl.GeneratePy1(res, pars);
@@ -618,7 +618,7 @@ namespace VelraVex
 			foreach (var itl in listlval)
 				if (itl.ArgsCount > 0)
 				{
-					if (itl.Typ == NOpers.PlusPlusBefore || itl.Typ == NOpers.MinusMinusBefore)
+					if (itl.Typ == NOpers.PlusPlusAfter || itl.Typ == NOpers.MinusMinusAfter)
 					{
 						pars.OutNewline(res);
 						itl.GeneratePy1(res, pars);

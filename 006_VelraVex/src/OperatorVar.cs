@@ -275,7 +275,7 @@ namespace VelraVex
                     {
                         if (eop.ArgsCount > 0)
                         {
-                            if (eop.Typ == (NOpers.Plus | NOpers.OperatorEq) || eop.Typ == (NOpers.Minus | NOpers.OperatorEq))
+                            if (eop.Typ == NOpers.PlusPlusAfter || eop.Typ == NOpers.MinusMinusAfter)
                             {
                                 pars.OutNewline(res);                                
 
@@ -478,7 +478,7 @@ namespace VelraVex
                 {
                     if (eop.ArgsCount > 0)
                     {
-                        if (eop.Typ == (NOpers.Plus | NOpers.OperatorEq) || eop.Typ == (NOpers.Minus | NOpers.OperatorEq))
+                        if (eop.Typ == NOpers.PlusPlusAfter || eop.Typ == NOpers.MinusMinusAfter)
                         {
                             pars.OutNewline(res);
 

@@ -132,7 +132,7 @@ namespace VelraVex
                 res.AppendFormat(" : ");
                 ValTyp.Generate(res, pars);
             }
-            else if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP)
+            else if (pars.Lang == TargetLang.JS || pars.Lang == TargetLang.PHP)
             {
                 if (IsParams)
                     res.Append("...");

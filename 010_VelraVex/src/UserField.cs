@@ -227,9 +227,9 @@ namespace VelraVex
 				return;
 			}
 			if (pars.Lang == TargetLang.Python) {
-				// Python output here covers only static fields, as class attributes; instance
-				// fields produce nothing.
-				if (IsStatic) {
+				// Python output here covers only static fields and enum items, as class
+				// attributes; instance fields produce nothing.
+				if (IsStatic || IsEnumItem) {
 					pars.OutNewline (res);
 					pars.IsEnumItem = true;
 					if (IsEnumItem) {
@@ -242,9 +242,11 @@ namespace VelraVex
 						pars.OutNewline (res);
 						res.AppendFormat ("{0} = ", TargetName);
 						// Lock objects and "new" expressions start as None, so no object is
-						// constructed at class level.
+						// constructed at class level; a field without a value gets its type's default.
 						if (!IsLockObj && Default != null && !(Default is ExpressionNew))
 							Default.Generate (res, pars);
+						else if (!IsLockObj && Default == null)
+							ValTyp.GenerateDefaultValue (res, pars);
 						else
 							res.Append ("None");
 					}
@@ -301,6 +303,8 @@ namespace VelraVex
 				} else if (ValTyp != null && ValTyp.IsEnum && ValTyp.Real.Members.Count > 0 && !IsStatic) {
 					res.Append (" = ");
 					var uf = ValTyp.Real.Members [0] as UserField;
+					ValTyp.Real.GenerateRef (res, pars);
+					res.Append ('.');
 					uf.GenerateRef (res, pars, null);
 				}
 				res.Append(";");

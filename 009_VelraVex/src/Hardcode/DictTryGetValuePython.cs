@@ -14,9 +14,10 @@ namespace VelraVex.Hardcode
 		{
 			lval.Rollback(res);
 			res.AppendFormat("Utils.tryGetValue");
-			// Numeric value types use the helper variant with a 0 suffix, tryGetValue0.
-			if(Owner.GetParam(1).ValTyp!=null)
-				if(Owner.GetParam(1).ValTyp.IsNumeric || Owner.GetParam(1).ValTyp.IsRealNumeric) res.Append('0');
+			// Numeric value types of the dictionary use the helper variant with a 0 suffix, tryGetValue0.
+			ValType vt=(lval.ValTyp!=null && lval.ValTyp.GenArgs.Count>1) ? lval.ValTyp.GenArgs[1].ValTyp : null;
+			if(vt!=null)
+				if(vt.IsNumeric || vt.IsRealNumeric) res.Append('0');
 			res.Append('(');
 			lval.Generate(res,pars);
 			res.Append(", ");

@@ -1,0 +1,63 @@
+using System.IO;
+using Xunit;
+
+namespace VelraVex.Tests
+{
+    public class PythonConversionTests
+    {
+        [Fact]
+        public void ExampleConvertsAndRunsUnderPython()
+        {
+            var dir = Run.ExampleCopy();
+            Assert.Contains("0 error(s)", Run.Converter(Path.Combine(dir, "python.xml")));
+            var output = Run.Tool("python3", "-m Example.Program", Path.Combine(dir, "out", "python"));
+            Assert.Equal(File.ReadAllLines(Path.Combine(dir, "expected.txt")), output.TrimEnd().Split('\n'));
+        }
+
+        [Fact]
+        public void IncrementsAndUnsetStaticsKeepTheirValues()
+        {
+            var dir = Convert("static int n;\n        static int Next() { return ++n; }\n",
+                "int a = 1; int b = a++; int c = ++a; Console.WriteLine(a + \" \" + b + \" \" + c + \" \" + Next());");
+            Assert.Equal("3 1 3 1", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
+        }
+
+        [Fact]
+        public void MissedIntLookupGivesZeroAndBoolsJoinStrings()
+        {
+            var dir = Convert("",
+                "Dictionary<string, int> d = new Dictionary<string, int>(); int v; bool ok = d.TryGetValue(\"x\", out v); Console.WriteLine(\"miss \" + v + \" \" + ok);");
+            Assert.Equal("miss 0 False", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
+        }
+
+        [Fact]
+        public void LibraryGetsSetupPyFromItsKeys()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "L.cs"), "namespace Lib\n{\n    public class Calc\n    {\n"
+                + "        public static int Twice(int x) { return x * 2; }\n    }\n}\n");
+            var xml = Path.Combine(dir, "l.xml");
+            File.WriteAllText(xml, "<project><source>L.cs</source><lang>Python</lang><target>out</target>"
+                + "<pysetupkey nam=\"name\" val=\"lib\"/><pysetupkey nam=\"install_requires\" val=\"a|b\"/></project>");
+            Assert.Contains("0 error(s)", Run.Converter(xml));
+            var setup = File.ReadAllText(Path.Combine(dir, "out", "setup.py")).Replace("\r\n", "\n");
+            Assert.Equal("from setuptools import (setup, find_packages)\n\nsetup(\n    name = 'lib',\n"
+                + "    install_requires = [\n        'a',\n        'b'\n    ],\n    packages=find_packages()\n)\n", setup);
+            Assert.Equal("6", Run.Tool("python3", "-c \"from Lib.Calc import Calc; print(Calc.Twice(3))\"", Path.Combine(dir, "out")).Trim());
+        }
+
+        /// <summary>Converts a program class P.Program with the given members and Main body to Python in a temp folder.</summary>
+        static string Convert(string members, string main)
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "A.cs"), "using System;\nusing System.Collections.Generic;\nnamespace P\n{\n    public class Program\n    {\n        "
+                + members + "        public static void Main(string[] args) { " + main + " }\n    }\n}\n");
+            File.WriteAllText(Path.Combine(dir, "P.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><OutputType>Exe</OutputType>"
+                + "<EnableDefaultItems>false</EnableDefaultItems></PropertyGroup><ItemGroup><Compile Include=\"A.cs\" /></ItemGroup></Project>");
+            var xml = Path.Combine(dir, "p.xml");
+            File.WriteAllText(xml, "<project><source>P.csproj</source><lang>Python</lang><target>out</target></project>");
+            Assert.Contains("0 error(s)", Run.Converter(xml));
+            return dir;
+        }
+    }
+}
