@@ -17,15 +17,10 @@ namespace VelraVex.Tests
         [Fact]
         public void ParamsParameterCollectsTheArguments()
         {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "A.cs"),
-                "using System;\nnamespace P\n{\n    public class Program\n    {\n"
+            var xml = Run.SmallProgram("using System;\nnamespace P\n{\n    public class Program\n    {\n"
                 + "        static int Sum(params int[] xs) { int s = 0; foreach (int x in xs) s += x; return s; }\n"
-                + "        public static void Main(string[] args) { Console.WriteLine(\"Sum \" + Sum(1, 2, 3)); }\n    }\n}\n");
-            File.WriteAllText(Path.Combine(dir, "P.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><OutputType>Exe</OutputType>"
-                + "<EnableDefaultItems>false</EnableDefaultItems></PropertyGroup><ItemGroup><Compile Include=\"A.cs\" /></ItemGroup></Project>");
-            var xml = Path.Combine(dir, "p.xml");
-            File.WriteAllText(xml, "<project><source>P.csproj</source><lang>JS</lang><target>out</target></project>");
+                + "        public static void Main(string[] args) { Console.WriteLine(\"Sum \" + Sum(1, 2, 3)); }\n    }\n}\n", "JS");
+            var dir = Path.GetDirectoryName(xml);
             Assert.Contains("0 error(s)", Run.Converter(xml));
             Assert.Equal("Sum 6", Run.Tool("node", "index.js", Path.Combine(dir, "out")).Trim());
         }

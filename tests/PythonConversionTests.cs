@@ -49,13 +49,9 @@ namespace VelraVex.Tests
         /// <summary>Converts a program class P.Program with the given members and Main body to Python in a temp folder.</summary>
         static string Convert(string members, string main)
         {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(dir, "A.cs"), "using System;\nusing System.Collections.Generic;\nnamespace P\n{\n    public class Program\n    {\n        "
-                + members + "        public static void Main(string[] args) { " + main + " }\n    }\n}\n");
-            File.WriteAllText(Path.Combine(dir, "P.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><OutputType>Exe</OutputType>"
-                + "<EnableDefaultItems>false</EnableDefaultItems></PropertyGroup><ItemGroup><Compile Include=\"A.cs\" /></ItemGroup></Project>");
-            var xml = Path.Combine(dir, "p.xml");
-            File.WriteAllText(xml, "<project><source>P.csproj</source><lang>Python</lang><target>out</target></project>");
+            var xml = Run.SmallProgram("using System;\nusing System.Collections.Generic;\nnamespace P\n{\n    public class Program\n    {\n        "
+                + members + "        public static void Main(string[] args) { " + main + " }\n    }\n}\n", "Python");
+            var dir = Path.GetDirectoryName(xml);
             Assert.Contains("0 error(s)", Run.Converter(xml));
             return dir;
         }

@@ -33,6 +33,21 @@ namespace VelraVex.Tests
             return dst;
         }
 
+        /// <summary>
+        /// A console project of one file in a temp folder, with a project file for lang writing to out/;
+        /// returns the project file's path.
+        /// </summary>
+        public static string SmallProgram(string source, string lang)
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "A.cs"), source);
+            File.WriteAllText(Path.Combine(dir, "P.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><OutputType>Exe</OutputType>"
+                + "<EnableDefaultItems>false</EnableDefaultItems></PropertyGroup><ItemGroup><Compile Include=\"A.cs\" /></ItemGroup></Project>");
+            var xml = Path.Combine(dir, "p.xml");
+            File.WriteAllText(xml, "<project><source>P.csproj</source><lang>" + lang + "</lang><target>out</target><targetbom>false</targetbom></project>");
+            return xml;
+        }
+
         public static string Converter(string projectFile, string dll = null)
         {
             return Tool("dotnet", "\"" + (dll ?? Path.Combine(Dir, "GalnoDor.dll")) + "\" " + projectFile, null);
