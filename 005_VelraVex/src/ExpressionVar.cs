@@ -394,7 +394,13 @@ namespace VelraVex
 					res.Append("parent");
 				// Массив закончился. Вынимаем длину
 				else if (Real == null && Name == "Length" && Owner is ExpressionPoint && (Owner as ExpressionPoint).Right == this && (Owner as ExpressionPoint).Left.ValTyp != null && (Owner as ExpressionPoint).Left.ValTyp.ArrayDim > 0)
-					res.Append("count");
+				{
+					// Arrays are MyList objects: "left->" is rolled back and rewritten as count(left->items).
+					Rollback(res);
+					res.Append("count(");
+					(Owner as ExpressionPoint).Left.Generate(res, pars);
+					res.Append("->items)");
+				}
 				else if (Real != null)
 					Real.GenerateRef(res, pars, this);
 				else

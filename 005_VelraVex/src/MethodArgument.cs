@@ -92,8 +92,8 @@ namespace VelraVex
 				return vv;
 			}
 			// A ref or out parameter passed on from the enclosing method is referenced by its
-			// target name.
-			if ((this.IsRef || this.IsOut) && this.Value is ExpressionVar && (this.Value as ExpressionVar).Real is IMethodParameter) {
+			// target name; PHP, whose target name already carries the '$', is excluded.
+			if ((this.IsRef || this.IsOut) && lng != TargetLang.PHP && this.Value is ExpressionVar && (this.Value as ExpressionVar).Real is IMethodParameter) {
 				var x = (this.Value as ExpressionVar).Real as IMethodParameter;
 				if (x.IsOut || x.IsRef) {
 					if (x != null) {

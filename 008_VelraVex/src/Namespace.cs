@@ -617,7 +617,7 @@ namespace VelraVex
                                 int iSep = txt.IndexOf(';');
                                 if (iSep >= 0)
                                 {
-                                    string fname = txt.Substring(0, iSep);
+                                    string fname = txt.Substring(0, iSep).Replace('\\', Path.DirectorySeparatorChar);
                                     string fullName = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(f.FullPath), fname));
                                     // Entries whose file does not exist are silently ignored, and
                                     // a name already present keeps its first entry.

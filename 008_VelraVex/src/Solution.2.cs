@@ -82,7 +82,7 @@ namespace VelraVex
               ProjectFile f = new ProjectFile(){ Project = this, Typ = MFileType.Other };
               // Include paths are resolved against the project file's directory and normalized, so
               // they can match the upper-cased entries kept in delFiles.
-              f.FullPath = Path.GetFullPath( Path.Combine( Path.GetDirectoryName(FullPath), nn.Attributes["Include"].Value ) );
+              f.FullPath = Path.GetFullPath( Path.Combine( Path.GetDirectoryName(FullPath), nn.Attributes["Include"].Value.Replace('\\', Path.DirectorySeparatorChar) ) );
               if( nn.LocalName == "Compile" ) f.Typ = MFileType.Code;
               else if( nn.LocalName == "EmbeddedResource" ) f.Typ = MFileType.Resx;
               else if( nn.LocalName == "Content" || nn.LocalName == "None" ) // Try to parse this data file

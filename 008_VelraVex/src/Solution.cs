@@ -580,7 +580,7 @@ namespace VelraVex
                                     string path = lp[1].Trim();
                                     if (path[0] == '"' && path.EndsWith("\""))
                                         path = path.Substring(1, path.Length - 2).Trim();
-                                    path = Path.Combine(Path.GetDirectoryName(src), path);
+                                    path = Path.Combine(Path.GetDirectoryName(src), path.Replace('\\', Path.DirectorySeparatorChar));
 
                                     prj.FullPath = Path.GetFullPath(path);
                                     Projects.Add(prj);
@@ -1635,10 +1635,10 @@ namespace VelraVex
                         {
                             string pDir = Path.GetDirectoryName(pf.Project.FullPath);
                             nFile = pf.FullPath.Substring(pDir.Length);
-                            if (nFile[0] == '\\')
+                            if (nFile[0] == Path.DirectorySeparatorChar)
                                 nFile = nFile.Substring(1);
 
-                            string[] dirs = nFile.Split('\\');
+                            string[] dirs = nFile.Split(Path.DirectorySeparatorChar);
                             string cDir = TargetDataPath;
                             for(int i=0;i<dirs.Length-1;i++)
                             {

@@ -54,7 +54,7 @@ public class UserMember : StructNode, IMember, IHasDocumentation
    public MemberModifier Modifs { get; set; }
    /// <summary>
    /// A member counts as static when marked Static, when it is a const field, or when its parent
-   /// type is static.
+   /// type is static, or, for PHP, an enum (whose items are static members there).
    /// </summary>
    public bool      IsStatic
    {
@@ -63,6 +63,7 @@ public class UserMember : StructNode, IMember, IHasDocumentation
            if (Parent is UserType)
            {
              if (((Parent as UserType).Modifs & MemberModifier.Static) == MemberModifier.Static)  return true;
+             if ((Parent as UserType).Typ == TypeKind.Enum && Lang == TargetLang.PHP)  return true;
            }
            return false; 
      }

@@ -788,7 +788,7 @@ namespace VelraVex
             }
 
 
-            if (Lang == TargetLang.Python || Lang == TargetLang.JS || Lang == TargetLang.CSharp)
+            if (Lang == TargetLang.Python || Lang == TargetLang.JS || Lang == TargetLang.CSharp || Lang == TargetLang.PHP)
             {
                 CalcScriptImportTypes();
             }

@@ -496,7 +496,7 @@ namespace VelraVex {
                 // Both lookups make two passes: first an exact case-insensitive name match, then a
                 // match on name suffix. So a path such as "dir/a.txt" still finds "a.txt".
                 // Failures are swallowed and return null.
-                String code = @"public static "+pars.StdNsTargetName+@".Stream getStream(String name) throws java.io.IOException {
+                String code = @"public static "+pars.StdNsTargetName+@".Stream getStream(String name) {
         try {
             for (int k = 0; k < 2; k++) {
                 for (int i = 0; i < m_Names.length; i++) {

@@ -639,7 +639,7 @@ namespace VelraVex
                     }
                 }
             }
-            if (Lang == TargetLang.Java || Lang == TargetLang.JS)
+            if (Lang == TargetLang.Java || Lang == TargetLang.PHP || Lang == TargetLang.JS)
             {
                 if (Lang == TargetLang.Java)
                 {
