@@ -86,7 +86,7 @@ namespace VelraVex
             }
             else if (ut != null)
             {
-                Title = string.Format("{0} - {1}", ut.TargetName, ut.Typ == TypeKind.Enum ? " - перечисление" : (ut.Typ == TypeKind.Interface ? " - интерфейс" : " - класс"));
+                Title = string.Format("{0}{1}", ut.TargetName, ut.Typ == TypeKind.Enum ? " - перечисление" : (ut.Typ == TypeKind.Interface ? " - интерфейс" : " - класс"));
                 Keywords.Add(ut.TargetName.ToLower());
                 AddComments(ut.DocComments);
                 ClassName = ut.Name;

@@ -524,10 +524,10 @@ namespace VelraVex
 		private void _generateOverview(){
 			//копируем файлы в images
 			foreach(string f in m_Sol.DocOverviewImages){
-				// Overview images go flat into Images, matching the rewrite of img src values to
+				// Overview images go flat into images, matching the rewrite of img src values to
 				// "images/" plus the file name in _correctChapter. Files with the same name
 				// overwrite one another.
-				string fp = Path.Combine(Path.Combine(m_Sol.TargetDocPath, "Images"), Path.GetFileName(f));
+				string fp = Path.Combine(Path.Combine(m_Sol.TargetDocPath, "images"), Path.GetFileName(f));
 				File.Copy(f, fp, true);
 			}
 
@@ -721,7 +721,7 @@ namespace VelraVex
 					// pages.
 					if(!((m as UserMember as UserMethod)!=null && (m as UserMethod).IsConstructor)) {
 						if((m as UserMember as UserMethod)!=null) {
-							(m as UserMethod).Tag = string.Format("{0}_method_{1}.html", t.Tag, ++n);
+							(m as UserMethod).Tag = string.Format("{0}_method_{1}", t.Tag, ++n);
 							m_TocItems.Add(new TocItem(m as UserMethod, DocIdentity));
 						}else if(m is UserField) {
 							m_TocItems.Add(new TocItem(m as UserField, DocIdentity));

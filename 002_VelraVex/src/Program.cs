@@ -116,6 +116,18 @@ namespace VelraVex
                 return;
             }
 
+            if (!String.IsNullOrEmpty(solution.TargetDocPath))
+            {
+                try
+                {
+                    new DocumGen(solution).Generate(AppDomain.CurrentDomain.BaseDirectory);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Fatal error by documentation: {0}", ex.Message);
+                }
+            }
+
             // The messages file is placed beside the project file, not in the target folder.
             var messages = Path.Combine(Path.GetDirectoryName(inputPath), "messages.csv");
             var sb = new System.Text.StringBuilder();

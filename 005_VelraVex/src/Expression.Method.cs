@@ -961,6 +961,19 @@ namespace VelraVex
 					res.Append(")");
 					return;
 				}
+				else if(pars.Lang==TargetLang.CSharp)
+				{
+					// C# calls a delegate or event directly.
+					this.Delegate.GenerateRef(res,pars,this);
+					res.Append("(");
+					for(var a=0;a<this.m_Args.Count;++a)
+					{
+						if(a>0) { res.Append(", "); }
+						this.m_Args[a].Generate(res,pars);
+					}
+					res.Append(")");
+					return;
+				}
 			}
 			//Обычный вызов
 			if(this.Real!=null)

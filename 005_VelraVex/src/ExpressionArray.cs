@@ -166,9 +166,9 @@ public override Expression	Correct (IStructNode it, bool left)
 	    ValTyp = new ValType(Real.ValTyp);
 	if (Real.GetMethod==null)
 	{ it.AddError(String.Format("Indexer {0} not supported in {1}", Real, it.Lang));  return this; }
-	// Only reads on non-Rust targets become getter calls; assignments keep the array form so the
-	// setter can be picked from the enclosing assignment.
-	if (!left && it.Lang!=TargetLang.Rust)
+	// Only reads on targets other than Rust and C# become getter calls; assignments keep the array
+	// form so the setter can be picked from the enclosing assignment.
+	if (!left && it.Lang!=TargetLang.Rust && it.Lang!=TargetLang.CSharp)
 	{
 	    if (Real.GetMethod==null)
 	    { it.AddError("No 'get' method in index property");  return this; }

@@ -199,11 +199,11 @@ namespace VelraVex
 					IMemberMethod meth = TypeHelper.FindMethodByParams(it.OwnerType, Name, dlg.DelegateMethod, false);
 					if(meth != null)
 					{
-						// Handler is set only when a handler could be registered, so a failed
-						// registration leaves both Real and Handler null and the name is later
-						// reported as not found.
+						// Handler is set only when a handler could be registered (C# needs none and
+						// uses the method directly), so a failed registration leaves both Real and
+						// Handler null and the name is later reported as not found.
 						Real = it.OwnerType.RegisterHandler(dlg, meth);
-						if (Real == null)
+						if (Real == null && it.Lang != TargetLang.CSharp)
 							it.AddError("Can't create delegate handler");
 						else
 							Handler = meth;
@@ -218,7 +218,7 @@ namespace VelraVex
 							if (meth != null)
 							{
 								Real = uobj.RegisterHandler(dlg, meth);
-								if (Real == null)
+								if (Real == null && it.Lang != TargetLang.CSharp)
 									it.AddError("Can't create delegate handler");
 								else
 									Handler = meth;
@@ -364,7 +364,7 @@ namespace VelraVex
 				if (Name == "this")
 					res.Append(pars.Lang == TargetLang.Rust ? $"self" : Name);
 				else if (Name == "base")
-					res.Append(pars.Lang == TargetLang.Rust ? "self.base" : "super");
+					res.Append(pars.Lang == TargetLang.Rust ? "self.base" : pars.Lang == TargetLang.CSharp ? Name : "super");
 				else if (Real != null)
 				{
 					// A Rust KeyValuePair member is emitted as a flattened local such as _key. A

@@ -267,9 +267,8 @@ namespace VelraVex {
                     if (op != this.StructLambda.Params[0]) { res.Append(", "); }
                     res.Append(op.TargetName);
                 }
-                // The arrow and braced body follow a block-lambda form with an explicit return
-                // rather than C# =>.
-                res.Append(") -> ");
+                // The arrow is followed by a braced body with an explicit return.
+                res.Append(") => ");
                 if (this.Expr != null) {
                     res.Append(" { ");
                     if (this.Expr.ValTyp != null && this.Expr.ValTyp.BaseName != "void") {

@@ -1105,9 +1105,9 @@ namespace VelraVex
 				// expr
 				while (i < li.Count)
 				{
-					 if (li[i].IsToken(';') || li[i].IsToken(')'))
+					 if (li[i].IsToken(';') || li[i].IsToken(')') || li[i].IsToken(','))
 					 {
-						  // The body ends before ';' or ')', which belong to the enclosing code;
+						  // The body ends before ';', ')' or ',', which belong to the enclosing code;
 						  // the tokens are stored unparsed for later.
 						  i--;
 						  // add expr

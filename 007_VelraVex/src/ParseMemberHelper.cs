@@ -490,7 +490,8 @@ namespace VelraVex
 						/// member without smart code -> auto property
 						/// create code automatically
 						if(li[i].IsToken(';') && ty.Typ != TypeKind.Interface) {
-							{
+							// C# output keeps the auto-property form, so its accessors get no body.
+							if(ty.Lang != TargetLang.CSharp) {
 								if(backField == null)
 								{
 									UserField f = new UserField(ty);

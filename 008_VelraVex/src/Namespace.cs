@@ -1196,9 +1196,8 @@ namespace VelraVex
             foreach (Resource r in allRes)
             {
                 // Resources go into a Resources folder under this namespace's name, and under the
-                // parent's name too when nested one level down; the "\\" separator ties the layout
-                // to Windows paths.
-                string fileName = string.Format("{0}\\Resources\\{1}", Name, Path.GetFileName(r.FileName));
+                // parent's name too when nested one level down.
+                string fileName = Path.Combine(Name, "Resources", Path.GetFileName(r.FileName));
                 if (this.Parent is Namespace)
                 {
                     fileName = Path.Combine(Path.Combine(sol.TargetPath, (Parent as Namespace).Name), fileName);

@@ -1478,7 +1478,7 @@ namespace VelraVex
                         if (fl.StartsWith(odir))
                         {
                             fl2 = fl.Substring(len);
-                            if (fl2.StartsWith("\\"))
+                            if (fl2.StartsWith(Path.DirectorySeparatorChar.ToString()))
                                 fl2 = fl2.Substring(1);
                         }
 
@@ -1517,7 +1517,7 @@ namespace VelraVex
                             if (rsc.StartsWith(odir))
                             {
                                 ss = rsc.Substring(len);
-                                if (ss.StartsWith("\\"))
+                                if (ss.StartsWith(Path.DirectorySeparatorChar.ToString()))
                                     ss = ss.Substring(1);
                             }
 
@@ -1557,11 +1557,11 @@ namespace VelraVex
                     srs.Append("\r\n</Project>");
 
                     
-                    string filex = Path.Combine(TargetPath, string.Format("{0}\\{1}.Core.csproj",n.Name, _getPrjName(n.Name)));
+                    string filex = Path.Combine(TargetPath, n.Name, string.Format("{0}.Core.csproj", _getPrjName(n.Name)));
                     files.Add(filex);
                     Namespace.SaveFile(filex, srs.ToString(), false);
                     
-                    filex = Path.Combine(TargetPath, string.Format("{0}\\{1}.Net.csproj", n.Name, _getPrjName(n.Name)));
+                    filex = Path.Combine(TargetPath, n.Name, string.Format("{0}.Net.csproj", _getPrjName(n.Name)));
                     files.Add(filex);
                     Namespace.SaveFile(filex, sb.ToString(),true);
                 }

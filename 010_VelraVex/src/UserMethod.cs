@@ -1241,7 +1241,7 @@ namespace VelraVex
 		#region Code generation
 		public override void Generate(StringBuilder res, GenParams pars)
 		{
-			if (IsStatic && IsConstructor && Lang != TargetLang.Rust && Lang != TargetLang.CSharp)
+			if (IsStatic && IsConstructor && Lang != TargetLang.Rust && (Lang != TargetLang.CSharp || Body == null))
 				return;
 			if (pars.CurType == null) pars.CurType = OwnerType;
 			if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.CSharp)

@@ -130,6 +130,7 @@ public class UserProperty : UserMember, UMemberProperty
          DocumentationComment.Generate(DocComments, res, pars, this);
        pars.OutNewline(res);
        if (OwnerType.Typ != TypeKind.Enum)  _outModifs(res, pars);
+       if ((Modifs & MemberModifier.Abstract) != 0)  res.Append("abstract ");
        ValTyp.Generate(res, pars);
        res.AppendFormat(" {0}", TargetName);
        if (OwnerType.Typ == TypeKind.Enum)
@@ -142,17 +143,17 @@ public class UserProperty : UserMember, UMemberProperty
        pars.OutNewline(res);
        res.Append("{");
        GenParams pp = pars.CreateNext();
-       // An override without a body skips the accessor, so only accessors it actually redefines
-       // are written.
+       // An override skips a bodiless accessor taken from the base property, so only accessors it
+       // actually redefines are written.
        if (GetMethod != null)
-           if ((GetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0)
+           if ((GetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0 || (GetMethod as UserMethod).GetSetParent == this)
        { pp.OutNewline(res);
          res.Append("get");
          if ((GetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (GetMethod as UserMethod).Body.Generate(res, pp);
          else res.Append(";");
        }
        if (SetMethod != null)
-           if ((SetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0)
+           if ((SetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0 || (SetMethod as UserMethod).GetSetParent == this)
        { pp.OutNewline(res);
          res.Append("set");
          if ((SetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (SetMethod as UserMethod).Body.Generate(res, pp);

@@ -1,0 +1,81 @@
+using System.IO;
+using Xunit;
+
+namespace VelraVex.Tests
+{
+    public class CSharpConversionTests
+    {
+        /// <summary>
+        /// Builds the converted &lt;name&gt;.Core.csproj with the SDK (its netcoreapp2.0 can't be restored here, so
+        /// net10.0) and runs the built program; returns its output lines.
+        /// </summary>
+        static string[] BuildAndRun(string projectDir, string name)
+        {
+            Run.Tool("dotnet", "build \"" + Path.Combine(projectDir, name + ".Core.csproj") + "\" -p:TargetFrameworks=net10.0 -p:TargetFramework=net10.0", projectDir);
+            var output = Run.Tool("dotnet", "\"" + Path.Combine(projectDir, "bin", "Debug", "net10.0", name + ".Core.dll") + "\"", projectDir);
+            return output.TrimEnd().Replace("\r", "").Split('\n');
+        }
+
+        [Fact]
+        public void ExampleConvertsToCSharpAndPrintsExpected()
+        {
+            var dir = Run.ExampleCopy();
+            Assert.Contains(" 0 error(s)", Run.Converter(Path.Combine(dir, "csharp.xml")));
+            Assert.True(File.Exists(Path.Combine(dir, "out", "csharp", "Example", "Example.Net.csproj")));
+            Assert.Equal(File.ReadAllLines(Path.Combine(dir, "expected.txt")), BuildAndRun(Path.Combine(dir, "out", "csharp", "Example"), "Example"));
+        }
+
+        /// <summary>
+        /// Auto-properties (with initializer, abstract, overridden), a static field with a computed initializer beside
+        /// a written static constructor, lambdas (as values and among other arguments), a delegate call and a method
+        /// group added to an event stay C# that builds and runs as the source does.
+        /// </summary>
+        [Fact]
+        public void MembersLambdasAndHandlersStayCSharp()
+        {
+            var xml = Run.SmallProgram(@"using System;
+using System.Collections.Generic;
+namespace P
+{
+    public delegate int Combine(int a, int b);
+    public abstract class Base
+    {
+        public abstract string Title { get; }
+        public virtual int Size { get; set; }
+        public string Tag { get; set; } = ""t"";
+        protected Base(int c) { Size = c; }
+    }
+    public class Thing : Base
+    {
+        public static List<int> Items = new List<int>();
+        public static int Made;
+        static Thing() { Made = 5; }
+        public event Combine Changed;
+        public Thing(int c) : base(c) { }
+        public override string Title { get { return ""thing""; } }
+        public override int Size { get; set; }
+        public int Fire() { return Changed(Size, Made); }
+    }
+    public class Program
+    {
+        static int Apply(Combine f, int x, int y) { return f(x, y); }
+        static int Sub(int a, int b) { return a - b; }
+        public static void Main(string[] args)
+        {
+            Thing t = new Thing(3);
+            Thing.Items.Add(t.Size);
+            t.Size += 2;
+            Combine add = (a, b) => a + b;
+            Combine mul = (a, b) => { int r = a * b; return r; };
+            t.Changed += Sub;
+            Console.WriteLine(t.Title + "" "" + t.Size + "" "" + t.Tag + "" "" + Thing.Items.Count + "" "" + Thing.Made);
+            Console.WriteLine(Apply(add, 2, 3) + "" "" + Apply(mul, 2, 3) + "" "" + Apply((p, q) => p - q, 9, 4) + "" "" + t.Fire());
+        }
+    }
+}
+", "CSharp");
+            Assert.Contains(" 0 error(s)", Run.Converter(xml));
+            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
+        }
+    }
+}
