@@ -686,6 +686,11 @@ namespace VelraVex
       foreach (GenericArgument garg in GenArgs) {
         if (garg.ValTyp != null && garg.ValTyp != this) {
           garg.ValTyp.Link(cur, test);
+          // A Rust collection holds class values boxed, so that an item may be of a subclass.
+          if (cur is IStructNode && (cur as IStructNode).Lang == TargetLang.Rust && garg.ValTyp.Real is UType
+            && garg.ValTyp.Real.Typ == TypeKind.Class && garg.ValTyp.ArrayDim == 0 && garg.ValTyp.RustTyp == RustRefType.Default) {
+            garg.ValTyp.RustTyp = RustRefType.Box;
+          }
           if (garg.ValTyp.RealGenParam != null) {
             garg.RefGen = garg.ValTyp.RealGenParam;
           }
@@ -1080,6 +1085,8 @@ namespace VelraVex
           pars.OutHilightString(res, "false");
         } else if (IsChar) {
           res.Append("'\\u{0000}'");
+        } else if (IsRealNumeric) {
+          res.Append("0.0");
         } else {
           res.Append("0");
         }

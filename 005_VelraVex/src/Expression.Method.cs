@@ -798,6 +798,12 @@ namespace VelraVex
 		public override void Generate(StringBuilder res,GenParams pars)
 		{
 			if(pars.Lang==TargetLang.Java) { this._generateJava(res,pars); return; }
+			// A Rust reference asked for by the caller is written here, unless the value is one.
+			if(pars.Lang==TargetLang.Rust && pars.OutRustRef)
+			{
+				pars.OutRustRef=false;
+				if(this.ValTyp==null || (!this.ValTyp.IsRustRef && !this.ValTyp.IsPrimitive)) res.Append("&");
+			}
 			this._generateAll(res,pars);
 		}
 

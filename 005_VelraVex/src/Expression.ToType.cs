@@ -328,10 +328,11 @@ namespace VelraVex
     void _outArgInBr(IExpression expr, StringBuilder res, GenParams pars)
     {
       // Complex arguments are put in brackets so that a suffix like ".clone()" or " as T" binds to
-      // the whole expression.
-      if (!expr.IsSimple(pars)) { res.Append("("); }
+      // the whole expression; so is a Rust cast, which counts as simple elsewhere.
+      bool br = !expr.IsSimple(pars) || (pars.Lang == TargetLang.Rust && expr is ExpressionTotype);
+      if (br) { res.Append("("); }
       expr.Generate(res, pars);
-      if (!expr.IsSimple(pars)) { res.Append(")"); }
+      if (br) { res.Append(")"); }
     }
 
     void _generateCSharp(StringBuilder res, GenParams pars)
@@ -373,6 +374,16 @@ namespace VelraVex
       if (Arg is ExpressionNull)
       {
         ToType.GenerateDefaultValue(res, pars);
+        return;
+      }
+      // A class value put into a collection: boxed as a trait object when the class has
+      // subclasses (see UserType.GenerateRefFromValType), else as it is.
+      if (ToType.RustTyp == RustRefType.Box && ToType.Real is UserType && Arg.ValTyp.RustTyp != RustRefType.Box)
+      {
+        bool boxed = (ToType.Real as UserType).RustChildClasses.Count > 0;
+        if (boxed) res.Append("Box::new(");
+        Arg.Generate(res, pars);
+        if (boxed) res.Append(")");
         return;
       }
 
@@ -865,7 +876,19 @@ namespace VelraVex
           res.Append(")");
           return;
         }
-      Arg.Generate(res, pars);
+      // In a string a bool reads True/False as in C#, and other operands are bracketed, since "."
+      // binds tighter than comparisons and the ternary.
+      if (ToType.IsStdString && Arg.ValTyp != null && Arg.ValTyp.IsBoolean)
+      {
+        res.Append("(");
+        Arg.Generate(res, pars);
+        res.Append(" ? \"True\" : \"False\")");
+        return;
+      }
+      if (ToType.IsStdString)
+        _outArgInBr(Arg, res, pars);
+      else
+        Arg.Generate(res, pars);
     } // _generatePHP()
 
     void _generateJS(StringBuilder res, GenParams pars)

@@ -216,6 +216,10 @@ public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 	for (int i=0 ; i<m_Args.Count ; i++)
 	{
 	    if (i>0) res.Append("][");
+	    // A Rust key that is not a number is lent, so indexing does not move it (a string
+	    // literal is a lazy static, lent as what it holds).
+	    if (pars.Lang==TargetLang.Rust && m_Args[i].ValTyp!=null && !m_Args[i].ValTyp.IsPrimitive && !m_Args[i].ValTyp.IsRustRef)
+		res.Append(m_Args[i] is ExpressionConstant ? "&*" : "&");
 	    m_Args[i].Generate(res, pars);
 	}
 	res.Append(']');

@@ -193,6 +193,13 @@ namespace VelraVex
             return true;
           }
         }
+        // An element assigned through an indexer changes the indexed object, so the Rust self or
+        // parameter holding it must be mutable.
+        if (m_Args[0] is ExpressionArray && (e == null || e is IMethodParameter)
+            && (m_Args[0] as ExpressionArray).Index.IsVariable(e))
+        {
+          return true;
+        }
         if (m_Args[0] is ExpressionPoint)
         {
           var p = (m_Args[0] as ExpressionPoint).Right.RootSiblingLVal;
@@ -681,7 +688,8 @@ namespace VelraVex
           return this;
         }
       }
-      if (enumUType != null)
+      // In PHP an enum joined to a string stays an object, whose __toString gives its name.
+      if (enumUType != null && !(it.Lang == TargetLang.PHP && Typ == NOpers.Plus && m_Args.Exists(a => a.ValTyp != null && a.ValTyp.IsStdString)))
       {
         if (Typ == NOpers.Eq || Typ == NOpers.Noteq)
         {
@@ -1474,13 +1482,14 @@ namespace VelraVex
             }
             break;
           }
+          // The PHP "." is spaced, since next to a digit it would be read as part of a number.
           if (pars.Lang == TargetLang.PHP && ValTyp != null && ValTyp.IsStdString)
           {
             if (Typ == NOpers.Plus)
             {
               for (int i = 0; i < m_Args.Count; i++)
               {
-                if (i > 0) res.Append('.');
+                if (i > 0) res.Append(" . ");
                 m_Args[i].Generate(res, pars);
               }
               break;
@@ -1491,7 +1500,7 @@ namespace VelraVex
               res.Append(" = ");
               for (int i = 0; i < m_Args.Count; i++)
               {
-                if (i > 0) res.Append('.');
+                if (i > 0) res.Append(" . ");
                 m_Args[i].Generate(res, pars);
               }
               break;

@@ -288,7 +288,8 @@ namespace VelraVex
                     else if (Right is ExpressionVar)
                     {
                         IVariable iv = TypeHelper.FindVar(Left.ValTyp.Real, (Right as ExpressionVar).Name);
-                        if (iv is IMember && (iv as IMember).IsStatic)
+                        // Rust enum items are module constants, reached like static members.
+                        if (iv is IMember && ((iv as IMember).IsStatic || (it.Lang == TargetLang.Rust && iv is IMemberField && (iv as IMemberField).IsEnumItem)))
                         {
                             found_static_by_left_name = true;
                             if (iv is IMemberField)

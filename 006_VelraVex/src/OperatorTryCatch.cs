@@ -240,9 +240,22 @@ public class OperatorTryCatch	: Operator	{
 	{
 		pars.OutNewline(res);
 		OutComments(res, pars);
-		// For Rust only the try body is written. Catches and finally produce no output.
+		// For Rust the try body runs as a closure under utils::try_catch, which gives the message
+		// of the panic (the exception) the body raised. Only the first catch is written, since an
+		// exception is just its message there; finally follows as a block.
 		if (pars.Lang == TargetLang.Rust) {
+			if (Catchs.Count == 0) res.Append("utils::try_catch(|| ");
+			else res.AppendFormat("if let Some({0}) = utils::try_catch(|| ", Catchs[0].Var != null && Catchs[0].Var.Name != null ? Catchs[0].Var.TargetName : "_");
 			Body.Generate(res, pars);
+			res.Append(Catchs.Count == 0 ? ");" : ") ");
+			if (Catchs.Count > 0) {
+				if (Catchs[0].Body == null) res.Append("{ }");
+				else Catchs[0].Body.Generate(res, pars);
+			}
+			if (Finally != null) {
+				pars.OutNewline(res);
+				Finally.Generate(res, pars);
+			}
 			return;
 		}
 		//----C#, PHP or Java

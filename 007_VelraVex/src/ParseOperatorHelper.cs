@@ -694,7 +694,8 @@ namespace VelraVex
                     {
                         oIf.AddWarning("foreach(...) value type of array not defined", li[pi]);
                     }
-                    else if (!ValType.IsEquals(arrItem, opv.ValTyp, false) && !ValType.CanImplicitConvert(arrItem, opv.ValTyp, true))
+                    // An item a Rust collection holds boxed is still of its declared class.
+                    else if (!ValType.IsEquals(arrItem, opv.ValTyp, arrItem.RustTyp == RustRefType.Box) && !ValType.CanImplicitConvert(arrItem, opv.ValTyp, true))
                     {
                         oIf.AddError(string.Format("Can't convert from {0} to {1} in foreach(...)", arrItem, opv.ValTyp));
                     }

@@ -1111,8 +1111,10 @@ namespace VelraVex
             {
                 res.Append("\r\nini_set('mbstring.internal_encoding','UTF-8');");
                 res.Append("\r\nini_set('memory_limit', '-1');");
+                res.Append("\r\nini_set('precision', '-1');");
                 // The entry-point class file ends by calling Main with the script arguments, after
-                // turning off PHP's memory limit.
+                // turning off PHP's memory limit and asking for the shortest exact print of doubles,
+                // as C# gives.
                 res.AppendFormat("\r\n{0}::Main($argv);", ty.TargetName);
             }
             res.Append("\r\n?>");
@@ -1392,7 +1394,7 @@ namespace VelraVex
             Dictionary<string, string> lexemToStrName = new Dictionary<string, string>();
             StringBuilder sbty = new StringBuilder();
             // Lint allowances go at the very top, ahead of the use lines appended later.
-            sbty.Insert(0, "#![allow(unused_variables, unused_mut, unknown_lints, unused_imports, unused_assignments, unused_parens, dead_code)]\r\n");
+            sbty.Insert(0, "#![allow(unused_variables, unused_mut, unknown_lints, unused_imports, unused_assignments, unused_parens, dead_code, static_mut_refs)]\r\n");
             try {
             GenParams gps = new GenParams(TargetLang.Rust);
             gps.StdNsTargetName = stdNs;

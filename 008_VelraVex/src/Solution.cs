@@ -1390,9 +1390,15 @@ namespace VelraVex
                         if (p is Namespace)
                             ss.Insert(0, (p as Namespace).TargetName);
 
+                    // Main is reached through the global of the class's static members; it is
+                    // given the (empty) arguments only when it takes them.
+                    UserType mainStatic = (mainPrg as UserType)?.RustStaticType;
+                    string gsRef = mainStatic != null ? mainStatic.RustGlobalRef : "GS_PROGRAM";
+                    bool mainArgs = mainStatic == null || mainStatic.Members.Exists(m => m is UserMethod && (m as UserMethod).Name == "Main" && (m as UserMethod).ParamsCount > 0);
+
                     sb.AppendFormat("use ");
                     ss.Add(mainPrg.TargetName.ToLower());
-                    ss.Add("GS_PROGRAM");
+                    ss.Add(mainStatic != null ? mainStatic.RustGlobalName : "GS_PROGRAM");
                     ss.Insert(0, act);
                     for(int i = 0; i < ss.Count; i++)
                     {
@@ -1406,7 +1412,7 @@ namespace VelraVex
                     gp.OutNewline(sb);
 
                     sb.Append("fn main() {"); gp.OutNewline(sb);
-                    sb.AppendFormat("    GS_PROGRAM.main(&NList::new());"); gp.OutNewline(sb);
+                    sb.AppendFormat("    {0}.main({1});", gsRef, mainArgs ? "NList::new()" : ""); gp.OutNewline(sb);
                     sb.Append("}");
                     Namespace.SaveFile(pth, sb.ToString(), OutBom);
                 }

@@ -370,7 +370,7 @@ namespace VelraVex
 							if (AppendsRegime)
 								res.AppendFormat("){0}{1}(", (Lang == TargetLang.PHP ? "->" : "."), TargetName);
 							else
-								res.Append(Lang == TargetLang.PHP ? "." : " + ");
+								res.Append(Lang == TargetLang.PHP ? " . " : " + ");
 						}
 						else isFirst = false;
 						res.Append('"');
@@ -414,7 +414,7 @@ namespace VelraVex
 					if (AppendsRegime)
 						res.AppendFormat("){0}{1}(", (Lang == TargetLang.PHP ? "->" : "."), TargetName);
 					else
-						res.Append(Lang == TargetLang.PHP ? "." : " + ");
+						res.Append(Lang == TargetLang.PHP ? " . " : " + ");
 				}
 				else isFirst = false;
 				
@@ -465,7 +465,7 @@ namespace VelraVex
 			if (TargetName != "string")
 			{				
 				if (Lang == TargetLang.PHP && Owner.Name == "WriteLine")
-					res.Append(".\"\\r\\n\"");
+					res.Append(" . \"\\n\"");
 				if (Lang == TargetLang.JS && Owner.Name == "WriteLine")
 					res.Append(" + \"\\r\\n\"");
 

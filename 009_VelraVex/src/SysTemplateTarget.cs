@@ -449,7 +449,9 @@ namespace VelraVex
 					{
 						StringBuilder sb = new StringBuilder();
 						var 	  texpr =             args[ArgNum];
-						ValType ttype = new ValType(((IHasValueType) args[ArgNum]).ValTyp); ttype.RustTyp = RustTyp;
+						ValType ttype = new ValType(((IHasValueType) args[ArgNum]).ValTyp);
+						// A value boxed for a collection keeps its kind.
+						if (RustTyp != RustRefType.Default || ttype.RustTyp != RustRefType.Box) ttype.RustTyp = RustTyp;
 						
 						ExpressionTotype.GenerateWithConversion(texpr, ttype, sb, pars);
 						if (RustTyp == RustRefType.Ref || RustTyp == RustRefType.RefMut) {

@@ -140,7 +140,9 @@ namespace VelraVex
                     DocumentationComment.Generate(DocComments, res, pars, this);
 
                 pars.OutNewline(res);
-                if ((Modifs & MemberModifier.Private) != MemberModifier.Private)
+                // Fields of a class with subclasses are public too: the subclasses' modules write
+                // inherited method bodies again, which reach them.
+                if ((Modifs & MemberModifier.Private) != MemberModifier.Private || (OwnerType is UserType && (OwnerType as UserType).RustChildClasses.Count > 0))
                     res.Append("pub ");
                 if (IsEnumItem)
                 {
@@ -324,7 +326,7 @@ namespace VelraVex
                 {
                     if (lval != null)
                         lval.Rollback(res);
-                    res.AppendFormat("{0}.{1}", ut.RustGlobalName, TargetName);
+                    res.AppendFormat("{0}.{1}", ut.RustGlobalRef, TargetName);
 					StringBuilder sb = new StringBuilder ();
 					GenerateOwner (sb, pars);
 					return;

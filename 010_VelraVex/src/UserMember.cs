@@ -179,11 +179,13 @@ public class UserMember : StructNode, IMember, IHasDocumentation
     }
     else if (pars.Lang == TargetLang.Rust)
      {
+      // Enum items are module constants, qualified like static members.
+      bool isStatic = IsStatic || (this is UserField && (this as UserField).IsEnumItem);
       // After a dot, a static member needs the path separator, so the dot is swapped for "::",
       // e.g. "a." becomes "a::".
       if (res.Length > 0 && res[res.Length-1] == '.')
       {
-        if (IsStatic)
+        if (isStatic)
         { res.Length -=1;
           res.Append("::");
         }
@@ -195,20 +197,24 @@ public class UserMember : StructNode, IMember, IHasDocumentation
           res.Append("self.");
       }
       else
-      { if (IsStatic)
+      { if (isStatic)
         { if (pars.CurType is UserType && own == (pars.CurType as UserType).RustStaticType)
             res.Append("self.");
           else
           if (own is UserType && (own as UserType).RustGlobalName != null)
-            res.AppendFormat("{0}.", (own as UserType).RustGlobalName);
+            res.AppendFormat("{0}.", (own as UserType).RustGlobalRef);
           else
           { own.GenerateRef(res, pars);
             res.Append("::");
           }
         }
         else
-        { if (pars.CurType is UserType && (pars.CurType as UserType).RustBaseType == own)
-            res.Append("self.base.");
+        { // A member of a base class is reached through one "base." per level.
+          if (pars.CurType is UserType && own is UserType && (pars.CurType as UserType).RustParentCoef(own as UserType) > 0)
+          { res.Append("self.");
+            for (int lev = (pars.CurType as UserType).RustParentCoef(own as UserType); lev > 0; lev--)
+              res.Append("base.");
+          }
           else
           { own.GenerateRef(res, pars);
             res.Append(".");

@@ -423,11 +423,12 @@ namespace VelraVex
 			{
 				if (ValTyp != null && !ValTyp.IsPrimitive)
 				{
-					// calculate type of value
+					// calculate type of value; a string is returned by value, since a method
+					// mostly builds the string it returns
 					if (ValTyp.RustTyp == RustRefType.Default)
 					{
 						if( GetSetParent != null ) ValTyp.RustTyp = RustRefType.RefCell;
-						else ValTyp.RustTyp = RustRefType.Ref;
+						else if (!ValTyp.IsStdString) ValTyp.RustTyp = RustRefType.Ref;
 					}
 					if (GetSetParent is UserProperty && ((UserProperty)GetSetParent).SetMethod == this
 						&& ParamsCount == 1 && !((UserProperty)GetSetParent).ValTyp.IsRustRef)
@@ -1494,7 +1495,7 @@ namespace VelraVex
 				bodyBuf.Replace("self)", "self_result)");
 				bodyBuf.Replace(ut.TargetName + ".", "self_result.");
 				if (ut.RustGlobalName != null)
-					bodyBuf.Replace(ut.RustGlobalName, "self_result");
+					bodyBuf.Replace(ut.RustGlobalRef, "self_result");
 				res.Append(bodyBuf.ToString());
 				pars1.OutNewline(res);
 				res.Append("self_result");
@@ -1505,7 +1506,7 @@ namespace VelraVex
 				for (int i = 0; i < Body.Count; i++)
 					Body[i].Generate(initBuf, pars1);
 				if ((OwnerType as UserType).RustGlobalName != null)
-					initBuf.Replace((OwnerType as UserType).RustGlobalName + ".", "self.");
+					initBuf.Replace((OwnerType as UserType).RustGlobalRef + ".", "self.");
 				res.Append(initBuf.ToString());
 			}
 			else if (BodyText != null && GetSetParent is UserProperty)
@@ -1554,6 +1555,8 @@ namespace VelraVex
 			{
 				if (OwnerType.Typ != TypeKind.Interface && OwnerType.Typ != TypeKind.Delegate)
 					_outModifs(res, pars);
+				if ((Modifs & MemberModifier.Abstract) != 0 && OwnerType.Typ != TypeKind.Interface)
+					res.Append("abstract ");
 				string name = TargetName;
 				// A parameterless ToString maps to PHP's __toString magic method.
 				if (Params.Count == 0 && Name == "ToString") name = "__toString";
@@ -1617,6 +1620,12 @@ namespace VelraVex
 					res.AppendFormat("if({0} === NULL) {0} = ", dp.TargetName);
 					dp.Default.Generate(res, pars);
 					res.Append(';');
+				}
+				// A params parameter arrives as a plain PHP array; arrays are MyList objects.
+				if (dp.IsParams)
+				{
+					pars1.OutNewline(res);
+					res.AppendFormat("{0} = MyList::WrapArray({0});", dp.TargetName);
 				}
 			}
 			if (IsConstructor)
@@ -2400,7 +2409,7 @@ namespace VelraVex
 				if (pars.Lang == TargetLang.Rust && ut != null && ut.RustGlobalName != null)
 				{
 					if (lval != null) lval.Rollback(res);
-					res.AppendFormat("{0}.", ut.RustGlobalName);
+					res.AppendFormat("{0}.", ut.RustGlobalRef);
 				}
 				else if (pars.Lang == TargetLang.Rust && ut != null && lval != null && lval.ValTyp.IsRustRefCell && lval.ToString() != "this")
 				{
@@ -2436,9 +2445,9 @@ namespace VelraVex
 					ValType parItem = m_Params[i].ValTyp.GetArrayItemType();
 					if (ValType.CanImplicitConvert(argItem, parItem, true))
 					{
-						res.Append("*(");
+						res.Append(pars.Lang == TargetLang.PHP ? "...(" : "*(");
 						args[i].Generate(res, pars);
-						res.Append(")");
+						res.Append(pars.Lang == TargetLang.PHP ? ")->items" : ")");
 						break;
 					}
 				}

@@ -23,7 +23,7 @@ namespace VelraVex
                 Modifs |= MemberModifier.Static;
                 return;
             }
-            else if (Typ == TypeKind.Struct)
+            else if (Typ == TypeKind.Struct || Typ == TypeKind.Interface)
             {
                 return;
             }
@@ -299,7 +299,10 @@ namespace VelraVex
                                     // Only new, non-constructor methods become trait members;
                                     // overrides belong to the base trait. A parameterless ToString
                                     // is the exception when the type has no Rust base type.
-                                    if (!method.IsConstructor && (method.Modifs & MemberModifier.Override) == 0)
+                                    // A method that implements an interface belongs to that
+                                    // interface's trait instead.
+                                    if (!method.IsConstructor && (method.Modifs & MemberModifier.Override) == 0
+                                        && !_rustInterfaces().Exists(it => it.Members.Exists(im => im is UserMethod && (im as UserMethod).Name == method.Name)))
                                     {
                                         RustTraitMembers.Add(method);
                                     }
@@ -430,16 +433,9 @@ namespace VelraVex
 
 
                         // With no initializer the holder type still gets an empty "new"
-                        // constructor. If there are static fields, an error is raised instead,
-                        // because they would stay uninitialised.
+                        // constructor, which sets the static fields to their initial values.
                         if (!isGenerated)
                         {
-                            if (havePublicStatic)
-                            {
-                                base.AddError("Class has static fields, but no static constructor or method with //RUST: staticinit", Loc);
-                                return;
-                            }
-
                             UserMethod needInit = new UserMethod(RustStaticType);
                             needInit.Name = ".ctor";
                             needInit.TargetName = "new";

@@ -556,6 +556,12 @@ namespace VelraVex
 			else if (pars.Lang == TargetLang.Rust && vt != null && (vt.IsRustRef || vt.IsRustRefCell)
 				&& RustTraitName != null && !pars.OutRustPureType)
 				res.AppendFormat("dyn {0}", RustTraitName);
+			else if (pars.Lang == TargetLang.Rust && vt != null && vt.RustTyp == RustRefType.Box
+				&& RustTraitName != null && RustChildClasses.Count > 0 && !pars.OutRustPureType)
+				res.AppendFormat("Box<dyn {0}>", RustTraitName);
+			// A value of an interface type is a reference to its trait object.
+			else if (pars.Lang == TargetLang.Rust && vt != null && Typ == TypeKind.Interface && !pars.OutRustPureType)
+				res.AppendFormat("{0}dyn {1}", vt.IsRustRef ? "" : "&", TargetName);
 			else
 				res.Append(TargetName);
 

@@ -364,7 +364,8 @@ namespace VelraVex
             pars.OutNewline(res);
             res.Append("public static function getValues() {");
             pars.OutNewline(res);
-            res.Append("    return self::$m_Values; ");
+            // Arrays are MyList objects in PHP.
+            res.Append("    return MyList::WrapArray(self::$m_Values); ");
             pars.OutNewline(res);
             res.Append("}");
         }

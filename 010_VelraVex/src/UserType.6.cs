@@ -29,6 +29,8 @@ namespace VelraVex
 
             if (SpecTyp == RustSpecType.Object) { _generateRustObjectClass(res, pars); return; }
 
+            if (Typ == TypeKind.Interface) { _generateRustInterface(res, pars); return; }
+
             // Members are written with one extra indentation level; headers and closing braces
             // still use pars.
             GenParams new_pars = pars.CreateNext();
@@ -64,6 +66,11 @@ namespace VelraVex
                     // Root traits require Sync, so instances can be
                     // stored in the Lazy statics emitted further down.
                     res.Append(" : Sync");
+                }
+                // The interfaces the class declares are supertraits too, so their methods reach
+                // the trait objects of the class.
+                foreach (ValType b in Basetypes) {
+                    if (b.Real is UserType && b.Real.Typ == TypeKind.Interface) { res.AppendFormat(" + {0}", (b.Real as UserType).TargetName); }
                 }
                 res.Append(" {");
                 // генерируется каждый метод класса как член трейта
@@ -165,9 +172,13 @@ namespace VelraVex
                                             found = true; break;
                                         }
                                     }
-                                    // If this class has no override, the method is forwarded to
+                                    // If this class has no override, a method of the direct base
+                                    // is written again for this class, so the virtual calls in it
+                                    // reach this class's overrides. Others are forwarded to
                                     // self.base, which in turn implements the same ancestor trait.
-                                    if (!found) {
+                                    if (!found && cl == RustBaseType && um.Body != null && um.BodyText == null) {
+                                        um._generateRust(res, new_pars, false, true);
+                                    } else if (!found) {
                                         um._generateRust(res, new_pars, true, true); res.Append(" {"); new_pars.OutNewline(res);
                                         res.AppendFormat("    self.base.");
                                         res.AppendFormat("{0}(", um.TargetName);
@@ -230,6 +241,19 @@ namespace VelraVex
                                 if (cl.RustTraitName != null && cl != this && !pars.UsedTypes.Contains(cl)) { pars.UsedTypes.Add(cl); }
                             }
                         }
+                        pars.OutNewline(res); res.Append("}\r\n");
+                    }
+                    // Each interface of the class or its bases gets an impl, holding the methods
+                    // that implement it; inherited ones are written again for this class.
+                    foreach (UserType it in _rustInterfaces()) {
+                        if (!pars.UsedTypes.Contains(it)) { pars.UsedTypes.Add(it); }
+                        pars.OutNewline(res); res.AppendFormat("impl {0} for {1} {2}", it.TargetName, TargetName, '{');
+                        foreach (IMember im in it.Members) {
+                            UserMethod um = im is UserMethod ? _rustImplOf(im as UserMethod) : null;
+                            if (um != null) { um._generateRust(res, new_pars, false, true); }
+                        }
+                        new_pars.OutNewline(res);
+                        res.AppendFormat("fn as_{0}(&self) -> &dyn {1} {2} self {3}", it.Name.ToLower(), it.TargetName, '{', '}');
                         pars.OutNewline(res); res.Append("}\r\n");
                     }
                     // The inherent impl holds constructors, statics and methods that are not trait
@@ -345,9 +369,9 @@ namespace VelraVex
                                 // staticinit method found; the loop stops after one.
                                 if (um.IsConstructor || um.ContainsTargetLangAttrs("staticinit")) { 
                                     pars.OutNewline(res);
-                                    res.AppendFormat("pub static {0} : Lazy<{1}{3}> = Lazy::new(|| {4} {1}{3}::{2}() {5}); ", 
+                                    res.AppendFormat("pub static {6}{0} : Lazy<{1}{3}> = Lazy::new(|| {4} {1}{3}::{2}() {5}); ", 
                                         RustGlobalName ?? "?", 
-                                        TargetName, um.TargetName, genpars, '{', '}');
+                                        TargetName, um.TargetName, genpars, '{', '}', RustGlobalRef != RustGlobalName ? "mut " : "");
                                     break;
                                 }
                             }
@@ -355,6 +379,44 @@ namespace VelraVex
                     }
                 }
             }
+        }
+
+        // An interface becomes a trait of its methods and an as_ accessor giving the trait object.
+        void _generateRustInterface(StringBuilder res, GenParams pars)
+        {
+            GenParams new_pars = pars.CreateNext();
+            if (DocComments != null) { DocumentationComment.Generate(DocComments, res, pars, this); }
+            pars.OutNewline(res); res.AppendFormat("pub trait {0} {1}", TargetName, '{');
+            foreach (IMember m in Members) {
+                if (m is UserMethod) { (m as UserMethod)._generateRust(res, new_pars, true, true); res.Append(";"); }
+            }
+            new_pars.OutNewline(res); res.AppendFormat("fn as_{0}(&self) -> &dyn {1};", Name.ToLower(), TargetName);
+            pars.OutNewline(res); res.Append("}\r\n");
+        }
+
+        // The user interfaces this class and its base classes implement.
+        List<UserType> _rustInterfaces()
+        {
+            List<UserType> res = new List<UserType>();
+            for (UserType cl = this; cl != null; cl = cl.RustBaseType) {
+                foreach (ValType b in cl.Basetypes) {
+                    if (b.Real is UserType && b.Real.Typ == TypeKind.Interface && !res.Contains(b.Real as UserType)) { res.Add(b.Real as UserType); }
+                }
+            }
+            return res;
+        }
+
+        // The method of this class or of its nearest base class that implements the interface
+        // method im.
+        UserMethod _rustImplOf(UserMethod im)
+        {
+            for (UserType cl = this; cl != null; cl = cl.RustBaseType) {
+                foreach (IMember m in cl.Members) {
+                    UserMethod um = m as UserMethod;
+                    if (um != null && !um.IsStatic && um.Name == im.Name && um.ParamsCount == im.ParamsCount) { return um; }
+                }
+            }
+            return null;
         }
 
         // Генерация енама для Rust (в стиле C#)

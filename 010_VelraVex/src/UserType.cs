@@ -31,6 +31,14 @@ namespace VelraVex
         bool m_JavaNamesCalled;
         public UserType RustStaticType;
         public string RustGlobalName;
+        /// <summary>
+        /// How Rust code reaches the global: one holding static fields is a "static mut", so that
+        /// they can change, and is reached through an unsafe mutable borrow.
+        /// </summary>
+        public string RustGlobalRef
+        {
+            get { return Members.Exists(m => m is UserField) ? "(unsafe { &mut " + RustGlobalName + " })" : RustGlobalName; }
+        }
         public string RustClassNullName;
         public string RustTraitName;
         public bool RustIgnore;

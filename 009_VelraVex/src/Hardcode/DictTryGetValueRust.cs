@@ -23,8 +23,9 @@ namespace VelraVex.Hardcode
 			if(args[0].ValTyp.IsPrimitive && sb[0]!='&') sb.Insert(0,"&");
 			res.AppendFormat("{0}, ",sb.ToString());
 			ValType vtg;
-			// The out argument of a non-primitive type is replaced by its default value.
-			if(((IHasValueType)args[1]).ValTyp.IsPrimitive) args[1].Generate(res,pars);
+			// The out argument of a non-primitive type is replaced by its default value; an out
+			// parameter passed on from the enclosing method (no type here) is passed by name.
+			if(((IHasValueType)args[1]).ValTyp?.IsPrimitive != false) args[1].Generate(res,pars);
 			else 
 			{
 				vtg=new ValType(args[1].ValTyp);vtg.RustTyp=RustRefType.Val;
