@@ -733,12 +733,13 @@ namespace VelraVex
       }
 
       // When the Rust spellings of the two types are the same, the "as" cast is left out, because
-      // the types match in the output even if they differ in the model.
+      // the types match in the output even if they differ in the model. A value given as object,
+      // which has no Rust type (Console.WriteLine(object) formats it with "{}"), is written as it is.
       StringBuilder ta = new StringBuilder();
       Arg.ValTyp.Generate(ta, pars);
       StringBuilder bb = new StringBuilder();
       ToType.Generate(bb, pars);
-      if (ta.ToString() == bb.ToString())
+      if (ta.ToString() == bb.ToString() || ToType.IsStdObject)
       {
         Arg.Generate(res, pars);
         return;

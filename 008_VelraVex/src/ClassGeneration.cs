@@ -36,8 +36,10 @@ public partial class DocumentationComment {
   }
   public static void Generate(List<DocumentationComment> cmts, StringBuilder res, GenParams pars, StructNode cur) {
     // The reaseon IMember classes are checked for having documentation here than inside
-    // _generateCSharp etc, is that this way the owner can be checked either.
-    if(cur is IMember && cur.OwnerType is IHasDocumentation && (cur.OwnerType as IHasDocumentation).SummaryComment == null) {
+    // _generateCSharp etc, is that this way the owner can be checked either. Rust's generated
+    // holder of a class's static members (RustGlobalName set) has no comments and is not checked.
+    if(cur is IMember && cur.OwnerType is IHasDocumentation && (cur.OwnerType as IHasDocumentation).SummaryComment == null
+      && !(cur.OwnerType is UserType && (cur.OwnerType as UserType).RustGlobalName != null)) {
       return;
     }
     // JS shares the Java comment style. PHP and Rust get their own generators, and a
@@ -166,8 +168,8 @@ if(cur is UMemberMethod) {
       }
       else if(dc.Typ == DocumentationCommentType.Return) {
         pars.OutNewline(res);
-        res.Append("/// <return>");
-        endt = "return";
+        res.Append("/// <returns>");
+        endt = "returns";
       }
       else if(dc.Typ == DocumentationCommentType.Param && cu != null) {
         string param = dc.Param;

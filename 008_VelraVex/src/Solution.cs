@@ -837,6 +837,21 @@ namespace VelraVex
             return s;
         }
 
+        /// <summary>
+        /// Writes one test's calls in the given format: the type's set-up methods, the test, then its
+        /// clean-up methods, as MSTest runs them (the caller makes a new instance for each test).
+        /// </summary>
+        private static void _outTestCalls(StringBuilder sb, PType v, UMemberMethod test, string format)
+        {
+            foreach (var m in v.Members)
+                if (m is UserMethod && ((m as UserMethod).Modifs & MemberModifier.UnittestBefore) != 0)
+                    sb.AppendFormat(format, (m as UserMethod).TargetName);
+            sb.AppendFormat(format, test.TargetName);
+            foreach (var m in v.Members)
+                if (m is UserMethod && ((m as UserMethod).Modifs & MemberModifier.UnittestAfter) != 0)
+                    sb.AppendFormat(format, (m as UserMethod).TargetName);
+        }
+
         private string _correctPackageName(string name)
         {
             if (Lang == TargetLang.CSharp) return name;
@@ -1255,11 +1270,11 @@ namespace VelraVex
                     foreach (var v in testTypes)
                     {
                         v.OutImport(sb, gp);
-                        sb.AppendFormat("\r\n$obj = new {0}();", v.TargetName);
                         foreach(var m in v.Members)
                             if (m is UMemberMethod && (m as UMemberMethod).IsUnitTest)
                             {
-                                sb.AppendFormat("\r\n$obj->{0}();", (m as UMemberMethod).TargetName);
+                                sb.AppendFormat("\r\n$obj = new {0}();", v.TargetName);
+                                _outTestCalls(sb, v, m as UMemberMethod, "\r\n$obj->{0}();");
                             }
                         sb.AppendFormat("\r\necho \"Tests {0} over!\\r\\n\";\r\n\r\n", v.TargetName);
                     }
@@ -1302,11 +1317,11 @@ namespace VelraVex
                     foreach (var v in testTypes)
                     {
                         v.OutImport(sb, gp);
-                        sb.AppendFormat("\r\nvar obj = new {0}();", v.TargetName);
                         foreach (var m in v.Members)
                             if (m is UMemberMethod && (m as UMemberMethod).IsUnitTest)
                             {
-                                sb.AppendFormat("\r\nobj.{0}();", (m as UMemberMethod).TargetName);
+                                sb.AppendFormat("\r\nvar obj = new {0}();", v.TargetName);
+                                _outTestCalls(sb, v, m as UMemberMethod, "\r\nobj.{0}();");
                             }
                         sb.AppendFormat("\r\n\r\nconsole.log('Tests {0} over!');\r\n\r\n", v.TargetName);
                     }

@@ -114,7 +114,7 @@ public class UserMember : StructNode, IMember, IHasDocumentation
       if (pars.DocIdentity != null)
         pars.OutHilightSpan(res);
       // In Java the Override and JUnit flags become annotations, each on its own line, before the
-      // access keyword.
+      // access keyword. Set-up and clean-up run around each test, as in MSTest.
       if (pars.Lang == TargetLang.Java)
       { if ((Modifs & MemberModifier.Override) != 0)
         { res.AppendFormat("@Override"); pars.OutNewline(res); 
@@ -123,10 +123,10 @@ public class UserMember : StructNode, IMember, IHasDocumentation
         { res.AppendFormat("@org.junit.Test"); pars.OutNewline(res); 
         }
         if ((Modifs & MemberModifier.UnittestBefore) != 0)
-        { res.AppendFormat("@org.junit.BeforeClass"); pars.OutNewline(res); 
+        { res.AppendFormat("@org.junit.Before"); pars.OutNewline(res); 
         }
         if ((Modifs & MemberModifier.UnittestAfter) != 0)
-        { res.AppendFormat("@org.junit.AfterClass"); pars.OutNewline(res); 
+        { res.AppendFormat("@org.junit.After"); pars.OutNewline(res); 
         }
       }
       // Internal maps to "internal" only for C#; other languages fall through to "public" because

@@ -549,6 +549,11 @@ namespace VelraVex
                             {
                                 mm.TargetName = "to_nstring";
                             }
+                            // Python's unittest runs the methods named test* between setUp and tearDown.
+                            if (Lang == TargetLang.Python && (mm.Modifs & MemberModifier.Unittest) != 0)
+                                mm.TargetName = "test" + mm.TargetName;
+                            else if (Lang == TargetLang.Python && (mm.Modifs & (MemberModifier.UnittestBefore | MemberModifier.UnittestAfter)) != 0)
+                                mm.TargetName = (mm.Modifs & MemberModifier.UnittestBefore) != 0 ? "setUp" : "tearDown";
                         }
                         else if (mm is UserProperty) { mm.TargetName = Global.LangSupport.CorrectProperty(mm.Name, mm); }
 
