@@ -11,16 +11,40 @@ namespace VelraVex.Tests
         {
             var dir = Run.ExampleCopy();
             Assert.Contains(" 0 error(s)", Run.Converter(Path.Combine(dir, "rust.xml")));
-            // The target is the crate's src/: the crate gets the example's manifest, and once_cell comes
-            // from Debian's librust-once-cell-dev through a directory source.
-            var crate = Path.Combine(dir, "out", "rust");
-            File.Copy(Path.Combine(dir, "rust-Cargo.toml"), Path.Combine(crate, "Cargo.toml"));
+            var output = CargoRun(Path.Combine(dir, "out", "rust"));
+            Assert.Equal(File.ReadAllLines(Path.Combine(dir, "expected.txt")), output.TrimEnd().Split('\n').Select(l => l.TrimEnd('\r')));
+        }
+
+        [Fact]
+        public void DocumentedStaticMethodAndWriteLineOfIntConvertToRust()
+        {
+            var xml = Run.SmallProgram("using System;\nnamespace D\n{\n    /// <summary>\n    /// A counter.\n    /// </summary>\n"
+                + "    public class Program\n    {\n        /// <summary>\n        /// Adds two numbers.\n        /// </summary>\n"
+                + "        /// <param name=\"a\">first</param>\n        /// <returns>the sum</returns>\n"
+                + "        public static int Add(int a, int b) { return a + b; }\n\n        /// <summary>Prints.</summary>\n"
+                + "        public static void Show(int x) { if (x < 0) return; Console.WriteLine(x); }\n\n"
+                + "        public static void Main(string[] args) { Show(Add(2, 3)); }\n    }\n}\n", "Rust");
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("<target>out</target>", "<target>rust/src</target>"));
+            Assert.Contains(" 0 error(s)", Run.Converter(xml));
+            var crate = Path.Combine(Path.GetDirectoryName(xml), "rust");
+            // Static methods move to the class's generated holder struct, which has no comments of its own.
+            Assert.Contains("/// Adds two numbers.", File.ReadAllText(Path.Combine(crate, "src", "D", "program.rs")));
+            // WriteLine(object) gets the int as it is: object has no Rust type to cast it to.
+            Assert.Equal("5", CargoRun(crate).Trim());
+        }
+
+        /// <summary>
+        /// Builds offline the crate whose src/ is a converter target, with the example's manifest (package "rust",
+        /// binary "example"; once_cell from Debian's librust-once-cell-dev through a directory source), and runs it.
+        /// </summary>
+        static string CargoRun(string crate)
+        {
+            File.Copy(Path.Combine(Run.Repo, "example", "rust-Cargo.toml"), Path.Combine(crate, "Cargo.toml"));
             Directory.CreateDirectory(Path.Combine(crate, ".cargo"));
             File.WriteAllText(Path.Combine(crate, ".cargo", "config.toml"), "[source.crates-io]\nreplace-with = \"debian\"\n\n"
                 + "[source.debian]\ndirectory = \"/usr/share/cargo/registry\"\n");
             Run.Tool("cargo", "build --offline", crate);
-            var output = Run.Tool(Path.Combine(crate, "target", "debug", "example"), "", crate);
-            Assert.Equal(File.ReadAllLines(Path.Combine(dir, "expected.txt")), output.TrimEnd().Split('\n').Select(l => l.TrimEnd('\r')));
+            return Run.Tool(Path.Combine(crate, "target", "debug", "example"), "", crate);
         }
     }
 }

@@ -1117,9 +1117,9 @@ namespace VelraVex
         }
       }
       if (ToType.IsStdChar || ToType.IsStdString)
-        if (Arg.ValTyp != null && (Arg.ValTyp.IsNumeric || Arg.ValTyp.IsBoolean))
+        if (Arg.ValTyp != null && (Arg.ValTyp.IsNumeric || Arg.ValTyp.IsBoolean || Arg.ValTyp.IsEnum))
         {
-          res.Append(ToType.IsStdChar ? "chr(" : "str(");
+          res.Append(Arg.ValTyp.IsEnum ? "Utils.enumToString(" : ToType.IsStdChar ? "chr(" : "str(");
           Arg.Generate(res, pars);
           res.Append(")");
           return;

@@ -542,6 +542,20 @@ namespace VelraVex
         }
       }
 
+      // Outside C# "ch++" on a char (a one-letter string in JS, Python and PHP) becomes
+      // "ch = (char)(ch + 1)"; a postfix one used as a value then gives "(char)((ch = ...) - 1)".
+      if (it.Lang != TargetLang.CSharp && m_Args.Count == 1 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsStdChar &&
+          (Typ == NOpers.PlusPlusBefore || Typ == NOpers.MinusMinusBefore || Typ == NOpers.PlusPlusAfter || Typ == NOpers.MinusMinusAfter))
+      {
+        bool minus = Typ == NOpers.MinusMinusBefore || Typ == NOpers.MinusMinusAfter;
+        ExpressionOper assign = new ExpressionOper() { Typ = NOpers.OperatorEq };
+        assign[0] = m_Args[0].Clone();
+        assign[1] = new ExpressionTotype(new ValType(m_Args[0].ValTyp), new ExpressionOper() { Typ = minus ? NOpers.Minus : NOpers.Plus, Operands = { m_Args[0], new ExpressionConstant("1", "int") } });
+        if ((Typ == NOpers.PlusPlusBefore || Typ == NOpers.MinusMinusBefore) || (Owner == null && it is OperatorExpression))
+          return assign.Correct(it, false);
+        return new ExpressionTotype(new ValType(m_Args[0].ValTyp), new ExpressionOper() { Typ = minus ? NOpers.Plus : NOpers.Minus, Operands = { assign, new ExpressionConstant("1", "int") } }).Correct(it, false);
+      }
+
       bool isDateTimeOper = false;
       if (m_Args.Count == 2 &&
           m_Args[0].ValTyp != null &&
@@ -688,8 +702,8 @@ namespace VelraVex
           return this;
         }
       }
-      // In PHP an enum joined to a string stays an object, whose __toString gives its name.
-      if (enumUType != null && !(it.Lang == TargetLang.PHP && Typ == NOpers.Plus && m_Args.Exists(a => a.ValTyp != null && a.ValTyp.IsStdString)))
+      // An enum joined to a string is left as is: the string concatenation gives its name.
+      if (enumUType != null && !(Typ == NOpers.Plus && m_Args.Exists(a => a.ValTyp != null && a.ValTyp.IsStdString)))
       {
         if (Typ == NOpers.Eq || Typ == NOpers.Noteq)
         {

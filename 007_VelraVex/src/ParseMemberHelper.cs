@@ -499,6 +499,7 @@ namespace VelraVex
 									// "Count" gives field "_count".
 									f.Name = string.Format("_{0}", fnName.ToLower());
 									f.ValTyp = new ValType(p.ValTyp);
+									f.Modifs = p.Modifs & MemberModifier.Static;
 									backField = f;
 									ty.Members.Add(backField);
 								}
