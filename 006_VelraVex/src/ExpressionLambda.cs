@@ -195,6 +195,10 @@ namespace VelraVex {
             // Correct does not parse it again.
             if (this.ExprUnparsedData != null) {
                 this.Expr = this.ExprUnparsedData.ParseExpression(this.StructLambda);
+                // A lambda returned by this one has its delegate as value, so it is returned.
+                if (this.Expr is ExpressionLambda) {
+                    this.Expr.ValTyp = (this.Expr as ExpressionLambda).Delegate;
+                }
                 this.ExprUnparsedData = null;
                 this.RetValTyp = this.Expr.ValTyp;
             }
@@ -217,7 +221,8 @@ namespace VelraVex {
         /// <summary>
         /// Delegate type lookup order: the declared variable being initialised, then the left side
         /// of a two-operand non-assignment operator, then the matching parameter of the called
-        /// method. Returns null when none applies.
+        /// method, then the field or property given the lambda as default, then the return type
+        /// of an outer lambda's delegate. Returns null when none applies.
         /// </summary>
         private ValType _findDelegate(TargetLang lang)
         {
@@ -255,6 +260,14 @@ namespace VelraVex {
                         }
                     }
                 }
+            }
+            IMember fld = this.StructLambda.Parent as IMember;
+            if ((fld != null) && (fld.ValTyp != null) && (fld.ValTyp.Real != null) && (fld.ValTyp.Real.Typ == TypeKind.Delegate)) {
+                return fld.ValTyp;
+            }
+            LambdaStructNode outer = this.StructLambda.Parent as LambdaStructNode;
+            if ((outer != null) && (this.Owner == null) && (outer.Src.DelegateMethod != null)) {
+                return outer.Src.DelegateMethod.ValTyp;
             }
             return null;
         }

@@ -1103,12 +1103,13 @@ namespace VelraVex
 					 return lam;
 				}
 				// expr
-				while (i < li.Count)
+				while (i <= li.Count)
 				{
-					 if (li[i].IsToken(';') || li[i].IsToken(')') || li[i].IsToken(','))
+					 if (i == li.Count || li[i].IsToken(';') || li[i].IsToken(')') || li[i].IsToken(','))
 					 {
-						  // The body ends before ';', ')' or ',', which belong to the enclosing code;
-						  // the tokens are stored unparsed for later.
+						  // The body ends before ';', ')' or ',', which belong to the enclosing code,
+						  // or at the end of the list (the body of an outer lambda); the tokens are
+						  // stored unparsed for later.
 						  i--;
 						  // add expr
 						  var uni = new UnparsedData();

@@ -312,7 +312,7 @@ namespace VelraVex
 
                 // Часто пишут type<type<type>>, тогда токен >> считается одним
                 // а тут это два токена >
-                if (i < li.Count && li[i].Val == ">>")
+                if (i < li.Count && (li[i].Val == ">>" || li[i].Val == ">>>"))
                     {
                     CSharpToken t0 = new CSharpToken()
                         {
@@ -320,10 +320,10 @@ namespace VelraVex
                         File = li[i].File,
                         BeginChar = li[i].BeginChar + 1,
                         EndChar = li[i].EndChar,
-                        Val = ">"
+                        Val = li[i].Val.Substring(1)
                         };
                     li[i].Val = ">";
-                    li[i].EndChar -= 1;
+                    li[i].EndChar = li[i].BeginChar;
                     li.Insert(i + 1, t0);
                     }
                 else if (i >= li.Count || li[i].Val != ">")

@@ -41,6 +41,8 @@ namespace VelraVex
 						res.Append("<i>ignored</i>");
 					else if (t.TargetName != null)
 						res.Append(WebUtility.HtmlEncode(t.TargetName));
+					else
+						res.Append(Missing);
 					if (t.TargetBoxingName != null)
 						res.AppendFormat(" (box {0})", WebUtility.HtmlEncode(t.TargetBoxingName));
 					if (t.Lib != null)

@@ -74,8 +74,16 @@ namespace VelraVex.Hardcode
           res.Append("0");  // there is no better solution than to return zero
           return;
         }
-        // A non-string argument becomes a plain cast, so Convert.ToInt32 on a double emits a cast
-        // to int.
+        // C# rounds a real to the nearest integer, halves to even, as Math.rint does; a cast alone
+        // would cut the fraction off.
+        if (inTyp.IsRealNumeric && toTyp != "float" && toTyp != "double")
+        {
+          res.AppendFormat("({0})Math.rint(", toTyp.TrimStart('u'));
+          ((IGenerable)args[0]).Generate(res, pars);
+          res.Append(")");
+          return;
+        }
+        // Any other argument becomes a plain cast, so Convert.ToDouble on an int emits a cast to double.
         var eCast = new ExpressionTotype(new ValType(toTyp, (GenericParameter)null), null);
         eCast.Arg = args[0] as Expression;
         eCast.Generate(res, pars);

@@ -56,11 +56,13 @@ namespace VelraVex.Hardcode
 			}
 			lval.Rollback(res);
 			var nm=((args[0] as ExpressionTypeof).SrcType.Real as UType);
+			// A Rust enum is its base value, so ToObject keeps the value as it is.
+			if(pars.Lang==TargetLang.Rust && !IsDefined) { args[1].Generate(res,pars); return; }
 			// Rust needs the enum referred to as an item while its name is written, and the flag
 			// is reset at once.
 			if(pars.Lang==TargetLang.Rust) pars.IsEnumItem=true;
 			nm.GenerateRef(res,pars);
-			if(pars.Lang==TargetLang.Rust) {pars.IsEnumItem=false; res.AppendFormat("::{0}(",IsDefined?"is_defined":"of");}
+			if(pars.Lang==TargetLang.Rust) {pars.IsEnumItem=false; res.Append("::is_defined(");}
 			else if(Lang==TargetLang.PHP) res.AppendFormat("::{0}(",IsDefined?"isDefined":"of");
 			else res.AppendFormat(".{0}(",IsDefined?"isDefined":"of");
 			// The value is cast to the enum's first base type when it cannot convert implicitly to

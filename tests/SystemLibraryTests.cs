@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace VelraVex.Tests
+{
+    /// <summary>
+    /// Engine.Initialize fills static tables; its tests run apart from the tests that run in parallel.
+    /// </summary>
+    [CollectionDefinition("Engine", DisableParallelization = true)]
+    public class EngineCollection
+    {
+    }
+
+    /// <summary>The descriptions of system types (data/C#) with their hardcode targets, and their overview table.</summary>
+    [Collection("Engine")]
+    public class SystemLibraryTests
+    {
+        /// <summary>Calls written by classes in 009_VelraVex/src/Hardcode; the #if parts hold calls a language does not support.</summary>
+        const string Program = @"using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace P
+{
+    public enum Color { Red, Green, Blue }
+
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            List<int> list = new List<int>();
+            list.Add(3);
+            list.Add(1);
+            list.Add(2);
+            list.Sort();
+            List<int> copy = new List<int>(list);
+            int[] arr = copy.ToArray();
+            Console.WriteLine(arr[0] + "" "" + arr[1] + "" "" + arr[2] + "" "" + copy.Count);
+            Array.Clear(arr, 1, 2);
+            Console.WriteLine(arr[0] + "" "" + arr[1] + "" "" + arr[2]);
+            Dictionary<string, int> d = new Dictionary<string, int>();
+            d.Add(""a"", 5);
+            int v;
+            if (d.TryGetValue(""a"", out v))
+                Console.WriteLine(""found "" + v);
+            byte[] bytes = Encoding.UTF8.GetBytes(""hello"");
+            Console.WriteLine(bytes.Length + "" "" + Encoding.UTF8.GetString(bytes) + "" "" + Encoding.UTF8.GetString(bytes, 1, 3));
+            Color g = (Color)Enum.ToObject(typeof(Color), 1);
+            int n = 255;
+            if (Enum.IsDefined(typeof(Color), 2) && !Enum.IsDefined(typeof(Color), 7))
+                Console.WriteLine(g.ToString() + "" "" + n.ToString() + "" "" + Convert.ToInt32(""42"") + "" "" + Convert.ToInt32(2.5) + "" "" + Convert.ToInt32(3.5));
+#if !RUST
+            object o = n;
+            Console.WriteLine(o.ToString() + "" "" + n.ToString(""X4"") + "" "" + n.ToString(""x"") + "" "" + (n - 248).ToString(""D2""));
+#endif
+#if !PHP && !RUST
+            Console.WriteLine(((Color)Enum.Parse(typeof(Color), ""Blue"")).ToString());
+#endif
+#if !PYTHON && !RUST
+            foreach (Color x in Enum.GetValues(typeof(Color)))
+                Console.Write(x.ToString() + "" "");
+            Console.WriteLine();
+#endif
+        }
+    }
+}
+";
+
+        /// <summary>C# pads "X4" and "D2" with zeros and rounds halves to even in Convert.ToInt32.</summary>
+        [Fact]
+        public void HardcodedCallsPrintWhatCSharpPrints()
+        {
+            foreach (var lang in new[] { "Python", "JS", "Java", "PHP", "Rust" })
+            {
+                var expected = new List<string> { "1 2 3 3", "1 0 0", "found 5", "5 hello ell", "Green 255 42 2 4" };
+                if (lang != "Rust")
+                    expected.Add("255 00FF ff 07");
+                if (lang != "PHP" && lang != "Rust")
+                    expected.Add("Blue");
+                if (lang != "Python" && lang != "Rust")
+                    expected.Add("Red Green Blue");
+                var output = ConvertAndRun(lang).TrimEnd().Split('\n').Select(l => l.TrimEnd());
+                Assert.Equal(lang + "\n" + string.Join("\n", expected), lang + "\n" + string.Join("\n", output));
+            }
+        }
+
+        /// <summary>Converts Program to lang with the condition LANG and runs the output with the language's tools.</summary>
+        static string ConvertAndRun(string lang)
+        {
+            var xml = Run.SmallProgram(Program, lang);
+            var dir = Path.GetDirectoryName(xml);
+            // Rust names the crate after the folder above the sources: the crate is p/ with the sources in p/src.
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("</lang>", "</lang><condition>" + lang.ToUpper() + "</condition>")
+                .Replace("<target>out", lang == "Rust" ? "<target>p/src" : "<target>out"));
+            Assert.Contains(" 0 error(s)", Run.Converter(xml));
+            var outDir = Path.Combine(dir, "out");
+            switch (lang)
+            {
+                case "Python":
+                    return Run.Tool("python3", "-m P.Program", outDir);
+                case "JS":
+                    return Run.Tool("node", "index.js", outDir);
+                case "Java":
+                    var files = Directory.GetFiles(outDir, "*.java", SearchOption.AllDirectories);
+                    Run.Tool("javac", "-encoding UTF-8 -d classes " + string.Join(" ", files.Select(f => "\"" + f + "\"")), dir);
+                    return Run.Tool("java", "-cp classes P.Program", dir);
+                case "PHP":
+                    return Run.Tool("php", Path.Combine("out", "P", "Program.php"), dir);
+                default:
+                    // once_cell comes from Debian's packages, as in RustConversionTests.
+                    var crate = Path.Combine(dir, "p");
+                    File.WriteAllText(Path.Combine(crate, "Cargo.toml"), "[package]\nname = \"p\"\nversion = \"0.1.0\"\nedition = \"2018\"\n\n"
+                        + "[[bin]]\nname = \"run\"\npath = \"src/bin/main.rs\"\n\n[dependencies]\nonce_cell = \"1\"\n");
+                    Directory.CreateDirectory(Path.Combine(crate, ".cargo"));
+                    File.WriteAllText(Path.Combine(crate, ".cargo", "config.toml"), "[source.crates-io]\nreplace-with = \"debian\"\n\n"
+                        + "[source.debian]\ndirectory = \"/usr/share/cargo/registry\"\n");
+                    Run.Tool("cargo", "build --offline", crate);
+                    return Run.Tool(Path.Combine(crate, "target", "debug", "run"), "", crate);
+            }
+        }
+
+        [Fact]
+        public void OverviewTableHasARowPerLoadedType()
+        {
+            Engine.Initialize(Run.Dir);
+            var sb = new StringBuilder();
+            SystemHelper.OutHtmlInfo(sb);
+            var html = sb.ToString();
+            foreach (var file in Directory.GetFiles(Path.Combine(Run.Dir, "C#"), "*.txt"))
+            {
+                var st = (SysType)SystemHelper.FindType(Path.GetFileNameWithoutExtension(file), 0, new List<string>());
+                var row = Regex.Match(html, "<tr><td><b>" + Regex.Escape(WebUtility.HtmlEncode(st.ToString())) + "</b></td>(.*)</tr>");
+                Assert.True(row.Success, st.ToString());
+                // One cell for each of Java, Python, PHP, JS, Rust: a name, "ignored" or the missing mark, then notes.
+                var cells = Regex.Matches(row.Groups[1].Value, "<td>(.*?)</td>").Select(m => m.Groups[1].Value).ToList();
+                Assert.Equal(5, cells.Count);
+                Assert.All(cells, c => Assert.False(c == "" || c.StartsWith("<br>"), st + ": " + c));
+            }
+            Assert.Contains("<tr><td><b>struct int</b></td><td>int (box Integer)</td><td>int</td><td>int</td><td>Number</td><td>i32</td></tr>", html);
+            Assert.Contains("<tr><td><b>struct void</b></td><td>void</td><td>None</td><td>void</td><td>undefined</td><td><span style=\"color:red\">missing</span></td></tr>", html);
+        }
+    }
+}
