@@ -28,7 +28,8 @@ namespace VelraVex.Tests
         /// <summary>
         /// Auto-properties (with initializer, abstract, overridden), a static field with a computed initializer beside
         /// a written static constructor, lambdas (as values and among other arguments), a delegate call and a method
-        /// group added to an event stay C# that builds and runs as the source does.
+        /// group added to an event, a generic method, a collection initializer, ToString() on a char joined with chars
+        /// and goto case to a section that declares a variable stay C# that builds and runs as the source does.
         /// </summary>
         [Fact]
         public void MembersLambdasAndHandlersStayCSharp()
@@ -60,6 +61,20 @@ namespace P
     {
         static int Apply(Combine f, int x, int y) { return f(x, y); }
         static int Sub(int a, int b) { return a - b; }
+        static T First<T>(List<T> xs) { return xs[0]; }
+        static string Name(int k)
+        {
+            switch (k)
+            {
+                case 1:
+                    string s = ""one"";
+                    return s;
+                case 2:
+                    goto case 1;
+                default:
+                    return ""other"";
+            }
+        }
         public static void Main(string[] args)
         {
             Thing t = new Thing(3);
@@ -70,12 +85,15 @@ namespace P
             t.Changed += Sub;
             Console.WriteLine(t.Title + "" "" + t.Size + "" "" + t.Tag + "" "" + Thing.Items.Count + "" "" + Thing.Made);
             Console.WriteLine(Apply(add, 2, 3) + "" "" + Apply(mul, 2, 3) + "" "" + Apply((p, q) => p - q, 9, 4) + "" "" + t.Fire());
+            List<int> xs = new List<int> { 4, 5 };
+            char d = 'a', e = 'b';
+            Console.WriteLine(First(xs) + "" "" + xs.Count + "" "" + (d.ToString() + e + d) + "" "" + Name(2) + "" "" + Name(3));
         }
     }
 }
 ", "CSharp");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
+            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
         }
     }
 }

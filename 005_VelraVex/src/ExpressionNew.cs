@@ -470,6 +470,14 @@ namespace VelraVex
 					}
 					res.Append(" }");
 				}
+				// Collection initializer: new List<int>() { 1, 2 }.
+				for (int i = 0; i < ArrInit.Count; i++)
+				{
+					res.Append(i == 0 ? " { " : ", ");
+					ArrInit[i].Generate(res, pars);
+				}
+				if (ArrInit.Count > 0)
+					res.Append(" }");
 			}
 		}
 

@@ -676,7 +676,8 @@ namespace VelraVex
                 {
                     res.Append(')');
                 }
-                if (IsRightIgnorable)
+                // C# keeps ToString(): dropped, char + char would add numbers instead of joining text.
+                if (IsRightIgnorable && pars.Lang != TargetLang.CSharp)
                 {
                     return;
                 }

@@ -414,9 +414,16 @@ namespace VelraVex
 					}
 					it.Body.Generate(res, pars);
 				}
-				// Goto-case is inlined by appending each target body along the chain. The list
-				// stops at a repeated case, so a cycle cannot loop forever here.
-				if (it.Goto != null)
+				// C# writes goto case as itself. Java inlines it by appending each target body
+				// along the chain. The list stops at a repeated case, so a cycle cannot loop forever here.
+				if (it.Goto != null && pars.Lang == TargetLang.CSharp)
+				{
+					pars.CreateNext().OutNewline(res);
+					res.Append("goto case ");
+					it.CaseGoto.Generate(res, pars);
+					res.Append(';');
+				}
+				else if (it.Goto != null)
 				{
 					var list = new List<SwitchItem>();
 					list.Add(it);

@@ -1713,7 +1713,8 @@ namespace VelraVex
 					_outModifs(res, pars);
 					if ((Modifs & MemberModifier.Abstract) != 0) res.Append("abstract ");
 				}
-				if (GenParams.Count > 0)
+				// C# writes the type parameters after the name (below), Java before the return type.
+				if (GenParams.Count > 0 && pars.Lang != TargetLang.CSharp)
 				{
 					res.Append(pars.DocIdentity != null ? "&lt;" : "<");
 					foreach (GenericParameter gp in GenParams)
@@ -1744,6 +1745,8 @@ namespace VelraVex
 						res.AppendFormat(" <b>{0}</b>", name);
 					else
 						res.AppendFormat(" {0}", name);
+					if (GenParams.Count > 0 && pars.Lang == TargetLang.CSharp)
+						res.AppendFormat(pars.DocIdentity != null ? "&lt;{0}&gt;" : "<{0}>", string.Join(", ", GenParams.ConvertAll(gp => gp.Name)));
 				}
 				res.Append("(");
 			}
