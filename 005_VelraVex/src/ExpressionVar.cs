@@ -175,7 +175,7 @@ namespace VelraVex
 				Real = Global.Linker.SearchVar(Name, this, it);
 
 			// Не нашли. Смотрим делегат, что это сам класс
-			if (Real == null && it.OwnerType != null && it.Lang != TargetLang.Java)
+			if (Real == null && it.OwnerType != null && it.Lang != TargetLang.CSharp)
 			{
 				ValType dlg = null;
 				bool maybethread = false;
@@ -199,11 +199,11 @@ namespace VelraVex
 					IMemberMethod meth = TypeHelper.FindMethodByParams(it.OwnerType, Name, dlg.DelegateMethod, false);
 					if(meth != null)
 					{
-						// Handler is set only when a handler could be registered (C# needs none and
-						// uses the method directly), so a failed registration leaves both Real and
-						// Handler null and the name is later reported as not found.
+						// Handler is set only when a handler could be registered, so a failed
+						// registration leaves both Real and Handler null and the name is later
+						// reported as not found.
 						Real = it.OwnerType.RegisterHandler(dlg, meth);
-						if (Real == null && it.Lang != TargetLang.CSharp)
+						if (Real == null)
 							it.AddError("Can't create delegate handler");
 						else
 							Handler = meth;
@@ -218,7 +218,7 @@ namespace VelraVex
 							if (meth != null)
 							{
 								Real = uobj.RegisterHandler(dlg, meth);
-								if (Real == null && it.Lang != TargetLang.CSharp)
+								if (Real == null)
 									it.AddError("Can't create delegate handler");
 								else
 									Handler = meth;
@@ -251,7 +251,7 @@ namespace VelraVex
 
 			// Nullable.HasValue has no member behind it, so it is typed bool and returned early,
 			// without the not-found error.
-			if (Real == null && Handler == null && it.Lang != TargetLang.Java && Name == "HasValue" && Owner is ExpressionPoint)
+			if (Real == null && Handler == null && it.Lang != TargetLang.CSharp && Name == "HasValue" && Owner is ExpressionPoint)
 			{
 				ValType otyp = (Owner as ExpressionPoint).Left.ValTyp;
 				if (otyp != null && otyp.IsNullable)
@@ -261,7 +261,7 @@ namespace VelraVex
 				}
 			}
 
-			if (Real == null && Handler == null && it.Lang != TargetLang.Java)
+			if (Real == null && Handler == null && it.Lang != TargetLang.CSharp)
 			{
 				it.AddError($"Variable {Name} not found");
 			}

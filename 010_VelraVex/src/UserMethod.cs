@@ -2202,6 +2202,10 @@ namespace VelraVex
 
 		internal void _outName(StringBuilder res, GenParams pars)
 		{
+			// Python mangles a private __name by the class it is written in, so another (nested)
+			// class calls it by the owner's mangled name _Owner__name.
+			if (pars.Lang == TargetLang.Python && TargetName.StartsWith("__") && !TargetName.EndsWith("__") && pars.CurType != OwnerType)
+				res.Append("_" + (OwnerType as ITargetNameable).TargetName.TrimStart('_'));
 			res.Append(TargetName);
 		}
 

@@ -574,7 +574,7 @@ namespace VelraVex
 			if (!handl.IsStatic)
 			{
 				ExpressionPoint pnt = new ExpressionPoint();
-				pnt.Left = new ExpressionVar() { Name = "Owner", Real = subt.Typ.Members[1] as UserField, ValTyp = new ValType(this) };
+				pnt.Left = new ExpressionVar() { Name = "Owner", Real = subt.Typ.Members[handl.Params.Count > 0 ? 1 : 0] as UserField, ValTyp = new ValType(this) };
 				pnt.Right = innerMeth.Expr;
 				innerMeth.Expr = pnt;
 			}
@@ -582,7 +582,7 @@ namespace VelraVex
 			// Let's add Start() method
 			UserMethod startg = new UserMethod(subt.Typ)
 			{
-				Name = "Start", 
+				Name = "start", 
 				ValTyp = new ValType("void", null),
 			};
 			subt.Typ.Members.Add(startg);
@@ -591,10 +591,16 @@ namespace VelraVex
 				Name = "par" , ValTyp = new ValType("object", null)
 			});
 			startg.Body = new Block(null, "Body");
+			// Param takes the argument, then the thread's own Start is called.
+			if (handl.Params.Count > 0)
+				startg.Body.Add(new OperatorExpression(startg.Body) { Expr = new ExpressionOper() { Typ = NOpers.OperatorEq,
+					Operands = { new ExpressionVar() { Name = "Param", Real = subt.Typ.Members[0] as UserField }, new ExpressionVar() { Name = "par", Real = startg.Params[1] } } } });
+			ValType thrtyp = new ValType("System.Threading.Thread", null);
+			thrtyp.Link(this);
 			startg.Body.Add(new OperatorExpression(startg.Body) { Expr =
 				new ExpressionPoint() { 
-					Left = new ExpressionVar() { Name = "thr", Real = startg.Params[0], ValTyp = new ValType("System.Threading.Thread", null) },
-					Right = new ExpressionMethod() { Name = "Start" } } });
+					Left = new ExpressionVar() { Name = "thr", Real = startg.Params[0], ValTyp = thrtyp },
+					Right = new ExpressionMethod() { Name = "Start", Real = (thrtyp.Real as SysType).FindMethod("Start", 0) } } });
 			// Let's create constructor
 			UserMethod constr = new UserMethod(subt.Typ) { Name = ".ctor" };
 			subt.Typ.Members.Add(constr);
@@ -607,7 +613,7 @@ namespace VelraVex
 					Typ = NOpers.OperatorEq,
 					Operands =
 					{
-						new ExpressionVar() { Name = "Owner", Real = subt.Typ.Members[1] as UserField, ValTyp = new ValType(this)},
+						new ExpressionVar() { Name = "Owner", Real = subt.Typ.Members[handl.Params.Count > 0 ? 1 : 0] as UserField, ValTyp = new ValType(this)},
 						new ExpressionVar() { Name = "own", Real = constr.Params[0]},
 					}
 				} });

@@ -71,7 +71,7 @@ namespace VelraVex {
                 // An interface or trait base becomes "implements" unless the type being generated
                 // is itself an interface. For interfaces, base interfaces fall to the else branch
                 // and become "extends".
-                if((t.Real.Typ == TypeKind.Interface) && Typ != TypeKind.Interface) {
+                if((t.Real.Typ == TypeKind.Interface || (t.Real.Typ == TypeKind.Delegate && t.Real.IsSystem)) && Typ != TypeKind.Interface) {
                     if(first)
                         res.Append(", ");
                     else {
