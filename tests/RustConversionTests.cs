@@ -37,7 +37,7 @@ namespace VelraVex.Tests
         /// Builds offline the crate whose src/ is a converter target, with the example's manifest (package "rust",
         /// binary "example"; once_cell from Debian's librust-once-cell-dev through a directory source), and runs it.
         /// </summary>
-        static string CargoRun(string crate)
+        internal static string CargoRun(string crate)
         {
             File.Copy(Path.Combine(Run.Repo, "example", "rust-Cargo.toml"), Path.Combine(crate, "Cargo.toml"));
             Directory.CreateDirectory(Path.Combine(crate, ".cargo"));

@@ -989,9 +989,9 @@ namespace VelraVex
 					if(pars.Lang==TargetLang.PHP && this.Owner is ExpressionPoint)
 					{
 						var e = (this.Owner as ExpressionPoint).Left;
-						// In PHP, ToString() on anything other than base or this becomes
-						// strval(receiver).
-						if(!(e is ExpressionVar) || ((e as ExpressionVar).Name!="base" && (e as ExpressionVar).Name!="this"))
+						// In PHP, ToString() on anything other than base, this or a bool (True/False
+						// by its description) becomes strval(receiver).
+						if((!(e is ExpressionVar) || ((e as ExpressionVar).Name!="base" && (e as ExpressionVar).Name!="this")) && !(e.ValTyp!=null && e.ValTyp.IsBoolean))
 						{
 							this.Rollback(res);
 							res.Append("strval(");
@@ -1003,9 +1003,9 @@ namespace VelraVex
 					&& this.Owner is ExpressionPoint)
 					{
 						var e = (this.Owner as ExpressionPoint).Left;
-						// For Rust, ToString on standard system primitives is written as a
-						// converted string.
-						if(e.ValTyp!=null && e.ValTyp.IsSystem && e.ValTyp.IsStdPrimitive)
+						// For Rust, ToString on standard system primitives but bool (True/False by
+						// its description) is written as a converted string.
+						if(e.ValTyp!=null && e.ValTyp.IsSystem && e.ValTyp.IsStdPrimitive && !e.ValTyp.IsBoolean)
 						{
 							this.Rollback(res);
 							res.Append("NString::from_string(&");

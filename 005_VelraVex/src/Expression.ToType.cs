@@ -292,6 +292,10 @@ namespace VelraVex
 
     public override void Generate(StringBuilder res, GenParams pars)
     {
+      // A bool made a string reads as bool's ToString() says; Rust does this where it converts
+      // other values to strings, after the borrow it may need.
+      if (pars.Lang != TargetLang.CSharp && pars.Lang != TargetLang.Rust && _generateBoolToString(res, pars))
+        return;
       if (pars.Lang == TargetLang.Java)
       {
         _generateJava(res, pars);
@@ -323,6 +327,19 @@ namespace VelraVex
         return;
       }
       res.AppendFormat("[totype] not supported in {0}", pars.Lang);
+    }
+
+    /// <summary>
+    /// A bool made a string goes through bool's ToString() description, so it reads True/False as
+    /// in C#; false when this node is no such conversion.
+    /// </summary>
+    bool _generateBoolToString(StringBuilder res, GenParams pars)
+    {
+      if (Oper == TTOper.Is || Oper == TTOper.As || ToType == null || !ToType.IsStdString || Arg == null || Arg.ValTyp == null || !Arg.ValTyp.IsBoolean)
+        return false;
+      m_StartOfGenPos = res.Length;
+      (Arg.ValTyp.Real as SysType).FindMethod("ToString", 0).GetTarget(pars.Lang).GenerateCall(res, pars, Arg, new List<IExpression>(), null);
+      return true;
     }
 
     void _outArgInBr(IExpression expr, StringBuilder res, GenParams pars)
@@ -499,6 +516,8 @@ namespace VelraVex
           res.Append("&");
           pars.OutRustRef = false;
         }
+        if (_generateBoolToString(res, pars))
+          return;
         if (Arg.ValTyp.IsEnum)
         {
           pars.IsEnumItem = true;
@@ -877,15 +896,8 @@ namespace VelraVex
           res.Append(")");
           return;
         }
-      // In a string a bool reads True/False as in C#, and other operands are bracketed, since "."
-      // binds tighter than comparisons and the ternary.
-      if (ToType.IsStdString && Arg.ValTyp != null && Arg.ValTyp.IsBoolean)
-      {
-        res.Append("(");
-        Arg.Generate(res, pars);
-        res.Append(" ? \"True\" : \"False\")");
-        return;
-      }
+      // Operands of a string are bracketed, since "." binds tighter than comparisons and the
+      // ternary.
       if (ToType.IsStdString)
         _outArgInBr(Arg, res, pars);
       else

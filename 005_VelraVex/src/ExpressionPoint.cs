@@ -495,7 +495,8 @@ namespace VelraVex
         public void CheckToStringIgnore()
         {
             ExpressionMethod em = Right as ExpressionMethod;
-            if (em != null && em.Name == "ToString" && em.ArgsCount == 0)
+            // A bool's ToString() is kept: it reads True/False, a bool joined as it is true/false in Java.
+            if (em != null && em.Name == "ToString" && em.ArgsCount == 0 && !(Left != null && Left.ValTyp != null && Left.ValTyp.IsBoolean))
             {
                 if (Left != null && Left.ValTyp != null && Left.ValTyp.IsStdString)
                 {

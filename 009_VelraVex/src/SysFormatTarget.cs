@@ -435,7 +435,7 @@ namespace VelraVex
 					// A complex value is wrapped in parentheses so the operators around it cannot
 					// regroup it.
 					if (args[val+1] == null || ! args[val+1].IsSimple(pars))  res.Append('(');
-					if (args[val+1].ValTyp != null && args[val+1].ValTyp.IsEnum)
+					if (args[val+1].ValTyp != null && (args[val+1].ValTyp.IsEnum || args[val+1].ValTyp.IsBoolean))
 					{
 						m_ToStr.Arg = args[val+1] as Expression;
 						m_ToStr.Generate(res, pars);
