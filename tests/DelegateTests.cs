@@ -1,5 +1,3 @@
-using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace VelraVex.Tests
@@ -45,16 +43,8 @@ namespace P
 ";
             var expected = "work 1\nloop 5\ndone 1";
 
-            var java = Run.SmallProgram(source, "Java");
-            var dir = Path.GetDirectoryName(java);
-            Assert.Contains(" 0 error(s)", Run.Converter(java));
-            var files = Directory.GetFiles(Path.Combine(dir, "out"), "*.java", SearchOption.AllDirectories);
-            Run.Tool("javac", "-encoding UTF-8 -d classes " + string.Join(" ", files.Select(f => "\"" + f + "\"")), dir);
-            Assert.Equal(expected, Run.Tool("java", "-cp classes P.Program", dir).TrimEnd().Replace("\r", ""));
-
-            var python = Run.SmallProgram(source, "Python");
-            Assert.Contains(" 0 error(s)", Run.Converter(python));
-            Assert.Equal(expected, Run.Tool("python3", "-m P.Program", Path.Combine(Path.GetDirectoryName(python), "out")).TrimEnd().Replace("\r", ""));
+            Assert.Equal(expected, Run.ConvertAndRun(source, "Java"));
+            Assert.Equal(expected, Run.ConvertAndRun(source, "Python"));
         }
     }
 }

@@ -17,12 +17,9 @@ namespace VelraVex.Tests
         [Fact]
         public void ParamsParameterCollectsTheArguments()
         {
-            var xml = Run.SmallProgram("using System;\nnamespace P\n{\n    public class Program\n    {\n"
+            Assert.Equal("Sum 6", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class Program\n    {\n"
                 + "        static int Sum(params int[] xs) { int s = 0; foreach (int x in xs) s += x; return s; }\n"
-                + "        public static void Main(string[] args) { Console.WriteLine(\"Sum \" + Sum(1, 2, 3)); }\n    }\n}\n", "JS");
-            var dir = Path.GetDirectoryName(xml);
-            Assert.Contains("0 error(s)", Run.Converter(xml));
-            Assert.Equal("Sum 6", Run.Tool("node", "index.js", Path.Combine(dir, "out")).Trim());
+                + "        public static void Main(string[] args) { Console.WriteLine(\"Sum \" + Sum(1, 2, 3)); }\n    }\n}\n", "JS"));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace VelraVex.Tests
@@ -6,7 +5,7 @@ namespace VelraVex.Tests
     public class NamingTests
     {
         const string Source = @"using System;
-namespace N
+namespace P
 {
     public class Program
     {
@@ -28,13 +27,8 @@ namespace N
         [Fact]
         public void TargetKeywordsAsIdentifiersStillRun()
         {
-            var js = Run.SmallProgram(Source, "JS");
-            Assert.Contains("0 error(s)", Run.Converter(js));
-            Assert.Equal("Sum 5", Run.Tool("node", "index.js", Path.Combine(Path.GetDirectoryName(js), "out")).Trim());
-
-            var py = Run.SmallProgram(Source, "Python");
-            Assert.Contains("0 error(s)", Run.Converter(py));
-            Assert.Equal("Sum 5", Run.Tool("python3", "-m N.Program", Path.Combine(Path.GetDirectoryName(py), "out")).Trim());
+            Assert.Equal("Sum 5", Run.ConvertAndRun(Source, "JS"));
+            Assert.Equal("Sum 5", Run.ConvertAndRun(Source, "Python"));
         }
     }
 }

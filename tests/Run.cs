@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using Xunit;
 
 namespace VelraVex.Tests
 {
@@ -46,6 +48,33 @@ namespace VelraVex.Tests
             var xml = Path.Combine(dir, "p.xml");
             File.WriteAllText(xml, "<project><source>P.csproj</source><lang>" + lang + "</lang><target>out</target><targetbom>false</targetbom></project>");
             return xml;
+        }
+
+        /// <summary>
+        /// Converts a one-file console program whose Main is in P.Program (SmallProgram) to lang with 0 errors, runs
+        /// the output with that language's own tools and returns what it printed, with LF line ends.
+        /// </summary>
+        public static string ConvertAndRun(string source, string lang)
+        {
+            var xml = SmallProgram(source, lang);
+            var dir = Path.GetDirectoryName(xml);
+            // bin/main.rs names the crate after the folder above the target: the example manifest's package "rust".
+            if (lang == "Rust")
+                File.WriteAllText(xml, File.ReadAllText(xml).Replace("<target>out</target>", "<target>rust/src</target>"));
+            Assert.Contains(" 0 error(s)", Converter(xml));
+            var output = Path.Combine(dir, "out");
+            switch (lang)
+            {
+                case "Java":
+                    Tool("javac", "-encoding UTF-8 -d classes " + string.Join(" ", Directory.GetFiles(output, "*.java", SearchOption.AllDirectories).Select(f => "\"" + f + "\"")), dir);
+                    output = Tool("java", "-cp classes P.Program", dir);
+                    break;
+                case "Python": output = Tool("python3", "-m P.Program", output); break;
+                case "PHP": output = Tool("php", Path.Combine("P", "Program.php"), output); break;
+                case "JS": output = Tool("node", "index.js", output); break;
+                default: output = RustConversionTests.CargoRun(Path.Combine(dir, "rust")); break;
+            }
+            return output.TrimEnd().Replace("\r", "");
         }
 
         public static string Converter(string projectFile, string dll = null)

@@ -1,4 +1,3 @@
-using System.IO;
 using Xunit;
 
 namespace VelraVex.Tests
@@ -9,12 +8,8 @@ namespace VelraVex.Tests
         /// <summary>Converts a class P.Program with the given members and Main body, runs it and returns its output.</summary>
         static string ConvertRun(string lang, string members, string main)
         {
-            var xml = Run.SmallProgram("using System;\nnamespace P\n{\n    public enum Kind { Small, Big }\n    public class Program\n    {\n        "
+            return Run.ConvertAndRun("using System;\nnamespace P\n{\n    public enum Kind { Small, Big }\n    public class Program\n    {\n        "
                 + members + "        public static void Main(string[] args) { " + main + " }\n    }\n}\n", lang);
-            var dir = Path.Combine(Path.GetDirectoryName(xml), "out");
-            Assert.Contains("0 error(s)", Run.Converter(xml));
-            var output = lang == "JS" ? Run.Tool("node", "index.js", dir) : Run.Tool("python3", "-m P.Program", dir);
-            return output.TrimEnd().Replace("\r", "");
         }
 
         [Theory]

@@ -27,7 +27,8 @@ namespace VelraVex
 
         /// <summary>
         /// Assignments and increments inside the value are written as statements before it, as
-        /// for the other Python statements.
+        /// for the other Python statements. Post ++/-- come after the value, which a return first
+        /// keeps in "ret_val".
         /// </summary>
         private void _generatePython(StringBuilder res, GenParams pars)
         {
@@ -42,10 +43,21 @@ namespace VelraVex
             RetVal.GetLvalExpressions(listlval, this);
             if (listlval.Count > 0)
                 _outLvalsOpersBefore(listlval, res, pars);
-            res.Append(isYield ? "yield " : "return ");
+            var after = listlval.FindAll(o => o.ArgsCount > 0 && (o.Typ == NOpers.PlusPlusAfter || o.Typ == NOpers.MinusMinusAfter));
+            res.Append(isYield ? "yield " : after.Count > 0 ? "ret_val = " : "return ");
             pars.InReturn = true;
             _outRetVal(res, pars, _ownerMethod());
             pars.OutOnlyLval = pars.InReturn = false;
+            foreach (var op in after)
+            {
+                pars.OutNewline(res);
+                op.GeneratePy1(res, pars);
+            }
+            if (after.Count > 0 && !isYield)
+            {
+                pars.OutNewline(res);
+                res.Append("return ret_val");
+            }
         }
 
         /// <summary>
@@ -71,12 +83,29 @@ namespace VelraVex
                     if (mp.IsRef || mp.IsOut) outs.Add(mp.TargetName);
                 }
             }
+            List<ExpressionOper> after = new List<ExpressionOper>();
             if (RetVal != null)
             {
                 List<ExpressionOper> listlval = new List<ExpressionOper>();
                 RetVal.GetLvalExpressions(listlval, this);
                 if (listlval.Count > 0)
                     _outLvalsOpersBefore(listlval, res, pars);
+                // Post ++/-- come after the value, which is first kept in "ret_val".
+                after = listlval.FindAll(o => o.ArgsCount > 0 && (o.Typ == NOpers.PlusPlusAfter || o.Typ == NOpers.MinusMinusAfter));
+                if (after.Count > 0)
+                {
+                    res.Append("let ret_val = ");
+                    pars.InReturn = true;
+                    _outRetVal(res, pars, meth);
+                    pars.OutOnlyLval = pars.InReturn = false;
+                    res.Append(';');
+                    foreach (var op in after)
+                    {
+                        pars.OutNewline(res);
+                        op.GeneratePy1(res, pars);
+                    }
+                    pars.OutNewline(res);
+                }
             }
             res.Append("return");
             if (RetVal != null || outs.Count > 0)
@@ -86,7 +115,8 @@ namespace VelraVex
             if (RetVal != null)
             {
                 pars.InReturn = true;
-                _outRetVal(res, pars, meth);
+                if (after.Count > 0) res.Append("ret_val");
+                else _outRetVal(res, pars, meth);
                 pars.OutOnlyLval = pars.InReturn = false;
                 if (outs.Count > 0)
                     res.Append(", ");

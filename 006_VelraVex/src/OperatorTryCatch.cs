@@ -111,6 +111,9 @@ public class OperatorTryCatch	: Operator	{
 		if (Finally != null) 		Finally.GetScriptImportTypes(res, it);
 		foreach(var ci in Catchs) {
 			if (ci.Var  != null) 	ci.Var.GetScriptImportTypes(res, it);
+			// the caught type is named in the catch test, so it is imported too
+			if (ci.Var != null && ci.Var.ValTyp != null && ci.Var.ValTyp.Real is UType && !res.Contains(ci.Var.ValTyp.Real as UType))
+				res.Add(ci.Var.ValTyp.Real as UType);
 			if (ci.Body != null) 	ci.Body.GetScriptImportTypes(res, it);
 		}
 	}
@@ -293,21 +296,15 @@ public class OperatorTryCatch	: Operator	{
 		else if (pars.Lang == TargetLang.JS) {
 			res.Append("try ");
 			Body.Generate(res, pars);
-			// A single catch maps to one native catch. An "if x instanceof T" guard is added only
-			// when the type is neither Exception nor a type whose JavaScript name is Error.
-			if (Catchs.Count == 1) { // only one:
+			// A single catch of Exception (or of a type whose JavaScript name is Error) maps to one
+			// native catch; a single typed catch takes the if-chain below, as JS has no typed catch.
+			if (Catchs.Count == 1 && (Catchs[0].Var == null || Catchs[0].Var.ValTyp == null || Catchs[0].Var.ValTyp.Real == null
+				|| Catchs[0].Var.ValTyp.IsSystemName("Exception")
+				|| (Catchs[0].Var.ValTyp.Real is SType && (Catchs[0].Var.ValTyp.Real as SType).GetTargetName(TargetLang.JS, false) == "Error"))) {
 				foreach(var ci in Catchs) {
 					res.Append(" catch (");
-					if (ci.Var != null && ci.Var.Name != null) {
+					if (ci.Var != null && ci.Var.Name != null)
 						res.Append(ci.Var.TargetName);
-						if (ci.Var.ValTyp != null && ci.Var.ValTyp.Real != null 
-							&& !ci.Var.ValTyp.IsSystemName("Exception")
-							&& !(ci.Var.ValTyp.Real is SType && (ci.Var.ValTyp.Real as SType).GetTargetName(TargetLang.JS, false) == "Error")
-							) {
-							res.AppendFormat(" if {0} instanceof ", ci.Var.TargetName);
-							ci.Var.ValTyp.Generate(res, pars);
-						}
-					}
 					else
 						res.AppendFormat("ex{0}", Loc == null ? 123 : Loc.BeginChar);
 					res.Append(") ");
@@ -315,9 +312,9 @@ public class OperatorTryCatch	: Operator	{
 					else ci.Body.Generate(res, pars);
 				}
 			}
-			else if (Catchs.Count > 1) {
-				// Several catches become one native catch on "exc_var". Its body is an if /
-				// else-if chain tested in declaration order.
+			else if (Catchs.Count > 0) {
+				// Typed or several catches become one native catch on "exc_var". Its body is an if /
+				// else-if chain tested in declaration order; what no catch matches is thrown on.
 				var en = "exc_var";
 				pars.OutNewline(res);
 				res.AppendFormat("catch ({0}) {1}", en, '{');
@@ -352,6 +349,10 @@ public class OperatorTryCatch	: Operator	{
 						pars3.OutNewline(res);
 						res.Append("}");
 					}
+				}
+				if (!Catchs.Exists(c => c.Var != null && c.Var.ValTyp != null && c.Var.ValTyp.IsSystemName("Exception"))) {
+					pars.CreateNext().OutNewline(res);
+					res.AppendFormat("else throw {0};", en);
 				}
 				pars.OutNewline(res);
 				res.Append("}");

@@ -79,18 +79,22 @@ namespace VelraVex
 
 		/// <summary>
 		/// Python has no assignment inside a while condition. A condition that contains assignments
-		/// or increments is moved to the top of the body as "if cond: ... else: break", and the
-		/// loop runs on "while True".
+		/// or increments (Python), or calls with ref/out arguments (Python, JavaScript, Java), is
+		/// moved to the top of the body as "if cond: ... else: break", and the loop runs on
+		/// "while True".
 		/// </summary>
 		public void PostParse()
 		{
-			if (Lang == TargetLang.Python)
+			if (Lang == TargetLang.Python || Lang == TargetLang.JS || Lang == TargetLang.Java)
 			{
 				if (Cond != null)
 				{
 					var list = new List<ExpressionOper>();
-					Cond.GetLvalExpressions(list, this);
-					if (list.Count > 0)
+					if (Lang == TargetLang.Python)
+						Cond.GetLvalExpressions(list, this);
+					var meths = new List<ExpressionMethod>();
+					Cond.GetMethodsWithRefOutArguments(meths);
+					if (list.Count > 0 || meths.Count > 0)
 					{
 						var oif = new OperatorIfThenElse(Parent as StructNode);
 						oif.Condition = Cond;
@@ -99,7 +103,13 @@ namespace VelraVex
 						oif.Else.Add(new OperatorMisc(Parent as StructNode){Mnem = "break"});
 						// Needs a body to hold the test, so an empty loop is given one.
 						if (Body == null) Body = new Block(Parent as StructNode, "Body");
-						Body.Insert(0, oif);
+						// The body is parsed already, so the moved test gets the ref/out call
+						// rewriting of a block of its own, whose statements then go on top.
+						var top = new Block(Body, "Body");
+						top.Add(oif);
+						top.PostParse();
+						for (int k = top.Count - 1; k >= 0; k--)
+							Body.Insert(0, top[k]);
 					}
 				}
 			}

@@ -663,7 +663,7 @@ namespace VelraVex
 			else if (Owner is SysMethod && ((SysMethod) Owner).Name == ".ctor")
 			{
 				// For a base constructor call, Java and JavaScript replace the last character with
-				// the argument list. PHP appends "__construct(...)".
+				// the argument list. PHP appends "__construct(...)", Python "__init__(...)".
 				if (lval != null && lval.ToString() == "base")
 				{
 					if (pars.Lang == TargetLang.Java || pars.Lang == TargetLang.JS)
@@ -679,9 +679,9 @@ namespace VelraVex
 						res.Append(")");
 						return;
 					}
-					else if (pars.Lang == TargetLang.PHP)
+					else if (pars.Lang == TargetLang.PHP || pars.Lang == TargetLang.Python)
 					{
-						res.Append("__construct(");
+						res.Append(pars.Lang == TargetLang.PHP ? "__construct(" : "__init__(");
 						for (int ai = 0; ai < args.Count; ai++)
 						{
 							if (ai > 0)
