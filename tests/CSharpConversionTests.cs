@@ -28,7 +28,8 @@ namespace VelraVex.Tests
         /// <summary>
         /// Auto-properties (with initializer, abstract, overridden), a static field with a computed initializer beside
         /// a written static constructor, lambdas (as values and among other arguments), a delegate call and a method
-        /// group added to an event, a generic method, a collection initializer, ToString() on a char joined with chars
+        /// group added to an event, generic methods (one calling a method of its constraint; calls with explicit type
+        /// arguments, one of which can't be inferred), a collection initializer, ToString() on a char joined with chars
         /// and goto case to a section that declares a variable stay C# that builds and runs as the source does.
         /// </summary>
         [Fact]
@@ -62,6 +63,8 @@ namespace P
         static int Apply(Combine f, int x, int y) { return f(x, y); }
         static int Sub(int a, int b) { return a - b; }
         static T First<T>(List<T> xs) { return xs[0]; }
+        static T Max<T>(T a, T b) where T : IComparable<T> { return a.CompareTo(b) >= 0 ? a : b; }
+        static List<U> Pair<T, U>(T a, U b) { return new List<U> { b, b }; }
         static string Name(int k)
         {
             switch (k)
@@ -88,12 +91,13 @@ namespace P
             List<int> xs = new List<int> { 4, 5 };
             char d = 'a', e = 'b';
             Console.WriteLine(First(xs) + "" "" + xs.Count + "" "" + (d.ToString() + e + d) + "" "" + Name(2) + "" "" + Name(3));
+            Console.WriteLine(Max<int>(3, 4) + "" "" + Max(""a"", ""b"") + "" "" + Pair<int, string>(1, null).Count);
         }
     }
 }
 ", "CSharp");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
+            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other", "4 b 2" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
         }
     }
 }

@@ -252,6 +252,9 @@ namespace VelraVex
             Cond = Cond.Correct(it, false);
             Var1 = Var1.Correct(it, false);
             Var2 = Var2.Correct(it, false);
+            // The C# source's branches already fit each other, so C# output needs no casts here.
+            if (it.Lang == TargetLang.CSharp)
+                return this;
             if (!ValType.IsEquals(Var1.ValTyp, ValTyp))
             {
                 Var1 = new ExpressionTotype(ValTyp, Var1).Correct(it, false);

@@ -833,7 +833,8 @@ namespace VelraVex
 						  if (ParseTokenHelper.GotoCloseToken(li, ref ind2) && ind2 + 1 < li.Count && li[ind2 + 1].IsToken('(') && ind2 - start < 30)
 						  {
 								em = new ExpressionMethod() { Name = li[start].Val };
-								for (int ii = start + 2; ii < ind2; ii++)
+								// Each argument ends on its last token; the step passes the ',' after it.
+								for (int ii = start + 2; ii < ind2; ii += 2)
 								 {
 									  // gen arg
 									  var at = ParseValueTypeHelper.Parse(li, ref ii, it, ParseValueTypeHelper.Param.Test);

@@ -1773,6 +1773,14 @@ namespace VelraVex
 				res.Append(" throws Throwable");
 			if (pars.DocIdentity != null) return;
 			if (pars.Lang == TargetLang.CSharp && OwnerType.Typ == TypeKind.Delegate) return;
+			// C# writes the type parameters' constraint types after the parameter list.
+			if (pars.Lang == TargetLang.CSharp)
+				foreach (GenericParameter gp in GenParams)
+					for (int i = 0; i < gp.Wheres.Count; i++)
+					{
+						res.Append(i == 0 ? " where " + gp.Name + " : " : ", ");
+						gp.Wheres[i].Generate(res, pars);
+					}
 			if (pars.Lang == TargetLang.CSharp && ParsedBaseConstructor != null)
 			{
 				res.Append(" : ");
@@ -2269,6 +2277,13 @@ namespace VelraVex
 			{
 				if (IsStatic) GenerateOwner(res, pars);
 				_outName(res, pars);
+				// C# keeps the call's explicit type arguments.
+				if (pars.Lang == TargetLang.CSharp && gens != null && gens.Count > 0)
+				{
+					res.Append('<');
+					foreach (GenericArgument g in gens) { if (g != gens[0]) res.Append(", "); g.Generate(res, pars); }
+					res.Append('>');
+				}
 			}
 			res.Append('(');
 			if (isExt) lval.Generate(res, pars);
