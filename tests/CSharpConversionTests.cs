@@ -9,7 +9,7 @@ namespace VelraVex.Tests
         /// Builds the converted &lt;name&gt;.Core.csproj with the SDK (its netcoreapp2.0 can't be restored here, so
         /// net10.0) and runs the built program; returns its output lines.
         /// </summary>
-        static string[] BuildAndRun(string projectDir, string name)
+        internal static string[] BuildAndRun(string projectDir, string name)
         {
             Run.Tool("dotnet", "build \"" + Path.Combine(projectDir, name + ".Core.csproj") + "\" -p:TargetFrameworks=net10.0 -p:TargetFramework=net10.0", projectDir);
             var output = Run.Tool("dotnet", "\"" + Path.Combine(projectDir, "bin", "Debug", "net10.0", name + ".Core.dll") + "\"", projectDir);

@@ -72,6 +72,7 @@ namespace VelraVex.Tests
                 case "Python": output = Tool("python3", "-m P.Program", output); break;
                 case "PHP": output = Tool("php", Path.Combine("P", "Program.php"), output); break;
                 case "JS": output = Tool("node", "index.js", output); break;
+                case "CSharp": output = string.Join("\n", CSharpConversionTests.BuildAndRun(Path.Combine(output, "P"), "P")); break;
                 default: output = RustConversionTests.CargoRun(Path.Combine(dir, "rust")); break;
             }
             return output.TrimEnd().Replace("\r", "");

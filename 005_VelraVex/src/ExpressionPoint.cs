@@ -14,7 +14,7 @@ namespace VelraVex
         private Expression m_Right;
 
         /// <summary>
-        /// When set, Java and CSharp output stops after Left and drops ".Right"; CheckToStringIgnore
+        /// When set, Java output stops after Left and drops ".Right"; CheckToStringIgnore
         /// sets it for ToString() calls that the target string handling makes redundant.
         /// </summary>
         public bool IsRightIgnorable;
@@ -483,14 +483,16 @@ namespace VelraVex
                 };
                 ro[0] = Left;
                 ro[1] = new ExpressionNull();
-                return ro;
+                // Bracketed, so that a "+", "!" or "==" around it takes the whole test.
+                return new ExpressionOper() { Typ = NOpers.Bracket, ValTyp = ro.ValTyp, Operands = { ro } };
             }
             return this;
         }
 
         /// <summary>
         /// A ToString() call with no arguments is dropped when Left is already a string, or when
-        /// the nearest operator above it is a string "+". Any other operator stops the search.
+        /// the nearest operator above it is a string "+" with a string operand before it (or right
+        /// after it, when it is the first). Any other operator stops the search.
         /// </summary>
         public void CheckToStringIgnore()
         {
@@ -503,14 +505,27 @@ namespace VelraVex
                     IsRightIgnorable = true;
                     return;
                 }
-                Expression e = Owner as Expression;
+                Expression c = this, e = Owner as Expression;
                 while (e != null)
                 {
                     if (e is ExpressionOper)
                     {
                         if (e.ValTyp != null && e.ValTyp.IsStdString && (e as ExpressionOper).Typ == NOpers.Plus)
                         {
-                            IsRightIgnorable = true;
+                            // Dropped, the value joins as text only after a string (or, first, before one):
+                            // char + char would add numbers.
+                            ExpressionOper op = e as ExpressionOper;
+                            int i = 0;
+                            while (i < op.ArgsCount && op[i] != c) i++;
+                            for (int j = 0; j < op.ArgsCount; j++)
+                            {
+                                ExpressionPoint ep = op[j] as ExpressionPoint;
+                                if ((j < i || i == 0 && j == 1) && op[j].ValTyp != null && op[j].ValTyp.IsStdString
+                                    && !(ep != null && ep.IsRightIgnorable && !ep.Left.ValTyp.IsStdString))
+                                {
+                                    IsRightIgnorable = true;
+                                }
+                            }
                             return;
                         }
                         else
@@ -518,6 +533,7 @@ namespace VelraVex
                             break;
                         }
                     }
+                    c = e;
                     e = e.Owner as Expression;
                 }
             }

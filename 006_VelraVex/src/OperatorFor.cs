@@ -200,6 +200,17 @@ namespace VelraVex
 
 		public void PostParse()
 		{
+			// A call with ref/out arguments in the condition needs statements of its own (Python,
+			// JavaScript, Java): the test goes on top of the body as in a while loop, and the loop
+			// runs without a condition.
+			var meths = new List<ExpressionMethod>();
+			if(Cond != null && (Lang == TargetLang.Python || Lang == TargetLang.JS || Lang == TargetLang.Java))
+				Cond.GetMethodsWithRefOutArguments(meths);
+			if(meths.Count > 0)
+			{
+				Body = OperatorWhile.TestOnTop(Cond, Body, this);
+				Cond = null;
+			}
 			// In PHP a plain (non-array) string cannot be iterated by foreach. The loop is
 			// rewritten as a counter loop over mb_strlen, and the original loop variable is moved
 			// into the body, assigned from the indexed string.

@@ -96,23 +96,32 @@ namespace VelraVex
 					Cond.GetMethodsWithRefOutArguments(meths);
 					if (list.Count > 0 || meths.Count > 0)
 					{
-						var oif = new OperatorIfThenElse(Parent as StructNode);
-						oif.Condition = Cond;
+						Body = TestOnTop(Cond, Body, Parent as StructNode);
 						Cond = new ExpressionConstant("true", null) { ValTyp = new ValType("bool", null)};
-						oif.Else = new Block(Parent as StructNode, "Else");
-						oif.Else.Add(new OperatorMisc(Parent as StructNode){Mnem = "break"});
-						// Needs a body to hold the test, so an empty loop is given one.
-						if (Body == null) Body = new Block(Parent as StructNode, "Body");
-						// The body is parsed already, so the moved test gets the ref/out call
-						// rewriting of a block of its own, whose statements then go on top.
-						var top = new Block(Body, "Body");
-						top.Add(oif);
-						top.PostParse();
-						for (int k = top.Count - 1; k >= 0; k--)
-							Body.Insert(0, top[k]);
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Puts "if cond ... else break" on top of body and returns the body (OperatorFor uses it too).
+		/// </summary>
+		internal static Block TestOnTop(Expression cond, Block body, StructNode parent)
+		{
+			var oif = new OperatorIfThenElse(parent);
+			oif.Condition = cond;
+			oif.Else = new Block(parent, "Else");
+			oif.Else.Add(new OperatorMisc(parent){Mnem = "break"});
+			// Needs a body to hold the test, so an empty loop is given one.
+			if (body == null) body = new Block(parent, "Body");
+			// The body is parsed already, so the moved test gets the ref/out call
+			// rewriting of a block of its own, whose statements then go on top.
+			var top = new Block(body, "Body");
+			top.Add(oif);
+			top.PostParse();
+			for (int k = top.Count - 1; k >= 0; k--)
+				body.Insert(0, top[k]);
+			return body;
 		}
 
 		public override void Generate(StringBuilder res, GenParams pars)

@@ -597,6 +597,7 @@ namespace VelraVex
                     return null;
                 oFor.Body.Name = "For body";
                 li2.Add(oFor);
+                oFor.PostParse();
                 return li2;
             }
             // foreach (...) {...}

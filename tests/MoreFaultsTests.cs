@@ -1,0 +1,62 @@
+using Xunit;
+
+namespace VelraVex.Tests
+{
+    /// <summary>Expressions and loops once converted to wrong code, checked by running the converted program.</summary>
+    public class MoreFaultsTests
+    {
+        /// <summary>Converts a class P.Program with the given members and Main body, runs it and returns its output.</summary>
+        static string ConvertRun(string lang, string members, string main)
+        {
+            var source = "using System;\nnamespace P\n{\n    public class Program\n    {\n        " + members
+                + "        public static void Main(string[] args)\n        {\n            " + main + "\n        }\n    }\n}\n";
+            return Run.ConvertAndRun(source, lang);
+        }
+
+        /// <summary>
+        /// A dropped ToString() leaves a char or int, so it may only be dropped where a string stands before it in the
+        /// join (or right after it, when it is first): char + char would add numbers.
+        /// </summary>
+        [Fact]
+        public void ToStringIsKeptWhereNoStringJoinsIt()
+        {
+            Assert.Equal("abc\nab\na1b\n11", ConvertRun("Java", "",
+                "char d = 'a', e = 'b', ch = 'c'; int k = 1;\n"
+                + "Console.WriteLine(d.ToString() + e + ch); Console.WriteLine(d.ToString() + e.ToString());\n"
+                + "Console.WriteLine(d.ToString() + k.ToString() + e); Console.WriteLine(k.ToString() + k.ToString());"));
+        }
+
+        /// <summary>x.HasValue becomes "x != null", which must stay one operand of a "+", "!" or "==" around it.</summary>
+        [Theory]
+        [InlineData("Java")]
+        [InlineData("JS")]
+        [InlineData("PHP")]
+        [InlineData("Python")]
+        [InlineData("CSharp")]
+        public void HasValueTestStaysWhole(string lang)
+        {
+            Assert.Equal("has True False\nTrue False\nTrue", ConvertRun(lang, "",
+                "int? x = 5; int? y = null; bool t = true;\n"
+                + "Console.WriteLine(\"has \" + x.HasValue + \" \" + y.HasValue);\n"
+                + "Console.WriteLine(!y.HasValue + \" \" + (!x.HasValue || y.HasValue)); Console.WriteLine(t == x.HasValue);"));
+        }
+
+        /// <summary>
+        /// A call with ref/out arguments in a for condition is rewritten like one in a while condition, and still runs
+        /// before each pass, after the increment (also on continue).
+        /// </summary>
+        [Theory]
+        [InlineData("Java")]
+        [InlineData("JS")]
+        [InlineData("Python")]
+        public void RefOutCallInForConditionRunsOnEachPass(string lang)
+        {
+            Assert.Equal("0 1 1\n1 2 4\n2 3 9\n0:1\n4:9\nend 4 6", ConvertRun(lang,
+                "static bool Next(ref int n, out int sq) { n++; sq = n * n; return n < 4; }\n",
+                "int n = 0; int sq; int k = 0;\n"
+                + "for (int i = 0; Next(ref n, out sq); i++) Console.WriteLine(i + \" \" + n + \" \" + sq);\n"
+                + "for (n = 0; Next(ref n, out sq) && k < 5; k += 2) { if (n == 2) continue; Console.WriteLine(k + \":\" + sq); }\n"
+                + "Console.WriteLine(\"end \" + n + \" \" + k);"));
+        }
+    }
+}
