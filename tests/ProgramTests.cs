@@ -25,6 +25,15 @@ namespace VelraVex.Tests
             var noTarget = Path.Combine(dir, "notarget.xml");
             File.WriteAllText(noTarget, "<project><lang>JS</lang></project>");
             Assert.Contains("Bad xml file '" + noTarget + "': target path not found in file", Run.Converter(noTarget));
+
+            // An empty <target>, started with a full or a relative path: the run stops and the folder keeps its files.
+            var emptyTarget = Path.Combine(dir, "empty.xml");
+            File.WriteAllText(Path.Combine(dir, "A.cs"), "namespace Q { class A { static void Main() { } } }");
+            File.WriteAllText(emptyTarget, "<project><source>A.cs</source><lang>JS</lang><target></target></project>");
+            Assert.Contains("Bad xml file '" + emptyTarget + "': target path not found in file", Run.Converter(emptyTarget));
+            Assert.Contains("Bad xml file 'empty.xml': target path not found in file",
+                            Run.Tool("dotnet", "\"" + Path.Combine(Run.Dir, "GalnoDor.dll") + "\" empty.xml", dir));
+            Assert.True(File.Exists(Path.Combine(dir, "A.cs")) && File.Exists(emptyTarget) && File.Exists(bad));
         }
 
         [Fact]

@@ -983,7 +983,7 @@ namespace VelraVex
                 else if (n.LocalName == "target")
                 {
                     TargetPath = n.InnerText;
-                    if (!Path.IsPathRooted(TargetPath))
+                    if (TargetPath.Length > 0 && !Path.IsPathRooted(TargetPath))
                         TargetPath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(fileName), n.InnerText));
                 }
                 else if (n.LocalName == "targetdata")
