@@ -29,6 +29,11 @@ namespace VelraVex.Tests
             get { return Count * 2; }
         }
     }
+
+    /// <summary>Two of a kind.</summary>
+    public class Pair<T>
+    {
+    }
 }
 ");
             File.WriteAllText(Path.Combine(dir, "Other.cs"), @"namespace Hidden
@@ -81,6 +86,8 @@ namespace VelraVex.Tests
                 Assert.Contains(summary, type);
             Assert.Contains("href=\"topic_csharp_Docs.Lib.Counter_method_1.html\"", type);
             Assert.True(File.Exists(Path.Combine(doc, "topic_csharp_Docs.Lib.Counter_method_1.html")));
+
+            Assert.Contains("<b>Pair</b>&lt;T&gt;", File.ReadAllText(Path.Combine(doc, "topic_csharp_Docs.Lib.Pair.html")));
 
             var overview = File.ReadAllText(Path.Combine(doc, "shelp_csharp_overview.html"));
             Assert.Contains("Getting started", overview);

@@ -23,11 +23,12 @@ namespace VelraVex.Tests
         }
 
         [Fact]
-        public void MissedIntLookupGivesZeroAndBoolsJoinStrings()
+        public void MissedIntLookupGivesZeroAndBoolsAndDoublesJoinStrings()
         {
             var dir = Convert("",
-                "Dictionary<string, int> d = new Dictionary<string, int>(); int v; bool ok = d.TryGetValue(\"x\", out v); Console.WriteLine(\"miss \" + v + \" \" + ok);");
-            Assert.Equal("miss 0 False", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
+                "Dictionary<string, int> d = new Dictionary<string, int>(); int v; bool ok = d.TryGetValue(\"x\", out v); double half = 7 / 2.0;"
+                + " Console.WriteLine(\"miss \" + v + \" \" + ok + \" \" + half);");
+            Assert.Equal("miss 0 False 3.5", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
         }
 
         [Fact]

@@ -1129,7 +1129,7 @@ namespace VelraVex
         }
       }
       if (ToType.IsStdChar || ToType.IsStdString)
-        if (Arg.ValTyp != null && (Arg.ValTyp.IsNumeric || Arg.ValTyp.IsBoolean || Arg.ValTyp.IsEnum))
+        if (Arg.ValTyp != null && (Arg.ValTyp.IsNumeric || Arg.ValTyp.IsRealNumeric || Arg.ValTyp.IsBoolean || Arg.ValTyp.IsEnum))
         {
           res.Append(Arg.ValTyp.IsEnum ? "Utils.enumToString(" : ToType.IsStdChar ? "chr(" : "str(");
           Arg.Generate(res, pars);

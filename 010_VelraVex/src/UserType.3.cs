@@ -338,14 +338,14 @@ namespace VelraVex
 			// parameter with the first one by reference.
 			if (GenParams.Count > 0)
 			{
-				res.Append("<");
+				res.Append(pars.DocIdentity != null ? "&lt;" : "<");
 				foreach (GenericParameter gen in GenParams)
 				{
 					if (gen != GenParams[0])
 						res.Append(", ");
 					gen.Generate(res, pars);
 				}
-				res.Append(">");
+				res.Append(pars.DocIdentity != null ? "&gt;" : ">");
 				if (pars.Lang == TargetLang.CSharp)
 				{
 					foreach (GenericParameter gen in GenParams)

@@ -38,13 +38,13 @@ namespace VelraVex {
             // comparison against GenParams[0], so a list holding the same instance twice would
             // drop a separator.
             if(GenParams.Count > 0) {
-                res.Append("<");
+                res.Append(pars.DocIdentity != null ? "&lt;" : "<");
                 foreach(GenericParameter gp in GenParams) {
                     if(gp != GenParams[0])
                         res.Append(", ");
                     gp.Generate(res, pars);
                 }
-                res.Append(">");
+                res.Append(pars.DocIdentity != null ? "&gt;" : ">");
             }
             // The flags first and extended track whether the " implements " or " extends " keyword
             // is already out, so later base types only add ", ". Both flags are reset when the
