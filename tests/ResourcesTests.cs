@@ -9,7 +9,7 @@ namespace VelraVex.Tests
         /// <summary>
         /// A project with a .resx string, an embedded file and a data file in a sub-folder, its Include paths written
         /// with '\': Java and JS outputs print both resources, the data file keeps its sub-folder under targetdata,
-        /// and Python reports the .resx in messages.csv.
+        /// and Python reports the .resx and the resource calls in messages.csv.
         /// </summary>
         [Fact]
         public void ResourcesAndDataFilesReachTheOutput()
@@ -86,8 +86,68 @@ namespace ResApp
             Assert.Equal(new[] { "Hello from resx", "Embedded note" }, jsOut.TrimEnd().Replace("\r", "").Split('\n'));
 
             Run.Converter(Path.Combine(dir, "Python.xml"));
-            Assert.Contains(File.ReadAllLines(Path.Combine(dir, "messages.csv")),
-                l => l.Contains("Resources '.resx' not supported in Python") && l.EndsWith("Resources.resx;"));
+            var messages = File.ReadAllLines(Path.Combine(dir, "messages.csv"));
+            Assert.Contains(messages, l => l.Contains("Resources '.resx' not supported in Python") && l.EndsWith("Resources.resx;"));
+            Assert.Contains(messages, l => l.StartsWith("ERROR;resources are not supported in Python;") && l.EndsWith("Program.cs;"));
+        }
+
+        /// <summary>
+        /// The targets whose resources came last: a .resx string (its getter), the resource names and an embedded file's
+        /// stream, converted and run.
+        /// </summary>
+        [Theory]
+        [InlineData("PHP")]
+        public void ResxStringNamesAndStreamRun(string lang)
+        {
+            var xml = Run.SmallProgram(@"using System;
+using System.IO;
+using System.Reflection;
+using System.Text;
+namespace P
+{
+    public class Program
+    {
+        public static void Main(string[] args)
+        {
+            Console.WriteLine(P.Properties.Resources.Welcome);
+            string[] names = Assembly.GetExecutingAssembly().GetManifestResourceNames();
+            Console.WriteLine(names.Length);
+            Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(""P.Texts.poem.txt"");
+            byte[] buf = new byte[100];
+            int n = s.Read(buf, 0, 100);
+            s.Close();
+            Console.WriteLine(Encoding.UTF8.GetString(buf, 0, n));
+        }
+    }
+}
+", lang);
+            var dir = Path.GetDirectoryName(xml);
+            foreach (var sub in new[] { "Properties", "Resources", "Texts" })
+                Directory.CreateDirectory(Path.Combine(dir, sub));
+            File.WriteAllText(Path.Combine(dir, "P.csproj"), @"<Project Sdk=""Microsoft.NET.Sdk""><PropertyGroup><OutputType>Exe</OutputType>
+<EnableDefaultItems>false</EnableDefaultItems></PropertyGroup><ItemGroup><Compile Include=""A.cs"" />
+<Compile Include=""Properties\Resources.Designer.cs"" /><EmbeddedResource Include=""Properties\Resources.resx"" />
+<EmbeddedResource Include=""Texts\poem.txt"" /></ItemGroup></Project>");
+            File.WriteAllText(Path.Combine(dir, "Properties", "Resources.Designer.cs"), @"namespace P.Properties
+{
+    internal class Resources
+    {
+        internal static string Welcome
+        {
+            get { return ResourceManager.GetString(""Welcome"", resourceCulture); }
+        }
+    }
+}
+");
+            File.WriteAllText(Path.Combine(dir, "Properties", "Resources.resx"), @"<?xml version=""1.0"" encoding=""utf-8""?>
+<root>
+  <data name=""Welcome"" type=""System.Resources.ResXFileRef, System.Windows.Forms"">
+    <value>..\Resources\Welcome.txt;System.String, mscorlib;utf-8</value>
+  </data>
+</root>");
+            File.WriteAllText(Path.Combine(dir, "Resources", "Welcome.txt"), "Welcome, traveller");
+            File.WriteAllText(Path.Combine(dir, "Texts", "poem.txt"), "Roses are red");
+            Assert.Equal("Welcome, traveller\n2\nRoses are red", Run.RunConverted(xml, lang));
         }
     }
 }

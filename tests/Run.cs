@@ -56,7 +56,12 @@ namespace VelraVex.Tests
         /// </summary>
         public static string ConvertAndRun(string source, string lang)
         {
-            var xml = SmallProgram(source, lang);
+            return RunConverted(SmallProgram(source, lang), lang);
+        }
+
+        /// <summary>ConvertAndRun for a SmallProgram project file that the caller has added to.</summary>
+        public static string RunConverted(string xml, string lang)
+        {
             var dir = Path.GetDirectoryName(xml);
             // bin/main.rs names the crate after the folder above the target: the example manifest's package "rust".
             if (lang == "Rust")

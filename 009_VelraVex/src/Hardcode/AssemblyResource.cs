@@ -63,7 +63,7 @@ namespace VelraVex.Hardcode
                 res.Append(")");
                 return;
             }
-            if ( Lang == TargetLang.Python ) // hack
+            if ( Lang == TargetLang.PHP ) // hack
             {
                 typ.GenerateRef( res, pars );
                 if (Owner.Name == "GetManifestResourceInfo") { res.Append("::GetResourceInfo("); }
