@@ -690,13 +690,14 @@ namespace VelraVex
 					}
 					else
 						tm = (RealConstr as SMemberMethod).GetTarget(pars.Lang);
-					// A system target containing with_len( is emitted with the element default
-					// value and the length converted to int, giving a sized vector.
-					if (tm != null && tm.ToString().Contains("with_len(") && ValTyp.GetArrayItemType() != null &&
+					// A system target containing with_len(, or the ::new( of a sized array of
+					// primitives, is emitted as with_len( with the element default value and the
+					// length converted to int, giving a sized vector.
+					if (tm != null && (tm.ToString().Contains("with_len(") || IsArray && ValTyp.HasGenWithPrim) && ValTyp.GetArrayItemType() != null &&
 						ParamsCount == 1 && ArrInit.Count == 0)
 					{
 						int p = tm.ToString().IndexOf('(');
-						res.Append(tm.ToString().Substring(0, p + 1));
+						res.Append(tm.ToString().Substring(0, p + 1).Replace("::new(", "::with_len("));
 						ValType ivt = ValTyp.GetArrayItemType();
 						ivt.GenerateDefaultValue(res, pars);
 						res.Append(", ");

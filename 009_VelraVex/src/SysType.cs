@@ -365,7 +365,8 @@ namespace VelraVex
                         }
                         else if (pars.Lang == TargetLang.Rust && tname == "IStream")
                         {
-                            tname = "dyn " + tname;
+                            // A stream held by value is a boxed trait object.
+                            tname = vt != null && !vt.IsRustRef ? "Box<dyn " + tname + ">" : "dyn " + tname;
                         }
                     }
                     if (pars.Lang==TargetLang.Java)

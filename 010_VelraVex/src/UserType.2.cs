@@ -15,11 +15,11 @@ namespace VelraVex
         /// </summary>
         void _doBeforeSecondStepRust()
         {
-            // A resource type becomes a single static global named from its target name, so no
-            // accessors, trait or static holder type are built for it.
+            // A resource type becomes a single static global named from its name (target names
+            // are not set yet), so no accessors, trait or static holder type are built for it.
             if (IsResource)
             {
-                RustGlobalName = "GS_" + TargetName.ToUpper();
+                RustGlobalName = "GS_" + Name.ToUpper();
                 Modifs |= MemberModifier.Static;
                 return;
             }

@@ -625,25 +625,34 @@ impl Resources {
     pub fn get_names(&self) -> NList<NString> {
         let mut res = NList::new();
         for v in self.files.map.keys() { res.add(v.clone()); }
+        res.sort();
         res
     }
-    pub fn get_stream(&self, name : &NString) -> MemoryStream {
-        let (ok, bytes) = self.files.try_get_value(name, &[0u8]);
-        if !ok { return MemoryStream::new(); }
-        MemoryStream::from_vec(&bytes.to_vec()) 
+    pub fn get_stream(&self, name : &NString) -> Box<dyn IStream> {
+        for (k, bytes) in self.files.iter() {
+            if name.string.ends_with(&k.string) { return Box::new(MemoryStream::from_vec(&bytes.to_vec())); }
+        }
+        Box::new(MemoryStream::new())
     }
     pub fn new() -> Resources {
         let mut dic : NDictRef<NString, &'static [u8]> = NDictRef::new();");
 
             // All resources of the enclosing namespace are embedded at compile time with
-            // include_bytes!, and the key doubles as the file path. Outside a namespace the
-            // dictionary stays empty.
+            // include_bytes!, keyed by the name of the file copied beside this one. Outside a
+            // namespace the dictionary stays empty.
             if (Parent is Namespace) { // поскольку запишем все-ресурсы от namespace
                 foreach (var pair in (Parent as Namespace).Resources) {
-                    res.AppendFormat("\r\n        dic.add(NString::from_str(\"{0}\"), include_bytes!(\"{0}\"));", pair.Key);
+                    res.AppendFormat("\r\n        dic.add(NString::from_str(\"{0}\"), include_bytes!(\"{0}\"));", System.IO.Path.GetFileName(pair.Value.FileName));
                 }
             }
-            res.Append("\r\n        Resources { files : dic }\r\n    }\r\n}\r\npub static GS_RESOURCES : once_cell::sync::Lazy<Resources> = once_cell::sync::Lazy::new(|| { Resources::new() }); \r\n\r\nuse crate::velravex::nstring::NString;\r\nuse crate::velravex::nlist::NList;\r\nuse crate::velravex::ndictref::NDictRef;\r\nuse crate::velravex::memstream::MemoryStream;\r\n");
+            res.Append("\r\n        Resources { files : dic }\r\n    }");
+            // A string getter of a .resx entry reads the file it names.
+            foreach (IMember m in Members) {
+                if (m is UserMethod && (m as UserMethod).ResourceFile != null && (m as UserMethod).ValTyp.IsStdString) {
+                    res.AppendFormat("\r\n    pub fn {0}(&self) -> NString {{ NString::from_string(&String::from_utf8_lossy(include_bytes!(\"{1}\")).to_string()) }}", (m as UserMethod).TargetName, System.IO.Path.GetFileName((m as UserMethod).ResourceFile.FileName));
+                }
+            }
+            res.Append("\r\n}\r\npub static GS_RESOURCES : once_cell::sync::Lazy<Resources> = once_cell::sync::Lazy::new(|| { Resources::new() }); \r\n\r\nuse crate::velravex::nstring::NString;\r\nuse crate::velravex::nlist::NList;\r\nuse crate::velravex::ndictref::NDictRef;\r\nuse crate::velravex::memstream::MemoryStream;\r\nuse crate::velravex::stream::IStream;\r\n");
         }
 
 #endregion
