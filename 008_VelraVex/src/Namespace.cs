@@ -1216,6 +1216,7 @@ namespace VelraVex
                 byte[] newContent = File.ReadAllBytes(r.FileName);
                 File.WriteAllBytes(fileName, newContent);
                 fileNames.Add(fileName);
+                sol.ResourceNames[fileName] = r.ManifestName;
             }
         }
 

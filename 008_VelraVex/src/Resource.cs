@@ -28,5 +28,13 @@ namespace VelraVex {
 		/// Имя файла
 		/// </summary>
 		public string FileName;
+		
+		/// <summary>
+		/// The manifest name the source project gives the file: its root namespace (the project's name by default) and its path under the project, dotted.
+		/// </summary>
+		public string ManifestName {
+			get { Project p = Loc.File.Project;
+				return (p.RootNamespace ?? Path.GetFileNameWithoutExtension(p.FullPath)) + "." + Path.GetRelativePath(Path.GetDirectoryName(p.FullPath), FileName).Replace(Path.DirectorySeparatorChar, '.'); }
+		}
 	}
 }

@@ -11,6 +11,7 @@ namespace VelraVex
   {
     public string Name;
     public string FullPath;
+    public string RootNamespace;
     public bool Ignored;
     public MProjectType Typ;
     public Solution Owner;
@@ -69,6 +70,7 @@ namespace VelraVex
               }
             } else if (nn.LocalName == "TargetFramework" && nn.InnerText.StartsWith("netcoreapp")) 
               bNet = true;
+            else if (nn.LocalName == "RootNamespace") RootNamespace = nn.InnerText;
           }
         } // PropertyGroup
         

@@ -89,6 +89,8 @@ namespace VelraVex
         internal int m_TotalClasses;
         internal int m_ProcessedClasses;
         public List<ProjectFile> DataFiles = new List<ProjectFile>();
+        // C# output: the manifest name of each embedded resource file written, by its path.
+        public Dictionary<string, string> ResourceNames = new Dictionary<string, string>();
 
         public Dictionary<IType, List<IMemberMethod>> Extensions = new Dictionary<IType, List<IMemberMethod>>();
 
@@ -1542,8 +1544,8 @@ namespace VelraVex
                                     ss = ss.Substring(1);
                             }
 
-                            srs.AppendFormat("\r\n    <EmbeddedResource Include=\"{0}\" />", ss);
-                            sb.AppendFormat("\r\n    <EmbeddedResource Include=\"{0}\" />", ss);
+                            srs.AppendFormat("\r\n    <EmbeddedResource Include=\"{0}\">\r\n      <LogicalName>{1}</LogicalName>\r\n    </EmbeddedResource>", ss, ResourceNames[rsc]);
+                            sb.AppendFormat("\r\n    <EmbeddedResource Include=\"{0}\">\r\n      <LogicalName>{1}</LogicalName>\r\n    </EmbeddedResource>", ss, ResourceNames[rsc]);
                         }
 
                         srs.AppendFormat("\r\n  </ItemGroup>");

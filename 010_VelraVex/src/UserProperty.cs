@@ -149,7 +149,18 @@ public class UserProperty : UserMember, UMemberProperty
            if ((GetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0 || (GetMethod as UserMethod).GetSetParent == this)
        { pp.OutNewline(res);
          res.Append("get");
-         if ((GetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (GetMethod as UserMethod).Body.Generate(res, pp);
+         // A resource getter reads its file from the output's embedded resources, a string decoded as UTF-8.
+         if (ResourceFile != null)
+         { GenParams pr = pp.CreateNext();
+           pp.OutNewline(res); res.Append("{");
+           pr.OutNewline(res); res.AppendFormat("System.IO.Stream istr = typeof({0}).Assembly.GetManifestResourceStream(\"{1}\");", (OwnerType as UserType).TargetName, ResourceFile.ManifestName);
+           pr.OutNewline(res); res.Append("System.IO.MemoryStream dat = new System.IO.MemoryStream();");
+           pr.OutNewline(res); res.Append("istr.CopyTo(dat);");
+           pr.OutNewline(res); res.Append("istr.Close();");
+           pr.OutNewline(res); res.Append(ValTyp.IsStdString ? "return System.Text.Encoding.UTF8.GetString(dat.ToArray());" : "return dat.ToArray();");
+           pp.OutNewline(res); res.Append("}");
+         }
+         else if ((GetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (GetMethod as UserMethod).Body.Generate(res, pp);
          else res.Append(";");
        }
        if (SetMethod != null)
