@@ -97,6 +97,8 @@ namespace ResApp
         /// </summary>
         [Theory]
         [InlineData("PHP")]
+        [InlineData("Rust")]
+        [InlineData("CSharp")]
         public void ResxStringNamesAndStreamRun(string lang)
         {
             var xml = Run.SmallProgram(@"using System;
