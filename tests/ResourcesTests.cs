@@ -15,8 +15,6 @@ namespace VelraVex.Tests
         public void ResourcesAndDataFilesReachTheOutput()
         {
             var dir = Directory.CreateTempSubdirectory("res").FullName;
-            Directory.CreateDirectory(Path.Combine(dir, "Properties"));
-            Directory.CreateDirectory(Path.Combine(dir, "Resources"));
             Directory.CreateDirectory(Path.Combine(dir, "Files"));
             File.WriteAllText(Path.Combine(dir, "ResApp.csproj"), @"<Project>
   <PropertyGroup><OutputType>Exe</OutputType></PropertyGroup>
@@ -48,24 +46,7 @@ namespace ResApp
     }
 }
 ");
-            File.WriteAllText(Path.Combine(dir, "Properties", "Resources.Designer.cs"), @"namespace ResApp.Properties
-{
-    internal class Resources
-    {
-        internal static string Greeting
-        {
-            get { return ResourceManager.GetString(""Greeting"", resourceCulture); }
-        }
-    }
-}
-");
-            File.WriteAllText(Path.Combine(dir, "Properties", "Resources.resx"), @"<?xml version=""1.0"" encoding=""utf-8""?>
-<root>
-  <data name=""Greeting"" type=""System.Resources.ResXFileRef, System.Windows.Forms"">
-    <value>..\Resources\Greeting.txt;System.String, mscorlib;utf-8</value>
-  </data>
-</root>");
-            File.WriteAllText(Path.Combine(dir, "Resources", "Greeting.txt"), "Hello from resx");
+            WriteResx(dir, "ResApp", "Greeting", "Hello from resx");
             File.WriteAllText(Path.Combine(dir, "Note.txt"), "Embedded note");
             File.WriteAllText(Path.Combine(dir, "Files", "data.txt"), "data line");
             foreach (var lang in new[] { "Java", "JS", "Python" })
@@ -124,32 +105,39 @@ namespace P
 }
 ", lang);
             var dir = Path.GetDirectoryName(xml);
-            foreach (var sub in new[] { "Properties", "Resources", "Texts" })
-                Directory.CreateDirectory(Path.Combine(dir, sub));
+            Directory.CreateDirectory(Path.Combine(dir, "Texts"));
             File.WriteAllText(Path.Combine(dir, "P.csproj"), @"<Project Sdk=""Microsoft.NET.Sdk""><PropertyGroup><OutputType>Exe</OutputType>
 <EnableDefaultItems>false</EnableDefaultItems></PropertyGroup><ItemGroup><Compile Include=""A.cs"" />
 <Compile Include=""Properties\Resources.Designer.cs"" /><EmbeddedResource Include=""Properties\Resources.resx"" />
 <EmbeddedResource Include=""Texts\poem.txt"" /></ItemGroup></Project>");
-            File.WriteAllText(Path.Combine(dir, "Properties", "Resources.Designer.cs"), @"namespace P.Properties
+            WriteResx(dir, "P", "Welcome", "Welcome, traveller");
+            File.WriteAllText(Path.Combine(dir, "Texts", "poem.txt"), "Roses are red");
+            Assert.Equal("Welcome, traveller\n2\nRoses are red", Run.RunConverted(xml, lang));
+        }
+
+        /// <summary>Properties/Resources.resx with one string, key, read from Resources/key.txt, and its Designer class in ns.Properties.</summary>
+        static void WriteResx(string dir, string ns, string key, string text)
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "Properties"));
+            Directory.CreateDirectory(Path.Combine(dir, "Resources"));
+            File.WriteAllText(Path.Combine(dir, "Properties", "Resources.Designer.cs"), "namespace " + ns + @".Properties
 {
     internal class Resources
     {
-        internal static string Welcome
+        internal static string " + key + @"
         {
-            get { return ResourceManager.GetString(""Welcome"", resourceCulture); }
+            get { return ResourceManager.GetString(""" + key + @""", resourceCulture); }
         }
     }
 }
 ");
             File.WriteAllText(Path.Combine(dir, "Properties", "Resources.resx"), @"<?xml version=""1.0"" encoding=""utf-8""?>
 <root>
-  <data name=""Welcome"" type=""System.Resources.ResXFileRef, System.Windows.Forms"">
-    <value>..\Resources\Welcome.txt;System.String, mscorlib;utf-8</value>
+  <data name=""" + key + @""" type=""System.Resources.ResXFileRef, System.Windows.Forms"">
+    <value>..\Resources\" + key + @".txt;System.String, mscorlib;utf-8</value>
   </data>
 </root>");
-            File.WriteAllText(Path.Combine(dir, "Resources", "Welcome.txt"), "Welcome, traveller");
-            File.WriteAllText(Path.Combine(dir, "Texts", "poem.txt"), "Roses are red");
-            Assert.Equal("Welcome, traveller\n2\nRoses are red", Run.RunConverted(xml, lang));
+            File.WriteAllText(Path.Combine(dir, "Resources", key + ".txt"), text);
         }
     }
 }
