@@ -35,6 +35,21 @@ namespace VelraVex.Tests
                     + "            Console.WriteLine(Sum(1, 2, 3) + \" \" + Sum(new int[] { 4, 5 }) + \" \" + Sum() + \" miss \" + v + \" \" + o.Name());"));
         }
 
+        [Fact]
+        public void FieldsStartAndBaseConstructorsRunWithoutDeclaredConstructors()
+        {
+            Assert.Equal("square 4 2 -1 Woof",
+                Convert("class Shape { public string Kind = \"shape\"; public int Sides = 0; }\n"
+                    + "    class Square : Shape { public Square() { Kind = \"square\"; Sides = 4; } }\n"
+                    + "    class Counter { Dictionary<string, int> m = new Dictionary<string, int>(); public void Put(string k, int v) { m[k] = v; }\n"
+                    + "        public int Get(string k) { int v; return m.TryGetValue(k, out v) ? v : -1; } }\n"
+                    + "    class Animal { public virtual string Sound() { return \"...\"; } }\n"
+                    + "    class Dog : Animal { public int Legs; public Dog() { Legs = 4; } public override string Sound() { return \"Woof\"; } }\n"
+                    + "    public class Program\n    {\n",
+                    "Square q = new Square(); Counter c = new Counter(); c.Put(\"a\", 2); Animal d = new Dog();\n"
+                    + "            Console.WriteLine(q.Kind + \" \" + q.Sides + \" \" + c.Get(\"a\") + \" \" + c.Get(\"b\") + \" \" + d.Sound());"));
+        }
+
         /// <summary>Converts namespace P with the given types and Program's Main body to PHP and runs it.</summary>
         static string Convert(string types, string main)
         {

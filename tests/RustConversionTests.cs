@@ -33,6 +33,14 @@ namespace VelraVex.Tests
             Assert.Equal("5", CargoRun(crate).Trim());
         }
 
+        [Fact]
+        public void PropertySettersOfFieldsAssign()
+        {
+            Assert.Equal("square 4", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class Shape { public string Kind = \"shape\"; public int Sides = 0; }\n"
+                + "    public class Square : Shape { public Square() { Kind = \"square\"; Sides = 4; } }\n    public class Program\n    {\n"
+                + "        public static void Main(string[] args) { Square q = new Square(); Console.WriteLine(q.Kind + \" \" + q.Sides); }\n    }\n}\n", "Rust").Trim());
+        }
+
         /// <summary>
         /// Builds offline the crate whose src/ is a converter target, with the example's manifest (package "rust",
         /// binary "example"; once_cell from Debian's librust-once-cell-dev through a directory source), and runs it.

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace VelraVex.Tests
 {
-    /// <summary>Generator rules shared by every target language, checked by running JS and Python output.</summary>
+    /// <summary>Generator rules shared by every target language, checked by running the output.</summary>
     public class SharedFaultsTests
     {
         /// <summary>Converts a class P.Program with the given members and Main body, runs it and returns its output.</summary>
@@ -35,6 +35,22 @@ namespace VelraVex.Tests
         public void StaticAutoPropertyKeepsOneValue(string lang)
         {
             Assert.Equal("5", ConvertRun(lang, "static int Count { get; set; }\n", "Count++; Count += 4; Console.WriteLine(Count);"));
+        }
+
+        [Theory]
+        [InlineData("Java")]
+        [InlineData("Python")]
+        [InlineData("PHP")]
+        [InlineData("JS")]
+        [InlineData("CSharp")]
+        public void GenericClassWithBaseAndConstraintCallsTheConstraintsMethod(string lang)
+        {
+            Assert.Equal("pair 8", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class Named { public string Label = \"pair\"; }\n"
+                + "    public class Score : IComparable<Score> { public int Points; public Score(int p) { Points = p; } public int CompareTo(Score o) { return Points - o.Points; } }\n"
+                + "    public class Pair<T> : Named where T : IComparable<T>\n    {\n        public T A; public T B;\n"
+                + "        public Pair(T a, T b) { A = a; B = b; }\n        public T Max() { return A.CompareTo(B) >= 0 ? A : B; }\n    }\n"
+                + "    public class Program\n    {\n        public static void Main(string[] args)\n        {\n"
+                + "            Pair<Score> p = new Pair<Score>(new Score(3), new Score(8)); Console.WriteLine(p.Label + \" \" + p.Max().Points);\n        }\n    }\n}\n", lang).Trim());
         }
     }
 }

@@ -140,8 +140,8 @@ namespace VelraVex {
 			var lv = cur == null ? null : cur.SiblingLVal;
 			if(lv != null) {
 				var vt = lv.ValTyp;
-				// In C# a value typed by a generic parameter has the methods of its constraint types.
-				if(it.Lang == TargetLang.CSharp && vt != null && vt.Real == null && vt.RealGenParam != null)
+				// A value typed by a generic parameter has the methods of its constraint types.
+				if(vt != null && vt.Real == null && vt.RealGenParam != null)
 					foreach(var w in vt.RealGenParam.Wheres) { var m = Global.Linker.FindMethod(w.Real, name, args, it, false, 0, isLambdaArg); if(m != null) return m; }
 				if(vt == null || vt.Real == null) return null;
 				return Global.Linker.FindMethod(vt.Real, name, args, it, false, 0, isLambdaArg);

@@ -894,7 +894,7 @@ namespace VelraVex
 						else if(Inits[0] is OperatorExpression)
 						{
 							oper = (Inits[0] as OperatorExpression).Expr as ExpressionOper;
-							if(oper != null && oper.Typ == NOpers.Eq && oper.ArgsCount == 2
+							if(oper != null && oper.Typ == NOpers.OperatorEq && oper.ArgsCount == 2
 							   && oper[0].IsVariable(var))
 							{
 								initVal = oper[1];

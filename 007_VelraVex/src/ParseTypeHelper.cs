@@ -162,8 +162,8 @@ namespace VelraVex
                 i++;
                 while (i < li.Count)
                 {
-                    if (li[i].Typ == CSharpTokenTyp.Name ||
-                        li[i].Typ == CSharpTokenTyp.Keyword)
+                    if ((li[i].Typ == CSharpTokenTyp.Name ||
+                        li[i].Typ == CSharpTokenTyp.Keyword) && li[i].Val != "where")
                     {
                         ValType tmp = ParseValueTypeHelper.Parse(li, ref i, cla, ParseValueTypeHelper.Param.First);
                         if (tmp == null) break;

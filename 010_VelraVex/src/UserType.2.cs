@@ -221,7 +221,7 @@ namespace VelraVex
                                             setMethod.Body = new Block(setMethod, "Body");
 
                                             ExpressionOper oper = new ExpressionOper();
-                                            oper.Typ = NOpers.Eq;
+                                            oper.Typ = NOpers.OperatorEq;
                                             oper[0] = new ExpressionVar() { Real = field, ValTyp = new ValType(field.ValTyp) };
                                             oper[1] = new ExpressionVar() { Real = prm, ValTyp = new ValType(field.ValTyp) };
                                             setMethod.Body.Add(new OperatorExpression(setMethod) { Expr = oper });

@@ -346,18 +346,6 @@ namespace VelraVex
 					gen.Generate(res, pars);
 				}
 				res.Append(pars.DocIdentity != null ? "&gt;" : ">");
-				if (pars.Lang == TargetLang.CSharp)
-				{
-					foreach (GenericParameter gen in GenParams)
-					{
-						if (gen.Wheres.Count > 0)
-						{
-							res.AppendFormat(" where {0} : ", gen.Name);
-							// Only the first constraint of each type parameter is printed.
-							gen.Wheres[0].Generate(res, pars);
-						}
-					}
-				}
 			}
 			bool isExtendsFirst = false;
 			foreach (ValType type in Basetypes)
@@ -386,6 +374,19 @@ namespace VelraVex
 				else
 				res.AppendFormat(" /* error link {0} */ ", type.BaseName);
 
+			}
+			// C# writes the constraints after the base list.
+			if (pars.Lang == TargetLang.CSharp)
+			{
+				foreach (GenericParameter gen in GenParams)
+				{
+					if (gen.Wheres.Count > 0)
+					{
+						res.AppendFormat(" where {0} : ", gen.Name);
+						// Only the first constraint of each type parameter is printed.
+						gen.Wheres[0].Generate(res, pars);
+					}
+				}
 			}
 			UserMember memb;
 			// In documentation output only the header is printed, without the body.

@@ -623,8 +623,9 @@ namespace VelraVex
                 }                        
             }
             // These targets need an explicit instance constructor; one is inserted first, calling
-            // the base constructor, only when instance fields exist.
-            if (Lang == TargetLang.Python || Lang == TargetLang.JS)
+            // the base constructor, when instance fields exist (PHP: in every class, since a
+            // derived constructor calls parent::__construct()).
+            if (Lang == TargetLang.Python || Lang == TargetLang.JS || Lang == TargetLang.PHP)
             {
                 bool hasCtor = false;
                 bool hasFields = false;
@@ -639,7 +640,7 @@ namespace VelraVex
                 if (!hasCtor)
                 {
                     UserMethod meth;
-                    if (hasFields)
+                    if (hasFields || (Lang == TargetLang.PHP && Typ == TypeKind.Class))
                     {
                         meth = new UserMethod(this) { Name = ".ctor" };
                         Members.Insert(0, meth);
