@@ -1260,6 +1260,14 @@ namespace VelraVex
             res.Append(")");
             return;
           }
+          // Java's short is signed: a ushort is written through its unsigned int value.
+          if (Arg.ValTyp.IsSystemName("ushort"))
+          {
+            res.Append("String.valueOf(Short.toUnsignedInt(");
+            Arg.Generate(res, pars);
+            res.Append("))");
+            return;
+          }
           res.AppendFormat("(({0})", (Arg.ValTyp.Real as SType).GetTargetName(TargetLang.Java, true));
           if (!Arg.IsSimple(pars)) res.Append("(");
           Arg.Generate(res, pars);
