@@ -795,7 +795,8 @@ namespace VelraVex
 
     /// <summary>
     /// Reports undefined types and system types that the target language cannot express.
-    /// Interfaces, ignorable types and void are exempt, and only the first problem is reported.
+    /// Interfaces without an error for the language, ignorable types and void are exempt, and only
+    /// the first problem is reported.
     /// </summary>
     public void CheckCorrect(IStructNode it) {
       if (this.IsUnlinked) {
@@ -809,7 +810,7 @@ namespace VelraVex
       if (st == null) {
         return;
       }
-      if (st.Typ == TypeKind.Interface) {
+      if (st.Typ == TypeKind.Interface && st.GetTargetError(it.Lang) == null) {
         return;
       }
       if (st.IsIgnorable(it.Lang) || st.Name == "void") {
