@@ -124,6 +124,58 @@ namespace P
             }
         }
 
+        /// <summary>StringBuilder, short, ushort, sbyte, ulong and the collection interfaces, which Rust does not take.</summary>
+        [Theory]
+        [InlineData("Java")]
+        [InlineData("Python")]
+        [InlineData("PHP")]
+        [InlineData("JS")]
+        [InlineData("Rust")]
+        [InlineData("CSharp")]
+        public void NamedSystemTypesConvert(string lang)
+        {
+            var xml = Run.SmallProgram(@"using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace P
+{
+    public class Program
+    {
+#if !RUST
+        static int Sum(IList<int> xs) { int s = 0; for (int i = 0; i < xs.Count; i++) s += xs[i]; return s; }
+        static int Size(ICollection<int> c) { return c.Count; }
+        static int Age(IDictionary<string, int> d, string k) { return d.ContainsKey(k) ? d[k] : 0; }
+#endif
+        public static void Main(string[] args)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(""ab"");
+            sb.Append('c');
+            sb.Append(42);
+            Console.WriteLine(sb.ToString() + "" "" + sb.Length);
+            short s = -7;
+            ushort u = 65000;
+            sbyte b = -100;
+            ulong big = 7;
+            big = big * 1000000000;
+            Console.WriteLine(s + "" "" + u + "" "" + b + "" "" + big);
+#if !RUST
+            List<int> xs = new List<int>();
+            xs.Add(4);
+            xs.Add(5);
+            Dictionary<string, int> d = new Dictionary<string, int>();
+            d.Add(""ann"", 31);
+            Console.WriteLine(Sum(xs) + "" "" + Size(xs) + "" "" + Age(d, ""ann"") + "" "" + Age(d, ""bob""));
+#endif
+        }
+    }
+}
+", lang);
+            File.WriteAllText(xml, File.ReadAllText(xml).Replace("</lang>", "</lang><condition>" + lang.ToUpper() + "</condition>"));
+            Assert.Equal("abc42 5\n-7 65000 -100 7000000000" + (lang == "Rust" ? "" : "\n9 2 31 0"), Run.RunConverted(xml, lang));
+        }
+
         [Fact]
         public void OverviewTableHasARowPerLoadedType()
         {
