@@ -146,6 +146,7 @@ namespace P
         static int Sum(IList<int> xs) { int s = 0; for (int i = 0; i < xs.Count; i++) s += xs[i]; return s; }
         static int Size(ICollection<int> c) { return c.Count; }
         static int Age(IDictionary<string, int> d, string k) { return d.ContainsKey(k) ? d[k] : 0; }
+        static int Total(IList<int> xs, IDictionary<string, int> d) { int s = 0; foreach (int x in xs) s += x; foreach (KeyValuePair<string, int> kv in d) s += kv.Value; return s; }
 #endif
         public static void Main(string[] args)
         {
@@ -166,14 +167,14 @@ namespace P
             xs.Add(5);
             Dictionary<string, int> d = new Dictionary<string, int>();
             d.Add(""ann"", 31);
-            Console.WriteLine(Sum(xs) + "" "" + Size(xs) + "" "" + Age(d, ""ann"") + "" "" + Age(d, ""bob""));
+            Console.WriteLine(Sum(xs) + "" "" + Size(xs) + "" "" + Age(d, ""ann"") + "" "" + Age(d, ""bob"") + "" "" + Total(xs, d));
 #endif
         }
     }
 }
 ", lang);
             File.WriteAllText(xml, File.ReadAllText(xml).Replace("</lang>", "</lang><condition>" + lang.ToUpper() + "</condition>"));
-            Assert.Equal("abc42 5\n-7 65000 -100 7000000000" + (lang == "Rust" ? "" : "\n9 2 31 0"), Run.RunConverted(xml, lang));
+            Assert.Equal("abc42 5\n-7 65000 -100 7000000000" + (lang == "Rust" ? "" : "\n9 2 31 0 40"), Run.RunConverted(xml, lang));
         }
 
         [Fact]
