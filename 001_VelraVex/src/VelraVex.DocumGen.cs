@@ -605,9 +605,8 @@ namespace VelraVex
 						n = false;
 						ss = ss.Substring(1);
 					}
-					// With the "!" prefix, n is false and this test passes only when the key is
-					// absent, so the lookup on the next line throws KeyNotFoundException.
-					if(m_AllToc.ContainsKey(ss) == n){
+					// With the "!" prefix, n is false and the macro is left as it is.
+					if(n && m_AllToc.ContainsKey(ss)){
 						TocItem item = m_AllToc[ss];
 						sb.Length = 0;
 						sb.AppendFormat("<b><a href=\"{0}\" target=\"vbdocright\" title=\"{2}\">{1}</a></b>", item.HtmlUrl, item.TargetMemberName ?? item.TargetClassName, item.Title);
