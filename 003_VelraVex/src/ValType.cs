@@ -260,7 +260,7 @@ namespace VelraVex
         // the same way.
         if (from.ArrayDim == 1 && to.ArrayDim == 0 && to.IsSystemName("List") && to.GenArgs.Count == 1) {
           from.ArrayDim = 0;
-          var res = CanImplicitConvert(to.GenArgs[0].ValTyp, from, strict);
+          var res = CanImplicitConvert(from, to.GenArgs[0].ValTyp, strict);
           from.ArrayDim = 1;
           if (res) {
             return true;
