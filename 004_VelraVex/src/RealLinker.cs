@@ -149,6 +149,7 @@ namespace VelraVex {
 				for(var pass = 0; pass < 2; ++pass) {
 					foreach(var im in flds) {
 						if(im.CheckName(name)) {
+							if(args == null) return im;
 							int i = 0;
 							// Parameter 0 of an extension is the receiver, so parameter i + 1 is
 							// matched against args[i].
