@@ -174,6 +174,17 @@ namespace VelraVex
 					m_Params[i].Value = m_Params[i].Value.Replace(old, ne);
 					m_Params[i].Value.Owner = this;
 				}
+			for (int i = 0; i < ArrInit.Count; i++)
+			{
+				ArrInit[i] = ArrInit[i].Replace(old, ne);
+				ArrInit[i].Owner = this;
+			}
+			List<string> keys = new List<string>(Initials.Keys);
+			foreach (string k in keys)
+			{
+				Initials[k] = Initials[k].Replace(old, ne);
+				Initials[k].Owner = this;
+			}
 			return base.Replace(old, ne);
 		}
 
@@ -749,15 +760,20 @@ namespace VelraVex
 			if (ArrInit.Count > 0 && ValTyp.GetArrayItemType() != null)
 			{
 				ValTyp.Generate(res, pars);
-				// Generic arguments are stripped back to the last '<' so the call reads
-				// Type::from_vec.
+				// Generic arguments are stripped back to the '<' matching the final '>' so the
+				// call reads Type::from_vec.
 				if (res[res.Length - 1] == '>')
+				{
+					int depth = 0;
 					for (int i = res.Length - 1; i > 0; i--)
-						if (res[i] == '<')
+						if (res[i] == '>')
+							depth++;
+						else if (res[i] == '<' && --depth == 0)
 						{
 							res.Length = i;
 							break;
 						}
+				}
 				res.Append("::from_vec(vec![");
 				ValType vt = ValTyp.GetArrayItemType();
 				bool mutRef = false;
