@@ -58,7 +58,7 @@ namespace VelraVex
       if (Typ == NOpers.Not)
         return true;
       if (Typ == NOpers.Eq || Typ == NOpers.Noteq ||
-          Typ == NOpers.Le || Typ == NOpers.Lshift ||
+          Typ == NOpers.Le || Typ == NOpers.Lt ||
           Typ == NOpers.Gt || Typ == NOpers.Ge)
         return true;
       if (Typ == NOpers.Lshift || Typ == NOpers.Rshift || Typ == NOpers.RRshift)
@@ -942,7 +942,7 @@ namespace VelraVex
                     }
                     else if (s == "int" || s == "uint")
                     {
-                      if (sizeInt < 4)
+                      if (sizeInt < 4 && def < 1)
                       {
                         sizeInt = 4;
                         res = exp.ValTyp;
@@ -950,7 +950,7 @@ namespace VelraVex
                     }
                     else if (s == "short" || s == "ushort" || s == "char")
                     {
-                      if (sizeInt < 2)
+                      if (sizeInt < 2 && def < 1)
                       {
                         sizeInt = 2;
                         res = exp.ValTyp;
@@ -958,7 +958,7 @@ namespace VelraVex
                     }
                     else if (s == "byte" || s == "sbyte")
                     {
-                      if (sizeInt < 1)
+                      if (sizeInt < 1 && def < 1)
                       {
                         res = exp.ValTyp;
                         sizeInt = 1;
@@ -1287,7 +1287,7 @@ namespace VelraVex
           {
             if (pars.Lang == TargetLang.Python) res.Append("len(");
             m_Args[0].Generate(res, pars);
-            res.Append(')');
+            res.Append(pars.Lang == TargetLang.Python ? ")" : ".len()");
           }
           if (Typ == NOpers.Noteq) res.Append(" > 0"); else res.Append(" == 0");
           return;
@@ -1769,13 +1769,13 @@ namespace VelraVex
           string mnem = _getOperMnem(Typ, pars.Lang);
           if (pars.Lang == TargetLang.PHP)
           {
-            if (mnem == "===" || mnem == "!===")
+            if (mnem == "===" || mnem == "!==")
             {
               if (m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsStdPrimitive ||
                   m_Args[1].ValTyp != null && m_Args[1].ValTyp.IsStdPrimitive)
               {
                 // PHP's strict operators are loosened when a primitive operand is involved: "==="
-                // becomes "==" and "!===" becomes "!=", keeping only the first two characters.
+                // becomes "==" and "!==" becomes "!=", keeping only the first two characters.
                 mnem = mnem.Substring(0, 2);
               }
             }
