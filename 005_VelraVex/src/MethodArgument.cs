@@ -43,6 +43,7 @@ namespace VelraVex
 			res.IsRef = this.IsRef;
 			res.IsOut = this.IsOut;
 			res.RealArg = this.RealArg;
+			res.m_ValTyp = this.m_ValTyp;
 			if (this.Value != null) {
 				res.Value = this.Value.Clone ();
 			}
@@ -57,7 +58,7 @@ namespace VelraVex
 				return;
 			}
 			if (vt.DelegateMethod != null) {
-				if (this.ValTyp == null) {
+				if (this.m_ValTyp == null && (this.Value == null || this.Value.ValTyp == null)) {
 					this.ValTyp = new ValType (vt);
 				}
 			} else {
