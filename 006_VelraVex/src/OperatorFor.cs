@@ -675,9 +675,9 @@ namespace VelraVex
 					}
 				}
 				// Undoes a leading "*" that code reached from here may have put on the loop
-				// variable's target name, so other uses of the variable don't inherit it. Assumes
-				// Inits[0] is an OperatorVar; any other init type makes this cast null and throws.
-				if((Inits[0] as OperatorVar).TargetName.StartsWith("*"))
+				// variable's target name, so other uses of the variable don't inherit it. Only
+				// applies when Inits[0] is an OperatorVar.
+				if(Inits[0] is OperatorVar && (Inits[0] as OperatorVar).TargetName.StartsWith("*"))
 				{
 					(Inits[0] as OperatorVar).TargetName = (Inits[0] as OperatorVar).TargetName.Substring(1);
 				}
@@ -934,8 +934,20 @@ namespace VelraVex
 								if(use_after)
 								{
 									pars.OutNewline(res);
-									res.AppendFormat("else: {0} = ", (var as ITargetNameable).TargetName);
+									res.AppendFormat("else: {0} = (", (var as ITargetNameable).TargetName);
+									initVal.Generate(res, pars);
+									res.Append(isDec ? ") - len(range(" : ") + len(range(");
+									initVal.Generate(res, pars);
+									res.Append(", ");
 									condVal.Generate(res, pars);
+									res.Append(", ");
+									if(isDec)
+										res.Append("-");
+									res.Append("(");
+									incVal.Generate(res, pars);
+									res.Append("))) * (");
+									incVal.Generate(res, pars);
+									res.Append(")");
 								}
 								return;
 							}
