@@ -253,7 +253,7 @@ namespace VelraVex
                 OutComments(res, pars);
 
                 // Native resource syntax is used only when the first item has an initializer;
-                // otherwise the code falls back to try/finally with close() on each item.
+                // otherwise the code falls back to try/finally with close() (Dispose() in C#) on each item.
                 if (Items.Count > 0 && Items[0].Init != null)
                 {
                     if (pars.Lang == TargetLang.CSharp)
@@ -264,7 +264,7 @@ namespace VelraVex
                     for (int i = 0; i < Items.Count; i++)
                     {
                         if (i > 0)
-                            res.Append("; ");
+                            res.Append(pars.Lang == TargetLang.CSharp ? ") using (" : "; ");
                         var it = Items[i];
                         if (it.Var0 != null)
                             it.Var0.Generate(res, pars);
@@ -305,7 +305,7 @@ namespace VelraVex
                         else if (it.Var1 != null)
                             it.Var1.Generate(res, pars);
 
-                        res.Append(".close();");
+                        res.Append(pars.Lang == TargetLang.CSharp ? ".Dispose();" : ".close();");
                     }
                     pars.OutNewline(res);
                     res.Append('}');
@@ -392,7 +392,10 @@ namespace VelraVex
                     // Each additional item opens a nested with, so indentation grows by one per
                     // item after the first.
                     if (i > 0)
+                    {
                         pars2.Level++;
+                        pars2.OutNewline(res);
+                    }
                     res.Append("with ");
                     var it = Items[i];
                     if (it.Init != null)
