@@ -359,7 +359,7 @@ namespace VelraVex
                         res.Append(pars.Lang == TargetLang.PHP ? " = new Dictionary()" : " = { }");
                     }
                     else
-                        if (!ParentIsUsingOrTryCatch)
+                        if (!ParentIsUsingOrTryCatch && ValTyp != null)
                     {
                         res.Append(" = ");
                         ValTyp.GenerateDefaultValue(res, pars);
