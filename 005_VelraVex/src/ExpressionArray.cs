@@ -194,7 +194,8 @@ public override Expression	Correct (IStructNode it, bool left)
 
 public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 {
-    // C# and Rust, and Java native arrays, nest multiple subscripts as a[i][j], while Python, JS and PHP emit a[i, j].
+    // C# and Rust, and Java native arrays, nest multiple subscripts as a[i][j], while Python, JS and PHP emit a[i, j],
+    // as does a C# indexer.
     if (pars.Lang==TargetLang.CSharp || pars.Lang==TargetLang.Rust || (pars.Lang==TargetLang.Java && Real==null))
     {
 	bool simp = Index.IsSimple(pars);
@@ -215,7 +216,7 @@ public override void	Generate (System.Text.StringBuilder res, GenParams pars)
 	res.Append('[');
 	for (int i=0 ; i<m_Args.Count ; i++)
 	{
-	    if (i>0) res.Append("][");
+	    if (i>0) res.Append(Real!=null && pars.Lang==TargetLang.CSharp ? ", " : "][");
 	    // A Rust key that is not a number is lent, so indexing does not move it (a string
 	    // literal is a lazy static, lent as what it holds).
 	    if (pars.Lang==TargetLang.Rust && m_Args[i].ValTyp!=null && !m_Args[i].ValTyp.IsPrimitive && !m_Args[i].ValTyp.IsRustRef)

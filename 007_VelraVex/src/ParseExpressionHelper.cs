@@ -345,14 +345,14 @@ namespace VelraVex
 				 if (nd[i].Expr != null && nd[i + 1].Tok != null && nd[i + 1].Tok.IsToken('[') && nd[i + 2].Expr != null)
 				 {
 					  var ex = new ExpressionArray();
-					  int ii;
+					  int ii, n = 0;
 					  for (ii = i + 2; ii < nd.Count - 1; ii++)
 					  {
 							if (nd[ii].Expr == null)
 								 break;
-							// Every index expression is written to slot 0, so with several
-							// comma-separated indices each overwrites the previous one.
-							ex[0] = nd[ii].Expr;
+							// Each index expression is written to the next slot, so
+							// comma-separated indices keep their order.
+							ex[n++] = nd[ii].Expr;
 							ii++;
 							if (nd[ii].Tok == null || !nd[ii].Tok.IsToken(','))
 								 break;
