@@ -368,6 +368,8 @@ namespace VelraVex
 						if(i + 1 >= li.Count)
 							break;
 						++i;
+						if(li[i].IsToken(',') && i + 1 < li.Count)
+							++i;
 						continue;
 					}
 					// At least four more tokens must follow ']' '{' to hold an accessor and the
