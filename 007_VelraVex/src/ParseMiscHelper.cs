@@ -198,13 +198,34 @@ namespace VelraVex
                     sb.Append(Val[i]);
                     continue;
                     }
+                if (i + 1 < Val.Length && Val[i + 1] == '{')
+                    {
+                    sb.Append("{{");
+                    i++;
+                    continue;
+                    }
 
                 sbKey.Length = 0;
+                string spec = "";
+                int depth = 0;
                 i++;
                 for (; i < Val.Length; i++)
                     {
-                    if (Val[i] == '}')
+                    if (Val[i] == '}' && depth == 0)
                         break;
+                    if (depth == 0 && (Val[i] == ':' || Val[i] == ','))
+                        {
+                        int e = Val.IndexOf('}', i);
+                        if (e < 0)
+                            e = Val.Length;
+                        spec = Val.Substring(i, e - i);
+                        i = e;
+                        break;
+                        }
+                    if (Val[i] == '(' || Val[i] == '[' || Val[i] == '{')
+                        depth++;
+                    else if (Val[i] == ')' || Val[i] == ']' || Val[i] == '}')
+                        depth--;
                     sbKey.Append(Val[i]);
                     }
 
@@ -213,7 +234,7 @@ namespace VelraVex
                 if (!pars.Contains(key))
                     pars.Add(key);
 
-                sb.AppendFormat("{0}{1}{2}", '{', pars.IndexOf(key), '}');
+                sb.AppendFormat("{0}{1}{2}{3}", '{', pars.IndexOf(key), spec, '}');
                 }
 
             foreach (var zz in pars)
