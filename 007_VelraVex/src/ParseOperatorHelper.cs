@@ -1056,9 +1056,10 @@ namespace VelraVex
                 _setLoc(oLock, li[i]);
                 i += 2;
                 Expression exLock = ParseExpressionHelper.Parse(li, ref i, oLock, null);
-                // exLock is read without a null check, and a method call is never accepted as the
-                // lock object.
-                if (exLock.IsMethod || !li[i + 1].IsToken(')'))
+                if (exLock == null)
+                    return null;
+                // A method call is never accepted as the lock object.
+                if (exLock.IsMethod || i + 1 >= li.Count || !li[i + 1].IsToken(')'))
                 {
                     own.AddError("Bad lock variable", li[pi]);
                     return null;
