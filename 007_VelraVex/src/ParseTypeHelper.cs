@@ -209,7 +209,7 @@ namespace VelraVex
                         last = i;
                     else
                         {
-                        ValType wvt = ParseValueTypeHelper.Parse(li, ref last, own, ParseValueTypeHelper.Param.First);
+                        ValType wvt = ParseValueTypeHelper.Parse(li, ref last, cla, ParseValueTypeHelper.Param.First);
 
                         if (wvt == null)
                         {
