@@ -283,6 +283,7 @@ namespace VelraVex
             }
             int skiplevel = 0;
             bool skip = false, lastIf = false;
+            Stack<bool> outerIf = new Stack<bool>();
             for (int i = 0; i < li.Count; i++)
             {
                 CSharpToken t = li[i];
@@ -344,8 +345,8 @@ namespace VelraVex
                         }
                     }
                 }
-                // skip and lastIf are single flags, not a stack. An #endif always clears both,
-                // even when it closes an inner #if within a taken branch.
+                // skip and lastIf describe the innermost #if block. An #if saves the enclosing
+                // lastIf, and its #endif clears skip and restores that lastIf.
                 if (t.Val.StartsWith("if "))
                 {
                     int res = _calcCondition(t.Val.Substring(3), syms);
@@ -354,6 +355,7 @@ namespace VelraVex
                         own.AddError("Bad preprocessor command: " + t.Val);
                         return false;
                     }
+                    outerIf.Push(lastIf);
                     lastIf = false;
                     if (res == 0)
                         skip = true;
@@ -397,7 +399,7 @@ namespace VelraVex
                 if (t.Val.StartsWith("endif"))
                 {
                     skip = false;
-                    lastIf = false;
+                    lastIf = outerIf.Count > 0 ? outerIf.Pop() : false;
                     li.RemoveAt(i);
                     i--;
                     continue;
@@ -447,8 +449,7 @@ namespace VelraVex
         /// <summary>
         /// Reduces li in place to one "true" or "false" Keyword token. Each parenthesized group is
         /// worked out first by recursion and replaced with its result. Names are checked against
-        /// symbols after being upper-cased, so a symbol stored in lower or mixed case never
-        /// matches.
+        /// symbols without regard to case.
         /// </summary>
         private static bool _calc(List<CSharpToken> li, List<string> symbols)
         {
@@ -473,12 +474,12 @@ namespace VelraVex
             }
             if (li.Count < 1)
                 return false;
-            bool res = false;
-            bool first = true, and = true;
+            bool res = false, before = false;
+            bool first = true;
             bool cond = false;
-            // Operands are combined strictly from left to right, with no precedence between && and
-            // ||. For example, "true || false && false" gives false. A '!' negates only the
-            // operand right after it.
+            // && binds tighter than ||, as in C#: res holds the current && group and before the
+            // groups already joined by ||. For example, "true || false && false" gives true. A
+            // '!' negates only the operand right after it.
             for (int i = 0; i < li.Count; i++)
             {
                 if (li[i].IsToken('!')) 
@@ -488,13 +489,13 @@ namespace VelraVex
                 }
                 if (li[i].Oper == NOpers.And)
                 {
-                    and = true;
                     cond = false;
                     continue;
                 }
                 if (li[i].Oper == NOpers.Or)
                 {
-                    and = false;
+                    before |= res;
+                    first = true;
                     cond = false;
                     continue;
                 }
@@ -506,7 +507,7 @@ namespace VelraVex
                 }
                 else if (t.Typ == CSharpTokenTyp.Name)
                 {
-                    get = symbols.Contains(t.Val.ToUpper());
+                    get = symbols.Exists(s => s.ToUpper() == t.Val.ToUpper());
                 }
                 else
                 {
@@ -521,20 +522,7 @@ namespace VelraVex
                     first = false;
                     continue;
                 }
-                if (and)
-                {
-                    res &= get;
-                    // The scan stops at the first false during && and the first true during ||.
-                    // Tokens after that point, even a different operator, are not looked at.
-                    if (res) continue;
-                    break;
-                }
-                else
-                {
-                    res |= get;
-                    if (res) break;
-                    continue;
-                }
+                res &= get;
             }
             // A list made only of operators, with no operand, is an error.
             if (first)
@@ -542,7 +530,7 @@ namespace VelraVex
             li.Clear();
             li.Add(new CSharpToken()
             {
-                Val = (res ? "true" : "false"),
+                Val = (res || before ? "true" : "false"),
                 Typ = CSharpTokenTyp.Keyword
             });
             return true;
