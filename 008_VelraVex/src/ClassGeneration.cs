@@ -122,7 +122,7 @@ if(cur is UMemberMethod) {
       } // if is Param
       // Tabs become four spaces and CRLF becomes LF before splitting, so a CR never ends up inside
       // a Python docstring line.
-      string ss = cmts[i].Text.Replace("\t", "    ").Replace("\r\n", "\n").Trim();
+      string ss = (cmts[i].Text ?? "").Replace("\t", "    ").Replace("\r\n", "\n").Trim();
       if(!string.IsNullOrEmpty(ss)) {
         if(cmts[i].Typ == DocumentationCommentType.Return) {
           pars.OutNewline(res);
@@ -236,7 +236,7 @@ if(cur is UMemberMethod) {
       }
       // Unlike the C# writer, empty texts and unlisted kinds such as PureComment or Summary are
       // still written here as plain lines.
-      foreach(char t in dc.Text) {
+      foreach(char t in dc.Text ?? "") {
         if(t == '\n') {
           pars.OutNewline(res);
           res.Append("/// ");
