@@ -668,7 +668,7 @@ namespace VelraVex
 					// Each template line passes through string.Format with the type's target name
 					// as {0}, so literal JS braces must stay doubled as {{ and }}; a single brace
 					// would make Format throw.
-					res.AppendFormat(line, TargetName);
+					res.AppendFormat(line, prefix != null ? prefix + "." + TargetName : TargetName);
 				}
 			}
 
@@ -741,8 +741,9 @@ namespace VelraVex
 				foreach (KeyValuePair<UserField, Expression> kv in InternalHandles)
 				{
 					pars.OutNewline(res);
+					res.Append(prefix ?? "");
 					kv.Key.GenerateOwner(res, pars);
-					res.AppendFormat("{0}{1} = ", prefix ?? "", kv.Key.TargetName);
+					res.AppendFormat("{0} = ", kv.Key.TargetName);
 					kv.Value.Generate(res, pars);
 					res.Append(';');
 				}
