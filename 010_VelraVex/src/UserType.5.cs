@@ -263,6 +263,7 @@ namespace VelraVex
                                     iHandle.Key.GenerateOwner(res, pars);
                                     res.AppendFormat("{0}::${1} = ", TargetName, iHandle.Key.TargetName);
                                     iHandle.Value.Generate(res, pars3);
+                                    res.Append(";");
                                 }
                                 pars2.OutNewline(res);
                                 res.Append("}");
