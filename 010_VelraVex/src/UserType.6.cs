@@ -311,7 +311,7 @@ namespace VelraVex
                         // A class without a trait still gets is_null and get_base_class as
                         // inherent methods, so callers can use the same names as on trait objects.
                         if (RustGlobalName == null && RustTraitName == null) {
-                            new_pars.OutNewline(res); res.Append("pub fn is_null(&self) -> bool { self._is_null }");
+                            if (Members.Count > 0) { new_pars.OutNewline(res); res.Append("pub fn is_null(&self) -> bool { self._is_null }"); }
                             new_pars.OutNewline(res); res.AppendFormat("pub fn get_base_class(&self) -> &{0}{3} {1} self {2}", TargetName, '{', '}', genpars);
                         }
 
