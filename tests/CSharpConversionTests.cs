@@ -58,6 +58,13 @@ namespace P
         public override int Size { get; set; }
         public int Fire() { return Changed(Size, Made); }
     }
+    public class Res : IDisposable
+    {
+        public static string Log = """";
+        string n;
+        public Res(string n) { this.n = n; }
+        public void Dispose() { Log += n; }
+    }
     public class Program
     {
         static int Apply(Combine f, int x, int y) { return f(x, y); }
@@ -91,13 +98,15 @@ namespace P
             List<int> xs = new List<int> { 4, 5 };
             char d = 'a', e = 'b';
             Console.WriteLine(First(xs) + "" "" + xs.Count + "" "" + (d.ToString() + e + d) + "" "" + Name(2) + "" "" + Name(3));
-            Console.WriteLine(Max<int>(3, 4) + "" "" + Max(""a"", ""b"") + "" "" + Pair<int, string>(1, null).Count);
+            using (Res r1 = new Res(""a""), r2 = new Res(""b""))
+                Res.Log += ""-"";
+            Console.WriteLine(Max<int>(3, 4) + "" "" + Max(""a"", ""b"") + "" "" + Pair<int, string>(1, null).Count + "" "" + Res.Log);
         }
     }
 }
 ", "CSharp");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other", "4 b 2" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
+            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other", "4 b 2 -ba" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
         }
     }
 }

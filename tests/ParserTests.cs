@@ -25,12 +25,14 @@ namespace VelraVex.Tests
 
         /// <summary>
         /// Dotted namespace, generic class, nested generics (also ">>>"), every literal kind, the three comment kinds,
-        /// #define/#if/#elif/#else/#endif and lambdas.
+        /// #define/#if/#elif/#else/#endif (nested, with a symbol defined in mixed case, && binding tighter than ||) and
+        /// lambdas.
         /// </summary>
         [Fact]
         public void SourceWithEveryTokenKindConvertsAndRuns()
         {
             var xml = Run.SmallProgram(@"#define LOCAL
+#define Mixed
 using System;
 using System.Collections.Generic;
 
@@ -63,7 +65,7 @@ namespace Outer.Inner
             char q = '\'';
             string s = ""a\""b\\"";
             string v = @""c:\x""""y"";
-            string i = $""n={u + 1}"";
+            string i = $""n={u + 1}"" + $""{{{u}}}"";
             bool yes = true;
             string none = null;
 #if LOCAL && !NOPE
@@ -78,6 +80,19 @@ namespace Outer.Inner
 #else
             tgt = tgt + 2;
 #endif
+#if LOCAL
+#if NOPE
+            tgt = tgt + 3;
+#endif
+#else
+            tgt = tgt + 4;
+#endif
+#if Mixed
+            tgt = tgt + 5;
+#endif
+#if LOCAL || NOPE && NOPE
+            tgt = tgt + 6;
+#endif
             IntOp twice = x => x * 2;
             IntOp add = (int x) => { return x + (int)u; };
             Console.WriteLine(box.Value[0][0] + "" "" + big + "" "" + u + "" "" + d + "" "" + f + "" "" + (int)c + q);
@@ -87,7 +102,7 @@ namespace Outer.Inner
 }
 ", "CSharp");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal(new[] { "7 1260 3 15.5 2.5 9'", "a\"b\\ c:\\x\"y n=4 TrueTrue local2 8" }, RunCSharp(xml, "Outer"));
+            Assert.Equal(new[] { "7 1260 3 15.5 2.5 9'", "a\"b\\ c:\\x\"y n=4{3} TrueTrue local256 8" }, RunCSharp(xml, "Outer"));
         }
 
         [Fact]
@@ -103,9 +118,10 @@ namespace Outer.Inner
         }
 
         /// <summary>
-        /// Statement and expression bodies, interface and abstract members, accessors, an indexer, field and parameter
-        /// defaults, array initializers, switch sections (stacked labels, braces, break, return, goto case) and out/ref
-        /// arguments in a single-statement if, a switch section, an expression body, a condition and a loop.
+        /// Statement and expression bodies, interface and abstract members, accessors, indexers (one with two
+        /// parameters), field and parameter defaults, array initializers, switch sections (stacked labels, braces, break,
+        /// return, goto case) and out/ref arguments in a single-statement if, a switch section, an expression body, a
+        /// condition and a loop.
         /// </summary>
         [Fact]
         public void BodiesAndInitializersRunUnderNode()
@@ -136,6 +152,10 @@ namespace N
         public override int Area() => w * h;
         public override string Name { get { return ""rect""; } }
         public void Grow(int by = 1) => w += by;
+    }
+    public class Grid
+    {
+        public int this[int r, int c] { get { return r * 10 + c; } }
     }
     public class Program
     {
@@ -174,7 +194,7 @@ namespace N
             int[] local = new int[] { 5, 6 };
             int[] more = { 7, 8 };
             string[] names = new[] { ""a"", ""b"" };
-            Console.WriteLine(s.Name + "" "" + s.Area() + "" "" + rect.H + "" "" + rect[2] + "" "" + rect.Tag + "" "" + local[1] + more[0] + names[1]);
+            Console.WriteLine(s.Name + "" "" + s.Area() + "" "" + rect.H + "" "" + rect[2] + "" "" + new Grid()[1, 2] + "" "" + rect.Tag + "" "" + local[1] + more[0] + names[1]);
             Console.WriteLine(Kind(1) + "" "" + Kind(2) + "" "" + Kind(3) + "" "" + Kind(9));
             int h = 0;
             int count = 0;
@@ -198,7 +218,7 @@ namespace N
 }
 ", "JS");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal("rect 15 3 3 r 67b\nlow two low many\n5 3 9 14", RunJs(xml).Replace("\r", ""));
+            Assert.Equal("rect 15 3 3 12 r 67b\nlow two low many\n5 3 9 14", RunJs(xml).Replace("\r", ""));
         }
 
         /// <summary>

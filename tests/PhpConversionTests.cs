@@ -17,11 +17,11 @@ namespace VelraVex.Tests
         [Fact]
         public void StringsShowBoolsEnumsNumbersAndDoublesAsCSharpDoes()
         {
-            Assert.Equal("True False 3 Mid Low;Mid; 1.4142135623730951 2",
+            Assert.Equal("True False 3 Mid Low;Mid; 1.4142135623730951 False 2",
                 Convert("enum Lv { Low, Mid }\n    public class Program\n    {\n",
-                    "bool t = true; Lv v = Lv.Mid; string s = \"\";\n"
+                    "bool t = true; Lv v = Lv.Mid; string s = \"\"; int one = 1; double d1 = 1.0;\n"
                     + "            foreach (Lv x in Enum.GetValues(typeof(Lv))) s += x + \";\";\n"
-                    + "            Console.WriteLine(\"{0} {1}\", t + \" \" + (1 > 2) + \" \" + 3 + \" \" + v + \" \" + s + \" \" + Math.Sqrt(2.0), 2);"));
+                    + "            Console.WriteLine(\"{0} {1}\", t + \" \" + (1 > 2) + \" \" + 3 + \" \" + v + \" \" + s + \" \" + Math.Sqrt(2.0) + \" \" + (one != d1), 2);"));
         }
 
         [Fact]

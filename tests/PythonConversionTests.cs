@@ -22,6 +22,18 @@ namespace VelraVex.Tests
             Assert.Equal("3 1 3 1", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
         }
 
+        /// <summary>A counter declared before a for loop with a step above one holds, after the loop, the first value
+        /// past the bound, and a using statement with two resources nests two with statements.</summary>
+        [Fact]
+        public void LoopCounterAfterItsLoopAndTwoResourceUsing()
+        {
+            var dir = Convert("class Res : IDisposable { public static string Log = \"\"; string n; public Res(string n) { this.n = n; } public void Dispose() { Log += n; } }\n",
+                "int i; for (i = 0; i < 10; i += 3) { } int k; for (k = 10; k > 0; k -= 3) { }\n"
+                + "            using (Res a = new Res(\"a\"), b = new Res(\"b\")) { Res.Log += \"-\"; }\n"
+                + "            Console.WriteLine(i + \" \" + k + \" \" + Res.Log);");
+            Assert.Equal("12 -2 -ba", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
+        }
+
         [Fact]
         public void MissedIntLookupGivesZeroAndBoolsAndDoublesJoinStrings()
         {

@@ -33,12 +33,13 @@ namespace VelraVex.Tests
             Assert.Equal("5", CargoRun(crate).Trim());
         }
 
+        /// <summary>Property setters of base fields assign, and a class without members builds.</summary>
         [Fact]
         public void PropertySettersOfFieldsAssign()
         {
             Assert.Equal("square 4", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class Shape { public string Kind = \"shape\"; public int Sides = 0; }\n"
-                + "    public class Square : Shape { public Square() { Kind = \"square\"; Sides = 4; } }\n    public class Program\n    {\n"
-                + "        public static void Main(string[] args) { Square q = new Square(); Console.WriteLine(q.Kind + \" \" + q.Sides); }\n    }\n}\n", "Rust").Trim());
+                + "    public class Square : Shape { public Square() { Kind = \"square\"; Sides = 4; } }\n    public class Mark { }\n    public class Program\n    {\n"
+                + "        public static void Main(string[] args) { Mark m = new Mark(); Square q = new Square(); Console.WriteLine(q.Kind + \" \" + q.Sides); }\n    }\n}\n", "Rust").Trim());
         }
 
         /// <summary>
