@@ -20,7 +20,7 @@ namespace VelraVex.Tests
     [Collection("Engine")]
     public class SystemLibraryTests
     {
-        /// <summary>Calls written by classes in 009_VelraVex/src/Hardcode; the #if parts hold calls a language does not support.</summary>
+        /// <summary>Calls written by classes in VelraVex/Hardcode; the #if parts hold calls a language does not support.</summary>
         const string Program = @"using System;
 using System.Collections.Generic;
 using System.Text;
