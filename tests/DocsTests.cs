@@ -44,7 +44,7 @@ namespace VelraVex.Tests
     }
 }
 ");
-            File.WriteAllText(Path.Combine(dir, "doc1.html"), "<h1>Getting started</h1>\n<p>Use [[Counter]]. <img src=\"docimage1.gif\"/></p>\n");
+            File.WriteAllText(Path.Combine(dir, "doc1.html"), "<h1>Getting started</h1>\n<p>Use [[Counter]], not [[!Gone]]. <img src=\"docimage1.gif\"/></p>\n");
             File.WriteAllText(Path.Combine(dir, "docimage1.gif"), "GIF89a");
             File.WriteAllText(Path.Combine(dir, "Docs.csproj"), @"<Project Sdk=""Microsoft.NET.Sdk"">
   <PropertyGroup>
@@ -91,6 +91,8 @@ namespace VelraVex.Tests
 
             var overview = File.ReadAllText(Path.Combine(doc, "shelp_csharp_overview.html"));
             Assert.Contains("Getting started", overview);
+            // A macro with the "!" prefix is left as it is.
+            Assert.Contains("[[!gone]]", overview.ToLower());
             Assert.Contains("src=\"images/docimage1.gif\"", overview);
             Assert.True(File.Exists(Path.Combine(doc, "images", "docimage1.gif")));
         }
