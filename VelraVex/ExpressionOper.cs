@@ -718,6 +718,10 @@ namespace VelraVex
             return this;
           }
         }
+        else if (Typ == NOpers.Lt || Typ == NOpers.Le || Typ == NOpers.Gt || Typ == NOpers.Ge)
+        {
+          ValTyp = new ValType("bool", null);
+        }
         else if (it.Lang == TargetLang.CSharp)
         {
           ValTyp = new ValType(enumUType);
@@ -1725,12 +1729,12 @@ namespace VelraVex
               }
             }
           }
-          // Unsigned non-byte values compare through compareUnsigned helpers. For example, "a < b"
-          // gives "Integer.compareUnsigned(a, b) < 0", and Long is used when either side is long
-          // or ulong.
+          // Unsigned non-byte values compare through compareUnsigned helpers, except in C# and Rust,
+          // which compare them natively. For example, "a < b" gives "Integer.compareUnsigned(a, b) < 0",
+          // and Long is used when either side is long or ulong.
           if (m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsUnsignedNumeric && !m_Args[0].ValTyp.IsStdByte &&
               m_Args[1].ValTyp != null && m_Args[1].ValTyp.IsUnsignedNumeric && !m_Args[1].ValTyp.IsStdByte &&
-                pars.Lang != TargetLang.CSharp)
+                pars.Lang != TargetLang.CSharp && pars.Lang != TargetLang.Rust)
           {
             if (Typ == NOpers.Eq || Typ == NOpers.Noteq ||
                 Typ == NOpers.Ge || Typ == NOpers.Gt ||
