@@ -394,12 +394,12 @@ namespace VelraVex
             return this;
           }
           // When the Python store template already contains "=", it is itself an assignment. For a
-          // non-static member with an owner, the node is then left as is and takes the accessor's
-          // type, rather than nesting it inside another call.
+          // non-static member whose value is used (in an expression, a declaration or a return), the
+          // node is then left as is and takes the accessor's type, rather than nesting it inside another call.
           if (it.Lang == TargetLang.Python)
           {
             if (setMethod != null &&
-                !setMethod.IsStatic && Owner != null)
+                !setMethod.IsStatic && (Owner != null || !(it is OperatorExpression)))
             {
               bool noGen = false;
               if (!(getMethod is SMemberMethod))
@@ -488,7 +488,7 @@ namespace VelraVex
           if (it.Lang == TargetLang.Python)
           {
             if (!setMethod.IsStatic &&
-                Owner != null)
+                (Owner != null || !(it is OperatorExpression)))
             {
               bool noGen = false;
               if (!(getMethod is SMemberMethod))
@@ -511,16 +511,26 @@ namespace VelraVex
             }
           }
           var typ = Typ;
-          // Java, PHP and Rust reject postfix ++/-- on a property or element used inside a larger
-          // expression. The rewrite to setter(x ± 1) would yield the new value, not the old one.
-          if (it.Lang == TargetLang.Java || it.Lang == TargetLang.PHP || it.Lang == TargetLang.Rust)
+          // The rewrite to setter(x ± 1) would yield the new value, not the old one, where the value of a
+          // postfix ++/-- on a property or element is used (in an expression, a declaration or a return).
+          // Java, PHP and Rust reject it there; JS keeps its native x++ on an instance property, whose
+          // accessors are JS get/set.
+          if (it.Lang == TargetLang.Java || it.Lang == TargetLang.PHP || it.Lang == TargetLang.Rust || it.Lang == TargetLang.JS)
           {
-            if (Owner != null)
+            if (Owner != null || !(it is OperatorExpression))
             {
               if (typ == NOpers.PlusPlusAfter || typ == NOpers.MinusMinusAfter)
               {
-                it.AddError("Don't use post increment\\decrement for properties or array items into expressions - rewrite code!");
-                return this;
+                if (it.Lang == TargetLang.JS && setMethod.GetSetParent is UserProperty && !setMethod.IsStatic)
+                {
+                  ValTyp = setMethod.ValTyp;
+                  return this;
+                }
+                if (it.Lang != TargetLang.JS)
+                {
+                  it.AddError("Don't use post increment\\decrement for properties or array items into expressions - rewrite code!");
+                  return this;
+                }
               }
             }
           }
@@ -1474,29 +1484,22 @@ namespace VelraVex
           if (OverlayOper != null && pars.Lang != TargetLang.CSharp)
           {
             var oper = OverlayOper;
-            int braces = 0;
             int i;
-            // An overloaded operator folds extra operands into nested calls. With three operands
-            // and a two-parameter operator the output is T.op(a, T.op(b, c)). Each opened call is
-            // counted in braces and closed at the end.
+            // An overloaded operator folds extra operands into nested calls, left first as C#
+            // evaluates them. With three operands and a two-parameter operator the output is
+            // T.op(T.op(a, b), c): all calls are opened first, and each is closed after its last operand.
             for (i = 0; i < m_Args.Count - (oper.ParamsCount - 1); i++)
             {
               oper.Owner.GenerateRef(res, pars);
               res.Append(pars.Lang == TargetLang.PHP ? "::" : ".");
               res.Append(((ITargetNameable)oper).TargetName);
               res.Append('(');
-              braces++;
-              m_Args[i].Generate(res, pars);
-              if (i + 1 < m_Args.Count) res.Append(", ");
             }
-            for (; i < m_Args.Count; i++)
+            for (i = 0; i < m_Args.Count; i++)
             {
+              if (i > 0) res.Append(", ");
               m_Args[i].Generate(res, pars);
-              if (i + 1 < m_Args.Count) res.Append(", ");
-            }
-            for (; braces > 0; braces--)
-            {
-              res.Append(')');
+              if (i >= oper.ParamsCount - 1) res.Append(')');
             }
             break;
           }
@@ -1635,10 +1638,10 @@ namespace VelraVex
           }
           if (Typ == NOpers.QQ && ValTyp != null && pars.Lang != TargetLang.PHP && pars.Lang != TargetLang.CSharp)
           {
-            // A simple variable or member in "??" is repeated in a ternary. Other expressions use
-            // nested notNull helpers, so the left side is evaluated only once. Java adds a cast to
-            // the result type.
-            if (m_Args[0] is ExpressionVar || (m_Args[0] is ExpressionPoint && (m_Args[0] as ExpressionPoint).Right is ExpressionVar))
+            // A simple variable or member in a two-operand "??" is repeated in a ternary. Other
+            // expressions and longer chains use nested notNull helpers, so the left side is
+            // evaluated only once. Java adds a cast to the result type.
+            if (m_Args.Count == 2 && (m_Args[0] is ExpressionVar || (m_Args[0] is ExpressionPoint && (m_Args[0] as ExpressionPoint).Right is ExpressionVar)))
             {
               res.Append("(");
               m_Args[0].Generate(res, pars);
@@ -1917,8 +1920,8 @@ namespace VelraVex
           return;
         }
       }
-      // Numeric division is wrapped in math.floor, and "/=" assigns the floored result, so integer
-      // operands stay integral.
+      // Integer division is wrapped in math.trunc, and "/=" assigns the truncated result, so integer
+      // operands stay integral and round toward zero as in C#.
       if (Typ == (NOpers.Div | NOpers.OperatorEq) || Typ == NOpers.Div)
       {
         if (m_Args.Count == 2 && m_Args[0].ValTyp != null && m_Args[0].ValTyp.IsNumeric &&
@@ -1930,7 +1933,7 @@ namespace VelraVex
             m_Args[0].Generate(res, pars);
             res.Append(" = ");
           }
-          res.AppendFormat("math.floor(");
+          res.AppendFormat("math.trunc(");
           _out(m_Args[0], res, !m_Args[0].IsSimple(pars), pars);
           res.Append(" / ");
           _out(m_Args[1], res, !m_Args[1].IsSimple(pars), pars);

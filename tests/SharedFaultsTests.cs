@@ -52,5 +52,22 @@ namespace VelraVex.Tests
                 + "    public class Program\n    {\n        public static void Main(string[] args)\n        {\n"
                 + "            Pair<Score> p = new Pair<Score>(new Score(3), new Score(8)); Console.WriteLine(p.Label + \" \" + p.Max().Points);\n        }\n    }\n}\n", lang).Trim());
         }
+
+        /// <summary>A chain of user operators or of ??, integer division and a property written where its value is used give C#'s values.</summary>
+        [Theory]
+        [InlineData("Python")]
+        [InlineData("JS")]
+        public void OperatorChainsDivisionAndUsedPropertyWritesGiveCSharpsValues(string lang)
+        {
+            Assert.Equal("5 c -3 -3\n6 6 17 1 1", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class V\n    {\n"
+                + "        public int X; int m_p = 5; public V(int x) { X = x; }\n        public int P { get { return m_p; } set { m_p = value; } }\n"
+                + "        public static V operator -(V a, V b) { return new V(a.X - b.X); }\n    }\n"
+                + "    public class Program\n    {\n        static int AddTen(V o) { return o.P += 10; }\n"
+                + "        public static void Main(string[] args)\n        {\n"
+                + "            V d = new V(10) - new V(3) - new V(2); string a = null, b = null; int n = -7; int q = n / 2; n /= 2;\n"
+                + "            Console.WriteLine(d.X + \" \" + (a ?? b ?? \"c\") + \" \" + q + \" \" + n);\n"
+                + "            int y = ++d.P; int z = d.P++; int r = AddTen(d); int w = d.P = 1;\n"
+                + "            Console.WriteLine(y + \" \" + z + \" \" + r + \" \" + w + \" \" + d.P);\n        }\n    }\n}\n", lang).Trim());
+        }
     }
 }
