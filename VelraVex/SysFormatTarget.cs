@@ -395,6 +395,7 @@ namespace VelraVex
 					}
 					else
 					{
+						if (frm[i] == '$' && Lang == TargetLang.PHP) res.Append('\\');
 						res.Append(frm[i]);
 						// A doubled brace is written once.
 						if ((i+1 < frm.Length && frm[i] == frm[i+1] && (frm[i] == '{' || frm[i] == '}'))) i++;
@@ -440,7 +441,7 @@ namespace VelraVex
 						m_ToStr.Arg = args[val+1] as Expression;
 						m_ToStr.Generate(res, pars);
 					}
-					else if (! AppendsRegime && Owner.ValTyp.IsStdString && pos == 1)
+					else if (! AppendsRegime && pos == 1)
 					{
 						if (args[val+1] == null) res.Append(" ERROR (null arg)");
 						else

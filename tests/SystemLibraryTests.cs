@@ -24,6 +24,7 @@ namespace VelraVex.Tests
         const string Program = @"using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace P
 {
@@ -31,6 +32,8 @@ namespace P
 
     public class Program
     {
+        static string Draw(string[] p) { return p.Length + "" "" + p[1]; }
+
         public static void Main(string[] args)
         {
             List<int> list = new List<int>();
@@ -48,15 +51,23 @@ namespace P
             int v;
             if (d.TryGetValue(""a"", out v))
                 Console.WriteLine(""found "" + v);
+#if !JS
+            if (!d.TryGetValue(""zz"", out v))
+                Console.WriteLine(""missed "" + v);
+#endif
+            Console.WriteLine(""{0}{1} $a={2}"", 1, 2, 5);
+#if !RUST
+            Console.WriteLine(Draw(Regex.Split(""a1b2c"", ""[0-9]"")));
+#endif
             byte[] bytes = Encoding.UTF8.GetBytes(""hello"");
             Console.WriteLine(bytes.Length + "" "" + Encoding.UTF8.GetString(bytes) + "" "" + Encoding.UTF8.GetString(bytes, 1, 3));
             Color g = (Color)Enum.ToObject(typeof(Color), 1);
             int n = 255;
-            if (Enum.IsDefined(typeof(Color), 2) && !Enum.IsDefined(typeof(Color), 7))
+            if (Enum.IsDefined(typeof(Color), 2) && Enum.IsDefined(typeof(Color), g) && !Enum.IsDefined(typeof(Color), 7))
                 Console.WriteLine(g.ToString() + "" "" + n.ToString() + "" "" + Convert.ToInt32(""42"") + "" "" + Convert.ToInt32(2.5) + "" "" + Convert.ToInt32(3.5));
 #if !RUST
             object o = n;
-            Console.WriteLine(o.ToString() + "" "" + n.ToString(""X4"") + "" "" + n.ToString(""x"") + "" "" + (n - 248).ToString(""D2""));
+            Console.WriteLine(o.ToString() + "" "" + n.ToString(""X4"") + "" "" + n.ToString(""x"") + "" "" + (n - 248).ToString(""D2"") + "" "" + n.ToString(""D10"") + "" "" + n.ToString(""X12""));
 #endif
 #if !PHP && !RUST
             Console.WriteLine(((Color)Enum.Parse(typeof(Color), ""Blue"")).ToString());
@@ -71,15 +82,22 @@ namespace P
 }
 ";
 
-        /// <summary>C# pads "X4" and "D2" with zeros and rounds halves to even in Convert.ToInt32.</summary>
+        /// <summary>
+        /// C# pads "X4", "D2" and "D10" with zeros, rounds halves to even in Convert.ToInt32 and sets a missed
+        /// TryGetValue's out to the default.
+        /// </summary>
         [Fact]
         public void HardcodedCallsPrintWhatCSharpPrints()
         {
             foreach (var lang in new[] { "Python", "JS", "Java", "PHP", "Rust" })
             {
-                var expected = new List<string> { "1 2 3 3", "1 0 0", "found 5", "5 hello ell", "Green 255 42 2 4" };
+                var expected = new List<string> { "1 2 3 3", "1 0 0", "found 5", "missed 0", "12 $a=5", "3 b", "5 hello ell", "Green 255 42 2 4" };
+                if (lang == "JS")
+                    expected.Remove("missed 0");
+                if (lang == "Rust")
+                    expected.Remove("3 b");
                 if (lang != "Rust")
-                    expected.Add("255 00FF ff 07");
+                    expected.Add("255 00FF ff 07 0000000255 0000000000FF");
                 if (lang != "PHP" && lang != "Rust")
                     expected.Add("Blue");
                 if (lang != "Python" && lang != "Rust")

@@ -23,9 +23,9 @@ namespace VelraVex.Hardcode
 			if(args[0].ValTyp.IsPrimitive && sb[0]!='&') sb.Insert(0,"&");
 			res.AppendFormat("{0}, ",sb.ToString());
 			ValType vtg;
-			// The out argument of a non-primitive type is replaced by its default value; an out
+			// The out argument is replaced by the default value of its type; an out
 			// parameter passed on from the enclosing method (no type here) is passed by name.
-			if(((IHasValueType)args[1]).ValTyp?.IsPrimitive != false) args[1].Generate(res,pars);
+			if(((IHasValueType)args[1]).ValTyp == null) args[1].Generate(res,pars);
 			else 
 			{
 				vtg=new ValType(args[1].ValTyp);vtg.RustTyp=RustRefType.Val;

@@ -26,10 +26,10 @@ namespace VelraVex.Hardcode
 						it.AddError("First parameter of Enum.ToObject must be enum type");
 				else
 				{
-					// Stricter than the general target: enum-typed values are rejected, and with
+					// Stricter than the general target: a value neither numeric nor enum-typed is
 					// an error, not a warning.
 					if( (args[1].ValTyp==null) ||
-						!args[1].ValTyp.IsNumeric
+						(!args[1].ValTyp.IsNumeric && !args[1].ValTyp.IsEnum)
 					)
 						it.AddError("Second parameter of Enum.ToObject must be numeric");
 				}

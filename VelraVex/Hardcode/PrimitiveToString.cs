@@ -50,10 +50,10 @@ namespace VelraVex.Hardcode
 			int pos = 2;
 			bool have0 = false;
 			int len = 0;
-			// The digit is the least count of digits, so the value is padded with zeros: "X4" gives "%04X".
+			// The digits are the least count of digits, so the value is padded with zeros: "X4" gives "%04X".
 			if (frm[pos] == '0') pos++;
-			// Only a single width digit is read, so "D10" is taken as width 1.
-			if (char.IsDigit(frm[pos])) {sb.Append('0').Append(frm[pos]); len = frm[pos] - '0'; have0 = true; }
+			if (char.IsDigit(frm[pos])) {sb.Append('0'); have0 = true; }
+			for (; char.IsDigit(frm[pos]); pos++) {sb.Append(frm[pos]); len = len*10 + frm[pos] - '0'; }
 			
 			if (lang == TargetLang.JS)
 			{

@@ -111,9 +111,9 @@ namespace VelraVex.Hardcode
 		}
 		public override void GenerateCall(StringBuilder res, GenParams pars, IExpression lval, List<IExpression> args, List<GenericArgument> gens)
 		{
-			// If res ends with "new " (its second to last character is 'w'), those 4 characters
-			// are removed, because Pattern.compile takes the place of the constructor.
-			if (res.Length > 4 && res[res.Length-2] == 'w')
+			// If res ends with "new ", those 4 characters are removed, because Pattern.compile
+			// takes the place of the constructor.
+			if (res.Length >= 4 && res.ToString(res.Length-4, 4) == "new ")
 				res.Length -= 4;
 			res.Append("java.util.regex.Pattern.compile(");
 			args[0].Generate(res, pars);
