@@ -33,7 +33,7 @@ namespace VelraVex {
 		/// </summary>
 		static readonly HashSet<string> m_PythonLocal = new HashSet<string> {
 			"self", "list", "str", "len", "range", "print", "super", "isinstance", "ord", "chr",
-			"any", "bytearray", "io", "math", "threading"
+			"any", "bytearray", "io", "math", "threading", "max", "abs", "int", "float", "round", "iter", "dict"
 		};
 
 		/// <summary>

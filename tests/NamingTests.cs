@@ -18,7 +18,9 @@ namespace P
         public static void Main(string[] args)
         {
             int var = 2;
-            Console.WriteLine(""Sum "" + function(var, 3));
+            int max = 3;
+            max = Math.Max(max, 5);
+            Console.WriteLine(""Sum "" + function(var, 3) + "" "" + max);
         }
     }
 }
@@ -27,8 +29,8 @@ namespace P
         [Fact]
         public void TargetKeywordsAsIdentifiersStillRun()
         {
-            Assert.Equal("Sum 5", Run.ConvertAndRun(Source, "JS"));
-            Assert.Equal("Sum 5", Run.ConvertAndRun(Source, "Python"));
+            Assert.Equal("Sum 5 5", Run.ConvertAndRun(Source, "JS"));
+            Assert.Equal("Sum 5 5", Run.ConvertAndRun(Source, "Python"));
         }
     }
 }
