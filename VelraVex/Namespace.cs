@@ -350,8 +350,8 @@ namespace VelraVex
                 pt.Parent = this;
             }
             // TypeComparer orders by name, then generic parameter count, then non-partial before
-            // partial, then among partials public before non-public, so the first of an equal run
-            // is the one the others merge into.
+            // partial, then among partials public before non-public and the one holding Main first,
+            // so the first of an equal run is the one the others merge into.
             this.Types.Sort(new TypeComparer());
             // Types only merge when both name and generic parameter count match; List<T> and List
             // stay separate types.
@@ -422,8 +422,12 @@ namespace VelraVex
                         return 1;
                     }
                 }
-                // Two partials of equal visibility, or two non-partials, compare as equal, so
-                // their relative order after Sort is not fixed.
+                // Of two partials of equal visibility the one holding Main comes first, so the
+                // other merges into it; otherwise they compare as equal, as two non-partials do.
+                if (x.IsProgramMain != y.IsProgramMain)
+                {
+                    return x.IsProgramMain ? -1 : 1;
+                }
                 return 0;
             }
         }
@@ -893,11 +897,11 @@ namespace VelraVex
             {
                 res.Insert(idxImports, imports.ToString());
             }
-            // Appends a standard Python entry guard that calls Program.main with None.
+            // Appends a standard Python entry guard that calls the main class's main with an empty list.
             if (ty.IsProgramMain)
             {
                 res.AppendFormat("\r\n\r\nif __name__ == \"__main__\":");
-                res.AppendFormat("\r\n    Program.main(None)\r\n");
+                res.AppendFormat("\r\n    {0}.main([])\r\n", ty.TargetName);
             }
 
             return res.ToString();
@@ -1093,7 +1097,8 @@ namespace VelraVex
             string[] subsx = new string[] { "Utils", "TestCase", "Stopwatch", "EventHandler", "ProgressEventArgs", "CancelEventArgs", "StringBuilder", "KeyValuePair", "Dictionary", "MyList", "FileInfo", "XmlWriterWrapper", "XmlWriterSettings" };
             foreach (string sub in subsx)
             {
-                if (noenum.Contains(sub))
+                // The start of the main class's file wraps the arguments in MyList.
+                if (noenum.Contains(sub) || (sub == "MyList" && ty.IsProgramMain))
                 {
                     PType pt = Global.Linker.CreateUserType(tnsp, sub, sub) as PType;
                     if (pt.OutImport(imports, gps))
@@ -1112,10 +1117,10 @@ namespace VelraVex
                 res.Append("\r\nini_set('mbstring.internal_encoding','UTF-8');");
                 res.Append("\r\nini_set('memory_limit', '-1');");
                 res.Append("\r\nini_set('precision', '-1');");
-                // The entry-point class file ends by calling Main with the script arguments, after
-                // turning off PHP's memory limit and asking for the shortest exact print of doubles,
-                // as C# gives.
-                res.AppendFormat("\r\n{0}::Main($argv);", ty.TargetName);
+                // The entry-point class file ends by calling Main with the script arguments (those
+                // after its name, wrapped as arrays are), after turning off PHP's memory limit and
+                // asking for the shortest exact print of doubles, as C# gives.
+                res.AppendFormat("\r\n{0}::Main(MyList::WrapArrayConst(array_slice($argv, 1)));", ty.TargetName);
             }
             res.Append("\r\n?>");
 

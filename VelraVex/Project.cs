@@ -131,7 +131,7 @@ namespace VelraVex
                 bMask = true;
                 sFile = sFile.Substring(0, sFile.Length - 3);
               }
-              string s = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(FullPath), sFile)).ToUpper();
+              string s = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(FullPath), sFile.Replace('\\', Path.DirectorySeparatorChar))).ToUpper();
               if (bMask) s += "\\**";
               if(!delFiles.Contains(s)) delFiles.Add(s);
             }

@@ -1340,7 +1340,7 @@ namespace VelraVex
 
                     mainPrg.OutImport(sb, gp); 
                     gp.OutNewline(sb);
-                    sb.AppendFormat("{0}.main();", mainPrg.TargetName);
+                    sb.AppendFormat("{0}.main([]);", mainPrg.TargetName);
 
                     Namespace.SaveFile(pth, sb.ToString(), OutBom);
                 }

@@ -36,5 +36,34 @@ namespace VelraVex.Tests
             Assert.Equal(first.PackagePrefs, second.PackagePrefs);
             Assert.Equal(first.PySetupKeys, second.PySetupKeys);
         }
+
+        /// <summary>
+        /// A project that takes its folder's files but removes sub\Old.cs, with Main in the second part of a partial
+        /// MyProgram: the start calls MyProgram's Main with empty args.
+        /// </summary>
+        [Theory]
+        [InlineData("JS")]
+        [InlineData("Python")]
+        [InlineData("PHP")]
+        public void StartOfAPartialMainClassWithRemovedFile(string lang)
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            File.WriteAllText(Path.Combine(dir, "P.csproj"), "<Project Sdk=\"Microsoft.NET.Sdk\"><PropertyGroup><OutputType>Exe</OutputType>"
+                + "<TargetFramework>netcoreapp3.1</TargetFramework></PropertyGroup><ItemGroup><Compile Include=\"A.cs\" /><Compile Include=\"B.cs\" />"
+                + "<Compile Remove=\"sub\\Old.cs\" /></ItemGroup></Project>");
+            File.WriteAllText(Path.Combine(dir, "A.cs"), "namespace P { partial class MyProgram { static string Other() { Helper h = new Helper(); return h.Value(); } }\n"
+                + "public class Helper { public string Value() { return \"new\"; } } }");
+            File.WriteAllText(Path.Combine(dir, "B.cs"), "using System;\nnamespace P { public partial class MyProgram { public static void Main(string[] args) {\n"
+                + "Console.WriteLine(Other()); Console.WriteLine(\"args \" + args.Length); } } }");
+            File.WriteAllText(Path.Combine(dir, "sub", "Old.cs"), "namespace P { public class Helper { public string Value() { return \"old\"; } } }");
+            var xml = Path.Combine(dir, "p.xml");
+            File.WriteAllText(xml, "<project><source>P.csproj</source><lang>" + lang + "</lang><target>out</target><targetbom>false</targetbom></project>");
+            Assert.Contains(" 0 error(s)", Run.Converter(xml));
+            var output = Path.Combine(dir, "out");
+            output = lang == "JS" ? Run.Tool("node", "index.js", output)
+                : lang == "Python" ? Run.Tool("python3", "-m P.MyProgram", output) : Run.Tool("php", Path.Combine("P", "MyProgram.php"), output);
+            Assert.Equal("new\nargs 0", output.TrimEnd().Replace("\r", ""));
+        }
     }
 }
