@@ -172,11 +172,15 @@ namespace VelraVex
                                             found = true; break;
                                         }
                                     }
-                                    // If this class has no override, a method of the direct base
-                                    // is written again for this class, so the virtual calls in it
-                                    // reach this class's overrides. Others are forwarded to
-                                    // self.base, which in turn implements the same ancestor trait.
-                                    if (!found && cl == RustBaseType && um.Body != null && um.BodyText == null) {
+                                    // If this class has no override, the ancestor's method is
+                                    // written again for this class, so the virtual calls in it
+                                    // reach this class's overrides. A method overridden by a class
+                                    // in between is forwarded to self.base, which in turn
+                                    // implements the same ancestor trait.
+                                    bool overBetween = false;
+                                    for (UserType mid = RustBaseType; mid != cl; mid = mid.RustBaseType)
+                                        overBetween |= mid.Members.Exists(im => im is UserMethod && (im as UserMethod).IsOveridedOf(um));
+                                    if (!found && !overBetween && um.Body != null && um.BodyText == null) {
                                         um._generateRust(res, new_pars, false, true);
                                     } else if (!found) {
                                         um._generateRust(res, new_pars, true, true); res.Append(" {"); new_pars.OutNewline(res);
