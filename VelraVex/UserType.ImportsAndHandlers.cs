@@ -205,13 +205,14 @@ namespace VelraVex
 					}
 				}
 			}
-			// Only the first base type is imported. It goes into ScriptUsedTypes1 only if
+			// Each user base type is imported. It goes into ScriptUsedTypes1 only if
 			// _addScriptType kept it.
-			if (Basetypes.Count > 0 && Basetypes[0].Real is UserType)
+			foreach (ValType b in Basetypes)
 			{
-				UType bas = Basetypes[0].Real as UserType;
+				if (!(b.Real is UserType)) continue;
+				UType bas = b.Real as UserType;
 				_addScriptType(bas);
-				if (m_ScriptUsedTypes.Contains(bas))
+				if (m_ScriptUsedTypes.Contains(bas) && !m_ScriptUsedTypes1.Contains(bas))
 					m_ScriptUsedTypes1.Add(bas);
 			}
 			foreach (UType r in rel)

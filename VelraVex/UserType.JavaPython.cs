@@ -735,7 +735,7 @@ namespace VelraVex {
                         UserType subType = (mem as UserSubtype).Typ;
                         if(subType.Typ == TypeKind.Enum)
                             continue;
-                        if(subType.HasStaticConstructor || subType.HasStaticConstrForOut) {
+                        if(subType.HasStaticConstrForOut) {
                             if(firstStat) {
                                 firstStat = false;
                                 pars.OutNewline(res);

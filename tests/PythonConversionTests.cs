@@ -34,6 +34,18 @@ namespace VelraVex.Tests
             Assert.Equal("12 -2 -ba", Run.Tool("python3", "-m P.Program", Path.Combine(dir, "out")).Trim());
         }
 
+        /// <summary>A class imports its second base, an interface, and a nested class whose static field needs no
+        /// static constructor is not called for one.</summary>
+        [Fact]
+        public void SecondBaseIsImportedAndNestedStaticsNeedNoStaticConstructor()
+        {
+            Assert.Equal("7 3", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public interface IB { int G(); }\n"
+                + "    public class B { public int F() { return 3; } }\n    public class C : B, IB { public int G() { return 4; } }\n"
+                + "    public class Outer\n    {\n        public class Inner { public static int V = Math.Max(3, 2); }\n    }\n"
+                + "    public class Program\n    {\n        public static void Main(string[] args)\n        {\n"
+                + "            C c = new C();\n            Console.WriteLine((c.F() + c.G()) + \" \" + Outer.Inner.V);\n        }\n    }\n}\n", "Python"));
+        }
+
         [Fact]
         public void MissedIntLookupGivesZeroAndBoolsAndDoublesJoinStrings()
         {
