@@ -46,7 +46,7 @@ namespace VelraVex
 		};
 
 		/// <summary>
-		/// Builds a private helper that constructs the object with the constructor arguments of
+		/// Builds a public helper that constructs the object with the constructor arguments of
 		/// ne0, assigns each initialiser field from an extra parameter and returns it. Returns null
 		/// for C# output, where no helper is made.
 		/// </summary>
@@ -58,7 +58,7 @@ namespace VelraVex
 			UserMethod meth = new UserMethod(this);
 			meth.Name = meth.TargetName = nam;
 			meth.ValTyp = ne.ValTyp;
-			meth.Modifs = MemberModifier.Private;
+			meth.Modifs = MemberModifier.Public;
 			// Python helpers are always static, as is any helper creating this type itself;
 			// otherwise the helper is static only when the nearest enclosing member is static, so
 			// it can be called from that context.

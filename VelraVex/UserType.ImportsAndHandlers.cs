@@ -381,11 +381,10 @@ namespace VelraVex
 			{
 				foreach (GenericParameter gen in GenParams)
 				{
-					if (gen.Wheres.Count > 0)
+					for (int i = 0; i < gen.Wheres.Count; i++)
 					{
-						res.AppendFormat(" where {0} : ", gen.Name);
-						// Only the first constraint of each type parameter is printed.
-						gen.Wheres[0].Generate(res, pars);
+						res.Append(i == 0 ? " where " + gen.Name + " : " : ", ");
+						gen.Wheres[i].Generate(res, pars);
 					}
 				}
 			}

@@ -11,12 +11,10 @@ namespace VelraVex {
                 pars.OutHilightSpan(res);
             else pars.OutNewline(res);
             // Only a type whose RootType is not itself is written as a static nested class.
-            // Abstract applies only to the root type, because the else branch skips the abstract
-            // check for nested types.
             res.Append("public ");
             if((RootType != this))
                 res.Append("static ");
-            else if((Modifs & MemberModifier.Abstract) != 0)
+            if((Modifs & MemberModifier.Abstract) != 0)
                 res.Append("abstract ");
             // Enums are emitted as a plain Java class. Their enum behaviour (value, toString,
             // hashCode, compareTo and the lookup maps) is added further down, in the Enum
@@ -176,7 +174,7 @@ namespace VelraVex {
                     // The early return on a null GlobalInst comes before the field initializers.
                     // So the instance created in the static block, while GlobalInst is still null,
                     // skips them.
-                    if(ConstrFieldsInits.Count > 0) {
+                    if(ConstrFieldsInits.Count > 0 && defBaseConstructor == null) {
                         if(GlobalInst != null) {
                             p2.OutNewline(res);
                             res.AppendFormat("if({0} == null) return;", GlobalInst.TargetName);
@@ -189,7 +187,7 @@ namespace VelraVex {
                     foreach(IMember mem in Members) {
                         // Only instance properties with a default and a setter are initialized,
                         // through a call to the setter with the default as its single argument.
-                        if(mem is UserProperty && (mem as UserProperty).Default != null && 
+                        if(mem is UserProperty && (mem as UserProperty).Default != null && defBaseConstructor == null &&
                             !mem.IsStatic && (mem as UserProperty).SetMethod != null) {
                             p2.OutNewline(res);
                             List<IExpression> args = new List<IExpression>();

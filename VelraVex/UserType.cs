@@ -223,7 +223,7 @@ namespace VelraVex
             }
             foreach (ValType b in otherType.Basetypes)
             {
-                if (b.Real != this) Basetypes.Add(b);
+                if (b.Real != this && !Basetypes.Exists(x => x.ToString() == b.ToString())) Basetypes.Add(b);
             }
             foreach (MFilePos loc in otherType.Locs)
             {
@@ -284,8 +284,16 @@ namespace VelraVex
                             return null;
                         return meth;
                     }
-                    // A comparison operator falls back to its paired overlay (Gt with
-                    // Ge, Lt with Le) when no exact overload exists.
+                }
+            }
+            // A comparison operator falls back to its paired overlay (Gt with
+            // Ge, Lt with Le) when no exact overload exists.
+            foreach (IMember memb in Members)
+            {
+                UserMethod meth;
+                if (memb is UserMethod)
+                {
+                    meth = memb as UserMethod;
                     if (op == NOpers.Ge && meth.OverlayOperator == NOpers.Gt)
                         return meth;
                     else if (op == NOpers.Gt && meth.OverlayOperator == NOpers.Ge)

@@ -87,6 +87,68 @@ namespace Probe
             Assert.Contains("int Safe(int n) {", program);
         }
 
+        /// <summary>A nested abstract class, operators declared in the order >=, <=, >, <, a no-argument call of a
+        /// constructor with defaults beside a property initializer, an object initializer from another class, two
+        /// constraints of a type parameter and a partial class naming its bases in both files.</summary>
+        [Theory]
+        [InlineData("Java")]
+        [InlineData("CSharp")]
+        public void ClassesOperatorsConstructorsAndPartsKeepTheirShape(string lang)
+        {
+            var xml = Run.SmallProgram(@"using System;
+namespace P
+{
+    public interface IDesc { string Desc(); }
+    public class Base { public int V = 7; public int Get() { return V; } }
+    public partial class Item : Base, IDesc { public string Desc() { return ""item""; } }
+    public class Holder<T> where T : Base, IDesc
+    {
+        public T Val;
+        public string Show() { return Val.Desc() + "" "" + Val.Get(); }
+    }
+    public class Num
+    {
+        public int X;
+        public Num(int x) { X = x; }
+        public static bool operator >=(Num a, Num b) { return a.X >= b.X; }
+        public static bool operator <=(Num a, Num b) { return a.X <= b.X; }
+        public static bool operator >(Num a, Num b) { return a.X > b.X; }
+        public static bool operator <(Num a, Num b) { return a.X < b.X; }
+    }
+    public class Opt
+    {
+        public int Q { get; set; } = 3;
+        public class Box { public int N = 1; }
+        public Box B = new Box();
+        public int X;
+        public Opt(int x = 5) { X = x; }
+    }
+    public class Pt { public int X, Y; public string Name = ""p""; }
+    public class Program
+    {
+        public abstract class Shape { public abstract int Area(); }
+        public class Sq : Shape { public override int Area() { return 4; } }
+        public static void Main(string[] args)
+        {
+            Holder<Item> h = new Holder<Item>();
+            h.Val = new Item();
+            Console.WriteLine(h.Show() + "" "" + h.Val.Z + "" "" + new Sq().Area());
+            Num a = new Num(3), b = new Num(3);
+            Console.WriteLine((a > b) + "" "" + (a < b) + "" "" + (a >= b));
+            Opt o = new Opt();
+            Pt p = new Pt { X = 4, Y = 5 };
+            Console.WriteLine((o.Q + o.B.N + o.X) + "" "" + p.X + p.Y + p.Name);
+        }
+    }
+}
+", lang);
+            var dir = Path.GetDirectoryName(xml);
+            File.WriteAllText(Path.Combine(dir, "A2.cs"), "namespace P\n{\n    public partial class Item : Base, IDesc { public int Z = 2; }\n}\n");
+            File.WriteAllText(Path.Combine(dir, "P.csproj"), File.ReadAllText(Path.Combine(dir, "P.csproj")).Replace("<Compile Include=\"A.cs\" />",
+                "<Compile Include=\"A.cs\" /><Compile Include=\"A2.cs\" />"));
+            Assert.Equal(Lines("item 7 2 4", "False False True", "9 45p"), Run.RunConverted(xml, lang));
+        }
+
         [Fact]
         public void RuntimeLibraryServesTheGeneratedCalls()
         {
