@@ -258,12 +258,11 @@ namespace VelraVex
 
 					 if (_processArray(nodes, own)
 						  || _processPoint(nodes, own)
+						  || _processOper(nodes, own, 1, NOpers.MinusMinusBefore, NOpers.PlusPlusBefore)
 						  || _processCasts(nodes, own)
 						  || _processOperBefore(nodes, own))
 						  continue;
 
-					 if (_processOper(nodes, own, 1, NOpers.MinusMinusBefore, NOpers.PlusPlusBefore))
-						  wasreduce = true;
 					 if (_processOper(nodes, own, 100, NOpers.Mult, NOpers.Div, NOpers.Mod))
 						  wasreduce = true;
 					 if (_processOper(nodes, own, 100, NOpers.Plus, NOpers.Minus))
@@ -485,13 +484,14 @@ namespace VelraVex
 				 if (nd[i + 1].Expr != null && nd[i].Tok != null && nd[i].Tok.Oper != NOpers.Undefined)
 				 {
 					  // '+' and '-' are prefix only at the start of the list or after a node with
-					  // no expression, so "a - b" stays binary while "a * -b" and "-b" become
-					  // unary.
+					  // no expression (or a cast still waiting for its operand), so "a - b" stays
+					  // binary while "a * -b", "(int)-b" and "-b" become unary.
 					  if (nd[i].Tok.Oper == NOpers.MinusMinusBefore ||
 							nd[i].Tok.Oper == NOpers.PlusPlusBefore ||
 							nd[i].Tok.Oper == NOpers.Bitnot ||
 							nd[i].Tok.Oper == NOpers.Not ||
-							((nd[i].Tok.Oper == NOpers.Plus || nd[i].Tok.Oper == NOpers.Minus) && (i == 0 || nd[i - 1].Expr == null)))
+							((nd[i].Tok.Oper == NOpers.Plus || nd[i].Tok.Oper == NOpers.Minus) && (i == 0 || nd[i - 1].Expr == null ||
+							  (nd[i - 1].Expr is ExpressionTotype && (nd[i - 1].Expr as ExpressionTotype).Arg == null))))
 					  {
 							// a4 minus
 							if (nd[i + 1].Expr is ExpressionConstant)
@@ -1252,9 +1252,9 @@ namespace VelraVex
 						  exprConst.Val = sb.ToString();
 					 }
 
-					 // bell char not supported
+					 // bell char not supported; a "\\a" (escaped backslash, then 'a') is left alone
 					 if (exprConst.Val.Contains(@"\a"))
-						  exprConst.Val = exprConst.Val.Replace(@"\a", @"\u0007");
+						  exprConst.Val = System.Text.RegularExpressions.Regex.Replace(exprConst.Val, @"(?<!\\)((?:\\\\)*)\\a", @"$1\u0007");
 
 					 exprConst.ValTyp = new ValType("string");
 					 return exprConst;

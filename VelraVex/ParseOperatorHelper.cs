@@ -91,10 +91,12 @@ namespace VelraVex
                 {
                     i++;
                     li2 = Parse(li, ref i, own);
-                    // Only a lone OperatorReturn is marked; "yield break" or any other form is
-                    // returned unchanged, without the yield flag.
+                    // A lone OperatorReturn is marked; the break of "yield break" is written as
+                    // "yield break" in C# and as a plain return elsewhere.
                     if (li2 != null && li2.Count == 1 && li2[0] is OperatorReturn)
                         (li2[0] as OperatorReturn).isYield = true;
+                    else if (li2 != null && li2.Count == 1 && li2[0] is OperatorMisc && (li2[0] as OperatorMisc).Mnem == "break")
+                        (li2[0] as OperatorMisc).Mnem = own.Lang == TargetLang.CSharp ? "yield break" : "return";
                     return li2;
                 }
 

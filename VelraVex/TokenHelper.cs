@@ -218,14 +218,17 @@ namespace VelraVex
             }
             else if (li[i].IsToken('['))
             {
-                // Square brackets do not nest here. The first ']' after the opener counts as the
-                // match.
                 for (int j = i + 1; j < li.Count; j++)
                 {
-                    if (li[j].IsToken(']'))
+                    if (li[j].IsToken('['))
+                        ct++;
+                    else if (li[j].IsToken(']'))
                     {
-                        i = j;
-                        return true;
+                        if (--ct < 0)
+                        {
+                            i = j;
+                            return true;
+                        }
                     }
                 }
             }

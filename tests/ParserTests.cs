@@ -120,13 +120,15 @@ namespace Outer.Inner
         /// <summary>
         /// Statement and expression bodies, interface and abstract members, accessors, indexers (one with two
         /// parameters), field and parameter defaults, array initializers, switch sections (stacked labels, braces, break,
-        /// return, goto case) and out/ref arguments in a single-statement if, a switch section, an expression body, a
-        /// condition and a loop.
+        /// return, goto case), out/ref arguments in a single-statement if, a switch section, an expression body, a
+        /// condition and a loop, postfix ++ beside binary and unary operators, a cast of a negation, "\\a" in strings and
+        /// yield break.
         /// </summary>
         [Fact]
         public void BodiesAndInitializersRunUnderNode()
         {
             var xml = Run.SmallProgram(@"using System;
+using System.Collections.Generic;
 namespace N
 {
     public interface IShape
@@ -185,6 +187,15 @@ namespace N
             }
             return r;
         }
+        static IEnumerable<int> Gen(int n)
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                if (i >= n) yield break;
+                yield return i * 2;
+            }
+            Console.WriteLine(""end"");
+        }
         public static void Main(string[] args)
         {
             Rect rect = new Rect();
@@ -213,17 +224,26 @@ namespace N
                 total = t;
             for (int i = 0; i < 3; i++) { int x; Try(i, out x); total += x; }
             Console.WriteLine(h + "" "" + count + "" "" + hi + "" "" + total);
+            int p = 3, q = 4;
+            int z = p++ + q;
+            int m = -p++;
+            double d = -2.7;
+            string g = """";
+            foreach (int v in Gen(3))
+                g += v;
+            Console.WriteLine(z + "" "" + m + "" "" + p + "" "" + (int)-d + "" "" + @""c:\dir\a.txt"" + "" "" + ""x\\a"" + "" "" + g);
         }
     }
 }
 ", "JS");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal("rect 15 3 3 12 r 67b\nlow two low many\n5 3 9 14", RunJs(xml).Replace("\r", ""));
+            Assert.Equal("rect 15 3 3 12 r 67b\nlow two low many\n5 3 9 14\n7 -4 5 2 c:\\dir\\a.txt x\\a 024", RunJs(xml).Replace("\r", ""));
         }
 
         /// <summary>
-        /// Lambdas inside lambdas (in a block body, as a call argument, as the body of another lambda) and lambdas as
-        /// field and property defaults, whose bodies end with their token list rather than at a ';'.
+        /// Lambdas inside lambdas (in a block body, as a call argument, as the body of another lambda), lambdas as
+        /// field and property defaults, whose bodies end with their token list rather than at a ';', and a lambda
+        /// body with nested square brackets.
         /// </summary>
         [Fact]
         public void NestedLambdasAndLambdaDefaultsStayCSharp()
@@ -244,13 +264,16 @@ namespace L
             int k = Apply(a => Apply(b => a * b, a + 1), 3);
             MakeOp mk = y => x => x + y;
             IntOp add3 = mk(3);
+            int[] a = { 5, 6, 7 };
+            int[] idx = { 1 };
             Console.WriteLine(f(2) + "" "" + k + "" "" + add3(4) + "" "" + Inc(1) + "" "" + new Program().Dec(1));
+            Console.WriteLine(Apply(x => a[Math.Max(idx[0], x)], 0) + "" "" + Apply(x => a[Math.Max(idx[0], x)], 2));
         }
     }
 }
 ", "CSharp");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal(new[] { "40 12 7 2 0" }, RunCSharp(xml, "L"));
+            Assert.Equal(new[] { "40 12 7 2 0", "6 7" }, RunCSharp(xml, "L"));
         }
 
         [Fact]
