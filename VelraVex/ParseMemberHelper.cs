@@ -225,6 +225,7 @@ namespace VelraVex
 						basVT.BaseName = fnName.Substring(0, lastDot);
 
 						ifaceTyp = basVT;
+						modif = MemberModifier.Public;
 						fnName = fnName.Substring(lastDot + 1);
 					}
 

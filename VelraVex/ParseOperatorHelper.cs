@@ -659,10 +659,10 @@ namespace VelraVex
                         }
                         else if (opv.ValTyp.ArrayDim == 0)
                         {
-                            // Numeric and char element types are copied with the nullable flag
-                            // cleared, so the loop variable is a plain value even when the element
-                            // type was nullable.
-                            if (opv.ValTyp.IsNumeric || opv.ValTyp.IsRealNumeric || opv.ValTyp.IsChar)
+                            // Numeric and char element types of an array are copied with the
+                            // nullable flag cleared, so the loop variable is a plain value; other
+                            // collections keep it (List<int?> gives int?).
+                            if (vt.ArrayDim > 0 && (opv.ValTyp.IsNumeric || opv.ValTyp.IsRealNumeric || opv.ValTyp.IsChar))
                             {
                                 opv.ValTyp = new ValType(opv.ValTyp);
                                 opv.ValTyp.IsNullable = false;

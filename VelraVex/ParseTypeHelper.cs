@@ -99,9 +99,7 @@ namespace VelraVex
                 foreach (GenericParameter g in (methls[0] as UserMethod).GenParams)
                     cla.GenParams.Add(g);
                 (methls[0] as UserMethod).GenParams.Clear();
-                // This needs at least one token after the ';'. A delegate whose ';' is the very
-                // last token is rejected.
-                if (i + 1 >= li.Count || !li[i].IsToken(';'))
+                if (i >= li.Count || !li[i].IsToken(';'))
                 {
                     own.AddError("Bad delegate", li[bi]);
                     return null;
@@ -120,7 +118,7 @@ namespace VelraVex
                 own.AddError("Bad class", li[bi]);
                 return null;
             }
-            if (i + 2 < li.Count && li[i].IsToken('<') && li[i + 1].Typ == CSharpTokenTyp.Name)
+            if (i + 2 < li.Count && li[i].IsToken('<') && (li[i + 1].Typ == CSharpTokenTyp.Name || li[i + 1].Val == "in" || li[i + 1].Val == "out"))
             {
                 i++;
                 while (i < li.Count - 1)

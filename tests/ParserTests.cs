@@ -276,6 +276,58 @@ namespace L
             Assert.Equal(new[] { "40 12 7 2 0", "6 7" }, RunCSharp(xml, "L"));
         }
 
+        /// <summary>
+        /// A file with no namespace: explicit interface members, in/out type parameters, yield break in a loop, foreach
+        /// with var over List&lt;int?&gt;, and a delegate as the file's last declaration.
+        /// </summary>
+        [Fact]
+        public void MembersAndTypesOfAFileWithoutNamespaceStayCSharp()
+        {
+            var xml = Run.SmallProgram(@"using System;
+using System.Collections.Generic;
+public interface IHas { int Size { get; } int Area(); }
+public interface IProducer<out T> { T Make(); }
+public interface IConsumer<in T> { int Take(T x); }
+public class Box : IHas, IProducer<string>, IConsumer<string>
+{
+    int IHas.Size { get { return 7; } }
+    int IHas.Area() { return 12; }
+    public string Make() { return ""made""; }
+    public int Take(string x) { return x.Length; }
+}
+public class Program
+{
+    static IEnumerable<int> Gen(int n)
+    {
+        for (int i = 0; i < 10; i++)
+        {
+            if (i >= n) yield break;
+            yield return i * 2;
+        }
+        Console.WriteLine(""end"");
+    }
+    static int Add(int a, int b) { return a + b; }
+    public static void Main(string[] args)
+    {
+        IHas h = new Box();
+        IProducer<string> p = new Box();
+        IConsumer<string> c = new Box();
+        Console.WriteLine(h.Size + "" "" + h.Area() + "" "" + p.Make() + "" "" + c.Take(""hello""));
+        foreach (int v in Gen(3))
+            Console.WriteLine(v);
+        List<int?> l = new List<int?> { 1, null };
+        foreach (var x in l)
+            Console.WriteLine(x == null);
+        Op f = Add;
+        Console.WriteLine(f(2, 3));
+    }
+}
+public delegate int Op(int a, int b);
+", "CSharp");
+            Assert.Contains(" 0 error(s)", Run.Converter(xml));
+            Assert.Equal(new[] { "7 12 made 5", "0", "2", "4", "False", "True", "5" }, RunCSharp(xml, "NoName"));
+        }
+
         [Fact]
         public void ParseErrorInABodyIsReportedAndTheRestConverts()
         {
