@@ -36,8 +36,8 @@ namespace VelraVex
 
 			// jump over unneccesary tokens
 			for(; i < li.Count; ++i) {
-				// Modifiers before the member accumulate, and the first modifier token holds the
-				// member's comments.
+				// Modifiers before the member accumulate, and the first modifier or attribute token
+				// holds the member's comments.
 				if(li[i].Modif != 0) { // found modifiers
 					modif |= li[i].Modif;
 					if(firstComToken == null)
@@ -46,6 +46,8 @@ namespace VelraVex
 				}
 
 				if(li[i].IsToken('[')) { // found attributes
+					if(firstComToken == null)
+						firstComToken = li[i];
 					if(i + 2 < li.Count) {
 						// Only attributes in the form [Name] or [Name(...)] are checked for test
 						// markers.

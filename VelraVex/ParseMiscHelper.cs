@@ -354,12 +354,11 @@ namespace VelraVex
                             nsp2.Name = names[j];
                             own2.Namesps.Add(nsp2);
                             own2 = nsp2;
-
-                            if (j == names.Length - 1 && DocComments != null)
-                                {
-                                nsp2.DocComments.AddRange(DocComments);
-                                }
                             }
+                        }
+                    if (DocComments != null)
+                        {
+                        own2.DocComments.AddRange(DocComments);
                         }
 
                     i++;

@@ -23,6 +23,10 @@ namespace D
             return a + b;
         }
 
+        /// <summary>Kept beside an attribute.</summary>
+        [Obsolete]
+        public static int Old() { return 1; }
+
         public static void Main(string[] args)
         {
             Console.WriteLine(Add(2, 3));
@@ -44,6 +48,7 @@ namespace D
             var text = File.ReadAllText(Path.Combine(Path.GetDirectoryName(xml), "out", file)).Replace("\r", "");
             Assert.Contains(expected, text);
             Assert.Contains("A counter.", text);
+            Assert.Contains("Kept beside an attribute.", text);
         }
     }
 }

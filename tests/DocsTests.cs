@@ -36,6 +36,15 @@ namespace VelraVex.Tests
     }
 }
 ");
+            File.WriteAllText(Path.Combine(dir, "Top.cs"), @"/// <summary>Namespace of the help set.</summary>
+namespace Docs
+{
+    /// <summary>At the top.</summary>
+    public class Root
+    {
+    }
+}
+");
             File.WriteAllText(Path.Combine(dir, "Other.cs"), @"namespace Hidden
 {
     /// <summary>Left out by docnamespace.</summary>
@@ -52,6 +61,7 @@ namespace VelraVex.Tests
   </PropertyGroup>
   <ItemGroup>
     <Compile Include=""Lib.cs"" />
+    <Compile Include=""Top.cs"" />
     <Compile Include=""Other.cs"" />
     <None Include=""doc1.html"" />
     <None Include=""docimage1.gif"" />
@@ -80,6 +90,7 @@ namespace VelraVex.Tests
             Assert.Contains("<a HREF=\"topic_csharp_Docs.Lib.html\">Docs.Lib</a>", start);
             Assert.DoesNotContain("Hidden", start);
             Assert.Empty(Directory.GetFiles(doc, "topic_csharp_Hidden*"));
+            Assert.Contains("Namespace of the help set.", File.ReadAllText(Path.Combine(doc, "topic_csharp_Docs.html")));
 
             var type = File.ReadAllText(Path.Combine(doc, "topic_csharp_Docs.Lib.Counter.html"));
             foreach (var summary in new[] { "A counter of things.", "Current count.", "Adds one to the count.", "The count doubled." })
