@@ -541,8 +541,8 @@ namespace VelraVex
 				for(int i=0;(i<this.m_Args.Count && indm<this.Real.ParamsCount);++i,++indm)
 				{
 					var p = this.Real.GetParam(indm);
-					// A catch-all parameter ends typing, since no later parameter maps one-to-one.
-					if(p==null || p.IsAny) { break; }
+					// A catch-all or params parameter ends typing, since no later parameter maps one-to-one.
+					if(p==null || p.IsAny || p.IsParams) { break; }
 					if(!p.IsAnyOne && p.ValTyp!=null)
 					{
 						//Устанавливаем реальный тип

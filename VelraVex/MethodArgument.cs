@@ -219,7 +219,7 @@ namespace VelraVex
 					if (P.IsAnyOne) {
 						continue;
 					}
-					if (P.IsParams) {
+					if (P.IsParams && !strict) {
 						return true;
 					}
 					var pt = P.ValTyp;
@@ -260,8 +260,8 @@ namespace VelraVex
 				if (args.Count == i) {
 					return true;
 				}
-				// Outside strict mode, fewer arguments than parameters are accepted.
-				if (!strict && args.Count < i) { 
+				// Fewer arguments than parameters are accepted: the loop checked that the missing ones have defaults.
+				if (args.Count < i) { 
 					return true;
 				}
 			}

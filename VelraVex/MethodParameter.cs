@@ -175,10 +175,10 @@ namespace VelraVex
             {
                 if (IsOut || IsRef)
                 {
-                    if (ValTyp != null && ValTyp.Real != null)
+                    if (ValTyp != null && (ValTyp.Real != null || ValTyp.RealGenParam != null))
                     {
-                        // A by-ref or out parameter whose type resolves to a real declaration is
-                        // wrapped in the standard namespace's Outargwrapper, so callers read and
+                        // A by-ref or out parameter whose type resolves to a real declaration or a
+                        // generic parameter is wrapped in the standard namespace's Outargwrapper, so callers read and
                         // write it through .value.
                         res.AppendFormat("{0}.Outargwrapper<", pars.StdNsTargetName);
                         (new ValType(ValTyp) { IsNullable = ValTyp.ArrayDim == 0 }).Generate(res, new GenParams(pars));

@@ -2467,7 +2467,7 @@ namespace VelraVex
 					ValType parItem = m_Params[i].ValTyp.GetArrayItemType();
 					if (ValType.CanImplicitConvert(argItem, parItem, true))
 					{
-						res.Append(pars.Lang == TargetLang.PHP ? "...(" : "*(");
+						res.Append(pars.Lang == TargetLang.Python ? "*(" : "...(");
 						args[i].Generate(res, pars);
 						res.Append(pars.Lang == TargetLang.PHP ? ")->items" : ")");
 						break;

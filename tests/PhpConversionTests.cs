@@ -27,12 +27,12 @@ namespace VelraVex.Tests
         [Fact]
         public void AbstractMethodsParamsAndMissedLookups()
         {
-            Assert.Equal("6 9 0 miss 0 over",
+            Assert.Equal("6 9 0 5 miss 0 over",
                 Convert("abstract class Sh { public abstract string Name(); }\n    class Ov : Sh { public override string Name() { return \"over\"; } }\n"
                     + "    public class Program\n    {\n        static int Sum(params int[] xs) { int s = 0; foreach (int x in xs) s += x; return s; }\n",
                     "Dictionary<string, int> d = new Dictionary<string, int>(); int v = 5; d.TryGetValue(\"x\", out v);\n"
                     + "            Sh o = new Ov();\n"
-                    + "            Console.WriteLine(Sum(1, 2, 3) + \" \" + Sum(new int[] { 4, 5 }) + \" \" + Sum() + \" miss \" + v + \" \" + o.Name());"));
+                    + "            Console.WriteLine(Sum(1, 2, 3) + \" \" + Sum(new int[] { 4, 5 }) + \" \" + Sum() + \" \" + Sum(5) + \" miss \" + v + \" \" + o.Name());"));
         }
 
         [Fact]
