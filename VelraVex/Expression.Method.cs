@@ -578,9 +578,8 @@ namespace VelraVex
 									var gp = this.Real.ValTyp.GenArgs[0];
 									// When the delegate returns the method's first generic
 									// parameter, that parameter is replaced by the lambda's return
-									// type, made nullable; for example, a method returning List<T>
-									// called with a lambda returning int gets List with a nullable
-									// int argument.
+									// type; for example, a method returning List<T> called with a
+									// lambda returning int gets List<int>.
 									if(name==gp.Name)
 									{
 										vvv = true;
@@ -593,7 +592,7 @@ namespace VelraVex
 									{
 										this.LambdaRetVal = new ValType(this.Real.ValTyp);
 										this.LambdaRetVal.GenArgs.Clear();
-										this.LambdaRetVal.GenArgs.Add(new GenericArgument() { Name = name, ValTyp = new ValType(vm.RetValTyp) {IsNullable = true}});
+										this.LambdaRetVal.GenArgs.Add(new GenericArgument() { Name = name, ValTyp = new ValType(vm.RetValTyp)});
 										this.LambdaRetVal.GetArrayItemType();
 									}
 								}

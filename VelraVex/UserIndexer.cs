@@ -45,7 +45,7 @@ public class UserIndexer : UserMember, UMemberIndexer
        if (DocComments != null)
          DocumentationComment.Generate(DocComments, res, pars, this);
        pars.OutNewline(res);
-       if (OwnerType.Typ != TypeKind.Enum)  _outModifs(res, pars);
+       if (OwnerType.Typ != TypeKind.Interface)  _outModifs(res, pars);
        ValTyp.Generate(res, pars);
        res.AppendFormat(" this[");
        for (int i = 0; i < ParamsCount; i++)
@@ -53,8 +53,8 @@ public class UserIndexer : UserMember, UMemberIndexer
          Params[i].Generate(res, pars);
        }
        res.AppendFormat("]");
-       // In an Enum owner the indexer is written without modifiers and with accessor stubs only.
-       if (OwnerType.Typ == TypeKind.Enum)
+       // In an interface owner the indexer is written without modifiers and with accessor stubs only.
+       if (OwnerType.Typ == TypeKind.Interface)
        { res.Append(" {");
          if (GetMethod != null)  res.Append(" get;");
          if (SetMethod != null)  res.Append(" set;");

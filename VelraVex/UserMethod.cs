@@ -525,9 +525,9 @@ namespace VelraVex
 									((UserMethod)overrided).Overrides.Add(this);
 								// When an interface is generic, a primitive parameter that
 								// corresponds to a generic parameter of the base method is made
-								// nullable. Example: int becomes int? when the interface method
-								// takes T.
-								if (t.GenArgs.Count > 0 && t.Real.Typ == TypeKind.Interface)
+								// nullable, except in C#. Example: int becomes int? when the
+								// interface method takes T.
+								if (t.GenArgs.Count > 0 && t.Real.Typ == TypeKind.Interface && Lang != TargetLang.CSharp)
 								{
 									// Autocorrect: add '?' if generic argument need and is int and double and etc.
 									for (int p1 = 0; p1 < overrided.ParamsCount && p1 < Params.Count; p1++)
@@ -2287,6 +2287,7 @@ namespace VelraVex
 			}
 			res.Append('(');
 			if (isExt) lval.Generate(res, pars);
+			int shift = isExt ? 1 : 0;
 			for (int i = 0; i < args.Count; i++)
 			{
 				if (i > 0 || isExt) res.Append(", ");
@@ -2295,15 +2296,14 @@ namespace VelraVex
 					res.Append(" ERROR NULL ARG!!! ");
 					continue;
 				}
-				if (pars.Lang == TargetLang.CSharp && i < ParamsCount)
+				if (pars.Lang == TargetLang.CSharp && i + shift < ParamsCount)
 				{
-					MethodParameter mp = Params[i];
+					MethodParameter mp = Params[i + shift];
 					if (mp.IsOut) res.Append("out ");
 					else if (mp.IsRef) res.Append("ref ");
 				}
 				args[i].Generate(res, pars);
 			}
-			int shift = isExt ? 1 : 0;
 			// default values of missing arguments
 			if (Params.Count - shift > args.Count && pars.Lang != TargetLang.CSharp)
 			{

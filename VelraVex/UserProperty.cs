@@ -143,10 +143,10 @@ public class UserProperty : UserMember, UMemberProperty
        pars.OutNewline(res);
        res.Append("{");
        GenParams pp = pars.CreateNext();
-       // An override skips a bodiless accessor taken from the base property, so only accessors it
-       // actually redefines are written.
+       // An override skips an accessor taken from the base property, so only accessors it actually
+       // redefines are written.
        if (GetMethod != null)
-           if ((GetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0 || (GetMethod as UserMethod).GetSetParent == this)
+           if ((Modifs & MemberModifier.Override) == 0 || (GetMethod as UserMethod).GetSetParent == this)
        { pp.OutNewline(res);
          res.Append("get");
          // A resource getter reads its file from the output's embedded resources, a string decoded as UTF-8.
@@ -164,7 +164,7 @@ public class UserProperty : UserMember, UMemberProperty
          else res.Append(";");
        }
        if (SetMethod != null)
-           if ((SetMethod as UserMethod).Body != null || (Modifs & MemberModifier.Override) == 0 || (SetMethod as UserMethod).GetSetParent == this)
+           if ((Modifs & MemberModifier.Override) == 0 || (SetMethod as UserMethod).GetSetParent == this)
        { pp.OutNewline(res);
          res.Append("set");
          if ((SetMethod as UserMethod).Body != null && OwnerType.Typ != TypeKind.Interface)   (SetMethod as UserMethod).Body.Generate(res, pp);

@@ -465,13 +465,11 @@ namespace VelraVex
             if (garg2.ValTyp == null) {
               break; // might be pass method as generic value
             }
-            // The placeholder's own array rank survives binding T[] to int, which gives int[].
-            // When the bound type is already an array, its rank wins instead.
+            // The placeholder's own array rank adds to the bound type's: T[] with T = int gives int[],
+            // with T = int[] gives int[][].
             int dim = ArrayDim;
             CopyFrom(garg2.ValTyp);
-            if (garg2.ValTyp.ArrayDim == 0) {
-              ArrayDim = dim;
-            }
+            ArrayDim += dim;
             changed = true;
             break;
           }

@@ -29,8 +29,10 @@ namespace VelraVex.Tests
         /// Auto-properties (with initializer, abstract, overridden), a static field with a computed initializer beside
         /// a written static constructor, lambdas (as values and among other arguments), a delegate call and a method
         /// group added to an event, generic methods (one calling a method of its constraint; calls with explicit type
-        /// arguments, one of which can't be inferred), a collection initializer, ToString() on a char joined with chars
-        /// and goto case to a section that declares a variable stay C# that builds and runs as the source does.
+        /// arguments, one of which can't be inferred), a collection initializer, ToString() on a char joined with chars,
+        /// goto case to a section that declares a variable, a lambda given for a List&lt;int&gt; result, an extension
+        /// method's out argument, a generic interface's method and indexer implemented for int, an override that
+        /// redefines only get, and T[] with T = int[] stay C# that builds and runs as the source does.
         /// </summary>
         [Fact]
         public void MembersLambdasAndHandlersStayCSharp()
@@ -40,14 +42,19 @@ using System.Collections.Generic;
 namespace P
 {
     public delegate int Combine(int a, int b);
+    public interface IHandler<T> { int Handle(T x); int this[int i] { get; } }
+    public static class Ext { public static int Halve(this int x, out int rem) { rem = x % 2; return x / 2; } }
+    public class Box<T> { public T[] Items; public Box(T[] items) { Items = items; } }
     public abstract class Base
     {
+        private int v;
+        public virtual int Val { get { return v; } set { v = value; } }
         public abstract string Title { get; }
         public virtual int Size { get; set; }
         public string Tag { get; set; } = ""t"";
         protected Base(int c) { Size = c; }
     }
-    public class Thing : Base
+    public class Thing : Base, IHandler<int>
     {
         public static List<int> Items = new List<int>();
         public static int Made;
@@ -57,6 +64,9 @@ namespace P
         public override string Title { get { return ""thing""; } }
         public override int Size { get; set; }
         public int Fire() { return Changed(Size, Made); }
+        public override int Val { get { return base.Val * 10; } }
+        public int Handle(int x) { return x * 2; }
+        public int this[int i] { get { return i + Size; } }
     }
     public class Res : IDisposable
     {
@@ -69,6 +79,7 @@ namespace P
     {
         static int Apply(Combine f, int x, int y) { return f(x, y); }
         static int Sub(int a, int b) { return a - b; }
+        static List<int> Make(Combine f) { return new List<int> { f(2, 3), f(3, 4) }; }
         static T First<T>(List<T> xs) { return xs[0]; }
         static T Max<T>(T a, T b) where T : IComparable<T> { return a.CompareTo(b) >= 0 ? a : b; }
         static List<U> Pair<T, U>(T a, U b) { return new List<U> { b, b }; }
@@ -101,12 +112,18 @@ namespace P
             using (Res r1 = new Res(""a""), r2 = new Res(""b""))
                 Res.Log += ""-"";
             Console.WriteLine(Max<int>(3, 4) + "" "" + Max(""a"", ""b"") + "" "" + Pair<int, string>(1, null).Count + "" "" + Res.Log);
+            var l = Make((p, q) => p * q);
+            var it = new Box<int[]>(new int[][] { new int[] { 1, 2 } }).Items;
+            IHandler<int> ih = t;
+            int rem, h = 7.Halve(out rem);
+            t.Val = 4;
+            Console.WriteLine(l[1] + "" "" + it[0][1] + "" "" + ih.Handle(21) + "" "" + ih[1] + "" "" + h + "" "" + rem + "" "" + t.Val);
         }
     }
 }
 ", "CSharp");
             Assert.Contains(" 0 error(s)", Run.Converter(xml));
-            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other", "4 b 2 -ba" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
+            Assert.Equal(new[] { "thing 5 t 1 5", "5 6 5 0", "4 2 aba one other", "4 b 2 -ba", "12 2 42 6 3 1 40" }, BuildAndRun(Path.Combine(Path.GetDirectoryName(xml), "out", "P"), "P"));
         }
     }
 }
