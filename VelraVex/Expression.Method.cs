@@ -644,7 +644,7 @@ namespace VelraVex
 							targ = (this.Real as SMemberMethod).GetTarget(it.Lang);
 						}
 						// KeyValuePair members returning a non-primitive plain value need a copy.
-						if(this.SiblingLVal.ValTyp.BaseName=="KeyValuePair" && !this.ValTyp.IsPrimitive && this.ValTyp.RustTyp==RustRefType.Default)
+						if(this.SiblingLVal.ValTyp.BaseName=="KeyValuePair" && this.Real.ValTyp!=null && !this.Real.ValTyp.IsPrimitive && this.Real.ValTyp.RustTyp==RustRefType.Default)
 						{
 							needCopyCtor = true;
 						}

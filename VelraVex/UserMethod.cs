@@ -1325,7 +1325,7 @@ namespace VelraVex
 			pars.RustLifetime = null;
 			res.AppendFormat("fn {0}", TargetName);
 			res.Append("(");
-			if (!IsConstructor && !Name.StartsWith("_new"))
+			if (!IsConstructor && (Name == null || !Name.StartsWith("_new")))
 			{
 				if (RustSelfMut) res.Append("&mut self");
 				else if (ModifyInstance == ModifyMode.NotModif || (Modifs & MemberModifier.Static) == MemberModifier.Static)
@@ -2480,6 +2480,7 @@ namespace VelraVex
 					args[i].Generate(res, pars);
 			}
 			// Rust has no optional arguments; missing trailing ones are passed as type defaults.
+			if (isExt) i++;
 			if (i < m_Params.Count && pars.Lang == TargetLang.Rust)
 			{
 				for (; i < m_Params.Count; i++)
