@@ -97,11 +97,11 @@ namespace VelraVex
 
 				if (ValTyp != null && (ValTyp.IsNumeric || ValTyp.IsRealNumeric))
 				{
-					// Leading zeros are dropped while hex and fractional forms are kept: "007"
-					// becomes "7", "0" stays "0", "0x1F" and "0.5" are unchanged.
+					// Leading zeros are dropped while hex, suffixed and fractional forms are kept: "007"
+					// becomes "7", "0" stays "0", "0x1F", "0f" and "0.5" are unchanged.
 					if (v.StartsWith("0") && !v.StartsWith("0x") && !v.StartsWith("0b") && !v.StartsWith("0."))
 					{
-						while (v.Length > 1 && v[0] == '0')
+						while (v.Length > 1 && v[0] == '0' && char.IsDigit(v[1]))
 						{
 							v = v.Substring(1);
 						}
@@ -135,7 +135,12 @@ namespace VelraVex
 				}
 				else
 				{
-					res.Append(Val);
+					// The suffixes f and d become f32 and f64, and l is dropped; hex digits stay.
+					var v = Val;
+					var last = char.ToLower(v[v.Length - 1]);
+					if ((ValTyp.IsNumeric || ValTyp.IsRealNumeric) && !v.StartsWith("0x") && (last == 'f' || last == 'd' || last == 'l'))
+						v = v.Substring(0, v.Length - 1) + (last == 'f' ? "f32" : last == 'd' ? "f64" : "");
+					res.Append(v);
 				}
 				return;
 			}
@@ -179,7 +184,8 @@ namespace VelraVex
 				{
 					if (ValTyp.IsNumeric || ValTyp.IsRealNumeric)
 					{
-						if (v.EndsWith("L") || v.EndsWith("F") || v.EndsWith("D"))
+						if (v.EndsWith("L") || v.EndsWith("F") || v.EndsWith("D")
+							|| v.EndsWith("l") || v.EndsWith("f") || v.EndsWith("d"))
 						{
 							if (!v.StartsWith("0x"))
 								v = v.Substring(0, v.Length - 1);
@@ -199,7 +205,7 @@ namespace VelraVex
 						else if (v == "false") v = "FALSE";
 					}
 					else if (ValTyp.IsChar && v[0] == '\'' && v[v.Length - 1] == '\'')
-						v = $"'{v.Substring(1, v.Length - 2)}'";
+						v = $"\"{v.Substring(1, v.Length - 2).Replace("\\'", "'").Replace("\"", "\\\"")}\"";
 					// A dollar sign in char or string literals is written escaped as "\\$" for
 					// PHP.
 					if (ValTyp.IsStdChar || ValTyp.IsStdString)

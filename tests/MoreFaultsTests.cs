@@ -58,5 +58,21 @@ namespace VelraVex.Tests
                 + "for (n = 0; Next(ref n, out sq) && k < 5; k += 2) { if (n == 2) continue; Console.WriteLine(k + \":\" + sq); }\n"
                 + "Console.WriteLine(\"end \" + n + \" \" + k);"));
         }
+
+        /// <summary>
+        /// Numeric literals keep their value with a zero before a suffix and with f, d or l in either case, and char
+        /// literals keep their escapes, line break and dollar sign.
+        /// </summary>
+        [Theory]
+        [InlineData("CSharp")]
+        [InlineData("PHP")]
+        [InlineData("Rust")]
+        public void LiteralsKeepTheirValues(string lang)
+        {
+            Assert.Equal("0 0 0 7 1.5 2.5 3 1.5\na\nb$'\"\\", ConvertRun(lang, "",
+                "float z = 0f; long zl = 0L; double zd = 0d; int y = 007; float f = 1.5f; double d = 2.5d; long l = 3l; double e = 1.5D;\n"
+                + "Console.WriteLine(z + \" \" + zl + \" \" + zd + \" \" + y + \" \" + f + \" \" + d + \" \" + l + \" \" + e);\n"
+                + "char c = '\\n', s = '$', q = '\\'', dq = '\"', b = '\\\\'; Console.WriteLine(\"a\" + c + \"b\" + s + q + dq + b);"));
+        }
     }
 }
