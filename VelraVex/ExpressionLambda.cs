@@ -220,7 +220,7 @@ namespace VelraVex {
 
         /// <summary>
         /// Delegate type lookup order: the declared variable being initialised, then the left side
-        /// of a two-operand non-assignment operator, then the matching parameter of the called
+        /// of a two-operand assignment operator, then the matching parameter of the called
         /// method, then the field or property given the lambda as default, then the return type
         /// of an outer lambda's delegate. Returns null when none applies.
         /// </summary>
@@ -236,7 +236,7 @@ namespace VelraVex {
             }
             else if (this.Owner is ExpressionOper) {
                 ExpressionOper own2 = this.Owner as ExpressionOper;
-                if ((own2.Typ & NOpers.OperatorEq) != NOpers.OperatorEq && own2.ArgsCount == 2 && own2[1] == this && own2[0].ValTyp != null) {
+                if ((own2.Typ & NOpers.OperatorEq) == NOpers.OperatorEq && own2.ArgsCount == 2 && own2[1] == this && own2[0].ValTyp != null) {
                     if (own2[0].ValTyp.DelegateMethod != null) { return own2[0].ValTyp; }
                 }
             }

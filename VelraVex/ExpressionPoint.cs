@@ -198,11 +198,14 @@ namespace VelraVex
         }
 
         /// <summary>
-        /// Only Right is searched, since a method with ref or out arguments can only be the member
-        /// being called.
+        /// Left is searched before Right, as it runs first: "Get(out v).Length" calls Get in Left.
         /// </summary>
         public override void GetMethodsWithRefOutArguments(List<ExpressionMethod> res)
         {
+            if (Left != null)
+            {
+                Left.GetMethodsWithRefOutArguments(res);
+            }
             if (Right != null)
             {
                 Right.GetMethodsWithRefOutArguments(res);
@@ -425,11 +428,10 @@ namespace VelraVex
                     };
                     Right = Right.Correct(it, left);
                 }
-
-                if (Right.ValTyp != null && Left.ValTyp != null)
+                else if (Right.ValTyp != null && Left.ValTyp != null)
                 {
-                    // Left.ValTyp.Real may be null here if neither earlier condition held; the
-                    // same name is then also tried as a method of Left's type.
+                    // Neither a field nor an array's Length: the same name is then tried as a
+                    // method of Left's type.
                     IMemberMethod m = Global.Linker.FindMethod(Left.ValTyp.Real, Right.ValTyp.BaseName, null, this, false);
                     if (m != null)
                     {

@@ -206,8 +206,9 @@ namespace VelraVex
 
         /// <summary>
         /// Result type: a null branch takes the other branch's type. If one branch's type is
-        /// contained in the other, the containing type is used, as TypeHelper.Contains decides;
-        /// otherwise Var1's type. Assignments are ignored.
+        /// contained in the other, the containing type is used, as TypeHelper.Contains decides, and
+        /// an integer branch beside a real one takes the real type; otherwise Var1's type.
+        /// Assignments are ignored.
         /// </summary>
         public override ValType ValTyp
         {
@@ -230,6 +231,10 @@ namespace VelraVex
                     if (TypeHelper.Contains(Var2.ValTyp.Real, Var1.ValTyp.Real))
                     {
                         return Var1.ValTyp;
+                    }
+                    if (Var1.ValTyp.IsNumeric && Var2.ValTyp.IsRealNumeric)
+                    {
+                        return Var2.ValTyp;
                     }
                 }
                 return Var1.ValTyp;

@@ -51,12 +51,13 @@ namespace VelraVex.Tests
         [InlineData("Python")]
         public void RefOutCallInForConditionRunsOnEachPass(string lang)
         {
-            Assert.Equal("0 1 1\n1 2 4\n2 3 9\n0:1\n4:9\nend 4 6", ConvertRun(lang,
-                "static bool Next(ref int n, out int sq) { n++; sq = n * n; return n < 4; }\n",
+            Assert.Equal("0 1 1\n1 2 4\n2 3 9\n0:1\n4:9\nend 4 6\n2 5", ConvertRun(lang,
+                "static bool Next(ref int n, out int sq) { n++; sq = n * n; return n < 4; }\n"
+                + "static string Get(out int v) { v = 5; return \"ab\"; }\n",
                 "int n = 0; int sq; int k = 0;\n"
                 + "for (int i = 0; Next(ref n, out sq); i++) Console.WriteLine(i + \" \" + n + \" \" + sq);\n"
                 + "for (n = 0; Next(ref n, out sq) && k < 5; k += 2) { if (n == 2) continue; Console.WriteLine(k + \":\" + sq); }\n"
-                + "Console.WriteLine(\"end \" + n + \" \" + k);"));
+                + "Console.WriteLine(\"end \" + n + \" \" + k); int len = Get(out sq).Length; Console.WriteLine(len + \" \" + sq);"));
         }
 
         /// <summary>
@@ -73,6 +74,15 @@ namespace VelraVex.Tests
                 "float z = 0f; long zl = 0L; double zd = 0d; int y = 007; float f = 1.5f; double d = 2.5d; long l = 3l; double e = 1.5D;\n"
                 + "Console.WriteLine(z + \" \" + zl + \" \" + zd + \" \" + y + \" \" + f + \" \" + d + \" \" + l + \" \" + e);\n"
                 + "char c = '\\n', s = '$', q = '\\'', dq = '\"', b = '\\\\'; Console.WriteLine(\"a\" + c + \"b\" + s + q + dq + b);"));
+        }
+
+        /// <summary>A lambda assigned to a delegate variable or added to an event keeps its parameters and body.</summary>
+        [Fact]
+        public void LambdaOnRightOfAssignmentKeepsItsBody()
+        {
+            Assert.Equal("6\n14", ConvertRun("CSharp", "public delegate int IntOp(int x);\n"
+                + "public class Holder { public event IntOp Ev; public int Fire(int v) { return Ev(v); } }\n",
+                "IntOp f; f = x => x * 2; Console.WriteLine(f(3)); Holder h = new Holder(); h.Ev += x => x * 7; Console.WriteLine(h.Fire(2));"));
         }
     }
 }
