@@ -73,7 +73,7 @@ namespace VelraVex
     ///<code>
     ///  int i;
     ///  double d;
-    ///  i = (int)d;        // = Math.Floor(d) - error in runtime if d &lt;0
+    ///  i = (int)d;        // = Math.Truncate(d), toward zero also when d &lt;0
     ///</code>
     ///</summary>
     public ValType ToType;
@@ -880,9 +880,8 @@ namespace VelraVex
         }
         if (Arg.ValTyp.IsRealNumeric)
         {
-          // An integer cast truncates in C#, and floor() gives the same result only for values
-          // that are not negative.
-          res.Append("floor(");
+          // An integer cast truncates toward zero in C#, as intval() does.
+          res.Append("intval(");
           Arg.Generate(res, pars);
           res.Append(")");
           return;
@@ -1029,7 +1028,7 @@ namespace VelraVex
         }
         if (Arg.ValTyp.IsRealNumeric)
         {
-          res.Append("Math.floor(");
+          res.Append("Math.trunc(");
           Arg.Generate(res, pars);
           res.Append(")");
           return;
@@ -1090,8 +1089,8 @@ namespace VelraVex
 
       if (Arg.ValTyp != null && ToType != null && ToType.IsEnum && !Arg.ValTyp.IsEnum)
       {
-        // A Parse call already gives back the enum value, so no valToEnum wrapper is added.
-        if (Arg.ToString().Contains(".[Parse("))
+        // An Enum.Parse call already gives back the enum value, so no valToEnum wrapper is added.
+        if (Arg.ToString().StartsWith("[Enum].[Parse"))
         { // String.[Parse(String, Type)](o1, Class1)
           Arg.Generate(res, pars);
           return;
@@ -1120,10 +1119,10 @@ namespace VelraVex
         }
         if (Arg.ValTyp.IsRealNumeric)
         {
-          res.Append("math.floor(");
+          res.Append("math.trunc(");
           Arg.Generate(res, pars);
           res.Append(")");
-          // Adds the math module to the imports, which math.floor needs.
+          // Adds the math module to the imports, which math.trunc needs.
           pars.AddLib("math");
           return;
         }

@@ -76,6 +76,28 @@ namespace VelraVex.Tests
                 + "char c = '\\n', s = '$', q = '\\'', dq = '\"', b = '\\\\'; Console.WriteLine(\"a\" + c + \"b\" + s + q + dq + b);"));
         }
 
+        /// <summary>
+        /// An int branch beside a double one gives a double, a double cast to int truncates toward zero, a field
+        /// named like a type and like a method is kept, and a cast to an enum of a Parse call other than Enum.Parse
+        /// still turns the int into the enum.
+        /// </summary>
+        [Theory]
+        [InlineData("Java")]
+        [InlineData("JS")]
+        [InlineData("PHP")]
+        [InlineData("Python")]
+        public void ConditionalCastAndMemberKeepNetsValues(string lang)
+        {
+            Assert.Equal("2.5 -2 2 3 Blue", Run.ConvertAndRun("using System;\nnamespace P\n{\n"
+                + "public enum Shade { Red, Green, Blue }\npublic class Kind { public int V = 3; }\npublic class Color { }\n"
+                + "public class Holder { public Kind Color = new Kind(); public int Kind() { return 42; } }\n"
+                + "public class Conv { public static int Parse(string s) { return s.Length; } }\n"
+                + "public class Program { public static void Main(string[] args) {\n"
+                + "bool c = false; double d = c ? 1 : 2.5; double m = -2.7, p = 2.7; int a = (int)m, b = (int)p;\n"
+                + "Holder h = new Holder(); Shade s = (Shade)Conv.Parse(\"ab\");\n"
+                + "Console.WriteLine(d + \" \" + a + \" \" + b + \" \" + h.Color.V + \" \" + s);\n} }\n}\n", lang));
+        }
+
         /// <summary>A lambda assigned to a delegate variable or added to an event keeps its parameters and body.</summary>
         [Fact]
         public void LambdaOnRightOfAssignmentKeepsItsBody()
