@@ -55,7 +55,7 @@ namespace VelraVex
         /// <summary>
         /// An empty body counts as no body. A label with no body is a fall-through label, so the
         /// next label is merged into that same item: "case 1: case 2: body" becomes one item with
-        /// values 1 and 2.
+        /// values 1 and 2. A default with no body keeps its own item and falls through to the next.
         /// </summary>
         public void Add(Expression cas, Block body)
 		{
@@ -66,7 +66,7 @@ namespace VelraVex
 				Cases.Add(new SwitchItem(this) { Body = body });
 				return;
 			}
-			if (Cases.Count > 0 && Cases[Cases.Count-1].Body == null)
+			if (Cases.Count > 0 && Cases[Cases.Count-1].Body == null && Cases[Cases.Count-1].Values.Count > 0)
 			{
 				Cases[Cases.Count-1].Values.Add(cas);
 				Cases[Cases.Count-1].Body = body;
@@ -216,9 +216,9 @@ namespace VelraVex
 					}
 				}
 			}
-			// Python has no switch, so each case becomes an if/elif branch and its closing break
-			// must go. Cases that jump elsewhere with goto keep their body as it is.
-			if (Lang == TargetLang.Python)
+			// Python has no switch, so each case becomes an if/elif branch, and a Rust match arm has
+			// no break: the closing break must go. Cases that jump elsewhere with goto keep their body as it is.
+			if (Lang == TargetLang.Python || Lang == TargetLang.Rust)
 			{
 				foreach (var it in Cases)
 				{
@@ -275,8 +275,8 @@ namespace VelraVex
 			}
 		}
 		/// <summary>
-		/// Removes the closing break of a case body for Python. If a break also sits earlier in the
-		/// body, the body is wrapped in "while true" so that break still leaves the case. A body
+		/// Removes the closing break of a case body for Python and Rust. If a break also sits earlier in the
+		/// body, the body is wrapped in "while true" so that break still leaves the case. For Python, a body
 		/// ending in anything but break, throw or return is reported, because fall-through cannot
 		/// be expressed.
 		/// </summary>
@@ -325,7 +325,8 @@ namespace VelraVex
 					return blk;
 				}
 			}
-			blk.AddError("Block 'Case' without last break can't supported in Python, rewrite C# code.");
+			if (Lang == TargetLang.Python)
+				blk.AddError("Block 'Case' without last break can't supported in Python, rewrite C# code.");
 			return blk;
 		}
 			
@@ -498,6 +499,17 @@ namespace VelraVex
 			pars.InReturn = true;
 			Expr.Generate(res, pars);
 			pars.OutOnlyLval = pars.InReturn = false;
+            // Postfix increments and decrements in the switch expression are emitted right after the
+            // value is saved, and prefix ones before it.
+            foreach (var itl in listlval)
+				if (itl.ArgsCount > 0)
+				{
+					if (itl.Typ == NOpers.PlusPlusAfter || itl.Typ == NOpers.MinusMinusAfter)
+					{
+						pars.OutNewline(res);
+						itl.GeneratePy1(res, pars);
+					}
+				}
 			pars.CreateNext();
 			bool first = true;
 			foreach (var it in Cases)
@@ -545,17 +557,6 @@ namespace VelraVex
 					}
 				}
 			}
-            // Postfix increments and decrements in the switch expression are emitted after the
-            // whole statement, and prefix ones before it.
-            foreach (var itl in listlval)
-				if (itl.ArgsCount > 0)
-				{
-					if (itl.Typ == NOpers.PlusPlusAfter || itl.Typ == NOpers.MinusMinusAfter)
-					{
-						pars.OutNewline(res);
-						itl.GeneratePy1(res, pars);
-					}
-				}
 		}
 		private void _generateRust(StringBuilder res, GenParams pars)
 		{

@@ -61,5 +61,17 @@ namespace VelraVex.Tests
                 + "            Console.WriteLine(t + \" \" + count + \" \" + Both(1, 7));\n"
                 + "        }\n    }\n"));
         }
+
+        /// <summary>A postfix increment in a switch value has taken effect when the case body runs.</summary>
+        [Fact]
+        public void PostIncrementInSwitchValueHappensBeforeTheCases()
+        {
+            Assert.Equal("x=1\nafter 1", ConvertRun("Python",
+                "    public class Program\n    {\n        public static void Main(string[] args)\n        {\n"
+                + "            int x = 0;\n"
+                + "            switch (x++) { case 0: Console.WriteLine(\"x=\" + x); break; default: Console.WriteLine(\"other\"); break; }\n"
+                + "            Console.WriteLine(\"after \" + x);\n"
+                + "        }\n    }\n"));
+        }
     }
 }
