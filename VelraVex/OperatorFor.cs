@@ -795,7 +795,7 @@ namespace VelraVex
 					// loop. That means a system length/len() call whose receiver the body never
 					// resizes, or, in Rust, a variable the body never assigns. Otherwise condVal
 					// is cleared and the generic while-loop form is used.
-					if(condVal != null && !isDec && !(condVal is ExpressionConstant))
+					if(condVal != null && !(condVal is ExpressionConstant))
 					{
 						ExpressionPoint point = condVal as ExpressionPoint;
 						bool isSizeof = false;

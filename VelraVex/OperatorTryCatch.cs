@@ -187,15 +187,16 @@ public class OperatorTryCatch	: Operator	{
 	
 	public override void GetExceptions(TLst res, MembLst mem)
 	{
-		// Exceptions from the try body are collected only when there are no catches at all. With
-		// any catch present, only the finally and catch bodies contribute.
+		// Exceptions from the try body are collected unless a catch takes every Exception; the
+		// finally and catch bodies always contribute.
 		if (Finally != null)  Finally.GetExceptions(res, mem);
+		bool catchAll = false;
 		foreach(var ci in Catchs) {
-			if (ci.Var.ValTyp != null)
-				ci.Var.ValTyp.IsSystemName("Exception");
+			if (ci.Var.ValTyp != null && ci.Var.ValTyp.IsSystemName("Exception"))
+				catchAll = true;
 			if (ci.Body != null) 	ci.Body.GetExceptions(res, mem);
 		}
-		if (Catchs.Count == 0 && Body != null)
+		if (!catchAll && Body != null)
 			Body.GetExceptions(res, mem);
 	}
 	/// <summary>

@@ -347,7 +347,7 @@ namespace VelraVex
                 res.Append("finally {");
 
                 var pars2 = pars.CreateNext();
-                for (int i = 0; i < Items.Count; i++)
+                for (int i = Items.Count - 1; i >= 0; i--)
                 {
                     pars2.OutNewline(res);
                     var ep = new ExpressionPoint();
@@ -470,7 +470,7 @@ namespace VelraVex
                         Body.Generate(res, pars);
                 }
                 pars.Level++;
-                for (int i = 0; i < Items.Count; i++)
+                for (int i = Items.Count - 1; i >= 0; i--)
                 {
                     pars.OutNewline(res);
                     var ep = new ExpressionPoint();

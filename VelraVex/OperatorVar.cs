@@ -330,7 +330,7 @@ namespace VelraVex
                 if ( pars.Lang == TargetLang.JS ) {
                     res.Append( "let " );
                 }
-                else if( ParentIsUsingOrTryCatch && pars.Lang == TargetLang.PHP && ValTyp != null ) {
+                else if( Parent is OperatorTryCatch && pars.Lang == TargetLang.PHP && ValTyp != null ) {
                     ValTyp.Generate(res, pars);
                     res.Append(" ");
                 }

@@ -545,7 +545,7 @@ namespace VelraVex
                                                                     // "0" value .ToString()
                                                                     if (fi.DefaultVal == null || fi.DefaultVal.ToString() == "0")
                                                                     {
-                                                                        nvar[0] = new MethodArgument(new ExpressionVar() { Real = fi });
+                                                                        nvar[0] = new MethodArgument(new ExpressionPoint() { Left = new ExpressionType() { ValTyp = vr.ValTyp }, Right = new ExpressionVar() { Real = fi } });
                                                                         break;
                                                                     }
                                                                 }
@@ -740,7 +740,7 @@ namespace VelraVex
                     var oper = m_Opers[0];
                     // check if-then-need_brackets or else-if Other block. Но с точкой с запятой есть проблема...
                     if (Name == "Else" && (pars.Lang != TargetLang.Rust || oper is OperatorIfThenElse))
-                        if (!(oper is OperatorUsing)) // нельзя убирать скобки... но всё же не уверен, из-за атрибута
+                        if (!(oper is OperatorUsing) && !(oper is OperatorVar)) // нельзя убирать скобки... но всё же не уверен, из-за атрибута
                         {
                             // check if-else-if? (maybe more, but it's hack anyway!)
                             GenParams pt;

@@ -46,6 +46,57 @@ namespace VelraVex.Tests
                 + "        }\n    }\n"));
         }
 
+        /// <summary>
+        /// A default label before a case, disposing using resources in reverse, an else holding only a declaration, an
+        /// enum out argument, and a method whose typed catch lets other exceptions pass on.
+        /// </summary>
+        [Theory]
+        [InlineData("JS")]
+        [InlineData("PHP")]
+        [InlineData("Java")]
+        public void SwitchUsingElseAndOutStatementsRunAsInDotNet(string lang)
+        {
+            Assert.Equal("d1 two\nbody\nclose b\nclose a\nclose v\nTwo 2 1\nok 2\nG my\nMain plain", ConvertRun(lang,
+                "    public enum Kind { Zero, One, Two }\n"
+                + "    public class MyEx : Exception { }\n"
+                + "    public class Res : IDisposable { public string N; public Res(string n) { N = n; } public void Dispose() { Console.WriteLine(\"close \" + N); } }\n"
+                + "    public class Program\n    {\n"
+                + "        static int cnt = 0;\n"
+                + "        static int F() { cnt++; return cnt; }\n"
+                + "        static string D(int x) { switch (x) { default: case 1: return \"d1\"; case 2: return \"two\"; } }\n"
+                + "        static void K(out Kind k) { k = Kind.Two; }\n"
+                + "        static void T(int k) { if (k == 0) throw new MyEx(); if (k == 1) throw new Exception(\"plain\"); }\n"
+                + "        static void G(int k) { try { T(k); Console.WriteLine(\"ok \" + k); } catch (MyEx e) { Console.WriteLine(\"G my\"); } }\n"
+                + "        public static void Main(string[] args)\n        {\n"
+                + "            Console.WriteLine(D(3) + \" \" + D(2));\n"
+                + "            using (Res a = new Res(\"a\"), b = new Res(\"b\")) { Console.WriteLine(\"body\"); }\n"
+                + "            using (var v = new Res(\"v\")) { cnt = 0; }\n"
+                + "            if (cnt > 0) { Console.WriteLine(cnt); } else { int unused = F(); }\n"
+                + "            Kind k; K(out k);\n"
+                + "            Console.WriteLine(k.ToString() + \" \" + (int)k + \" \" + cnt);\n"
+                + "            try { G(2); G(0); G(1); } catch (Exception e) { Console.WriteLine(\"Main \" + e.Message); }\n"
+                + "        }\n    }\n"));
+        }
+
+        /// <summary>A switch whose cases end in break inside a loop, and a counting-down for loop whose bound the body changes.</summary>
+        [Theory]
+        [InlineData("Python")]
+        [InlineData("Rust")]
+        public void SwitchBreaksAndChangingBoundInsideLoops(string lang)
+        {
+            Assert.Equal("10 10\n9 99\n8 20\n7 10\n6 99\nk 5", ConvertRun(lang,
+                "    public class Program\n    {\n        public static void Main(string[] args)\n        {\n"
+                + "            int k = 0;\n"
+                + "            for (int i = 10; i > k; i -= 1)\n            {\n"
+                + "                k = k + 1;\n"
+                + "                int r;\n"
+                + "                switch (i % 3) { case 1: r = 10; break; case 2: r = 20; break; default: r = 99; break; }\n"
+                + "                Console.WriteLine(i + \" \" + r);\n"
+                + "            }\n"
+                + "            Console.WriteLine(\"k \" + k);\n"
+                + "        }\n    }\n"));
+        }
+
         [Theory]
         [InlineData("Python")]
         [InlineData("Rust")]
