@@ -1154,11 +1154,12 @@ namespace VelraVex
           tt.Generate(res, pars);
         }
         // Java's instanceof cannot take type arguments, so a trailing generic list such as "<T>"
-        // is cut back to the last '<'. Example: "instanceof List<String>" becomes "instanceof
-        // List".
+        // is cut back to its matching '<'. Example: "instanceof List<List<String>>" becomes
+        // "instanceof List".
         if (res[res.Length - 1] == '>')
-          for (int i = res.Length - 1; i >= 0; i--)
-            if (res[i] == '<') { res.Length = i; break; }
+          for (int i = res.Length - 1, depth = 0; i >= 0; i--)
+            if (res[i] == '>') depth++;
+            else if (res[i] == '<' && --depth == 0) { res.Length = i; break; }
         return;
       }
       if (Oper == TTOper.As)
@@ -1177,8 +1178,9 @@ namespace VelraVex
         // The class literal must be raw, so generic arguments are stripped here too before
         // ".class" is appended. Example: "Map<K,V>" becomes "Map.class".
         if (res[res.Length - 1] == '>')
-          for (int i = res.Length - 1; i >= 0; i--)
-            if (res[i] == '<') { res.Length = i; break; }
+          for (int i = res.Length - 1, depth = 0; i >= 0; i--)
+            if (res[i] == '>') depth++;
+            else if (res[i] == '<' && --depth == 0) { res.Length = i; break; }
         res.Append(".class)");
         return;
       }
