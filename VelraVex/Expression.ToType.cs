@@ -1149,8 +1149,8 @@ namespace VelraVex
         else
         {
           // A nullable copy of the type is generated so that a primitive target prints as its
-          // boxed form, which instanceof needs.
-          ValType tt = new ValType() { Real = ToType.Real, IsNullable = true };
+          // boxed form, which instanceof needs; an array keeps its dimensions and its primitive items.
+          ValType tt = new ValType() { Real = ToType.Real, IsNullable = ToType.ArrayDim == 0, ArrayDim = ToType.ArrayDim };
           tt.Generate(res, pars);
         }
         // Java's instanceof cannot take type arguments, so a trailing generic list such as "<T>"
@@ -1172,7 +1172,7 @@ namespace VelraVex
         if (ToType.Real == null) ToType.Generate(res, pars);
         else
         {
-          ValType tt = new ValType() { Real = ToType.Real, IsNullable = ToType.IsNullable };
+          ValType tt = new ValType() { Real = ToType.Real, IsNullable = ToType.IsNullable, ArrayDim = ToType.ArrayDim };
           tt.Generate(res, pars);
         }
         // The class literal must be raw, so generic arguments are stripped here too before

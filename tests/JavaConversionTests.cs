@@ -170,6 +170,8 @@ namespace Probe
             if (x == y && !(x != y)) Console.WriteLine(""equal"");
             object o = ""text"";
             Console.WriteLine(Name(null) + Name(o as string));
+            object arr = new int[] { 4, 5 };
+            Console.WriteLine((arr is int[]) + "" "" + (o is int[]) + "" "" + (arr as int[]).Length);
             int a;
             string s = ""hi"";
             Fill(out a, ref s);
@@ -194,7 +196,7 @@ namespace Probe
     }
 }
 ");
-            Assert.Equal(Lines("equal", "nonetext", "3hi!42", "5", "b", "c", "x=1", "Green", "1", "2"),
+            Assert.Equal(Lines("equal", "nonetext", "True False 2", "3hi!42", "5", "b", "c", "x=1", "Green", "1", "2"),
                 ConvertCompileRun(dir, "java.xml", "Probe.Program").TrimEnd().Replace("\r", ""));
             Assert.True(File.Exists(Path.Combine(dir, "probe.tmp")));
         }
