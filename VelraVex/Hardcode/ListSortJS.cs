@@ -48,11 +48,10 @@ namespace VelraVex.Hardcode
                 SMemberMethod methnow = Global.Linker.FindMethod(args[0].ValTyp.Real, "Compare",
                         new List<IExpression> { new ExpressionVar { ValTyp = tmp }, new ExpressionVar { ValTyp = tmp } }, tmp, false, 0, false) as SMemberMethod;
                 if(methnow != null) {
-                    res.Append('(');
+                    // Compare is called on the comparer object, so it keeps its fields.
+                    res.Append("(a, b) => (");
                     args[0].Generate(res, pars);
-                    // The comparer's compare method is passed directly, without binding it to the
-                    // comparer object.
-                    res.Append(").compare)");
+                    res.AppendFormat(").{0}(a, b))", methnow.GetTarget(TargetLang.JS).TargetName);
                     return;
                 }
             }
