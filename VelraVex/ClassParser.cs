@@ -566,7 +566,7 @@ namespace VelraVex
 				i++;
 			}
 			var tle = new List<ValType>();
-			if(toks[i].Value == "throws") {
+			if(i < toks.Count && toks[i].Value == "throws") {
 				i++;
 				while(i < toks.Count) {
 					if(toks[i].Typ == TokenType.Keyword)

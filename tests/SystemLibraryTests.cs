@@ -195,6 +195,14 @@ namespace P
             Assert.Equal("abc42 5\n-7 65000 -100 7000000000" + (lang == "Rust" ? "" : "\n9 2 31 0 40"), Run.RunConverted(xml, lang));
         }
 
+        /// <summary>A property line that ends the description, with no target lines after it, is still a property.</summary>
+        [Fact]
+        public void PropertyLineEndingTheDescriptionParses()
+        {
+            var st = ClassParser.ParseClass("class Box P.Box\n  java P.Box\nproperty get int Count", "Box.txt");
+            Assert.Equal("Count", Assert.IsType<SysProperty>(st.Members.Last()).Name);
+        }
+
         [Fact]
         public void OverviewTableHasARowPerLoadedType()
         {
