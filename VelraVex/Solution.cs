@@ -449,6 +449,7 @@ namespace VelraVex
                 }
             }
             u.Tag = this;
+            stack.Remove(u);
             return false;
         }
 
@@ -868,10 +869,10 @@ namespace VelraVex
                 if (i < 0)
                     break;
 
-                string prf = name.Substring(0, pos).ToLower();
+                string prf = name.Substring(0, i);
                 if (PackagePrefs.ContainsKey(prf))
                 {
-                    return PackagePrefs[prf] + name.Substring(pos);
+                    return PackagePrefs[prf] + name.Substring(i);
                 }
 
                 pos = i + 1;
