@@ -167,8 +167,8 @@ namespace VelraVex
 				}
 				// A parameter that changes its instance makes the call change the variable passed
 				// in that position; extra parameters with no argument are skipped by the bound
-				// check.
-				if(p.ModifyInstance==ModifyMode.Modif && i<this.m_Args.Count && this.m_Args[i].Value.IsVariable(e))
+				// check, and an argument holding no expression is skipped as in every other walk.
+				if(p.ModifyInstance==ModifyMode.Modif && i<this.m_Args.Count && this.m_Args[i].Value!=null && this.m_Args[i].Value.IsVariable(e))
 				{
 					return true;
 				}

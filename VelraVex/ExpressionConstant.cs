@@ -66,6 +66,7 @@ namespace VelraVex
 			// ExpressionType.Clone shares its ValTyp.
 			var ec = new ExpressionConstant(Val);
 			if (ValTyp != null) ec.ValTyp = new ValType(ValTyp);
+			ec.StringWithDollar = StringWithDollar;
 			return ec;
 		}
 

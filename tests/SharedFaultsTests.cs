@@ -53,6 +53,15 @@ namespace VelraVex.Tests
                 + "            Pair<Score> p = new Pair<Score>(new Score(3), new Score(8)); Console.WriteLine(p.Label + \" \" + p.Max().Points);\n        }\n    }\n}\n", lang).Trim());
         }
 
+        /// <summary>A delegate made from a method that changes its argument converts: its wrapper's call passes an argument holding no expression.</summary>
+        [Fact]
+        public void DelegateOfMethodChangingItsArgumentConvertsToRust()
+        {
+            Assert.Contains(" 0 error(s)", Run.Converter(Run.SmallProgram("using System.Collections.Generic;\nnamespace P\n{\n    delegate void Filler(List<int> l);\n"
+                + "    public class Program\n    {\n        static void Fill(List<int> l) { l.Add(4); }\n"
+                + "        public static void Main(string[] args) { Filler f = new Filler(Fill); f(new List<int>()); }\n    }\n}\n", "Rust")));
+        }
+
         /// <summary>A chain of user operators or of ??, integer division and a property written where its value is used give C#'s values.</summary>
         [Theory]
         [InlineData("Python")]
