@@ -79,7 +79,7 @@ namespace VelraVex
             // In Rust the reference kind is picked once, and only while it is still unset: out,
             // ref, enum and primitive types are boxed, streams and types whose first base is a
             // stream become raw pointers to pointers, and all others become raw pointers.
-            if (it.Lang == TargetLang.Rust && ValTyp.RustTyp == RustRefType.Default)
+            if (it.Lang == TargetLang.Rust && ValTyp != null && ValTyp.RustTyp == RustRefType.Default)
             {
                 if (this.IsOut || IsRef)
                     ValTyp.RustTyp = RustRefType.Box;

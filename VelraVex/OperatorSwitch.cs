@@ -566,11 +566,29 @@ namespace VelraVex
 			Expr.GetLvalExpressions(listlval, this);
 			if (listlval.Count > 0)
 				_outLvalsOpersBefore(listlval, res, pars);
-			res.Append("match ");
+			// With a postfix increment or decrement the value is saved, the operation applied, and
+			// the saved value matched, so the cases see the changed variable.
+			bool post = listlval.Exists(l => l.ArgsCount > 0 && (l.Typ == NOpers.PlusPlusAfter || l.Typ == NOpers.MinusMinusAfter));
+			res.Append(post ? "let swich_val = " : "match ");
 			pars.InReturn = true;
 			Expr.Generate(res, pars);
-			res.Append(" {");
 			pars.OutOnlyLval = pars.InReturn = false;
+			if (post) res.Append(';');
+			foreach (var itl in listlval)
+				if (itl.ArgsCount > 0)
+				{
+					if (itl.Typ == NOpers.PlusPlusAfter || itl.Typ == NOpers.MinusMinusAfter)
+					{
+						pars.OutNewline(res);
+						itl.GeneratePy1(res, pars);
+					}
+				}
+			if (post)
+			{
+				pars.OutNewline(res);
+				res.Append("match swich_val");
+			}
+			res.Append(" {");
 			pars.CreateNext();
 			bool def = false;
 			foreach (var it in Cases)
@@ -623,15 +641,6 @@ namespace VelraVex
             }
             pars.OutNewline(res);
             res.Append('}');
-			foreach (var itl in listlval)
-				if (itl.ArgsCount > 0)
-				{
-					if (itl.Typ == NOpers.PlusPlusAfter || itl.Typ == NOpers.MinusMinusAfter)
-					{
-						pars.OutNewline(res);
-						itl.GeneratePy1(res, pars);
-					}
-				}
 		}
 	}
 }

@@ -35,18 +35,20 @@ namespace VelraVex.Tests
 
         /// <summary>Property setters of base fields assign, a class without members builds, and a method of a base
         /// two levels up calls the override of the object's class, or else of the nearest class that overrides; an extension
-        /// call gets no default past its receiver, and a class with a conversion operator builds.</summary>
+        /// call gets no default past its receiver, and a class with a conversion operator builds; the cases of a switch see
+        /// a postfix or prefix increment in its value done once.</summary>
         [Fact]
         public void PropertySettersOfFieldsAssign()
         {
-            Assert.Equal("square 4\n10 200\n260", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class Shape { public string Kind = \"shape\"; public int Sides = 0;"
+            Assert.Equal("square 4\n10 200\n260\n2\n3", Run.ConvertAndRun("using System;\nnamespace P\n{\n    public class Shape { public string Kind = \"shape\"; public int Sides = 0;"
                 + " public virtual int Val() { return Sides; } public int Twice() { return Val() * 2; } }\n"
                 + "    public class Square : Shape { public Square() { Kind = \"square\"; Sides = 4; } public override int Val() { return Sides + 1; } }\n"
                 + "    public class Cube : Square { public int Edges = 12; }\n    public class Tess : Cube { public override int Val() { return 100; } }\n"
                 + "    public class Mark { }\n    public class Money { public int Cents; public Money(int c) { Cents = c; } public static implicit operator int(Money m) { return m.Cents; } }\n"
                 + "    public static class Program\n    {\n        static int Show(Shape /*&*/ s) { return s.Twice(); }\n        static int Dbl(this int x) { return x * 2; }\n"
                 + "        public static void Main(string[] args) { Mark m = new Mark(); Square q = new Square(); Console.WriteLine(q.Kind + \" \" + q.Sides);"
-                + " Console.WriteLine(Show(new Cube()) + \" \" + Show(new Tess())); Console.WriteLine(5.Dbl() + new Money(250).Cents); }\n    }\n}\n", "Rust").Trim());
+                + " Console.WriteLine(Show(new Cube()) + \" \" + Show(new Tess())); Console.WriteLine(5.Dbl() + new Money(250).Cents);"
+                + " int n = 1; switch (n++) { case 1: Console.WriteLine(n); break; } switch (++n) { case 3: Console.WriteLine(n); break; } }\n    }\n}\n", "Rust").Trim());
         }
 
         /// <summary>

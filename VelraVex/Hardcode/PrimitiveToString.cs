@@ -37,9 +37,9 @@ namespace VelraVex.Hardcode
 			if (frm.Length < 3 || frm[0] != '"') return null;
 			
 			StringBuilder sb = new StringBuilder();
-			// Output is a Python "{:...}" spec or a printf-style "%..." spec; e.g. "X04" gives
+			// Output is a Python or Rust "{:...}" spec or a printf-style "%..." spec; e.g. "X04" gives
 			// "{:04X}" or "%04X".
-			if (lang == TargetLang.Python) sb.Append("\"{:");
+			if (lang == TargetLang.Python || lang == TargetLang.Rust) sb.Append("\"{:");
 			else sb.Append("\"%");
 			
 			char form = 'd';
@@ -68,6 +68,8 @@ namespace VelraVex.Hardcode
 			}
 
 			if (lang == TargetLang.Python) sb.AppendFormat("{0}{1}\"", form, '}');
+			// Rust writes decimal with no type letter: "D3" gives "{:03}".
+			else if (lang == TargetLang.Rust) sb.AppendFormat("{0}{1}\"", form == 'd' ? "" : form.ToString(), '}');
 			else sb.AppendFormat("{0}\"", form);
 			return sb.ToString();
 		}
@@ -125,6 +127,15 @@ namespace VelraVex.Hardcode
 				// The value is written into a separate builder first, so it can be put in the <!>
 				// slot.
 				res.Append(rfrm.Replace("<!>", sb.ToString()));
+				return;
+			}
+			if (Lang == TargetLang.Rust)
+			{
+				lval.Rollback(res);
+				string rfrm = _convertFormat(frm, TargetLang.Rust) ?? frm;
+				res.AppendFormat("NString::from_string(&format!({0}, ", rfrm);
+				lval.Generate(res, pars);
+				res.Append("))");
 				return;
 			}
 		}
