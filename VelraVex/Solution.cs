@@ -392,6 +392,9 @@ namespace VelraVex
                             foreach (UMemberMethod s2 in stack)
                                 if (s.CalledMethods.Contains(s2))
                                     s.CalledMethods.Remove(s2);
+                            // The others wait on the first, so what it gets later from another cycle reaches them too.
+                            if (s != stack[0])
+                                s.CalledMethods.Add(stack[0]);
                         }
                         //</editor-fold>
 

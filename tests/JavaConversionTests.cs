@@ -66,6 +66,9 @@ namespace Probe
             return Pong(n - 1);
         }
         static int Pong(int n) { return Ping(n); }
+        static int A(int n) { if (n <= 0) return 0; return C(n - 1) + B(n - 1); }
+        static int C(int n) { return A(n - 1); }
+        static int B(int n) { if (n == 7) throw new Exception(""seven""); return A(n - 1); }
         static int Safe(int n)
         {
             try { return Ping(n); }
@@ -76,7 +79,7 @@ namespace Probe
             Console.WriteLine(Safe(3) + "" "" + Safe(-1));
             Base b = new Derived();
             Console.WriteLine(b.Work(4) + "" "" + b.Work(200));
-            Console.WriteLine(Pong(2));
+            Console.WriteLine(Pong(2) + A(4));
         }
     }
 }
@@ -85,6 +88,7 @@ namespace Probe
             var program = File.ReadAllText(Path.Combine(dir, "out", "java", "Probe", "Program.java"));
             Assert.Contains("int Pong(int n) throws Exception {", program);
             Assert.Contains("int Safe(int n) {", program);
+            Assert.Contains("int C(int n) throws Exception {", program);
         }
 
         /// <summary>A nested abstract class, operators declared in the order >=, <=, >, <, a no-argument call of a
